@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BanditTruckScriptableObject : ScriptableObject {
+    [SerializeField] private BanditTruckController controller;
+    public BanditTruckController Controller => controller;
+}

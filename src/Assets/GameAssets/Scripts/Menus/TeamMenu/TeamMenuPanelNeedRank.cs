@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class TeamMenuPanelNeedRank : MonoBehaviour
+{
+    [SerializeField]
+    private TextV2 smallCaption = null;
+    [SerializeField]
+    private UnitButton prefabUnitButton = null;
+    [SerializeField]
+    private GridLayoutGroup gridButtons = null;
+
+    public event Action<UnitButton> UnitButtonClicked = a => { };
+
+    private List<UnitButton> buttons = new List<UnitButton>();
+
+    public void Init(int requiredPlayerRank, List<CreatureTemplate.CreatureType> units)
+    {
+        if (buttons.Count != 0)
+        {
+            throw new InvalidOperationException();
+        }
+
+        smallCaption.text = string.Format(LocalizationManager.Instance.Get("gui.menu.team.notfound.needRank"), requiredPlayerRank);
+
+        for (int i = 0; i < gridButtons.transform.childCount; i++)
+        {
+            Destroy(gridButtons.transform.GetChild(i).gameObject);
+        }
+
+        foreach (CreatureTemplate.CreatureType unitId in units)
+        {
+            AddButton(unitId);
+        }
+    }
+
+    private void AddButton(CreatureTemplate.CreatureType unit)
+    {
+        AddButton().Init(unit, UnitButton.ButtonType.LockedByRank, UnitButton.BackgroundType.Dark, null, true);
+    }
+
+    private UnitButton AddButton()
+    {
+        var button = Instantiate(prefabUnitButton);
+        button.transform.SetParent(gridButtons.transform, false);
+        button.Clicked += OnUnitButtonClicked;
+        buttons.Add(button);
+        return button;
+    }
+
+    public void RefreshButtons()
+    {
+        foreach (var button in buttons)
+        {
+            button.Refresh();
+        }
+    }
+
+    private void OnUnitButtonClicked(UnitButton button)
+    {
+        UnitButtonClicked(button);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Helpshift
+{
+    public interface IWorkerMethodDispacther
+    {
+        void resolveAndCallApi(string methodIdentifier, string api, object[] args);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class FlyingMoneyExplosion : MonoBehaviour
+{
+    public void OnAnimationFinished()
+    {
+        Destroy(gameObject);
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using Regiment;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+public class PVPUnitFakeCell : MonoBehaviour
+{
+    [SerializeField] Image unitImage;
+    [SerializeField] SpriteHolder units;
+
+    public void SetValue(CreatureTemplate.CreatureType creatureType)
+    {
+        if (creatureType == CreatureTemplate.CreatureType.None)
+        {
+            unitImage.sprite = null;
+            unitImage.gameObject.SetActive(false);
+        }
+        else
+        {
+            unitImage.sprite = units.GetSprite(creatureType.ToString());
+            unitImage.gameObject.SetActive(true);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using System.Linq;
+ 
+public abstract class BaseDiscountSequence : Discount.ISequence
+{
+    protected BaseDiscountSequence()
+    {        
+    }
+    
+    public List<Discount.ISequenceItem> Discounts { get; private set; }
+
+    public void Init(List<Discount.ISequenceItem> discounts)
+    {
+        Discounts = discounts;
+    }
+
+    public IEnumerable<Discount.ISequenceItem> FindAvailable(Discount.IManager controller)
+    {
+        return Discounts.Where(d => IsElementAvailable(d, controller));
+    }
+
+    public abstract bool IsElementAvailable(Discount.ISequenceItem item, Discount.IManager controller);
+
+    public abstract Discount.ISequenceItem SelectNext(IEnumerable<Discount.ISequenceItem> available);
+}

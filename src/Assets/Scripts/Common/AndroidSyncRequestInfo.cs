@@ -1,0 +1,8 @@
+public class AndroidSyncRequestInfo : SyncRequestInfo {
+
+    public AndroidSyncRequestInfo(string googlePlayerId, string googleIdToken, string facebookUserId, string facebookAccessToken) : base(googlePlayerId, facebookUserId, facebookUserId) {
+        GoogleIdToken = googleIdToken;
+    }
+  
+    public string GoogleIdToken    { get; private set; }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Destroyer : MonoBehaviour
+{
+	private void Awake()
+	{
+		Destroy(gameObject);
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class TutorialEliteUnit : UnscriptedStep
+{
+    public override string TutorialName
+    {
+        get { return "TutorialEliteUnit"; }
+    }
+}

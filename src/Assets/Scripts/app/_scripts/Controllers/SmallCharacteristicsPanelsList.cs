@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+public class SmallCharacteristicsPanelsList : MonoBehaviour
+{
+        
+	[SerializeField]
+	private SmallCharacteristicPanel[] panels;
+
+
+	public SmallCharacteristicPanel[] Panels => panels;
+
+}

@@ -1,0 +1,9 @@
+namespace DAZW
+{
+    public enum HorizontalWrapModeV2
+    {
+        Wrap,
+        Overflow,
+        TruncateAndAddDots
+    }
+}

@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate void WasAttackedDelegate(ICommonBehaviour dealer, ICommonBehaviour attacked, int damage, DamageType dmgType, int dmgDirX, AttackOptions options);

@@ -1,0 +1,6 @@
+public interface ISize
+{
+    float Width { get; }
+
+    float Depth { get; }
+}

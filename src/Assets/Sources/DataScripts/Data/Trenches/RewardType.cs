@@ -1,0 +1,12 @@
+public enum RewardType
+{
+    Coins,
+    Prem,
+    Experience,
+    Stamina,
+    ShopBox1,
+    LegBox,
+    Items,
+    Buffs,
+    Paints
+}

@@ -1,0 +1,6 @@
+public enum ItemType
+{
+    CommonItem = 0,
+    RareItem = 1,
+    LegendaryItem = 2,
+}

@@ -1,0 +1,7 @@
+namespace Http
+{
+    public enum StatusCode
+    {
+        UpgradeRequired = 426,
+    }
+}

@@ -1,0 +1,6 @@
+public class PrisonerBehaviour : ZombieBehaviour {
+	protected override void Die() {
+		GameController.Instance.Explosions.SpawnSmallDeathExploson(this.XYZ);
+		base.Die();
+	}
+}

@@ -1,0 +1,21 @@
+using System.Collections;
+using UnityEngine;
+
+public class FxDustExplosion : BaseBattleFx
+{
+    protected override void Start()
+    {
+        base.Start();
+        StartCoroutine(Coroutine());
+    }
+
+    private IEnumerator Coroutine()
+    {
+        while (!IsClipEnded())
+        {
+            yield return WaitFor.FixedUpdate;
+        }
+
+        Destroy(gameObject);
+    }
+}

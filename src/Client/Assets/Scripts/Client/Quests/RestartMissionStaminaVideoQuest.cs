@@ -1,0 +1,24 @@
+using UnityEngine;
+
+public class RestartMissionStaminaVideoQuest : VideoQuest
+{
+    public RestartMissionStaminaVideoQuest()
+        : base(string.Empty)
+    {
+        AdZone = AdManager.Zone.RestartMission;
+    }
+
+    public override QuestReward Reward => QuestReward.Parse(WebConfigParams.Instance.VideoStaminaReward, null);
+
+    public override bool CheckVideoAvailability(bool log = false)
+    {
+        return IsVideoAvailable = CheckIsVideoAvailable(log);
+    }
+
+    protected override bool CheckIsVideoAvailable(bool log)
+    {
+        if (NotEnoughStars(log)) return false;
+
+        return base.CheckIsVideoAvailable(log);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Helpshift
+{
+    public interface IHelpshiftCampaignsDelegate
+    {
+        void didReceiveUnreadMessagesCount(int count);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Helpshift
+{
+    public enum HelpshiftAuthFailureReason
+    {
+        AUTH_TOKEN_NOT_PROVIDED,
+        INVALID_AUTH_TOKEN
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Helpshift
+{
+    public interface IDexLoaderListener
+    {
+        void onDexLoaded();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace PRILEVIO.WeeklyEvent.Battle
+{
+    public interface IEventCounter
+    {
+        event Action<int> ValueChanged;
+
+        int Value { get; }
+    }
+}

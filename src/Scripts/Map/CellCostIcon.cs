@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class CellCostIcon : MonoBehaviour
+{   
+    [SerializeField]
+    private TextV2 text;
+    
+    public void Init(int staminaCost)
+    {
+        text.text = (-staminaCost).ToString();
+    }
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ClaimButton : MonoBehaviour
+{
+    private const string DefaultLocalizationKey = "gui.btn.claim";
+
+    [SerializeField]
+    private TextV2 claimLabel;
+
+    private void Awake()
+    {
+        gameObject.AddComponent<OnClickSound>();
+    }
+
+    private void OnEnable()
+    {
+        SetText(null);
+    }
+
+    public void SetText(string localizationKey)
+    {
+        if (string.IsNullOrEmpty(localizationKey))
+        {
+            localizationKey = DefaultLocalizationKey;
+        }
+        claimLabel.text = LocalizationManager.Instance.Get(localizationKey);
+    }
+}

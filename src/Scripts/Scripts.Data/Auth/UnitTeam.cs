@@ -1,0 +1,7 @@
+public enum UnitTeam
+{
+    None,
+    Left,
+    Right,
+    Neutral
+}

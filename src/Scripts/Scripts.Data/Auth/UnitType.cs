@@ -1,0 +1,8 @@
+public enum UnitType
+{
+    None = -1,
+    Human,
+    Zombie,
+    Base,
+    Support
+}

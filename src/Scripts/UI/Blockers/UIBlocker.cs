@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.Assertions;
+
+public class UIBlocker : MonoBehaviour
+{
+    [SerializeField]
+    private TextV2 text;
+
+    public string Text
+    {
+        set { text.text = value; }
+    }
+
+    public void SetBlocked(bool isBlocked)
+    {
+        gameObject.SetActive(isBlocked);
+        if (isBlocked)
+            transform.SetAsLastSibling();
+    }
+}

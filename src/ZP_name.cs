@@ -1,0 +1,15 @@
+using UnityEngine;
+using Types = BaseInitInfo.Types;
+
+public class ZP_name : ZombiepediaPageElement {
+    [SerializeField]
+    private TextV2 nameLabel;
+
+    public override void Init(ZombiepediaInitInfo info) {
+        base.Init(info);
+        string unitName = string.Empty;
+        if (!info.DebugFlag && info.ContentType != ZombiepediaPageContent.ContentType.Unknown && info.UnitType != Types.UnitType.None)
+            unitName = LocalizationManager.Instance.Get("zombiepedia.unit.name." + info.UnitType.ToString());
+        nameLabel.text = unitName;
+    }
+}

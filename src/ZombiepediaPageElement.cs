@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class ZombiepediaPageElement: MonoBehaviour {
+    public virtual void Init(ZombiepediaInitInfo info) { }
+}
