@@ -1,0 +1,44 @@
+// The stand-in engine's blank art (no Unity counterpart): engine components of a prefab or scene object with no data get
+// blank art (IBlankArt), and the host (example/ and tests) may give art the data it lacks: clips with a length and events,
+// animator controllers made of them, the groups of a blank audio mixer.
+using UnityEngine;
+
+namespace UnityEngine
+{
+    // An engine component that fills its empty art references (sprite, controller...) with blank art, as a prefab with data
+    // would have them. Called where the engine fills the blanks of a prefab or scene object.
+    internal interface IBlankArt
+    {
+        void FillBlankArt();
+    }
+}
+
+namespace Headless
+{
+    public static class Art
+    {
+        // The groups a blank AudioMixer has, by name; the first is the root ("Master"), the others its children.
+        public static string[] MixerGroups { get; set; } = { "Master" };
+
+        public static AnimationClip Clip(string name, float length, bool loop = false, params AnimationEvent[] events)
+        {
+            var clip = new AnimationClip();
+            clip.name = name;
+            clip.clipLength = length;
+            clip.wrapMode = loop ? WrapMode.Loop : WrapMode.Once;
+            clip.events = events;
+            return clip;
+        }
+
+        public static RuntimeAnimatorController Controller(string name, params AnimationClip[] clips)
+        {
+            return RuntimeAnimatorController.Make(name, clips);
+        }
+
+        // An event calling functionName on the animator's GameObject at the given time of the clip.
+        public static AnimationEvent Event(float time, string functionName)
+        {
+            return new AnimationEvent { time = time, functionName = functionName };
+        }
+    }
+}

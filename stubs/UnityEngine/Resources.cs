@@ -1,0 +1,211 @@
+// Stand-in for UnityEngine.Resources, AssetBundle, ScriptableObject and TextAsset (Unity engine). Data files load from the
+// Resources folder beside the program (src/Resources); art has no files, so an asset that the game loads comes back blank.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject
+        {
+            return (T)CreateInstance(typeof(T));
+        }
+
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Messages.Send(so, "Awake", null);
+            Messages.Send(so, "OnEnable", null);
+            return so;
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        readonly byte[] data;
+
+        public TextAsset() : this("")
+        {
+        }
+
+        public TextAsset(string text)
+        {
+            data = Encoding.UTF8.GetBytes(text);
+        }
+
+        internal TextAsset(byte[] bytes)
+        {
+            data = bytes;
+        }
+
+        public string text
+        {
+            get { return Encoding.UTF8.GetString(data); }
+        }
+
+        public byte[] bytes
+        {
+            get { return data; }
+        }
+
+        public override string ToString()
+        {
+            return text;
+        }
+    }
+
+    // Blank placeholders for assets that have no data.
+    internal static class Assets
+    {
+        static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+        internal static void Reset()
+        {
+            loaded.Clear();
+        }
+
+        internal static Object Blank(Type type, string name)
+        {
+            Object asset;
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                var so = (ScriptableObject)Activator.CreateInstance(type, true);
+                Cloner.FillBlanks(so, 1);
+                Messages.Send(so, "Awake", null);
+                Messages.Send(so, "OnEnable", null);
+                asset = so;
+            }
+            else
+            {
+                asset = (Object)Activator.CreateInstance(type, true);
+            }
+            asset.name = name;
+            return asset;
+        }
+
+        // A prefab with no data: a blank object holding the asked component.
+        static GameObject Prefab(string path, Type component)
+        {
+            var go = new GameObject(Path.GetFileName(path));
+            go.isPrefabAsset = true;
+            if (component != null) Cloner.FillBlanks(go.AddComponent(component), 0);
+            return go;
+        }
+
+        // Loads an asset by path: a data file, a prefab, or a blank placeholder; null for a missing data file.
+        internal static Object Load(string path, Type type)
+        {
+            var key = path + "|" + type.FullName;
+            if (loaded.TryGetValue(key, out var cached) && cached != null) return cached;
+            Object asset;
+            if (type == typeof(TextAsset) || type == typeof(Object))
+            {
+                asset = LoadText(path);
+            }
+            else if (type == typeof(GameObject))
+            {
+                asset = Prefab(path, null);
+            }
+            else if (typeof(Component).IsAssignableFrom(type))
+            {
+                asset = Prefab(path, type).GetComponent(type);
+            }
+            else if (type.IsAbstract)
+            {
+                asset = null;
+            }
+            else
+            {
+                asset = Blank(type, Path.GetFileName(path));
+            }
+            if (asset != null) loaded[key] = asset;
+            return asset;
+        }
+
+        static TextAsset LoadText(string path)
+        {
+            var folder = Path.Combine(Application.resourcesFolder, Path.GetDirectoryName(path) ?? "");
+            if (!Directory.Exists(folder)) return null;
+            var name = Path.GetFileName(path);
+            var file = Directory.GetFiles(folder).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name);
+            if (file == null) return null;
+            var text = new TextAsset(File.ReadAllBytes(file));
+            text.name = name;
+            return text;
+        }
+    }
+
+    public static class Resources
+    {
+        public static Object Load(string path)
+        {
+            return Assets.Load(path, typeof(Object));
+        }
+
+        public static T Load<T>(string path) where T : Object
+        {
+            return (T)Assets.Load(path, typeof(T));
+        }
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            return Assets.Load(path, systemTypeInstance);
+        }
+
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            return new AsyncOperation();
+        }
+    }
+
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        public AssetBundle assetBundle { get; internal set; }
+    }
+
+    // An asset bundle: its assets have no data and come back blank.
+    public class AssetBundle : Object
+    {
+        bool unloaded;
+
+        public static AssetBundle LoadFromFile(string path)
+        {
+            var bundle = new AssetBundle();
+            bundle.name = Path.GetFileName(path);
+            return bundle;
+        }
+
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
+        {
+            return new AssetBundleCreateRequest { assetBundle = LoadFromFile(path) };
+        }
+
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            return (T)LoadAsset(name, typeof(T));
+        }
+
+        public Object LoadAsset(string name, Type type)
+        {
+            if (unloaded) throw new InvalidOperationException("AssetBundle " + this.name + " is unloaded");
+            return Assets.Load(name, type);
+        }
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            unloaded = true;
+        }
+    }
+}
+
+namespace UnityEngine.Assertions
+{
+    // Unity's assertions; src/ imports the namespace and calls none of them.
+    public static class Assert
+    {
+    }
+}
