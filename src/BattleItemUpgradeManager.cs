@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using SaveGame;
 using UnityEngine;
+using Object = System.Object;
 
 public class BattleItemUpgradeManager: CommonReader, ISaveable
 {

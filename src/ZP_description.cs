@@ -1,5 +1,5 @@
 using UnityEngine;
-using Types = BaseInitInfo.Types;
+using Types = CreatureTemplate;
 
 public class ZP_description : ZombiepediaPageElement {
     [SerializeField]

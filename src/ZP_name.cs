@@ -1,5 +1,5 @@
 using UnityEngine;
-using Types = BaseInitInfo.Types;
+using Types = CreatureTemplate;
 
 public class ZP_name : ZombiepediaPageElement {
     [SerializeField]
@@ -8,7 +8,7 @@ public class ZP_name : ZombiepediaPageElement {
     public override void Init(ZombiepediaInitInfo info) {
         base.Init(info);
         string unitName = string.Empty;
-        if (!info.DebugFlag && info.ContentType != ZombiepediaPageContent.ContentType.Unknown && info.UnitType != Types.UnitType.None)
+        if (!info.DebugFlag && info.ContentType != ZombiepediaPageContent.ContentType.Unknown && info.UnitType != Types.CreatureType.None)
             unitName = LocalizationManager.Instance.Get("zombiepedia.unit.name." + info.UnitType.ToString());
         nameLabel.text = unitName;
     }

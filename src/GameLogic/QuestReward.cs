@@ -90,6 +90,13 @@ public partial class QuestReward
 
 	public IEnumerable<CarPartsManager.CarPartInfo> CarPartsInfoList => CarPartsList.Select(c => CarPartsManager.Instance.GetCarPartInfo(c));
 
+	// Items, car parts and paints by the object that stands for each, with their counts.
+	public Dictionary<object, int> ItemsDictionary =>
+		Items.Where(p => p.Value > 0).Select(p => new KeyValuePair<object, int>(p.Key, p.Value))
+			.Concat(CarParts.Where(p => p.Value > 0).Select(p => new KeyValuePair<object, int>(p.Key, p.Value)))
+			.Concat(Paints.Select(p => new KeyValuePair<object, int>(p, 1)))
+			.ToDictionary(p => p.Key, p => p.Value);
+
 	public IEnumerable<BuffManager.Type> BuffList
 	{
 		get
@@ -339,6 +346,15 @@ public partial class QuestReward
 	{
 		return this + new QuestReward();
 	}
+
+	public bool IsOneShopBox()
+	{
+		var withoutPacks = Clone();
+		withoutPacks.Packs.Clear();
+		return withoutPacks.IsEmpty && Packs.Values.Sum() == 1;
+	}
+
+	public Shop.Box OneShopBoxBoxType => Packs.First(p => p.Value != 0).Key;
 
 	//Some rewards feature random elements, player should receive resolved one, so before giving reward to player, we should generate final version
 	public void Resolve(DropManager.RandomSeed seed, List<QuestReward> excludeRewards = null)

@@ -22,7 +22,7 @@ public static class QuestRewardCalcPrice
 		{
 			switch (pack)
 			{
-				case Shop.Box.Macbeth:
+				case Shop.Box.Shop_Box1:
 					Price += SellerManager.Instance.PackCoinsCost * count;
 					return;
 				default:

@@ -167,6 +167,11 @@ public class BalloonMessage : MonoBehaviour
         message.alignment = alignment;
     }
 
+    public void Close(float delay)
+    {
+        this.CallAfter(delay, Close);
+    }
+
     public void Close()
     {
         RemoveScrollListener();

@@ -40,6 +40,18 @@ public class WeeklyEventPanel : MonoBehaviour
 
 	private string fbid = string.Empty;
 
+	public bool IsShowBattleDeckButtonEnabled
+	{
+		get
+		{
+			return this.showBattleDeckButton.interactable;
+		}
+		set
+		{
+			this.showBattleDeckButton.interactable = value;
+		}
+	}
+
 	private void Awake()
 	{
 		this.showBattleDeckButton.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnShowBattleDeckButtonClicked));
@@ -80,6 +92,11 @@ public class WeeklyEventPanel : MonoBehaviour
 		this.nickText.color = color;
 		this.bestText.color = color;
 		this.totalText.color = color2;
+	}
+
+	public void Init(int panelIndex, string nick, int score)
+	{
+		this.Init(panelIndex, RankStorage.Instance.PlayerLevel.ToString(), nick, score.ToString(), score.ToString());
 	}
 
 	public void Init(int panelIndex, string playerLevel, string nick, string best, string total, string playerFbid = null)

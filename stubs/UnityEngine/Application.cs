@@ -53,6 +53,12 @@ namespace UnityEngine
             get { return true; }
         }
 
+        // The build has not been altered since it was built.
+        public static bool genuine
+        {
+            get { return true; }
+        }
+
         public static string persistentDataPath
         {
             get { return dataFolder; }
@@ -76,6 +82,11 @@ namespace UnityEngine
         public static string productName
         {
             get { return "Game"; }
+        }
+
+        public static string identifier
+        {
+            get { return "com.example.game"; }
         }
 
         public static string unityVersion

@@ -10,5 +10,11 @@ namespace UnityEngine
         {
             get { return 320f; }
         }
+
+        // The whole screen: the stand-in device has no notch.
+        public static Rect safeArea
+        {
+            get { return new Rect(0f, 0f, width, height); }
+        }
     }
 }

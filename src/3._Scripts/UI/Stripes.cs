@@ -40,7 +40,7 @@ public class Stripes : MonoBehaviour
     /// <summary>
     /// set inactive after animation completed
     /// </summary>
-    public void Hide(bool animate)
+    public void Hide(bool animate = true)
     {
         this.StopTweens();
         if(animate)
@@ -53,7 +53,7 @@ public class Stripes : MonoBehaviour
         }
     }
 
-    public void Show(bool animate)
+    public void Show(bool animate = true)
     {
         this.gameObject.SetActive(true);
 

@@ -127,7 +127,7 @@ public class GrenaderBehaviour : HumanBehaviour
 
     private bool IsGrenadeThrowAvailable()
     {
-        if (GameController.Instance == null || GameController.Instance.BattleState != GameController.State.Battle)
+        if (GameController.Instance == null || GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress)
         {
             return false;
         }

@@ -43,7 +43,7 @@ namespace Utils
             return result.ToString();
         }
 
-        public static string[] SplitString(string s, int partLength)
+        public static string[] SplitString(this string s, int partLength)
         {
             if (s.Length == 0)
                 return new string[0];

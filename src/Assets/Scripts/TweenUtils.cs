@@ -2,13 +2,13 @@ using DG.Tweening;
 
 public static class TweenUtils
 {
-    public static void KillAndNull<T>(ref T tween, bool complete = false) where T : Tween
+    public static void KillAndNull<T>(ref T tween, bool callOnComplete = false) where T : Tween
     {
         if (tween != null)
         {
             var t = tween;
             tween = null;
-            t.Kill(complete);
+            t.Kill(callOnComplete);
         }
     }
 

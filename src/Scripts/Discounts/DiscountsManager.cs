@@ -12,7 +12,7 @@ public sealed class DiscountsManager : CommonReader, IManager, ISaveable
 	private static IManager instance = new DiscountsManager();
 	private DiscountsManager() : base("discount_") { }
 
-	public static IManager Instance { get { return instance; } }
+	public static DiscountsManager Instance { get { return (DiscountsManager)instance; } }
 
 	public Dictionary<ServiceTypes, IService> Services { get; private set; }
 

@@ -282,6 +282,14 @@ public class UnitUpgradeManager : CommonReader, SaveGame.ISaveable
         record.ResetUpgrade();
     }
 
+    public void ResetStats(CreatureTemplate.CreatureType unitId)
+    {
+        ResetUpgradeState(unitId);
+        UpdateBonus(infos[unitId]);
+        PVPManager.Instance.NeedSendDeck = true;
+        UnitUpgraded(this, new UnitUpgradedEventArgs(unitId, 0));
+    }
+
     public void UpgradeSpecialUpgradableUnit()
     {
         foreach (CreatureTemplate creature in UnitsManager.Instance.AvailableUnits)

@@ -61,6 +61,6 @@ public class SpecialMapObject : MonoBehaviour
 
     public virtual void UpdateByColor(Cell.Color cellColor)
     {
-        gameObject.SetActive(cellColor >= Cell.Color.Tapped);
+        gameObject.SetActive(cellColor >= Cell.Color.PreGreen);
     }
 }

@@ -31,6 +31,11 @@ public class APshopContentController
 
 	public bool ControllerEnabled { get; set; }
 
+	public void Init(InitInfo initInfo)
+	{
+		Init(initInfo, initInfo.BundleType);
+	}
+
 	public void Init(InitInfo initInfo, Shop.ShopBundleType bundleType)
 	{
 		this.initInfo = initInfo;
@@ -168,6 +173,10 @@ public class APshopContentController
 
 		[SerializeField]
 		private PrefabInstance currencyRewardPanelPlace;
+
+		public Shop.ShopBundleType BundleType { get; set; }
+
+		public Billing.ProductId Product { get; set; }
 
 		public Button ButtonBuy
 		{

@@ -100,7 +100,7 @@ public class FinalWaveUI : MonoBehaviour
 
         tweenerFade = canvasGroup.DOFade(0f, 0.3f).OnKill(()=>tweenerFade = null);
 
-        gameController.CameraController.ShakeOnGroundHit(6f, terrainLevel: 1);
+        gameController.CameraController.ShakeOnGroundHit(6f, 1);
         SoundManager.Instance.TryPlayOn<SoundsBattle>(m => m.FinalWave());
         AudioPlayer.Instance.PlayMusic(AudioPlayer.MusicTrack.FinalWave);
         SoundManager.Instance.TryPlayOn<SoundsBattle>(m => m.PlayFinalWaveStart());

@@ -39,6 +39,10 @@ public class AttackOptions {
         this.savedOptions = new Dictionary<AttackOption, object>();
     }
 
+    public T TryGet<T>(AttackOption option) {
+        return this.TryGet(option, default(T));
+    }
+
     public T TryGet<T>(AttackOption option, T defaultValue, bool exceptionOnInvalidType = true) {
         object value;
         var gotValue = this.savedOptions.TryGetValue(option, out value);

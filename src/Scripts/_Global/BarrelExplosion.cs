@@ -41,7 +41,7 @@ public class BarrelExplosion : MonoBehaviour
             Action<AttackOptions> mods = (o) => o[AttackOption.DealerUnitId] = itemId;
             var isZombie = AttackManager.DoAttack(null, creature, damageValue, DamageType.Melee, direction, mods);
             if (isZombie && UnitsManager.IsZombie(creature.CreatureType))
-                Events.Instance.RaiseUnitKilledByBarrel();
+                Events.Instance.RaiseZombieKilledByBarrel();
         }
     }
 }

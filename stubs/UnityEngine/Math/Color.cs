@@ -97,4 +97,25 @@ namespace UnityEngine
             return string.Format(CultureInfo.InvariantCulture, "RGBA({0}, {1}, {2}, {3})", r, g, b, a);
         }
     }
+    public static class ColorUtility
+    {
+        // "#RGB", "#RGBA", "#RRGGBB" or "#RRGGBBAA".
+        public static bool TryParseHtmlString(string htmlString, out Color color)
+        {
+            color = Color.white;
+            if (string.IsNullOrEmpty(htmlString) || htmlString[0] != '#') return false;
+            var hex = htmlString.Substring(1);
+            if (hex.Length == 3 || hex.Length == 4)
+            {
+                var expanded = "";
+                foreach (var c in hex) expanded += new string(c, 2);
+                hex = expanded;
+            }
+            if (hex.Length == 6) hex += "FF";
+            uint value;
+            if (hex.Length != 8 || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value)) return false;
+            color = new Color32((byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value);
+            return true;
+        }
+    }
 }

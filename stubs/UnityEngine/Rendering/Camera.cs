@@ -142,9 +142,10 @@ namespace UnityEngine
             get { return target != null ? target.height : Screen.height; }
         }
 
-        // Nothing is drawn headless.
+        // Nothing is drawn headless; the camera's scripts get OnPostRender as after a real render.
         public void Render()
         {
+            gameObject.SendMessage("OnPostRender", null, SendMessageOptions.DontRequireReceiver);
         }
 
         // Half the view's height and width in world units at the given distance in front of the camera.

@@ -108,6 +108,7 @@ public class FxLootItem : MonoBehaviour
             QuestReward reward = new QuestReward();
             reward.Items[item] = itemCount;
             reward.Give(false, true);
+            GameController.Instance.EventGotItemsCounter.Add(item, itemCount);
         }
         
         animator.Play("start_items_pickup");

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Discount;
+using static Discount;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -291,7 +291,7 @@ public class ProductsManager : CommonReader, ISaveable
         LastIapPurchaseDateTime = loaderServer.LoadItem("Shop.LastPurchaseDateTime", DateTime.MinValue);
     }
 
-    private void OnSaveGameLoadedMultiple(ILoader loaderServer)
+    private void OnSaveGameLoadedMultiple()
     {
         if (boughtObsoleteShopBundles != null)
         {

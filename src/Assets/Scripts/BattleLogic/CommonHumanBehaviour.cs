@@ -161,7 +161,7 @@ public class CommonHumanBehaviour : CommonUnitBehaviour, NoiseManager.INoiseEnti
             yield break;
         }
 
-        SpawnBalloon(UnitsManager.IsHumanPerson(this.CreatureType) ? UnitReplics.ReplicType.HumanMeleeAttack : UnitReplics.ReplicType.BanditMeleeAttack);
+        SpawnBalloon(UnitsManager.IsHumanPerson(this.CreatureType) ? UnitReplics.ReplicType.HumanMelee : UnitReplics.ReplicType.BanditMelee);
         if(clipMeleeLoopStart != 0) {
             int clip = clipMeleeLoopStart;
             BattleUnit.PlayClip(clip, OnMeleeAttackTriggered);
@@ -311,7 +311,7 @@ public class CommonHumanBehaviour : CommonUnitBehaviour, NoiseManager.INoiseEnti
         base.Die();
         SoundManager.Instance.TryPlayOn<SoundsBattle>(m => m.PlayHumanDeath(UnitsManager.GetGender(CreatureType)));
         StartCoroutine(CoDie(clipDeath));
-        SpawnBalloon(UnitsManager.IsHumanPersonOrUnCollectibleHuman(CreatureType) ? UnitReplics.ReplicType.HumanDies : UnitReplics.ReplicType.BanditDies);
+        SpawnBalloon(UnitsManager.IsHumanPersonOrUnCollectibleHuman(CreatureType) ? UnitReplics.ReplicType.HumanDead : UnitReplics.ReplicType.BanditDead);
         healParticlesControler.StopMinToMaxEmit(healParticles);
     }
 
@@ -448,7 +448,7 @@ public class CommonHumanBehaviour : CommonUnitBehaviour, NoiseManager.INoiseEnti
 
     protected override void OnMoralDebuffApplied(bool debuffApplied) {
         IsMoraleLow = debuffApplied;
-        if(debuffApplied && GameController.Instance.BattleState == Battle.BattleIs.Battle) {
+        if(debuffApplied && GameController.Instance.BattleState == GameController.BattleStateEnum.InProgress) {
             BattleUnit.StartMoraleIndication(FearAndRageAnimation.AnimationType.Fear);
         } else {
             BattleUnit.StopMoraleIndication(FearAndRageAnimation.AnimationType.Fear);

@@ -279,7 +279,7 @@ public class ZombiepediaManager : ISaveable, IComparer<CreatureTemplate.Creature
             var allDeckItems = waveStart.Concat(waveMain).Concat(waveFinal).ToList();
             foreach (var deckItem in allDeckItems)
             {
-                if (deckItem.Type != CreatureType.Unit)
+                if (deckItem.Type != DeckItem.ItemType.Creature)
                 {
                     continue;
                 }

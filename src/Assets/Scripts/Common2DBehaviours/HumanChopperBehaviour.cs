@@ -112,7 +112,7 @@ public class HumanChopperBehaviour : HumanBehaviour
     private bool IsActionRequestAvailable()
     {
         return GameController.Instance != null 
-               && GameController.Instance.BattleState == GameController.State.GameActive 
+               && GameController.Instance.BattleState == GameController.BattleStateEnum.InProgress 
                && !ActionRequested
                && !IsFrozen
                && !FreezeDebuffActive

@@ -29,6 +29,8 @@ namespace SaveGame
 
         bool LoadItem(string itemName, out JArray value, JArray defaultValue);
 
+        bool LoadItem<T>(string itemName, out T value, T defaultValue);
+
         bool LoadFromStorage();
 
         void EnterSubtree(string itemName, int arrayElement = -1);

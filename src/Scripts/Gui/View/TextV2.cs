@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DAZW;
 using PRILEVIO.UI;
-using HBV2;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;

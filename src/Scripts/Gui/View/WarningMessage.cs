@@ -10,21 +10,24 @@ public class WarningMessage : MonoBehaviour
 	[SerializeField]
 	private CanvasGroup canvasGroup;
 	private Tween tweener;
+	private float interval = 0.5f;
 
-	public void Init(string txt)
+	public void Init(string txt, float showTime = 0.5f)
 	{
 		gameObject.SetActive(true);
 
 		message.text = txt;
 
-		if (tweener == null)
+		if (tweener == null || showTime != interval)
 		{
+			TweenUtils.KillAndNull(ref tweener);
+			interval = showTime;
 			canvasGroup.alpha = 0;
 			var initialY = transform.localPosition.y;
 			tweener = DOTween.Sequence().SetAutoKill(false)
 				.Append(canvasGroup.DOFade(1, .2f))
 				.Insert(0, transform.DOLocalMoveY(initialY + 26, .5f).SetEase(Ease.OutQuad))
-				.AppendInterval(0.5f)
+				.AppendInterval(interval)
 				.Append(canvasGroup.DOFade(0, .2f))
 				.OnComplete(() => gameObject.SetActive(false)
 				);

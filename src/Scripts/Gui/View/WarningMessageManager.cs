@@ -10,11 +10,11 @@ public class WarningMessageManager : MonoBehaviour
 
 	public static WarningMessageManager Instance { get; private set; }
 
-	public void ShowMessage(string messageText)
+	public void ShowMessage(string messageText, float showTime = 0.5f)
 	{
 		Debug.LogFormat("WarningMessageManager.ShowMessage '{0}'", messageText);
 		transform.parent.SetAsLastSibling();
-		message.Init(messageText);
+		message.Init(messageText, showTime);
 		SoundManager.Instance.TryPlayOn<SoundsMap>(m => m.PlayWarning());
 	}
 

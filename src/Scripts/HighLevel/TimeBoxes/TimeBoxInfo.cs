@@ -109,7 +109,7 @@ public class TimeBoxInfo
         QuestReward reward = Reward;
         //We would like to animate some currencies, so we can't use TryClaim.
         //For now, we do call claim directly
-        reward.Give(claimPacks: true, placePacksToOpeningQueue: true, seed: DropManager.RandomSeed.Common);
+        reward.Give(seed: DropManager.RandomSeed.Common);
         StartAutoBox();
         RewardClaimed(this);
         return reward;

@@ -369,7 +369,7 @@ public class TimeBoxes : CommonReader, ISaveable
         }
 
         if (sumReward != null)
-            sumReward.Give(claimPacks: true, placePacksToOpeningQueue: true, seed: DropManager.RandomSeed.Common);
+            sumReward.Give(seed: DropManager.RandomSeed.Common);
 
         return sumReward;
     }

@@ -11,12 +11,12 @@ public abstract class CommonReader
         ItemPrefix = itemPrefix;
     }
 
-    public static Dictionary<string, object> GetValues(Dictionary<string, object> dict, string key, bool warn = true)
+    public static Dictionary<string, object> GetValues(Dictionary<string, object> dict, string key, bool warn = true, bool needLog = true, bool firstTime = true, bool firstEmptyLineBegin = true)
     {
         object values;
         if (TryGetDictionaryValue(dict,key,out values))
             return (Dictionary<string, object>)values;
-        if (warn)
+        if (warn && needLog && firstTime && firstEmptyLineBegin)
             Debug.LogWarning(string.Format("key {0} not found", key));
         return null;
     }
@@ -60,7 +60,7 @@ public abstract class CommonReader
 
     public abstract void ClearLoadedItems();
 
-    protected object GetPrefixedValue(Dictionary<string, object> dict, string keyToPrefix, object defaultValue, bool warn = true)
+    protected object GetPrefixedValue(Dictionary<string, object> dict, string keyToPrefix, object defaultValue = null, bool warn = true)
     {
         return GetValue(dict, ItemPrefix + keyToPrefix, defaultValue, warn);
     }
@@ -68,6 +68,17 @@ public abstract class CommonReader
     protected int GetPrefixedIntValue(Dictionary<string, object> dict, string keyToPrefix, object defaultValue, bool warn = true)
     {
         return Convert.ToInt32(GetPrefixedValue(dict, keyToPrefix, defaultValue, warn));
+    }
+
+    protected bool ParseIncrementValues<T>(Dictionary<string, object> dict, Func<int, Dictionary<string, object>, T> parse, Action<T> add)
+    {
+        for (int i = 1; ; i++)
+        {
+            var values = GetValues(dict, ItemPrefix + i, i == 1);
+            if (values == null)
+                return i > 1;
+            add(parse(i, values));
+        }
     }
 
     public object GetValue(Dictionary<string, object> dict, string key, object defaultValue, bool warn = true)

@@ -1,5 +1,5 @@
 using Billing;
-using Billing.ShopUtils;
+using static Billing.ShopUtils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -14,9 +14,9 @@ public class ButtonBuyRealCurrency : MonoBehaviour
     [SerializeField]
     private Button buttonBuy;
 
-    private ProductId product;
+    private Billing.ProductId product;
 
-    public void Init(ProductId product, IAPPacks packInfo, UnityEngine.Events.UnityAction onClick)
+    public void Init(Billing.ProductId product, IAPPacks packInfo, UnityEngine.Events.UnityAction onClick)
     {
         this.product = product;
         UpdateDiscount(packInfo);

@@ -46,7 +46,7 @@ public class UnscriptedNoiseStep : BaseTutorialStep
     {
         MakePassed();
 
-        Stripes.Show(immediately: true);
+        Stripes.Show(false);
         FadeController.InstantHideFade();
         Driver.BeginAppearing();
 
@@ -63,7 +63,7 @@ public class UnscriptedNoiseStep : BaseTutorialStep
 
     private void OnDriverStartDisappear()
     {
-        Stripes.Hide(immediately: true);
+        Stripes.Hide(false);
         Balloon.Hide();
         EnableUI();
     }

@@ -43,7 +43,7 @@ public abstract class UnscriptedStep : BaseTutorialStep
     {
         MakePassed();
 
-        Stripes.Show(immediately: true);
+        Stripes.Show(false);
         FadeController.InstantHideFade();
         Driver.BeginAppearing();
 
@@ -59,7 +59,7 @@ public abstract class UnscriptedStep : BaseTutorialStep
 
     private void OnDriverStartDisappear()
     {
-        Stripes.Hide(immediately: true);
+        Stripes.Hide(false);
         Balloon.Hide();
         EnableUI();
     }

@@ -20,7 +20,7 @@ public class TileRewardMenu : EnterTheTileMenu
 
         if (cell.CellReward != null)
         {
-            RewardPanel.Set(cell.CellReward, isPrize: true, fromPutItemMenu: false);
+            RewardPanel.Set(cell.CellReward, true, false);
         }
     }
 

@@ -57,7 +57,7 @@ public abstract class CommonBehaviour : MonoBehaviour, ICommonBehaviour, IBounds
 	{ 
 		get 
         {
-            if (team == UnitTeam.NoOne)
+            if (team == UnitTeam.None)
             {
                 throw new UnityException("Team not set for unit " + this);
             }

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public static class EnumUtils
 {
-	public static T TryParse<T>(string token, T defaultValue, bool warn = true) where T : struct, IConvertible
+	public static T TryParse<T>(string token, T defaultValue, bool warn = true, bool ignoreCase = false) where T : struct, IConvertible
 	{
 		if (!typeof(T).IsEnum)
 		{
@@ -13,7 +13,7 @@ public static class EnumUtils
 		T result = defaultValue;
 		try
 		{
-			result = (T)Enum.Parse(typeof(T), token);
+			result = (T)Enum.Parse(typeof(T), token, ignoreCase);
 		}
 		catch (Exception e)
 		{

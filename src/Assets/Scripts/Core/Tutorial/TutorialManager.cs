@@ -99,7 +99,7 @@ public class TutorialManager : MonoBehaviour
             bool showTutorial = false;
             foreach (var unit in GameController.Instance.UnitRegister.LeftUnits)
             {
-                if (unit.Type != CombatantType.Human)
+                if (unit.Type != UnitType.Human)
                     continue;
 
                 CommonHumanBehaviour humanUnit = (CommonHumanBehaviour)unit;

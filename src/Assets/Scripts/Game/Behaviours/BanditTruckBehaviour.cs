@@ -49,7 +49,7 @@ public class BanditTruckBehaviour : CommonBaseBehaviour
     {
         while(!IsDead)
         {
-            if(Truck.CarState == CommonCar.State.Waiting && GameController.Instance.BattleState == GameController.EBattleState.Default)
+            if(Truck.CarState == CommonCar.State.Waiting && GameController.Instance.BattleState == GameController.BattleStateEnum.InProgress)
             {
                 AttackTimer += Time.fixedDeltaTime;
                 var attackCooldown = BattleParams.Instance.BanditTruckAttackCooldown;
@@ -72,7 +72,7 @@ public class BanditTruckBehaviour : CommonBaseBehaviour
             return false;
         }
 
-        if (GameController.Instance.BattleState != GameController.EBattleState.Default)
+        if (GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress)
         {
             return false;
         }

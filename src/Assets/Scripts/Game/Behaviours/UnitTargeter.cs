@@ -506,6 +506,11 @@ public class UnitTargeter
         return false;
     }
 
+    public bool IsTargetInMeleeZone(ICommonBehaviour target)
+    {
+        return IsTargetInMeleeZone(target, 0f);
+    }
+
     public bool IsTargetInMeleeZone(ICommonBehaviour target, float reduceZoneByX)
     {
         if(target == null)

@@ -84,7 +84,7 @@ public class BuffActionsManager : IDisposable
 
 	private bool IsBuffStartAvailable()
 	{
-		if ((GameController.Instance.BattleState != BattleState.Running) || (ActiveBuff != BuffManager.Type.None))
+		if ((GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress) || (ActiveBuff != BuffManager.Type.None))
 			return false;
 		return true;
 	}
@@ -221,7 +221,7 @@ public class BuffActionsManager : IDisposable
 
 		foreach (var candidate in candidates)
 		{
-			if (GameController.Instance.BattleState != BattleState.Running)
+			if (GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress)
 				break;
 			if (!GameController.Instance.UnitRegister.LeftUnits.Contains(candidate))
 				continue;

@@ -402,6 +402,11 @@ public class UnitMover
         }
     }
 
+    public float GetFreezeSlowdown()
+    {
+        return owner.IsFrozen ? FreezeSlowdown : 1f;
+    }
+
     public bool LookAt(ICommonBehaviour target)
     {
         var dir = target.XZ.x > owner.XZ.x ? 1 : -1;

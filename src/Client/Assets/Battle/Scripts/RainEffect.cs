@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Client.Battle;
-using Client.Battle.Model;
-
 public class RainEffect : IDisposable
 {
     public const float TimeToStopBurning = 0.5f;

@@ -251,6 +251,10 @@ public class RewardResources : ScriptableObject {
 		}
 	}
 
+	public Sprite GetShopBoxBigIcon(Shop.Box box) {
+		return box == Shop.Box.LegBox ? LegendaryCaseIcon : CaseIcon;
+	}
+
 	public Data GetSingleRewardData(QuestReward reward, bool hideResolved) {
 		var datas = GetRewards(reward, hideResolved);
 		if (datas.Count != 1) {

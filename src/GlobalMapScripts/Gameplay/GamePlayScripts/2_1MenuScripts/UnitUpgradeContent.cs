@@ -801,7 +801,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
             return;
         }
         var buyMethod = UnitsManager.Instance.IGCToUBM(currency);
-        int coinsCost = currency == InGameCurrency.Coins ? cost : 0;
+        int coinsCost = currency == InGameCurrencies.Coins ? cost : 0;
         Action removeCurrency = () => MoneyManager.Instance.RemoveCurrency(creature.BuyCondition.Currency, cost);
         bool bought = UnitsManager.Instance.SetUnitBought(UnitId, true, buyMethod, removeCurrency, coinsCost);
         if (bought) {

@@ -13,6 +13,9 @@ public class WeeklyEventData : IDisposable
         KillsToComplete = Convert.ToInt32(dict["KillsToComplete"]);
         StartCost = Convert.ToInt32(dict["StartCost"]);
         FreeAttemptsPerDay = Convert.ToInt32(dict["FreeAttempts"]);
+        Reward = QuestReward.Parse(dict["Reward"].ToString());
+        MissionID = Convert.ToInt32(dict["MissionID"]);
+        UnlockStars = Convert.ToInt32(dict["UnlockStars"]);
 
         StartingTimePoint = new DateTime(2017, 6, 23, 1, 0,0);
         XmasStartingTimePoint = Game.IsProduction ? new DateTime(2018, 12, 19, 1, 0, 0) : new DateTime(2018, 12, 6, 1, 0, 0);
@@ -47,6 +50,10 @@ public class WeeklyEventData : IDisposable
     public int KillsToComplete { get; private set; }
     public int StartCost { get; private set; }
     public int FreeAttemptsPerDay { get; private set; }
+    public int FreeAttempts { get { return FreeAttemptsPerDay; } }
+    public QuestReward Reward { get; private set; }
+    public int MissionID { get; private set; }
+    public int UnlockStars { get; private set; }
     public bool EventButtonVisible
     {
         get { return TimeToHideButton < DateTime.MaxValue && TimeToHideButton > ConfigAndDateLoader.Instance.NTPBasedDate; }

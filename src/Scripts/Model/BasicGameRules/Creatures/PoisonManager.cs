@@ -99,7 +99,7 @@ public class PoisonManager : IDisposable
 
                 AttackManager.DoAttack(
                     dealer: null, 
-                    attacked: damagedUnit, 
+                    target: damagedUnit, 
                     damage: poisonData.PoisonDamage, 
                     dmgType: DamageType.Poison, 
                     dmgDirX: -damagedUnit.SpawnLookDirectionX);

@@ -119,7 +119,7 @@ public class GeneratorBehaviour : CommonBaseBehaviour
 
     private IEnumerator CoSpawnResource()
     {
-        if (IsDead || GameController.Instance.BattleState != BattleState.Battle)
+        if (IsDead || GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress)
         {
             yield break;
         }
@@ -137,7 +137,7 @@ public class GeneratorBehaviour : CommonBaseBehaviour
 
         if (!IsDead)
         {
-            AttackManager.DoAttack(this, this, BattleParams.Instance.GeneratorOnSpawnDamage, DamageType.Melee);
+            AttackManager.DoAttack(this, this, BattleParams.Instance.GeneratorOnSpawnDamage, DamageType.Melee, 1);
         }
     }
 

@@ -145,7 +145,7 @@ public class ProfileMenu : WindowMenu
     private void ChangeLanguage(LocalizationManager.Language language)
     {
         LocalizationManager.Instance.CurrentLanguage = language;
-        SceneSwitcher.Instance.LoadScene(SceneManager.GetActiveScene().name, fade: true);
+        SceneSwitcher.Instance.LoadScene(SceneManager.GetActiveScene().name);
     }
 
     private void OnSoundChanged(bool isChecked)

@@ -95,7 +95,7 @@ public class QuestRewardCard : MonoBehaviour
                             .OnComplete(() => { gameObject.SetActive(false); });
     }
 
-    public void DoJumpAnimation(bool isBigJump)
+    public void DoJumpAnimation(bool isBigJump = true)
     {
         TweenUtils.KillAndNull(ref tweenJump, false);
         var power = isBigJump ? 12 : 6;

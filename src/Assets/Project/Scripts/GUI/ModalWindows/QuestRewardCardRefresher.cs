@@ -67,7 +67,7 @@ public class QuestRewardCardRefresher : QuestRewardCard.IQuestRewardCardRefreshe
         }
     }
 
-    public void SetAsPurchased(bool isPurchased, bool refresh)
+    public void SetAsPurchased(bool isPurchased = true, bool refresh = false)
     {
         IsPurchased = isPurchased;
         if (refresh)

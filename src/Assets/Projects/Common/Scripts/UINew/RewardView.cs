@@ -154,6 +154,10 @@ public class RewardView : ViewColleague {
             });
     }
 
+    public override void Show() {
+        Show(0f);
+    }
+
     public override void Hide() {
         canvasGroup.alpha = 0f;
         shineAnimator.gameObject.SetActive(false);

@@ -659,7 +659,7 @@ public class UnitsManager : CommonReader, ISaveable
 		creature.MeleeDamage.LoadConfigDamage(Convert.ToInt32(dict["damage"]));
 		creature.PoisonDamage.TryLoadConfigDamage(dict, "poison");
 		creature.MeleeDamage.LoadConfigCrit(Convert.ToSingle(dict["critChance"].ToString().Replace(",", "."), CultureInfo.InvariantCulture));
-		creature.MoveSpeedVisual = (float)Convert.ToInt32(dict["moveSpeed"].ToString());
+		creature.MoveSpeedVisual = Convert.ToInt32(dict["moveSpeed"].ToString());
 		creature.UpgradeCategory = CreatureTemplate.CreatureUpgradeCategory.Regular;
 		object obj2;
 		if (dict.TryGetValue("UpgradeCategory", out obj2))

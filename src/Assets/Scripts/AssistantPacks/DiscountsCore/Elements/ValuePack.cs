@@ -4,6 +4,8 @@ using UnityEngine;
 
 public class ValuePack : Discount.IElement
 {
+    public const Shop.ShopBundleType Null = Shop.ShopBundleType.None;
+
     public ValuePack()
     {
     }

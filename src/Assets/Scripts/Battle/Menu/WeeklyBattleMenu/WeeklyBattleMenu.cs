@@ -284,7 +284,7 @@ public class WeeklyBattleMenu : CommonMenu
     void OnOkButtonClicked()
     {
         MapLoader.RequestMenu(MapLoader.RequestedMenu.LeaderboardMenu);
-        GameController.Instance.ExitFromBattle(switchMap: false, showLeaderboard: true);
+        GameController.Instance.ExitFromBattle(false, true);
     }
 
     void OnDestroy()

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Billing;
-using Discount;
+using static Discount;
 using SaveGame;
 using System.Linq;
 

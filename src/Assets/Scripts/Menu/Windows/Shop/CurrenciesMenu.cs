@@ -61,6 +61,13 @@ public class CurrenciesMenu : LinksMenu
 		}
 	}
 
+	public void Init(InGameCurrencies currency)
+	{
+		var attemptedSpendAmount = new QuestReward();
+		attemptedSpendAmount.Currencies[currency] = 1;
+		Init(attemptedSpendAmount);
+	}
+
 	public void Init(QuestReward attemptedSpendAmount)
 	{
 		AttemptedSpendAmount = attemptedSpendAmount.Clone();

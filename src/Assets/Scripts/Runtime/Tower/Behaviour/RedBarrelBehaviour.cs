@@ -25,7 +25,7 @@ public class RedBarrelBehaviour : BarrelBehaviour, NoiseManager.INoiseEntity
 
     private void OnBarrelButtonClicked()
     {
-        if (GameController.Instance.BattleState != BattleState.InBattle)
+        if (GameController.Instance.BattleState != GameController.BattleStateEnum.InProgress)
             return;
         
         AttackManager.DoAttack(this, this, HealthPoints.Current+HealthPoints.ShieldCurrent, DamageType.Melee, -1, o =>

@@ -253,7 +253,8 @@ public class WeeklyEventHead : MonoBehaviour
             return;
         }
 
-        QuestReward reward = WeeklyEventManager.Instance.GetPersonalReward(eventType, score.Value, WeeklyEventManager.GetRewardMode.Next)?.Reward;
+        RangedPersonalReward nextReward = WeeklyEventManager.Instance.GetPersonalReward(eventType, score.Value, WeeklyEventManager.GetRewardMode.Next);
+        QuestReward reward = nextReward == null ? null : QuestReward.Parse(nextReward.Reward);
 
         if (reward == null)
         {

@@ -4,5 +4,8 @@ public enum InGameCurrencies
     Coins,
     Spins,
     Prem,
+    Badges,
+    Tickets,
+    EC,
     Count
 }

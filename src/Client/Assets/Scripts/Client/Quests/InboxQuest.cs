@@ -1,5 +1,5 @@
 using System;
-using FacebookManager;
+using static FacebookManager;
 
 public class InboxQuest : SpecialQuest, IDisposable
 {

@@ -28,6 +28,7 @@ namespace Leaderboards
         public bool LoginIsBeingPresented => leaderboard.LoginIsBeingPresented;
         public string PlayerId => IsGameCenter || IsGooglePlayGames ? leaderboard.LocalPlayerId : string.Empty;
         public string PlayerAlias => IsGameCenter || IsGooglePlayGames ? leaderboard.LocalPlayerAlias : string.Empty;
+        public string GameCenterPlayerAlias => IsGameCenter ? leaderboard.LocalPlayerAlias : string.Empty;
 
         public bool GameCenterHasLoginView
         {

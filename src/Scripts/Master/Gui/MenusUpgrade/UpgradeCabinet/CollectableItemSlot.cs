@@ -24,7 +24,7 @@ public class CollectableItemSlot : UpgradeItemSlot<CollectableItem>
         Locked = false;
     }
 
-    public void InitCollectableItemSlot(SpriteHolder spriteHolderItems, object essenceId, int slotIndex, Transform balloonHolder)
+    public void InitCollectableItemSlot(SpriteHolder spriteHolderItems, object essenceId, int slotIndex, Transform balloonHolder = null)
     {
         EssenceId = essenceId;
         SlotIndex = slotIndex;

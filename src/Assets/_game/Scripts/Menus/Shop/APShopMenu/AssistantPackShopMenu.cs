@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Discount;
+using static Discount;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;

@@ -41,7 +41,7 @@ public class WeeklyEventWelcomeScreen : WindowMenu
         WeeklyEventManager.Instance.PresentationsAmount++;
         WeeklyEventManager.Instance.LastScreenPresentationVersion = 10;
 
-        if(WeeklyEventManager.Instance.EventData.EventState == WeeklyEventManager.WeeklyEventState.InProcess)
+        if(WeeklyEventManager.Instance.EventData.EventState == WeeklyEventData.EventStates.Active)
         {
             buttonOk.gameObject.SetActive(false);
             buttonGoToEvent.gameObject.SetActive(true);

@@ -1,15 +1,9 @@
 using System;
 using System.Collections;
-using Common.DraviRia.Analytics;
 using DG.Tweening;
-using Game.Economy;
-using Game.PlayerDevelopment;
-using Game.Tutorials;
-using Game.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Analytics = Mirelix.Analytics;
 
 public class TraderContent : MonoBehaviour
 {

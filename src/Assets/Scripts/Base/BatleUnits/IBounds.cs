@@ -1,0 +1,7 @@
+public interface IBounds
+{
+    float Left { get; }
+    float Right { get; }
+    float Front { get; }
+    float Back { get; }
+}

@@ -1,0 +1,62 @@
+using UnityEngine;
+
+// Scrolls the battle camera along the road with the finger; the view stops at the ends of the level,
+// which it may pass by half of its elastic zone.
+public class ScrollBattle : MonoBehaviour
+{
+    private const float LevelLeftX = -382f;
+    private const float LevelRightX = 384f;
+
+    [SerializeField] private float elasticZoneSize = 40f;
+
+    private Camera battleCamera;
+    private bool scrollEnabled;
+    private bool dragging;
+    private Vector3 lastPointerPosition;
+
+    public bool IsBlocked { get; set; }
+
+    public float HalfElasticZoneSize
+    {
+        get { return elasticZoneSize / 2f; }
+    }
+
+    public void Init(bool scrollEnabled, BackgroundManager backgroundManager, Camera battleCamera)
+    {
+        this.scrollEnabled = scrollEnabled;
+        this.battleCamera = battleCamera;
+    }
+
+    private void Update()
+    {
+        if (!scrollEnabled || IsBlocked || battleCamera == null)
+        {
+            dragging = false;
+            return;
+        }
+
+        if (Input.GetMouseButtonDown(0))
+        {
+            dragging = true;
+            lastPointerPosition = Input.mousePosition;
+        }
+        else if (Input.GetMouseButtonUp(0))
+        {
+            dragging = false;
+        }
+
+        if (!dragging)
+        {
+            return;
+        }
+
+        Vector3 pointerPosition = Input.mousePosition;
+        float deltaX = battleCamera.ScreenToWorldPoint(lastPointerPosition).x - battleCamera.ScreenToWorldPoint(pointerPosition).x;
+        lastPointerPosition = pointerPosition;
+
+        float halfWidth = battleCamera.orthographicSize * battleCamera.aspect;
+        Vector3 position = battleCamera.transform.position;
+        position.x = Mathf.Clamp(position.x + deltaX, LevelLeftX + halfWidth - HalfElasticZoneSize, LevelRightX - halfWidth + HalfElasticZoneSize);
+        battleCamera.transform.position = position;
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+// Applies the config through WebConfigLoader and keeps the date: the device's clock until NTP answers, then the NTP
+// date, both advanced by the game's unpaused time (NTPBasedDate) or by the device's clock (NTPBasedDateNotPausable);
+// NTPDateChanged is raised on each new date and once a second.
+public class ConfigAndDateLoader
+{
+    private static ConfigAndDateLoader instance = new ConfigAndDateLoader();
+
+    private DateTime baseDate;
+    private float baseTime;
+    private DateTime baseDeviceDate;
+    private DateTime lastRaisedDate;
+
+    private ConfigAndDateLoader()
+    {
+        SetDate(DateTime.UtcNow);
+        NTP.DateChanged += OnNTPDateReceived;
+    }
+
+    public static ConfigAndDateLoader Instance
+    {
+        get { return instance; }
+    }
+
+    public event Action Loaded = () => { };
+
+    public event Action<DateTime> NTPDateChanged = date => { };
+
+    public bool IsConfigLoaded { get; private set; }
+
+    public DateTime NTPBasedDate
+    {
+        get { return baseDate + TimeSpan.FromSeconds(Time.unscaledTime - baseTime); }
+    }
+
+    public DateTime NTPBasedDateNotPausable
+    {
+        get { return baseDate + (DateTime.UtcNow - baseDeviceDate); }
+    }
+
+    // Requests the date and applies the config, once; onNTPRetry is called if the time server has to be asked again.
+    public IEnumerator CoLoad(Action onNTPRetry)
+    {
+        if (IsConfigLoaded)
+        {
+            yield break;
+        }
+
+        if (NTP.Instance == null)
+        {
+            new GameObject("NTP").AddComponent<NTP>();
+        }
+        NTP.Instance.RequestDate(onNTPRetry);
+
+        bool? isApplied = null;
+        WebConfigLoader.Instance.ApplyConfig(b => isApplied = b);
+        while (isApplied == null)
+        {
+            yield return null;
+        }
+
+        if (!isApplied.Value)
+        {
+            yield break;
+        }
+
+        IsConfigLoaded = true;
+        Game.Instance.Updated += OnGameUpdated;
+        Game.Instance.ApplicationResumed += OnApplicationResumed;
+        Loaded();
+    }
+
+    private void SetDate(DateTime date)
+    {
+        baseDate = date;
+        baseTime = Time.unscaledTime;
+        baseDeviceDate = DateTime.UtcNow;
+    }
+
+    private void OnNTPDateReceived(DateTime date)
+    {
+        SetDate(date);
+        RaiseDateChanged();
+    }
+
+    private void OnApplicationResumed()
+    {
+        SetDate(NTPBasedDateNotPausable);
+        RaiseDateChanged();
+        NTP.Instance.RequestDate();
+    }
+
+    private void OnGameUpdated()
+    {
+        if ((NTPBasedDate - lastRaisedDate).TotalSeconds >= 1)
+        {
+            RaiseDateChanged();
+        }
+    }
+
+    // The date's listeners work on the loaded game, so they hear of it from then on.
+    private void RaiseDateChanged()
+    {
+        if (!SaveGame.SaveGameService.Instance.IsLoaded)
+        {
+            return;
+        }
+
+        lastRaisedDate = NTPBasedDate;
+        NTPDateChanged(lastRaisedDate);
+    }
+}

@@ -1,0 +1,4 @@
+// The store of boosts whose state a BoostEffect describes itself by.
+public class BoostMagazine
+{
+}

@@ -1,0 +1,10 @@
+public enum Achievement
+{
+    FirstUpgrade,
+    Rank12,
+    OpenMilitaryPack,
+    UseXRay,
+    Freeze3Zombies,
+    MeetRobber,
+    BuyFromSeller
+}

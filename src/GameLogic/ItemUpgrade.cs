@@ -1,0 +1,4 @@
+// QuestReward.cs uses this namespace.
+namespace ItemUpgrade
+{
+}

@@ -1,0 +1,3 @@
+public interface IAoeEffectInitializer {
+    void AoeEffectInit(AoeOptions<Aoe.EffectOption> options);
+}

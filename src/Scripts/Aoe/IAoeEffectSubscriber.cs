@@ -1,0 +1,3 @@
+public interface IAoeEffectSubscriber {
+    void AoeSubscribe(AoeObject aoe);
+}

@@ -1,0 +1,5 @@
+public enum CarId
+{
+    None,
+    Bus1,
+}

@@ -1,0 +1,9 @@
+public enum CarPartCategory
+{
+    None,
+    BusWheels,
+    Window,
+    Step,
+    Tube,
+    TopPipe,
+}

@@ -1,0 +1,9 @@
+public enum AttackOption
+{
+    Critical,
+    DamagePastShield,
+    DenySpawnDamageEffect,
+    PlaySound,
+    TransformPosition,
+    DealerUnitId
+}

@@ -1,0 +1,10 @@
+public enum DamageType
+{
+    Melee,
+    Range,
+    Fire,
+    Poison,
+    Explosion,
+    Base,
+    ImmortalBoss
+}
