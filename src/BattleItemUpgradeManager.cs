@@ -40,6 +40,8 @@ public class BattleItemUpgradeManager: CommonReader, ISaveable
 		Duration,
 		LifeTime,
 		FireDuration,
+		CreateInterval,
+		HealthPoints,
 	}
 	
 	private class WebConfigEntry

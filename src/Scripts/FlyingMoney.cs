@@ -84,8 +84,7 @@ public class FlyingMoney : MonoBehaviour
 
     public void AnimateBadges(Vector3 start, int amount)
     {
-        var icon = Game.Instance.RewardResources.BarIcons.GetSprite("bar_badges");
-        Animate(new AnimPosition(start), new AnimPosition(MenuManager.Instance.BottomButtonsPanel.ShopButton.image), icon, amount, null, null, Options.None);
+        AnimateCurrency(new AnimPosition(start), null, amount, InGameCurrencies.Badges, null, Options.None, null);
     }
 
     public void AnimateExperience(AnimPosition start, int amount, Action onComplete, Options options)
@@ -186,7 +185,15 @@ public class FlyingMoney : MonoBehaviour
 
     private Graphic GetCurrencyDestination(InGameCurrencies currency)
     {
-        return currency == InGameCurrencies.Prem ? MenuManager.Instance.PremBar.Icon : MenuManager.Instance.CoinsBar.Icon;
+        switch (currency)
+        {
+            case InGameCurrencies.Coins:
+                return MenuManager.Instance.CoinsBar.Icon;
+            case InGameCurrencies.Prem:
+                return MenuManager.Instance.PremBar.Icon;
+            default:
+                return MenuManager.Instance.BottomButtonsPanel.ShopButton.image;
+        }
     }
 
     // Splits the amount into pieces that fly one after another; each landing piece reports its share.

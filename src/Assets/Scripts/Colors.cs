@@ -99,7 +99,8 @@ public static class Colors
     {
         { InGameCurrencies.Coins, new Color32(255, 214, 63, 255) },
         { InGameCurrencies.Spins, new Color32(120, 230, 255, 255) },
-        { InGameCurrencies.Prem, new Color32(255, 120, 220, 255) }
+        { InGameCurrencies.Prem, new Color32(255, 120, 220, 255) },
+        { InGameCurrencies.Tickets, new Color32(130, 255, 130, 255) }
     };
 
     public static readonly Dictionary<BuffManager.Type, Color> BuffColors = new Dictionary<BuffManager.Type, Color>

@@ -51,6 +51,8 @@ public class WebConfigParams : CommonReader
     public string MilitaryPackBadgesCount { get; private set; }
     public TimeSpan WeeklyEventSoonToBeCompleted { get; private set; }
     public int AdWeightUnityAds { get; private set; }
+    public int AdBreakVictories { get; private set; }
+    public TimeSpan AdBreakCooldown { get; private set; }
     public float WebConfigABTestChance { get; private set; }
     public IdList ComingSoonSets { get; private set; }
 
@@ -105,6 +107,8 @@ public class WebConfigParams : CommonReader
         MilitaryPackBadgesCount = GetString(dict, "MilitaryPackBadgesCount");
         WeeklyEventSoonToBeCompleted = GetSeconds(dict, "WeeklyEventSoonToBeCompleted");
         AdWeightUnityAds = GetPrefixedIntValue(dict, "AdWeightUnityAds", 0);
+        AdBreakVictories = GetPrefixedIntValue(dict, "AdBreakVictories", 0);
+        AdBreakCooldown = GetSeconds(dict, "AdBreakCooldown");
         WebConfigABTestChance = GetFloat(dict, "WebConfigABTestChance");
         ComingSoonSets = new IdList(GetString(dict, "ComingSoonSets"));
         return true;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Shop;
+using static Shop;
 using UnityEngine;
 
 public class Cell

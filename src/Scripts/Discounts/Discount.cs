@@ -112,8 +112,6 @@ public static class Discount
 
 		bool IsAvailable { get; }
 
-		TimeSpan Duration { get; }
-
 		TimeSpan OnCompleteCooldown { get; }
 
 		ISavingDiscount CreateSavingDiscount(DateTime now);

@@ -124,6 +124,7 @@ public sealed class DiscountsManager : CommonReader, IManager, ISaveable
 		{
 			service.Process(reason, Now);
 		}
+		Shop.Instance.RaiseActiveShopBundleChecked();
 	}
 	
 	public void SetupShopBundleDiscountForce(ShopBundleType bundle) {

@@ -37,6 +37,11 @@ public class BalloonMessageManager : MonoBehaviour
         return balloon;
     }
 
+    public BalloonMessage SpawnBalloon(string message, Transform parent)
+    {
+        return SpawnBalloon(message, parent, Corners.CornerType.Bottom, true, float.MinValue, false);
+    }
+
     public BalloonMessage SpawnBalloonAtMap(string message, Vector3 position, Corners.CornerType cornerType)
     {
         BalloonMessage balloon = Instantiate(prefabMessage);

@@ -17,4 +17,9 @@ public static class GraphicExtensions
         c.a = alpha;
         renderer.color = c;
     }
+
+    public static Color Clone(this Color color)
+    {
+        return new Color(color.r, color.g, color.b, color.a);
+    }
 }

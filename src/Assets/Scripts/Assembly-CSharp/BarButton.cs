@@ -65,7 +65,7 @@ public class BarButton : MonoBehaviour
 			{
 				MenuManager.Instance.Present<AssistantPackShopMenu>(delegate(AssistantPackShopMenu m)
 				{
-					m.Init(AssistantPackShopMenu.OpenState.Coins);
+					m.Init(AssistantPackShopMenu.OpenState.Coins, false);
 				});
 			}
 			break;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using PRILEVIO.WeeklyEvent.Battle;
+using PRILEVIO.WeeklyEvent.ConfigReaders;
 using UnityEngine;
 
 // The battle scene's controller: sets the two teams up for the mode of the battle, runs the battle until a team wins,
@@ -47,7 +48,9 @@ public class GameController : MonoBehaviour
 
     private const float WaterPerSecond = 1.5f;
     private const float ResultDelay = 2f;
+    private const float LootWaitLimit = 15f;
     private const int PvPBaseHealth = 1000;
+    private const int EventBarricadeHealth = 1000;
     private const float PvPDeckInterval = 2f;
 
     public static readonly Vector3 BarricadePosition = new Vector3(340f, 0f, 46f);
@@ -62,6 +65,7 @@ public class GameController : MonoBehaviour
     [SerializeField] private FinalStrikeUI finalStrikeUI;
     [SerializeField] private NewUnitBattleButton newUnitBattleButton;
     [SerializeField] private Camera mainCamera;
+    [SerializeField] private Camera displacementCamera;
     [SerializeField] private CameraController cameraController;
     [SerializeField] private ScrollBattle scroller;
     [SerializeField] private BattleFadeController fadeController;
@@ -81,8 +85,10 @@ public class GameController : MonoBehaviour
     [SerializeField] private TurretBehaviour turretPrefab;
     [SerializeField] private PrefabsHolder holderActionDrops;
     [SerializeField] private PrefabsHolder extraCarsPrefab;
+    [SerializeField] private EventCounterBar eventCounterBar;
 
     private bool isBattlePaused;
+    private bool isWeatherInited;
     private BuffActionsManager buffActionsManager;
     private IEventCounter eventCounter;
     private int eventScoreForLootBox;
@@ -106,7 +112,7 @@ public class GameController : MonoBehaviour
     public CameraController CameraController { get { return cameraController; } }
     public ScrollBattle Scroller { get { return scroller; } }
     public BattleFadeController FadeController { get { return fadeController; } }
-    public WeatherManager Weather { get { return weather; } }
+    public WeatherManager Weather { get { return isWeatherInited ? weather : null; } }
     public BackgroundManager BackgroundManager { get { return backgroundManager; } }
     public TutorialManager TutorialManager { get { return tutorialManager; } }
     public Transform EffectsParent { get { return effectsParent; } }
@@ -208,6 +214,16 @@ public class GameController : MonoBehaviour
 
     private void Start()
     {
+        scroller.Init(true, backgroundManager, mainCamera);
+
+        // The tutorial steps of a tutorial mission start the waves themselves.
+        MissionInfo mission = Settings.Mission;
+        if (Settings.Mode == Mode.Campaign && !TutorialManager.IsTutorialMission)
+        {
+            ZombieSpawner.BeginSpawn(mission.ZombieStartWave, mission.SpawnUnderTheRoad, mission.ZombieMainWave,
+                mission.ZombieFinalWave, mission.MissionTimeSeconds);
+        }
+
         StartCoroutine(CoBattle());
     }
 
@@ -276,11 +292,12 @@ public class GameController : MonoBehaviour
         WasFinalWave = true;
     }
 
+    // Turns on the camera that renders the displacement effects (the psy zombie's blast); it stays on for the battle.
     public void InitDisplacementShader()
     {
-        if (mainCamera.GetComponent<ScreenColorOverlay>() == null)
+        if (!displacementCamera.gameObject.activeSelf)
         {
-            mainCamera.gameObject.AddComponent<ScreenColorOverlay>();
+            displacementCamera.gameObject.SetActive(true);
         }
     }
 
@@ -342,6 +359,15 @@ public class GameController : MonoBehaviour
         MissionInfo mission = Settings.Mission;
         switch (Settings.Mode)
         {
+            case Mode.Campaign:
+                backgroundManager.InitCampaign(mission);
+                weather.Init(mission);
+                isWeatherInited = true;
+                InitBus(true);
+                CreateBarricade(UnitTeam.Right, true, OnRightBaseDestroyed, OnBaseExplosionsFinished);
+                MissionsStorage.Instance.AddMissionAttempt(mission.Id);
+                buffActionsManager = new BuffActionsManager(buffPanel);
+                break;
             case Mode.PvP:
                 InitPvP();
                 break;
@@ -350,53 +376,71 @@ public class GameController : MonoBehaviour
                 InitBus(true);
                 InitCornFarm();
                 break;
-            case Mode.Rage:
-                backgroundManager.InitRage();
-                InitBus(true);
-                CreateBarricade(UnitTeam.Right, mission != null, OnRightBaseDestroyed, OnBaseExplosionsFinished);
-                InitRage();
-                break;
             default:
-                InitCampaignBackground(mission);
-                weather.Init(mission);
-                InitBus(true);
-                CreateBarricade(UnitTeam.Right, true, OnRightBaseDestroyed, OnBaseExplosionsFinished);
-                if (Settings.Mode == Mode.Campaign)
-                {
-                    MissionsStorage.Instance.AddMissionAttempt(mission.Id);
-                    buffActionsManager = new BuffActionsManager(buffPanel);
-                }
-                else
-                {
-                    eventScoreForLootBox = 0;
-                }
-
-                if (!TutorialManager.IsTutorialMission)
-                {
-                    ZombieSpawner.BeginSpawn(mission.ZombieStartWave, mission.SpawnUnderTheRoad, mission.ZombieMainWave,
-                        mission.ZombieFinalWave, mission.MissionTimeSeconds);
-                }
+                InitEvent();
                 break;
+        }
+
+        eventCounterBar.gameObject.SetActive(eventCounter != null);
+        if (eventCounter != null)
+        {
+            eventCounterBar.Init(eventCounter, Settings.Mode.ToString().ToLowerInvariant());
         }
 
         InitNeutralTeam();
         canvasHudBattle.UnitsPanel.Init(UnitsManager.Instance.UnitsSelectedForBattle, CooldownManager);
     }
 
-    private void InitCampaignBackground(MissionInfo mission)
+    // Rage, Xmas and WallMart: the waves of the event come at a barricade that can't fall; the event counts the score.
+    private void InitEvent()
     {
         switch (Settings.Mode)
         {
+            case Mode.Rage:
+                backgroundManager.InitRage();
+                break;
             case Mode.Xmas:
                 backgroundManager.InitXmas();
                 break;
-            case Mode.WallMart:
+            default:
                 backgroundManager.InitWallMart();
                 break;
+        }
+
+        InitBus(true);
+        BarricadeBehaviour barricade = CreateBarricade(UnitTeam.Right, false, OnRightBaseDestroyed, OnBaseExplosionsFinished);
+        barricade.InitCornFarmBarricade(1, EventBarricadeHealth);
+        barricade.IsImmortal = true;
+
+        int scoreBefore = WeeklyEventManager.Instance.PersonalScore.Score;
+        switch (Settings.Mode)
+        {
+            case Mode.Rage:
+                var rage = WeeklyEventManager.Config.Rage;
+                ZombieSpawner humanSpawner = Instantiate(ZombieSpawner, transform);
+                eventCounter = new RageScoreController(this, new RageEventController(humanSpawner), scoreBefore, rage.PersonalScoreForLootBox);
+                eventScoreForLootBox = rage.PersonalScoreForLootBox;
+                ZombieSpawner.BeginSpawn(rage.StartWave, null, GetWavesString(rage.Waves));
+                break;
+            case Mode.Xmas:
+                var xmas = WeeklyEventManager.Config.Xmas;
+                eventCounter = new XmasScoreController(new XmasBoxesDropController(this, xmas.BoxDropChance, xmas.MaxBoxesPerBattle));
+                eventScoreForLootBox = xmas.MaxBoxesPerBattle;
+                ZombieSpawner.BeginSpawn(xmas.StartWave, null, GetWavesString(xmas.Waves), xmas.FinalWave);
+                break;
             default:
-                backgroundManager.InitCampaign(mission);
+                var wallMart = WeeklyEventManager.Config.WallMart;
+                new WallMartCoinsDropController(this, wallMart.OnHumanRunAwayCoinsDropChance, wallMart.OnHumanRunAwayCoinsCount);
+                eventCounter = new WallMartScoreController(this, Events.Instance, scoreBefore, wallMart.PersonalScoreForLootBox);
+                eventScoreForLootBox = wallMart.PersonalScoreForLootBox;
+                ZombieSpawner.BeginSpawn(wallMart.StartWave, null, GetWavesString(wallMart.Waves), wallMart.FinalWave);
                 break;
         }
+    }
+
+    private static string GetWavesString(IEnumerable<WaveData> waves)
+    {
+        return string.Join(" ", waves.SelectMany(w => Enumerable.Repeat(w.Wave, w.IterationsCount)));
     }
 
     private void InitBus(bool withBill)
@@ -438,17 +482,6 @@ public class GameController : MonoBehaviour
         ZombieSpawner neutralSpawner = Instantiate(spawner, transform);
         neutralSpawner.InitZombieSpawner(UnitTeam.Neutral, null, false);
         NeutralTeam.Spawner = neutralSpawner;
-    }
-
-    private void InitRage()
-    {
-        ZombieSpawner humanSpawner = Instantiate(ZombieSpawner, transform);
-        var rageController = new RageEventController(humanSpawner);
-        eventCounter = new RageScoreController(this, rageController, WeeklyEventManager.Instance.PersonalScore.Score,
-            WeeklyEventManager.Config.Rage.PersonalScoreForLootBox);
-        eventScoreForLootBox = WeeklyEventManager.Config.Rage.PersonalScoreForLootBox;
-        ZombieSpawner.BeginSpawn(WeeklyEventManager.Config.Rage.StartWave, null,
-            string.Join(" ", WeeklyEventManager.Config.Rage.Waves.Select(w => w.Wave)));
     }
 
     private void InitCornFarm()
@@ -620,7 +653,8 @@ public class GameController : MonoBehaviour
         var lootPresenter = new VictoryLootPresenter();
         lootPresenter.Finished += () => lootFinished = true;
         lootPresenter.PresentLoot(BarricadePosition);
-        while (!lootFinished)
+        float lootEndTime = Time.fixedTime + LootWaitLimit;
+        while (!lootFinished && Time.fixedTime < lootEndTime)
         {
             yield return WaitFor.FixedUpdate;
         }

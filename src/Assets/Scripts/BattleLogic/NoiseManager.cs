@@ -28,7 +28,6 @@ public class NoiseManager : IDisposable
     private const float NoiseFadePerSecond = 2f;
     private const float CooldownSeconds = 15f;
     private const int HordeSize = 4;
-    private static readonly CreatureTemplate.CreatureType HordeUnit = CreatureTemplate.CreatureType.z_naked;
 
     public event Action CooldownEnded = () => { };
 
@@ -100,10 +99,7 @@ public class NoiseManager : IDisposable
         var spawner = GameController.Instance.ZombieSpawner;
         if (spawner != null && GameController.Instance.BattleState == GameController.BattleStateEnum.InProgress)
         {
-            for (int i = 0; i < HordeSize; i++)
-            {
-                spawner.AutoSpawn(HordeUnit);
-            }
+            spawner.SpawnHorde(HordeSize);
         }
 
         float startNoise = Noise;

@@ -29,6 +29,11 @@ public class SetManager : CommonReader, SaveGame.ISaveable
 		get { return MaxSetCount; }
 	}
 
+	public static Sprite GetSetBackground(SpriteHolder holder, int set)
+	{
+		return holder.GetSprite("set" + set);
+	}
+
 	private class SetInfo
 	{
 		public SetInfo(int id)

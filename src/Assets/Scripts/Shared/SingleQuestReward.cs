@@ -93,7 +93,7 @@ public class SingleQuestReward : MonoBehaviour
 			.Insert(0f, canvasGroup.DOFade(1f, 0.2f));
 	}
 
-	public void AnimateFlyingReward(QuestReward reward, FlyingMoney.Options options)
+	public void AnimateFlyingReward(QuestReward reward, FlyingMoney.Options options = FlyingMoney.Options.None)
 	{
 		Game.Instance.FlyingRewardAnimator.AnimateReward(reward, SetStartPosition, null, options);
 	}

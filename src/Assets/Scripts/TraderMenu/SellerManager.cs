@@ -37,7 +37,7 @@ public class SellerManager : CommonReader, ISaveable
 
     public event Action ItemsChanged = () => { };
     public event Action TradesChanged = () => { };
-    public event Action IsNewStateChanged = () => { };
+    public event Action<bool> IsNewStateChanged = isNew => { };
 
     public int SlotsToGenerate { get; private set; }
 
@@ -148,7 +148,7 @@ public class SellerManager : CommonReader, ISaveable
         }
 
         IsNew = isNew;
-        IsNewStateChanged();
+        IsNewStateChanged(IsNew);
     }
 
     public QuestReward GetSellSlotInfo(int index)

@@ -100,6 +100,37 @@ public class TimeBoxes : CommonReader, ISaveable
         }
     }
 
+    // The box claimed next, as the debug menu shows it: its index, its state and when it began to open.
+    public int? ActiveDayID
+    {
+        get
+        {
+            var infos = BoxInfos.ToList();
+            return infos.Count == 0 ? (int?)null : infos.IndexOf(infos.OrderBy(i => i.TimeRemaining).First());
+        }
+    }
+
+    public BoxState? ActiveDayState
+    {
+        get { return ActiveDayID.HasValue ? GetBoxInfo(ActiveDayID.Value).State : (BoxState?)null; }
+    }
+
+    public DateTime? StartOpenDate
+    {
+        get
+        {
+            if (!ActiveDayID.HasValue)
+                return null;
+            var startDate = GetBoxInfo(ActiveDayID.Value).StartDate;
+            return startDate == DateTime.MinValue ? (DateTime?)null : startDate;
+        }
+    }
+
+    public DateTime Now
+    {
+        get { return ConfigAndDateLoader.Instance.NTPBasedDate; }
+    }
+
     #endregion
 
     #region Singleton

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 // the mission's stamina and loads the battle.
 public class EnterTheBattleMenu : EnterTheTileMenu
 {
-    [SerializeField] private PrefabInstance missionComplexityText;
+    [SerializeField] private MissionComplexityText missionComplexityText;
 
     private MissionInfo mission;
     private bool fromItemSearch;
@@ -28,12 +28,12 @@ public class EnterTheBattleMenu : EnterTheTileMenu
 
     public override void Show()
     {
-        base.Show();
-
         TextCaption.text = LocalizationManager.Instance.Get("mission.id" + mission.Id);
         TextName.text = string.Format(LocalizationManager.Instance.Get("menu.StageSelect.Title"), mission.SetId);
         TextButtonOk.text = LocalizationManager.Instance.Get("gui.btn.tobattle");
-        missionComplexityText.GetInstance<MissionComplexityText>().InitForMission(mission, MissionComplexityText.Format.EnterTheBattleMenu);
+        missionComplexityText.InitForMission(mission, MissionComplexityText.Format.EnterTheBattleMenu);
+
+        base.Show();
     }
 
     public override void ShowCompleted()

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // Brings a team's units by the waves of its deck: the start wave stands on the road at once, the units under the road dig out,
-// then the main wave loops until the final wave. Units come out of the base, or walk in from the edge of the road.
+// then the main wave loops until the final wave. Units come out of the base, or walk in from the far end of the road.
 public class ZombieSpawner : Spawner
 {
     private const float RoadMinZ = 0f;
     private const float RoadMaxZ = 92f;
-    private const float LeftEdgeX = -382f;
-    private const float RightEdgeX = 384f;
+    private const float RoadEndX = 384f;
     private const float BaseAreaWidth = 100f;
     private const float StartWaveInterval = 0.3f;
 
@@ -38,12 +37,7 @@ public class ZombieSpawner : Spawner
     {
         get
         {
-            if (spawnPoint != null)
-            {
-                return spawnPoint.position.x;
-            }
-
-            return Team == UnitTeam.Left ? LeftEdgeX : RightEdgeX;
+            return spawnPoint != null ? spawnPoint.position.x : RoadEndX;
         }
     }
 
@@ -99,6 +93,21 @@ public class ZombieSpawner : Spawner
     {
         float x = spawnFromBase ? SpawnX + Random.Range(-10f, 10f) : SpawnX;
         RequestSpawn(type, x, RandomRoadZ(), TeamToDir(Team), Colors.DefaultUnitColor, CreatureTemplate.CreatureType.None, 0, false, fromFinalWave);
+    }
+
+    // Sends at once some units of the wave being spawned.
+    public void SpawnHorde(int count)
+    {
+        if (CurrentWave == null)
+        {
+            return;
+        }
+
+        var creatures = CurrentWave.FindAll(i => i.Type == DeckItem.ItemType.Creature);
+        for (int i = 0; i < count && creatures.Count > 0; i++)
+        {
+            AutoSpawn(creatures[Random.Range(0, creatures.Count)].CreatureType);
+        }
     }
 
     public void SpawnFromRoad(CreatureTemplate.CreatureType type)

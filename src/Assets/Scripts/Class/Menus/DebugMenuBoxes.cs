@@ -3,7 +3,6 @@ using System;
 using UnityEngine.UI;
 using DG.Tweening;
 using UnityEngine.SceneManagement;
-using Assets.Scripts.UI.Popups;
 
 /// <summary>
 /// Низ дебаг меню

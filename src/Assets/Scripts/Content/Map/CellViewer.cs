@@ -241,7 +241,7 @@ public class CellViewer : MonoBehaviour
 
 	private bool IsCellWithStamina()
 	{
-		return cell.CellColor == Cell.Color.PreGreen && cell.CellStatus == Cell.Status.Normal && !cell.IsPermanentlyBlocked;
+		return cell.CellColor == Cell.Color.PreGreen && cell.CellStatus == Cell.Status.Free && !cell.IsPermanentlyBlocked;
 	}
 
 	public void Destroy()

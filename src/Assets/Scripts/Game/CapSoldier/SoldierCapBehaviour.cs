@@ -41,7 +41,7 @@ public class SoldierCapBehaviour : HumanRangeBehaviour {
     }
 
     private IEnumerator CoSpecial() {
-        this.SpawnBalloon(UnitReplics.ReplicType.SoldierCapSpecial, onlyWhenAnyUnitTouched: true);
+        this.SpawnBalloon(UnitReplics.ReplicType.SoldierCapSpecial);
         return this.CoPlayClipOnce(this.ClipSpecial, this.SpecialEvent);
     }
 

@@ -79,9 +79,9 @@ public class CommonMenu : MonoBehaviour
             MenuManager.Instance.MoveBarToBack(RequiredFrontBars);
     }
 
+    // Called when the menu's show animation has finished.
     public virtual void ShowCompleted()
     {
-        Unlock();
     }
 
     // Called when the menu becomes the top menu again.
@@ -145,11 +145,12 @@ public class CommonMenu : MonoBehaviour
         return true;
     }
 
-    // How MenuManager presents this menu again when the scene comes back (after a battle).
+    // How MenuManager presents this menu again when the map comes back after a battle: with the initializer (none: the
+    // menu is not presented again), then the action; stopSavingState: the menus under this one are not kept.
     public virtual void SaveState(out Action<CommonMenu> initializer, out Action<CommonMenu> actionAfterPresent, out bool stopSavingState)
     {
         initializer = null;
         actionAfterPresent = null;
-        stopSavingState = true;
+        stopSavingState = false;
     }
 }

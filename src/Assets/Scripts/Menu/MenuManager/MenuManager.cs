@@ -75,6 +75,8 @@ public class MenuManager : MonoBehaviour
     [SerializeField] private BottomButtonsPanel bottomButtonsPanel;
     [SerializeField] private SetChangeButton setChangeButton;
     [SerializeField] private FlyingMoney flyingMoney;
+    // The map's bars open the shop and the stamina menu when tapped; the battle's don't.
+    [SerializeField] private bool clickableBars;
 
     private readonly Dictionary<Type, ICommonMenuGetter> getters = new Dictionary<Type, ICommonMenuGetter>();
     private readonly HashSet<CommonMenu> knownMenus = new HashSet<CommonMenu>();
@@ -105,10 +107,10 @@ public class MenuManager : MonoBehaviour
     {
         Instance = this;
 
-        coinsBar.Init(InGameCurrencies.Coins, true);
-        premBar.Init(InGameCurrencies.Prem, true);
+        coinsBar.Init(InGameCurrencies.Coins, clickableBars);
+        premBar.Init(InGameCurrencies.Prem, clickableBars);
         ticketBar.Init(InGameCurrencies.Tickets, false);
-        fuelBar.Init(true);
+        fuelBar.Init(clickableBars);
     }
 
     private void OnDestroy()
@@ -177,6 +179,8 @@ public class MenuManager : MonoBehaviour
         var menu = GetMenu<T>();
         var stack = stacks[GetCommonMenuPriority(typeof(T))];
         List<CommonMenu> hiddenMenus = null;
+        foreach (var restoring in menusToRestore.Values.Where(l => l != null))
+            restoring.Remove(menu);
 
         switch (options)
         {
@@ -191,7 +195,7 @@ public class MenuManager : MonoBehaviour
             case PresentMenuOptions.HideAllMenusAndRestoreOnPresentedMenuClosed:
                 hiddenMenus = stack.Where(m => m != menu).ToList();
                 foreach (var m in hiddenMenus)
-                    HideAndRemove(m);
+                    HideMenu(m);
                 break;
         }
 
@@ -224,12 +228,18 @@ public class MenuManager : MonoBehaviour
         menu.Show();
     }
 
-    private void HideAndRemove(CommonMenu menu)
+    // Hides the menu and takes it out of its stack; it keeps the menus it restores when closed.
+    private void HideMenu(CommonMenu menu)
     {
         stacks[GetCommonMenuPriority(menu.GetType())].Remove(menu);
-        menusToRestore.Remove(menu);
         if (menu.IsShowing)
             menu.Hide();
+    }
+
+    private void HideAndRemove(CommonMenu menu)
+    {
+        HideMenu(menu);
+        menusToRestore.Remove(menu);
     }
 
     private void OnMenuClosed(CommonMenu menu, CommonMenu.CloseOptions options)
@@ -269,11 +279,11 @@ public class MenuManager : MonoBehaviour
         getters[type].UnloadMenu(false);
     }
 
-    // Keeps the presented menus to present them again when the map loads next (after a battle).
+    // Keeps the menus that say how (SaveState) to present them again when the map loads next (after a battle).
     public void SaveMenusState()
     {
-        savedMenus = new List<SavedMenu>();
-        foreach (var menu in stacks[MenuPriority.Normal])
+        var menus = new List<SavedMenu>();
+        foreach (var menu in GetMenusFromTop(stacks[MenuPriority.Normal]))
         {
             if (!menu.CanSaveState())
                 continue;
@@ -282,10 +292,12 @@ public class MenuManager : MonoBehaviour
             Action<CommonMenu> actionAfterPresent;
             bool stopSavingState;
             menu.SaveState(out initializer, out actionAfterPresent, out stopSavingState);
-            savedMenus.Add(new SavedMenu { MenuType = menu.GetType(), Initializer = initializer, ActionAfterPresent = actionAfterPresent });
+            if (initializer != null)
+                menus.Insert(0, new SavedMenu { MenuType = menu.GetType(), Initializer = initializer, ActionAfterPresent = actionAfterPresent });
             if (stopSavingState)
                 break;
         }
+        savedMenus = menus;
     }
 
     public void RestoreMenusState()
@@ -299,6 +311,22 @@ public class MenuManager : MonoBehaviour
             ShowMenu(menu, saved.Initializer);
             if (saved.ActionAfterPresent != null)
                 saved.ActionAfterPresent(menu);
+        }
+    }
+
+    // The presented menus from the top down, each followed by the menus it hid to restore them when closed.
+    private IEnumerable<CommonMenu> GetMenusFromTop(List<CommonMenu> menus)
+    {
+        for (int i = menus.Count - 1; i >= 0; i--)
+        {
+            yield return menus[i];
+
+            List<CommonMenu> hiddenMenus;
+            if (menusToRestore.TryGetValue(menus[i], out hiddenMenus) && hiddenMenus != null)
+            {
+                foreach (var hidden in GetMenusFromTop(hiddenMenus))
+                    yield return hidden;
+            }
         }
     }
 

@@ -39,7 +39,6 @@ public class WindowMenu : CommonMenu
     {
         base.Show();
 
-        Lock();
         TweenUtils.KillAndNull(ref sequence);
         CanvasGroup.alpha = 0f;
         transform.localScale = Vector3.one * HiddenScale;

@@ -112,7 +112,7 @@ public class RewardResources : ScriptableObject {
 		public void HandlePacks(Shop.Box pack, int count) {
 			Data d = new Data();
 			d.ResourceType = Resource.Packs;
-			d.Icon = pack == Shop.Box.Common ? resources.CaseIcon : resources.LegendaryCaseIcon;
+			d.Icon = pack == Shop.Box.Shop_Box1 ? resources.CaseIcon : resources.LegendaryCaseIcon;
 			d.Light = resources.Lights.Get(LightsStorage.Color.Yellow);
 			d.RequireRewardPanel = true;
 			d.Category = LocalizationManager.Instance.Get("rewardCategory.shopbox");

@@ -832,7 +832,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 
     void OnHumanUpgradeAnimationCompleted() {
         int rank = UnitUpgradeManager.Instance.GetRecord(UnitId).CurrentRank + 1;
-        UnitUpgradeManager.Instance.Upgrade(UnitId, Menu.ReservedItems);
+        UnitUpgradeManager.Instance.Upgrade(UnitId, (UnitReservedItems)Menu.ReservedItems);
         var panel = AddUpgradePanel();
         panel.Init(ItemsTarget, EssenceId, rank);
         if (upgradeModeEnabled) {

@@ -23,6 +23,7 @@ public abstract class UpgradeableContent<T> : MonoBehaviour where T : IFormattab
     [SerializeField] private GreenButton buttonUpgrade;
     [SerializeField] private MaterialGroupReplacer buttonUpgradeMaterial;
     [SerializeField] private Button buttonInfo;
+    [SerializeField] private SwitchMenuScroll swipeHandler;
 
     private readonly List<CollectableItemSlot> slots = new List<CollectableItemSlot>();
     private BalloonMessage infoBalloon;
@@ -58,6 +59,11 @@ public abstract class UpgradeableContent<T> : MonoBehaviour where T : IFormattab
         get { return itemsTarget; }
     }
 
+    protected ISwipeHandler SwipeHandler
+    {
+        get { return swipeHandler; }
+    }
+
     protected Image EssenceImage { get; set; }
 
     protected bool IsContentActive { get; private set; }
@@ -85,6 +91,7 @@ public abstract class UpgradeableContent<T> : MonoBehaviour where T : IFormattab
     public void Activate()
     {
         IsContentActive = true;
+        swipeHandler.IsEnabled = true;
         Refresh();
         OnActivated();
     }

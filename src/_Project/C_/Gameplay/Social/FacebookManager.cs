@@ -64,6 +64,12 @@ public class FacebookManager
         }
     }
 
+    public string AppInviteLink {
+        get {
+            return "https://fb.me/deadaheadtactics.example";
+        }
+    }
+
     public void Init() {
         foreach (var vComponent in fbComponents) {
             vComponent.Init();

@@ -47,7 +47,7 @@ public class SmokerBehaviour : ZombieBehaviour
 
     private void Shoot()
     {
-        Creature.Weapon.Cage.SpendAmmo();
+        Creature.Weapon.Cage.SpendAmmo(1);
         for (var i = 0; i < Creature.Weapon.Charges; i++)
             SpawnBullet(i);
     }

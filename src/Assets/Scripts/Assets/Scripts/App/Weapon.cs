@@ -45,7 +45,7 @@ public class Weapon
 
 	public float BulletSpeed { get; set; }
 
-	public AmmoCage Cage { get; private set; }
+	public AmmoCage Cage { get; set; }
 
 	public int FriendlyFireChance { get; set; }
 

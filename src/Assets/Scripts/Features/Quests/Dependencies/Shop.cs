@@ -48,7 +48,8 @@ public class Shop : CommonReader, ISaveable
     {
         Shop_Box1 = 0,
         LegBox,
-        Count
+        Count,
+        Last = Count
     }
 
     public enum ShopBundleCategory
@@ -60,6 +61,37 @@ public class Shop : CommonReader, ISaveable
     }
 
     public enum ShopBundleType
+    {
+        None = 0,
+        Starter,
+        Swat,
+        Circus,
+
+        CoinsBundle1,
+        CoinsBundle2,
+        CoinsBundle3,
+        CoinsBundle4,
+        CoinsBundle5,
+
+        PremBundle1,
+        PremBundle2,
+        PremBundle3,
+        PremBundle4,
+        PremBundle5,
+
+        Specops,
+        Heist,
+
+        ValuePack1,
+        ValuePack2,
+        ValuePack3,
+        ValuePack4,
+        StarterSale,
+        Agent
+    }
+
+    // The bundles as saves older than the products name them (ProductsManager moves them to products).
+    public enum ObsoleteShopBundleType
     {
         None = 0,
         Starter,
@@ -236,6 +268,7 @@ public class Shop : CommonReader, ISaveable
     public event Action<Billing.ShopUtils.IAPPacks, Billing.ProductId> BoxPackBoughtForIAP = delegate { };
 
     public event Action<ShopBundleType> ShopBundleBought = delegate { };
+    public event Action ActiveShopBundleChecked = delegate { };
     public event Action NotificationUpdated = delegate { };
 
     private int[] coinPacksAmounts;
@@ -401,6 +434,11 @@ public class Shop : CommonReader, ISaveable
     public PossibleRewards GetBoxRewards(Box id)
     {
         return shopRewards[id];
+    }
+
+    public QuestReward GetBoxRewardsAsQuestReward(Box id)
+    {
+        return shopRewards[id].QuestRewardsClone.Aggregate(new QuestReward(), (sum, reward) => sum + reward);
     }
 
     public void CompleteTutorial()
@@ -603,6 +641,11 @@ public class Shop : CommonReader, ISaveable
             visitedShopBundles.Add(bundle);
         }
         UpdateNotificationShopBundle(true);
+    }
+
+    public void RaiseActiveShopBundleChecked()
+    {
+        ActiveShopBundleChecked();
     }
 
     public void ActivateValuePack()

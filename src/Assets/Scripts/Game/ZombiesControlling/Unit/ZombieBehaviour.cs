@@ -58,7 +58,6 @@ public class ZombieBehaviour : CommonUnitBehaviour
         InitAnimationClips();
 
         int dirX = team == UnitTeam.Neutral ? spawnLookDirectionX : Spawner.TeamToDir(team);
-        BattleUnit.SpriteScale = new Vector3(spawnLookDirectionX, 1f, 1f);
         CreatureTemplate.ApplyAnimOffsetY(zombieType, BattleUnit.Animator.transform);
 
         Targeter.Init(dirX, this, GetTargets(), false, Creature.Template.AoeRadius, Creature.Template.AoeHalfRadiusZ);

@@ -60,7 +60,7 @@ public class EditDeckView : ViewColleague, IEditDeckMediator, WaterManager.IReso
 		availableUnitsText.text = LocalizationManager.Instance.Get("gui.menu.pvp.main.editDeckView.availableUnits");
 		saveDeckButtonText.text = LocalizationManager.Instance.Get("gui.menu.pvp.main.editDeckView.saveDeck");
 
-		waterInfo = new WaterManager.ResourceInfo(this, maxValue: 100, type: WaterManager.Resource.Water, currentValue: 100);
+		waterInfo = new WaterManager.ResourceInfo(this, maxValue: 100, type: WaterManager.Resource.Water, startingResource: 100);
 		waterBar.Init(waterInfo);
 
 		Deck = new List<PVPUnit>();

@@ -333,7 +333,7 @@ public class BanditTruckController : CommonCar
     protected IEnumerator Moving()
     {
         this.BanditBill.SetShouldEngage(false);
-        while (this.BanditBill.State != BanditBillBehaviour.StateCode.None)
+        while (this.BanditBill.State != BanditBillBehaviour.LocationState.Hidden)
         {
             yield return WaitFor.FixedUpdate;
         }
@@ -413,7 +413,7 @@ public class BanditTruckController : CommonCar
 
         this.BanditBill.SpawnBalloon(UnitReplics.ReplicType.BanditTruckSpawner, true);
         this.Spawner.ActivateSpawner();
-        while (!this.Spawner.FreezeOnFirstCard && this.Spawner.State != BanditSpawner.SpawnerStates.None)//wait till end of card spawn to force retreat
+        while (!this.Spawner.FreezeOnFirstCard && this.Spawner.State != BanditSpawner.SpawnerState.Stopped)//wait till end of card spawn to force retreat
         {
             yield return WaitFor.FixedUpdate;
         }
