@@ -3,7 +3,7 @@ using System.IO;
 using Headless;
 using UnityEngine.SceneManagement;
 
-// Starts the game in its first scene, "Starter", and runs frames until "Map" has loaded.
+// Starts the game in its first scene, "Starter", and runs frames until the map has loaded, then prints its missions.
 // Arguments: [frames to run at most, default 3000] [folder for the game's files, default <temp>/game-example]
 public static class Program
 {
@@ -17,10 +17,10 @@ public static class Program
         Engine.LoadScene("Starter");
         var reached = Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Map", maxFrames);
 
-        UnityEngine.Application.Quit();
         Console.WriteLine(reached
-            ? "Loading done in \"Map\" after " + UnityEngine.Time.frameCount + " frames"
-            : "\"Map\" not reached in " + maxFrames + " frames; the scene is \"" + SceneManager.GetActiveScene().name + "\"");
+            ? "Loading done in \"" + SceneManager.GetActiveScene().name + "\" after " + UnityEngine.Time.frameCount + " frames"
+            : "The map did not load in " + maxFrames + " frames; the scene is \"" + SceneManager.GetActiveScene().name + "\"");
+        UnityEngine.Application.Quit();
         return reached ? 0 : 1;
     }
 }

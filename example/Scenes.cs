@@ -6,9 +6,14 @@ public static class Scenes
 {
     public static void Register()
     {
+        Art.MixerGroups = new[] { "Master", "Battle" };
         Engine.RegisterScene("Starter", () => new GameObject("Starter").AddComponent<StarterSceneController>());
         Engine.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<SplashSceneController>());
         Engine.RegisterScene("Empty", () => { });
-        Engine.RegisterScene("Map", () => { });
+        Engine.RegisterScene("Map", () =>
+        {
+            new GameObject("LoadScreen").AddComponent<LoadScreenPresenter>();
+            new GameObject("MapController").AddComponent<MapController>();
+        });
     }
 }

@@ -58,7 +58,7 @@ public class SmallCharacteristicPanel : MonoBehaviour
 
         if (hp != 0)
         {
-            var hpType = UnitUpgradeManager.UpgradeType.HitPoints;
+            var hpType = UnitUpgradeManager.UpgradeType.Health;
             smallCharPanels[panelIter++].Init(hp, hpType);
         }
         ToggleObjectsByUsed(smallCharPanels, panelIter);

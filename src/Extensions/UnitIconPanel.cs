@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using Database;
-using Utility;
 using System;
 
 public class UnitParamPanel : MonoBehaviour
@@ -367,7 +365,17 @@ public class UnitParamPanel : MonoBehaviour
                 iconName = "icon_preparetime";
                 break;
             case BattleItemUpgradeManager.UpgradeType.FireDuration:
+            case BattleItemUpgradeManager.UpgradeType.ReloadTime:
                 iconName = "icon_preparetime";
+                break;
+            case BattleItemUpgradeManager.UpgradeType.MedkitRadius:
+                iconName = "icon_radius";
+                break;
+            case BattleItemUpgradeManager.UpgradeType.Density:
+                iconName = "icon_firedamage";
+                break;
+            case BattleItemUpgradeManager.UpgradeType.DensityAndHp:
+                iconName = "icon_health";
                 break;
             default:
                 throw new UnityException(upgradeType.ToString());

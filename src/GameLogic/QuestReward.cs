@@ -49,6 +49,9 @@ public partial class QuestReward
 	public List<RandomElement> RandomItems { get; set; }
 	public int RandomBuffs { get; set; }
 	public int RandomPaints { get; set; }
+	public List<CreatureTemplate.CreatureType> Units { get; set; } = new List<CreatureTemplate.CreatureType>();
+	// Ids of the features (FeaturesLocker) the reward opens; they open with the stars or rank that bring the reward.
+	public List<string> Features { get; set; } = new List<string>();
 
 	public InGameCurrencies CurrencyType
 	{
@@ -62,7 +65,7 @@ public partial class QuestReward
 	}
 	public int CurrencyAmount => Currencies.FirstOrDefault(p => p.Value != 0).Value;
 
-	public bool IsEmpty => XP == 0 && Stamina == 0 && !Currencies.Any(p => p.Value != 0) && !Items.Any(p => p.Value != 0) && !CarParts.Any(p => p.Value != 0) && !Packs.Any(p => p.Value != 0) && !Buffs.Any(p => p.Value != 0) && Paints.Count == 0 && RandomItems.Count == 0 && RandomBuffs == 0 && RandomPaints == 0;
+	public bool IsEmpty => XP == 0 && Stamina == 0 && !Currencies.Any(p => p.Value != 0) && !Items.Any(p => p.Value != 0) && !CarParts.Any(p => p.Value != 0) && !Packs.Any(p => p.Value != 0) && !Buffs.Any(p => p.Value != 0) && Paints.Count == 0 && Units.Count == 0 && Features.Count == 0 && RandomItems.Count == 0 && RandomBuffs == 0 && RandomPaints == 0;
 
 	public IEnumerable<CollectableItem> ItemsList
 	{
@@ -147,6 +150,8 @@ public partial class QuestReward
 		result.Paints = new HashSet<PaintManager.Paint>(r1.Paints.Concat<PaintManager.Paint>(r2.Paints));
 		result.RandomBuffs = r1.RandomBuffs + r2.RandomBuffs;
 		result.RandomPaints = r1.RandomPaints + r2.RandomPaints;
+		result.Units = r1.Units.Union(r2.Units).ToList();
+		result.Features = r1.Features.Union(r2.Features).ToList();
 		result.RandomItems = new List<RandomElement>();
 		foreach (var kvp in r1.RandomItems)
 			kvp.Clone().AddTo(result.RandomItems);
@@ -175,6 +180,8 @@ public partial class QuestReward
 		result.RandomBuffs = baseReward.RandomBuffs * multiplier;
 
 		result.RandomPaints = baseReward.RandomPaints * multiplier;
+		result.Units = baseReward.Units;
+		result.Features = baseReward.Features;
 		result.RandomItems = new List<RandomElement>();
 		foreach (var kvp in baseReward.RandomItems)
 		{
@@ -203,6 +210,8 @@ public partial class QuestReward
 		var randomItems = new List<RandomElement>();
 		var randomBuffCount = 0;
 		var randomPaintsCount = 0;
+		var units = new List<CreatureTemplate.CreatureType>();
+		var features = new List<string>();
 
 		var rewards = s.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
 		foreach (var reward in rewards)
@@ -323,6 +332,18 @@ public partial class QuestReward
 				else
 					logFail("Failed to parse paint type " + tokens[1]);
 			}
+			else if (tokens[0].Equals("unit", StringComparison.OrdinalIgnoreCase))
+			{
+				CreatureTemplate.CreatureType u;
+				if (tokens.Length == 2 && CreatureTemplate.ParseUnit(tokens[1], out u))
+					units.Add(u);
+				else
+					logFail("Failed to parse unit " + reward);
+			}
+			else if (tokens[0].Equals("feature", StringComparison.OrdinalIgnoreCase) && tokens.Length == 2)
+			{
+				features.Add(tokens[1]);
+			}
 			else if (tokens[0].Equals("RandomPaints"))
 			{
 				var count = tokens.Length == 2 ? Convert.ToInt32(tokens[1]) : 1;
@@ -335,6 +356,8 @@ public partial class QuestReward
 		}
 
 		var result = new QuestReward(xp ?? 0, stamina ?? 0, currencies, items, parts, packs, buffs, paints, randomItems, randomBuffCount, randomPaintsCount);
+		result.Units = units;
+		result.Features = features;
 		return result;
 	}
 
@@ -355,6 +378,18 @@ public partial class QuestReward
 	}
 
 	public Shop.Box OneShopBoxBoxType => Packs.First(p => p.Value != 0).Key;
+
+	public QuestReward ExtractUnits() => new QuestReward { Units = new List<CreatureTemplate.CreatureType>(Units) };
+
+	public QuestReward ExtractPaints() => new QuestReward { Paints = new HashSet<PaintManager.Paint>(Paints) };
+
+	public QuestReward ExtractCurrencies()
+	{
+		var result = new QuestReward();
+		foreach (var c in Currencies)
+			result.Currencies[c.Key] = c.Value;
+		return result;
+	}
 
 	//Some rewards feature random elements, player should receive resolved one, so before giving reward to player, we should generate final version
 	public void Resolve(DropManager.RandomSeed seed, List<QuestReward> excludeRewards = null)
@@ -515,6 +550,9 @@ public partial class QuestReward
 
 		foreach (var p in Paints)
 			PaintManager.Instance.UnlockPaint(p, false, true);
+
+		foreach (var u in Units)
+			UnitsManager.Instance.ClaimUnit(u);
 	}
 
 	//In case if we need to process reward somehow (eg calculate price, etc.)

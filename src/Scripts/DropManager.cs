@@ -35,15 +35,16 @@ public class DropManager : ISaveable
 		Roulette = 3,
 		Craft = 4,
 		LegBoxRewards = 5,
+		StarsRoad = 6,
 	}
 
 	private sealed class RandomOnlyBinder : SerializationBinder
 	{
 		public override Type BindToType(string assemblyName, string typeName)
 		{
-			if (typeName == typeof(System.Random).FullName)
+			if (typeName == typeof(SavedRandom).FullName)
 			{
-				return typeof(System.Random);
+				return typeof(SavedRandom);
 			}
 
 			throw new SerializationException("Unexpected type in saved random state: " + typeName);
@@ -106,7 +107,7 @@ public class DropManager : ISaveable
 				}
 			}
 			else {
-				var newRandom = new System.Random(RandomInt(0, int.MaxValue, RandomSeed.Common));
+				var newRandom = new SavedRandom(RandomInt(0, int.MaxValue, RandomSeed.Common));
 				randomGenerators.Add(seed, newRandom);
 			}
 		}

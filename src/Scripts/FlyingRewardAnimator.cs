@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 
 using UnityEngine;
+using UnityEngine.UI;
 
 public class FlyingRewardAnimator : ScriptableObject
 {
@@ -18,6 +19,8 @@ public class FlyingRewardAnimator : ScriptableObject
 
 	[SerializeField]
 	private SpriteHolder spriteHolderPaints;
+
+	public SpriteHolder PaintsHolder { get { return spriteHolderPaints; } }
 
 	#endregion
 
@@ -226,6 +229,34 @@ public class FlyingRewardAnimator : ScriptableObject
 		}
 
 		onStepComplete();
+	}
+
+	// Animates what a bought bundle gave (given into the stash): currencies from the reward panel, boxes, paints, the rest from defaultStart.
+	public void AnimateShopBundle(Product product, Transform buttonBuy, RewardPanel currencyReward, Image milPacksStart, Image legBoxesStart,
+		Transform paintsStart, FlyingMoney.AnimPosition defaultStart, Action<ProductId> onComplete)
+	{
+		AnimateReward(product.Reward, (rewardType, positions) =>
+		{
+			switch (rewardType)
+			{
+			case RewardType.Coins:
+			case RewardType.Prem:
+				positions.StartPosition = new FlyingMoney.AnimPosition((currencyReward.gameObject.activeInHierarchy ? currencyReward.transform : buttonBuy).position);
+				break;
+			case RewardType.ShopBox1:
+				positions.StartPosition = new FlyingMoney.AnimPosition(milPacksStart);
+				break;
+			case RewardType.LegBox:
+				positions.StartPosition = new FlyingMoney.AnimPosition(legBoxesStart);
+				break;
+			case RewardType.Paints:
+				positions.StartPosition = new FlyingMoney.AnimPosition(paintsStart.position);
+				break;
+			default:
+				positions.StartPosition = defaultStart;
+				break;
+			}
+		}, () => onComplete(product.Id));
 	}
 
 	private bool AnimateBuff(RewardType rewardType, BuffManager.Type buffType, GetPositionsDelegate getPositions, Vector2 localShift,

@@ -31,7 +31,7 @@ public class RouletteRewardPanel : Roulette.IRewardController
 
     public void Give()
     {
-        options.GetCurrentReward().Give(true, DropManager.RandomSeed.Roulette);
+        options.GetCurrentReward().Give(true, true, DropManager.RandomSeed.Roulette);
         options.Panel.AnimateFlyingReward(options.GetCurrentReward());
     }
 

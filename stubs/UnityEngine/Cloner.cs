@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     internal static class Cloner
     {
-        const int MaxBlankDepth = 2;
+        const int MaxBlankDepth = 4;
         static readonly Dictionary<Type, FieldInfo[]> serializedFields = new Dictionary<Type, FieldInfo[]>();
         static readonly Assembly engineAssembly = typeof(Object).Assembly;
 
@@ -171,14 +171,30 @@ namespace UnityEngine
         // Fills the null serialized references of a scene object's or prefab's component with blank objects.
         internal static void FillBlanks(object target, int depth)
         {
+            FillBlanks(target, target as Component, depth);
+        }
+
+        // The types being filled on the current path: a reference back to one of them stays null, as a cycle would.
+        static readonly HashSet<Type> filling = new HashSet<Type>();
+
+        static void FillBlanks(object target, Component owner, int depth)
+        {
             var type = target.GetType();
             (target as IBlankArt)?.FillBlankArt();
-            if (type.Assembly == engineAssembly) return;
-            foreach (var f in SerializedFields(type))
+            if (type.Assembly == engineAssembly || !filling.Add(type)) return;
+            try
             {
-                if (f.GetValue(target) != null && !(f.GetValue(target) is Object existing && existing == null)) continue;
-                var blank = Blank(f.FieldType, f.Name, target as Component, depth);
-                if (blank != null) f.SetValue(target, blank);
+                foreach (var f in SerializedFields(type))
+                {
+                    var value = f.GetValue(target);
+                    if (value != null && !(value is Object existing && existing == null)) continue;
+                    var blank = Blank(f.FieldType, f.Name, owner, depth);
+                    if (blank != null) f.SetValue(target, blank);
+                }
+            }
+            finally
+            {
+                filling.Remove(type);
             }
         }
 
@@ -187,26 +203,29 @@ namespace UnityEngine
             if (t == typeof(string)) return "";
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
-            if (t.IsValueType) return null;
+            if (t.IsValueType || t.IsAbstract || depth >= MaxBlankDepth || filling.Contains(t)) return null;
             if (!typeof(Object).IsAssignableFrom(t))
             {
-                if (depth >= MaxBlankDepth || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
+                if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
                 var plain = Activator.CreateInstance(t, true);
-                FillBlanks(plain, depth + 1);
+                FillBlanks(plain, owner, depth + 1);
                 return plain;
             }
-            if (t.IsAbstract || depth >= MaxBlankDepth) return null;
             if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
             {
-                if (owner == null) return null;
-                var child = new GameObject(name, t == typeof(RectTransform) || owner.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0]);
-                child.isPrefabAsset = owner.go.isPrefabAsset;
-                child.transform.parentTransform = owner.transform;
-                owner.transform.children.Add(child.transform);
+                // A scene object's or prefab's reference is a blank child; an asset's (ScriptableObject) is a blank prefab.
+                var rect = t == typeof(RectTransform) || (owner != null && owner.transform is RectTransform);
+                var child = new GameObject(name, rect ? new[] { typeof(RectTransform) } : new Type[0]);
+                child.isPrefabAsset = owner == null || owner.go.isPrefabAsset;
+                if (owner != null)
+                {
+                    child.transform.parentTransform = owner.transform;
+                    owner.transform.children.Add(child.transform);
+                }
                 if (t == typeof(GameObject)) return child;
                 if (typeof(Transform).IsAssignableFrom(t)) return child.transform;
                 var c = child.AddComponent(t);
-                FillBlanks(c, depth + 1);
+                FillBlanks(c, c, depth + 1);
                 return c;
             }
             return Assets.Blank(t, name);

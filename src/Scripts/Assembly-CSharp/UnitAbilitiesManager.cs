@@ -544,6 +544,11 @@ public class UnitAbilitiesManager
         return abilities.Where(a => a.IsCreatureHaveAbility(creature)).OrderBy(SortByType);
     }
 
+    public Ability[] GetAbilitiesForBundle(Product product)
+    {
+        return GetAbilitiesForBundle(ProductsManager.GetShopBundleType(product.Id));
+    }
+
     public Ability[] GetAbilitiesForBundle(Shop.ShopBundleType bundle)
     {
         CreatureTemplate.CreatureType[] bundleUnits = Shop.Instance.GetUnitsUnlockingByShopBundle(bundle);

@@ -9,7 +9,7 @@ public class UpgradesAvailableController : ISaveable
 
     private UpgradesAvailableController()
     {
-        CarPartsManager.Instance.PartsChanged += OnCarPartsChanged;
+        CarPartsManager.Instance.PartsAddedOrRemoved += OnCarPartsChanged;
         PaintManager.Instance.PaintsChanged += OnPaintsChanged;
     }
 

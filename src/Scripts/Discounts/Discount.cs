@@ -73,6 +73,8 @@ public static class Discount
 
 		DateTime? CooldownCompleteDate { get; }
 
+		bool RequireAggressiveBanner { get; set; }
+
 		void ConfigClear();
 
 		bool ConfigLoad(Dictionary<string, object> dict, IConfigLoader configLoader);

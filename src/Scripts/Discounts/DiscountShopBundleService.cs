@@ -21,6 +21,7 @@ public sealed class DiscountShopBundleService : IService, ISaveable
 	
 	public ISavingDiscount Current { get; private set; }
 	public HashSet<int> ShowedDiscountsIds_CurrentIteration { get; private set; }
+	public bool RequireAggressiveBanner { get; set; }
 	public int CurrentTier { get; private set; }
 	public DateTime? CooldownCompleteDate { get; private set; }
 

@@ -15,6 +15,7 @@ public sealed class DiscountValuePackService : IService, ISaveable
 
 	public ISavingDiscount Current { get; private set; }
 	public HashSet<int> ShowedDiscountsIds_CurrentIteration { get; private set; }
+	public bool RequireAggressiveBanner { get; set; }
 	public DateTime LastDiscountStarted { get; private set; }
 	public DateTime? CooldownCompleteDate { get; private set; }
 	public int CurrentTier { get { return 0; } }

@@ -25,7 +25,7 @@ public class CoinsCreatureInfo
             throw new Exception("Failed to parse unit for rank offer: " + unitStr);
 
         var creatureTemplate = UnitsManager.Instance.GetCreature(creature);
-        if (creatureTemplate.BuyCondition == null || creatureTemplate.BuyCondition.Currency != Currency.GetInGameCurrency())
+        if (creatureTemplate.BuyCondition == null || creatureTemplate.BuyCondition.Currency != InGameCurrencies.Coins)
             throw new Exception("Can't use unit, coins unlock is null. " + creature);
     }
 

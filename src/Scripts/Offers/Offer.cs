@@ -45,7 +45,7 @@ public class Offer
             unlocker.ExpectChanges += UnlockerChanged;
         }
 
-        UnitsManager.Instance.NewUnitCanBeHired += OnNewUnitCanBeHired;
+        UnitsManager.Instance.UnitClaimed += OnNewUnitCanBeHired;
         Active = false;
     }
 
@@ -233,7 +233,7 @@ public class Offer
         foreach (var unlocker in Config.Unlockers)
             unlocker.ExpectChanges -= UnlockerChanged;
 
-        UnitsManager.Instance.NewUnitCanBeHired -= OnNewUnitCanBeHired;
+        UnitsManager.Instance.UnitClaimed -= OnNewUnitCanBeHired;
     }
 
     public class ConfigInfo

@@ -6,7 +6,7 @@ public class OfferUnlockerAfter : OfferUnlocker
     public OfferUnlockerAfter()
     {
         OffersManager.Instance.Changed += HaveChanges;
-        UnitsManager.Instance.NewUnitCanBeHired += NewUnitCanBeHired;
+        UnitsManager.Instance.UnitClaimed += NewUnitCanBeHired;
     }
 
     private void NewUnitCanBeHired(CreatureTemplate.CreatureType unit)

@@ -65,6 +65,9 @@ public class CarPartsManager : CommonReader, ISaveable
 
     public event Action PartsChanged = () => { };
 
+    // (parts added, parts removed): raised when owned parts are added or deleted.
+    public event Action<bool, bool> PartsAddedOrRemoved = (added, removed) => { };
+
     public static CarPartCategory GetCategory(CarPartId id)
     {
         CarPartCategory category;
@@ -187,6 +190,7 @@ public class CarPartsManager : CommonReader, ISaveable
         ownedParts.AddRange(ids.Select(id => new OwnedPart(id, isNew: true)));
         if (ownedParts.Count != count)
         {
+            PartsAddedOrRemoved(true, false);
             RaisePartsChanged();
         }
     }
@@ -202,6 +206,7 @@ public class CarPartsManager : CommonReader, ISaveable
             }
             ownedParts.Remove(part);
         }
+        PartsAddedOrRemoved(false, count > 0);
         RaisePartsChanged();
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,6 +22,7 @@ public class FxLootPackItem : MonoBehaviour
 	public QuestReward Reward { get; private set; }
 	public CanvasGroup CanvasGroup { get { return canvasGroup; } }
 	public bool IsClicked { get; private set; }
+	public bool IsRare { get { return Reward != null && Reward.Items.Any(p => p.Value > 0 && p.Key.Type == ItemType.RareItem); } }
 
 
 	void Start()

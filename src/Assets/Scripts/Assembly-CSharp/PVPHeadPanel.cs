@@ -10,6 +10,19 @@ public class PVPHeadPanel : MonoBehaviour
 
     private RewardPanel rewardPanel;
 
+    /// <summary>The older leaderboard's header, with the reward it names.</summary>
+    public void Init(QuestReward reward, bool toNextLeague, int league)
+    {
+        if (rewardPanel == null)
+        {
+            rewardPanel = rewardPanelInstance.GetInstance<RewardPanel>();
+        }
+
+        titleText.text = string.Format(LocalizationManager.Instance.Get(toNextLeague
+            ? "gui.menu.pvp.main.headPanel.toNextLeague" : "gui.menu.pvp.main.headPanel.stayInLeague"), toNextLeague ? league + 1 : league);
+        rewardPanel.Set(reward);
+    }
+
     /// <summary>
     /// The header of the places that get promoted (or rewarded in the last league), or of the places that stay.
     /// </summary>

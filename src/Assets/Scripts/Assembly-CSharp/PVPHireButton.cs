@@ -25,6 +25,15 @@ public class PVPHireButton : EditDeckColleague, IPointerDownHandler, IPointerEnt
 
     public int UnitCost { get; private set; }
 
+    /// <summary>Older edit team screen: this button's unit was dropped on a cell, or it pushed out the cell's unit.</summary>
+    public Action<CreatureTemplate.CreatureType, PVPUnitCell> SetUnit = delegate { };
+    public Action<CreatureTemplate.CreatureType, PVPUnitCell> ResetUnit = delegate { };
+
+    public void Init(CreatureTemplate.CreatureType creatureType, PVPMenuPlaceHolder placeHolder)
+    {
+        SetValue(creatureType, new PVPUnitCell.PlaceHolderMediator(placeHolder));
+    }
+
     public void SetValue(CreatureTemplate.CreatureType creatureType, IEditDeckMediator mediator)
     {
         Init(mediator);

@@ -27,6 +27,11 @@ public class PVPMePanel : MonoBehaviour
         score.text = medals.ToString();
     }
 
+    public void Init(PVPPlayer player)
+    {
+        Init(player.Position - 1, player.Score, player.Nick);
+    }
+
     public void AddMedal()
     {
         medals++;

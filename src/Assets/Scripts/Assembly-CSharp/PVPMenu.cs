@@ -4,6 +4,15 @@ using UnityEngine;
 
 public class PVPMenu : WindowMenu, IViewMediator
 {
+    public enum MenuMode
+    {
+        Leaderboard,
+        EditTeam
+    }
+
+    /// <summary>The menu switched between the room (leaderboard) and the deck editor; the bool: instantly.</summary>
+    public event Action<MenuMode, bool> StateChanged = delegate { };
+
     [SerializeField]
     private RoomView roomView;
     [SerializeField]
@@ -32,6 +41,7 @@ public class PVPMenu : WindowMenu, IViewMediator
         rewardView.Hide();
         editDeckView.Hide();
         roomView.Show();
+        StateChanged(MenuMode.Leaderboard, true);
         GetStatus(false, true, null);
     }
 
@@ -76,6 +86,7 @@ public class PVPMenu : WindowMenu, IViewMediator
         Debug.Log("PVPMenu EditDeck");
         roomView.Hide(0.3f);
         editDeckView.Show(0.3f);
+        StateChanged(MenuMode.EditTeam, false);
     }
 
     void IViewMediator.RewardClaimed()
@@ -104,6 +115,7 @@ public class PVPMenu : WindowMenu, IViewMediator
     {
         editDeckView.Hide(0.3f);
         roomView.Show(0.3f);
+        StateChanged(MenuMode.Leaderboard, false);
     }
 
     void IViewMediator.GetStatus()

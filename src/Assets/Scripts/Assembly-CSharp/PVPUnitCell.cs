@@ -40,6 +40,26 @@ public class PVPUnitCell : EditDeckColleague, IPointerClickHandler, IBeginDragHa
         base.Init(mediator);
     }
 
+    /// <summary>Older edit team screen: the cell's unit was taken out, or moved to another cell.</summary>
+    public Action<CreatureTemplate.CreatureType, PVPUnitCell> ResetUnit = delegate { };
+    public Action<CreatureTemplate.CreatureType, PVPUnitCell, PVPUnitCell> UpdateUnitCell = delegate { };
+
+    public void Init(PVPMenuPlaceHolder placeHolder, int index, PVPMenu menu)
+    {
+        base.Init(new PlaceHolderMediator(placeHolder));
+        menu.StateChanged += (state, instantly) => Lock(state != PVPMenu.MenuMode.EditTeam);
+    }
+
+    public void SetCell(CreatureTemplate.CreatureType creatureType, bool isFake)
+    {
+        SetValue(creatureType, isFake);
+    }
+
+    public void ResetCell()
+    {
+        SetValue(CreatureTemplate.CreatureType.None);
+    }
+
     public void Lock(bool setLock)
     {
         isLocking = setLock;
@@ -152,5 +172,72 @@ public class PVPUnitCell : EditDeckColleague, IPointerClickHandler, IBeginDragHa
     private UnitLevelIcon GetUnitLevelIcon()
     {
         return unitLevelIcon ?? (unitLevelIcon = prefabInstanceUnitLevelIcon.GetInstance<UnitLevelIcon>());
+    }
+
+    /// <summary>
+    /// Drags of the older PVP edit team screen (EditTeamView): the place holder carries the dragged unit, and the hire
+    /// buttons and cells tell the screen what changed through their SetUnit, ResetUnit and UpdateUnitCell.
+    /// </summary>
+    public class PlaceHolderMediator : IEditDeckMediator
+    {
+        private readonly PVPMenuPlaceHolder placeHolder;
+
+        public PlaceHolderMediator(PVPMenuPlaceHolder placeHolder)
+        {
+            this.placeHolder = placeHolder;
+        }
+
+        public void OnBeginDrag(EditDeckColleague from)
+        {
+            var cell = from as PVPUnitCell;
+            placeHolder.SetValue(cell != null ? cell.CreatureType : ((PVPHireButton)from).ProvidedUnit);
+        }
+
+        public void OnDrag(EditDeckColleague to)
+        {
+        }
+
+        public void OnEndDrag(EditDeckColleague from, EditDeckColleague to)
+        {
+            var unit = placeHolder.SelectedUnit;
+            var fromCell = from as PVPUnitCell;
+            var toCell = to as PVPUnitCell;
+            var button = from as PVPHireButton;
+            placeHolder.SetValue(CreatureTemplate.CreatureType.None);
+            if (toCell == fromCell)
+            {
+                return;
+            }
+
+            if (toCell == null)
+            {
+                OnClick(fromCell);
+                return;
+            }
+
+            if (toCell.IsCellOccupied)
+            {
+                (button != null ? button.ResetUnit : toCell.ResetUnit)(toCell.CreatureType, toCell);
+            }
+
+            toCell.SetCell(unit, false);
+            if (button != null)
+            {
+                button.SetUnit(unit, toCell);
+            }
+            else
+            {
+                fromCell.ResetCell();
+                fromCell.UpdateUnitCell(unit, fromCell, toCell);
+            }
+        }
+
+        public void OnClick(EditDeckColleague from)
+        {
+            var cell = (PVPUnitCell)from;
+            var unit = cell.CreatureType;
+            cell.ResetCell();
+            cell.ResetUnit(unit, cell);
+        }
     }
 }

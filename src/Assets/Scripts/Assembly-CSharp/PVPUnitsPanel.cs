@@ -25,6 +25,17 @@ public class PVPUnitsPanel : MonoBehaviour
         return true;
     }
 
+    /// <summary>The older edit team screen puts all its hire buttons on this one panel.</summary>
+    public void RecreatePanels(List<PVPHireButton> newButtons)
+    {
+        Reset();
+        foreach (var button in newButtons)
+        {
+            button.transform.SetParent(buttonsGroup, false);
+            buttons.Add(button);
+        }
+    }
+
     public void Reset()
     {
         buttons.Clear();

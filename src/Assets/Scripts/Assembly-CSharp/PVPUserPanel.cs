@@ -52,6 +52,11 @@ public class PVPUserPanel : MonoBehaviour
         newUserMark.gameObject.SetActive(isNew);
     }
 
+    public void Init(PVPPlayer player)
+    {
+        Init(player.Position - 1, player.Gcid, player.Nick, player.Score, !player.WasDefeated, false, false, false);
+    }
+
     public void InitAsFindUser(int place)
     {
         CustomReset();

@@ -150,6 +150,21 @@ public class ProductsManager : CommonReader, ISaveable
         }
     }
 
+    // The product that sells a shop bundle (unit bundles by name, value packs by number), and back.
+    public static ProductId GetProductId(Shop.ShopBundleType bundle)
+    {
+        var name = bundle.ToString();
+        if (name.StartsWith("ValuePack"))
+            return new ProductId(ProductId.ProductCategory.ValuePack, name.Substring("ValuePack".Length));
+        return bundle == Shop.ShopBundleType.StarterSale ? ProductId.StarterSale : new ProductId(ProductId.ProductCategory.UnitBundle, name);
+    }
+
+    public static Shop.ShopBundleType GetShopBundleType(ProductId id)
+    {
+        var name = id.Category == ProductId.ProductCategory.ValuePack ? "ValuePack" + id.ShortId : id.ShortId;
+        return EnumUtils.TryParse(name, Shop.ShopBundleType.None, false, true);
+    }
+
     private static InGameCurrencies GetCurrencyFromCategory(ProductId.ProductCategory category)
     {
         switch (category)

@@ -103,6 +103,11 @@ public class QRLocalization : IQuestRewardHandler
             null);
     }
 
+    public void HandleRewardCurrency(InGameCurrencies currency, int count)
+    {
+        HandleRewardCurrency(currency, count, count);
+    }
+
     public void HandleRewardCurrency(InGameCurrencies currency, int minCount, int maxCount)
     {
         Handle(LocalizationManager.Instance.Get("rewardCategory.currency"),

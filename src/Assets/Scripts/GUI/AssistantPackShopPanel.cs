@@ -1,6 +1,6 @@
 using System;
 using Billing;
-using Billing.InAppUtils;
+using static Billing.InAppUtils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -17,14 +17,14 @@ public class AssistantPackShopPanel : MonoBehaviour
     [SerializeField] private Sprite goldIcon;
     [SerializeField] private Image imageLight;
 
-    public ProductId ProductId { get; private set; }
+    public Billing.ProductId ProductId { get; private set; }
 
     private void Awake()
     {
         buttonBuy.onClick.AddListener(OnButtonBuyClicked);
     }
 
-    public void Init(ProductId productId, Sprite packSprite, CommonPacks packInfo)
+    public void Init(Billing.ProductId productId, Sprite packSprite, CommonPacks packInfo)
     {
         ProductId = productId;
 
@@ -70,18 +70,18 @@ public class AssistantPackShopPanel : MonoBehaviour
     private void OnEnable()
     {
         Shop.Instance.IsAssistantPackShopPanelActive = true;
-        Shop.Instance.CoinPacksBought += OnCoinPackBought;
+        Shop.Instance.CoinPacksBoughtForIAP += OnCoinPackBought;
         Shop.Instance.AssistantPackBought += OnAssistantPackBought;
     }
 
     private void OnDisable()
     {
         Shop.Instance.IsAssistantPackShopPanelActive = false;
-        Shop.Instance.CoinPacksBought -= OnCoinPackBought;
+        Shop.Instance.CoinPacksBoughtForIAP -= OnCoinPackBought;
         Shop.Instance.AssistantPackBought -= OnAssistantPackBought;
     }
 
-    private void OnCoinPackBought(ProductId id)
+    private void OnCoinPackBought(Billing.ProductId id)
     {
         if (id != ProductId)
         {
@@ -92,7 +92,7 @@ public class AssistantPackShopPanel : MonoBehaviour
         MenuManager.Instance.FlyingMoney.AnimateCoins(packImage.transform.position, amount);
     }
 
-    private void OnAssistantPackBought(ProductId id)
+    private void OnAssistantPackBought(Billing.ProductId id)
     {
         if (id != ProductId)
         {

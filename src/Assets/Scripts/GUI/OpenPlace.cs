@@ -24,6 +24,7 @@ public class OpenPlace : MonoBehaviour
     private HorizontalLayoutGroup groupAwardAmount;
 
     private FxLootPackItem chest;
+    private Reward reward;
     private Vector3 itemImageInitialScale;
 
     [SerializeField]
@@ -74,6 +75,7 @@ public class OpenPlace : MonoBehaviour
     public void Init(FxLootPackItem chest)
     {
         this.chest = chest;
+        reward = Reward.FromQuestReward(chest.Reward);
         OnItemAppearance();
     }
 
@@ -95,7 +97,7 @@ public class OpenPlace : MonoBehaviour
     private void StartLightRotation()
     {
         lightSprite.gameObject.SetActive(true);
-        lightSprite.sprite = GetLightSprite(chest.Reward, lightHolder, chest.IsRare);
+        lightSprite.sprite = GetLightSprite(reward, lightHolder, chest.IsRare);
     }
 
     public static Sprite GetLightSprite(Reward reward, SpriteHolder lightHolder, bool forceRare = false)
@@ -223,29 +225,29 @@ public class OpenPlace : MonoBehaviour
 
     private void OnItemAppearance()
     {
-        switch (chest.Reward.RewardType)
+        switch (reward.RewardType)
         {
             case ChestPlace.ChestType.Items:
                 {
-                    itemText.text = LocalizationManager.Instance.Get("item." + chest.Reward.Item.Id);
-                    itemImage.sprite = itemsHolder.GetSprite(chest.Reward.Item.Id);
+                    itemText.text = LocalizationManager.Instance.Get("item." + reward.Item.Id);
+                    itemImage.sprite = itemsHolder.GetSprite(reward.Item.Id);
                     break;
                 }
             case ChestPlace.ChestType.CarPart:
                 {
-                    itemText.text = LocalizationManager.Instance.Get("carpart." + chest.Reward.CarPart.Id);
+                    itemText.text = LocalizationManager.Instance.Get("carpart." + reward.CarPart.Id);
                     detailSubstrate.gameObject.SetActive(true);
                     textDetailComponent.gameObject.SetActive(true);
                     textDetailComponent.text = LocalizationManager.Instance.Get(DetailComponentKey);
                     itemImage.sprite =
-                        carPartsHolder.GetSprite(chest.Reward.CarPart.Id.ToString());
+                        carPartsHolder.GetSprite(reward.CarPart.Id.ToString());
                     break;
                 }
             case ChestPlace.ChestType.Paint:
                 {
                     itemText.text = LocalizationManager.Instance.Get("item.item_paint");
                     detailSubstrate.gameObject.SetActive(true);
-                    PaintManager.Paint paint = chest.Reward.Paint;
+                    PaintManager.Paint paint = reward.Paint;
                     itemImage.sprite =
                         paintsHolder.GetSprite(PaintManager.SpriteName(paint));              
                     break;
@@ -253,12 +255,12 @@ public class OpenPlace : MonoBehaviour
             case ChestPlace.ChestType.Buff:
                 {
                     buffsGroup.gameObject.SetActive(true);
-                    string buffNameKey = LocalizationManager.Instance.Get(string.Format("buff.{0}", chest.Reward.Buff.BuffType));
+                    string buffNameKey = LocalizationManager.Instance.Get(string.Format("buff.{0}", reward.Buff.BuffType));
                     itemText.text = buffNameKey;
                     animatorBuff.enabled = true;
-                    animatorBuff.Play(chest.Reward.Buff.BuffType.ToString());
+                    animatorBuff.Play(reward.Buff.BuffType.ToString());
                     animatorBuff.Update(0f);
-                    int count = (int)BuffManager.Instance.GetBuffRankDependentValue(chest.Reward.Buff.BuffType, BuffManager.RankDependentType.CraftCountAtOnce, -1);
+                    int count = chest.Reward.Buffs[reward.Buff.BuffType];
                     textBuffsCount.text = string.Format("+{0}", count);
                     break;
                 }
@@ -267,7 +269,7 @@ public class OpenPlace : MonoBehaviour
                     itemText.text = LocalizationManager.Instance.Get("gui.menu.Badges");
                     itemImage.sprite = spriteBadgeBig;
                     groupAwardAmount.gameObject.SetActive(true);
-                    rewardText.text = string.Format("+{0}", chest.Reward.Currency.Count);
+                    rewardText.text = string.Format("+{0}", reward.Currency.Count);
                     rewardIcon.sprite = spriteBadgeSmall;
                     break;
                 }
@@ -276,7 +278,7 @@ public class OpenPlace : MonoBehaviour
                     itemText.text = LocalizationManager.Instance.Get("gui.menu.fuel");
                     itemImage.sprite = spriteStaminaBig;
                     groupAwardAmount.gameObject.SetActive(true);
-                    rewardText.text = string.Format("+{0}", chest.Reward.StaminaDrop.Count);
+                    rewardText.text = string.Format("+{0}", reward.StaminaDrop.Count);
                     rewardIcon.sprite = spriteStaminaSmall;
                     break;
                 }
@@ -292,10 +294,10 @@ public class OpenPlace : MonoBehaviour
         List<Sprite> rewardSprites = new List<Sprite>();
         FlyingMoney.Options flyingMoneyOptions = FlyingMoney.Options.SkipDelay | FlyingMoney.Options.SkipExplosion;
 
-        switch (chest.Reward.RewardType)
+        switch (reward.RewardType)
         {
             case ChestPlace.ChestType.CarPart:
-                rewardSprites.Add(carPartsHolder.GetSprite(chest.Reward.CarPart.Id.ToString()));
+                rewardSprites.Add(carPartsHolder.GetSprite(reward.CarPart.Id.ToString()));
                 
                 CarPartsManager.Instance.ResumeEventPartsChanged();
                 MenuManager.Instance.FlyingMoney.AnimateItems(transform.position,
@@ -304,7 +306,7 @@ public class OpenPlace : MonoBehaviour
                 break;
 
             case ChestPlace.ChestType.Items:
-                rewardSprites.Add(itemsHolder.GetSprite(chest.Reward.Item.Id));
+                rewardSprites.Add(itemsHolder.GetSprite(reward.Item.Id));
                 
                 ItemStorage.Instance.ResumeEventItemAdded();
                 MenuManager.Instance.FlyingMoney.AnimateItems(transform.position,
@@ -312,7 +314,7 @@ public class OpenPlace : MonoBehaviour
                 break;
 
             case ChestPlace.ChestType.Paint:
-                PaintManager.Paint paint = chest.Reward.Paint;
+                PaintManager.Paint paint = reward.Paint;
                 rewardSprites.Add(paintsHolder.GetSprite(PaintManager.SpriteName(paint)));
                 
                 PaintManager.Instance.ResumeEventPaintsChanged();
@@ -330,29 +332,29 @@ public class OpenPlace : MonoBehaviour
                 break;
 
             case ChestPlace.ChestType.Badges:
-                MenuManager.Instance.FlyingMoney.AnimateBadges(transform.position, chest.Reward.Currency.Count);
+                MenuManager.Instance.FlyingMoney.AnimateBadges(transform.position, reward.Currency.Count);
                 break;
 
             case ChestPlace.ChestType.Stamina:
-                MenuManager.Instance.FlyingMoney.AnimateStamina(transform.position, chest.Reward.StaminaDrop.Count);
+                MenuManager.Instance.FlyingMoney.AnimateStamina(transform.position, reward.StaminaDrop.Count);
                 break;
             
             default:
-                Debug.LogWarning("Unknown open place reward: " + chest.Reward.RewardType);
+                Debug.LogWarning("Unknown open place reward: " + reward.RewardType);
                 break;
         }
     }
 
     private void InstantiateItemsCharacs()
     {
-        if (chest.Reward.RewardType != ChestPlace.ChestType.Items)
+        if (reward.RewardType != ChestPlace.ChestType.Items)
         {
             return;
         }
 
         itemsCharactsPlace.SetActive(true);
         
-        CollectableItem item = chest.Reward.Item;
+        CollectableItem item = reward.Item;
         SmallCharacteristicPanel.InitUnitParamPanels(item, smallCharPanels);
         
         for (int i = 0; i < smallCharPanels.Length; ++i)

@@ -74,6 +74,30 @@ public class Reward
         }
     }
 
+    // The one reward that a loot chest's QuestReward holds, as the chest views show it.
+    public static Reward FromQuestReward(QuestReward reward)
+    {
+        if (reward.Items.Any(p => p.Value > 0))
+            return new Reward(reward.ItemsList.First());
+        if (reward.CarParts.Any(p => p.Value > 0))
+            return new Reward(CarPartsManager.Instance.GetCarPartInfo(reward.CarPartsList.First(), true));
+        if (reward.Paints.Count > 0)
+            return new Reward(reward.Paints.First());
+        if (reward.Buffs.Any(p => p.Value > 0))
+            return new Reward(BuffManager.Instance.GetBuffInfo(reward.BuffList.First()));
+        if (reward.Packs.Any(p => p.Value > 0))
+        {
+            var pack = reward.Packs.First(p => p.Value > 0);
+            return new Reward(new PackRewardInfo(pack.Key.ToString(), pack.Value, 0));
+        }
+        if (reward.CurrencyAmount > 0)
+            return new Reward(new CurrencyRewardInfo(reward.CurrencyType, reward.CurrencyAmount, 0));
+
+        StaminaManager.StaminaDrop rare = StaminaManager.Instance.GetStaminaDrop(StaminaManager.StaminaDropType.Rare);
+        StaminaManager.StaminaDrop drop = reward.Stamina >= rare.Count ? rare : StaminaManager.Instance.GetStaminaDrop(StaminaManager.StaminaDropType.Common);
+        return new Reward(new StaminaManager.StaminaDrop(drop.DropType, reward.Stamina, drop.Weight, drop.IsRare, drop.Cost, drop.LocalizationKey));
+    }
+
     public static Reward Parse(string s)
     {
         string[] tokens = s.Split(' ');
@@ -244,6 +268,9 @@ public class Reward
             {
                 case InGameCurrencies.Badges:
                     RewardType = ChestPlace.ChestType.Badges;
+                    break;
+                case InGameCurrencies.Coins:
+                    RewardType = ChestPlace.ChestType.Coins;
                     break;
                 default:
                     throw new Exception("Unexpected reward key for currency: " + Key);

@@ -6,6 +6,8 @@ using UnityEngine;
 
 public class ChestPlace : MonoBehaviour
 {
+   public enum ChestType { Items, CarPart, Stamina, Paint, Buff, Pack, Coins, Badges }
+
    public event Action AllChestsOpened = () => { };
 
    public const float DelayBetweenRewards = 0.15f;

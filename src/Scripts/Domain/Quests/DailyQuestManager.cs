@@ -196,7 +196,7 @@ internal class DailyQuestManager : CommonReader, ISaveable
 
         if (unit.Type == UnitType.Zombie)
             doneTarget++;
-        if (unit.CreatureType >= CreatureType.Monster_2 && unit.CreatureType <= CreatureType.Monster_9)
+        if (UnitsManager.IsBigZombie(unit.CreatureType))
             doneTarget++;
 
         CheckQuestState();

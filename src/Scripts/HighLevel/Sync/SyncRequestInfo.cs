@@ -1,5 +1,16 @@
 public class SyncRequestInfo
 {
+    public SyncRequestInfo()
+    {
+    }
+
+    protected SyncRequestInfo(string googlePlayerId, string facebookUserId, string facebookAccessToken)
+    {
+        GooglePlayerId = googlePlayerId;
+        FacebookUserId = facebookUserId;
+        FacebookAccessToken = facebookAccessToken;
+    }
+
     public static SyncRequestInfo CreateForIOS(string gameCenterPlayerId, string facebookUserId, string facebookAccessToken)
     {
         return new SyncRequestInfo

@@ -26,6 +26,17 @@ public class ButtonBuyRealCurrency : MonoBehaviour
         buttonBuy.onClick.AddListener(onClick);
     }
 
+    public void Init(Billing.ProductId product, int discountValue, UnityEngine.Events.UnityAction onClick)
+    {
+        this.product = product;
+        discount.text = string.Format(@"{0}%", discountValue);
+        discountImage.gameObject.SetActive(discountValue != 0);
+        UpdatePrice(StoreService.Instance.GetInAppById(product));
+
+        buttonBuy.onClick.RemoveAllListeners();
+        buttonBuy.onClick.AddListener(onClick);
+    }
+
     private void OnEnable()
     {
         StoreService.Instance.ProductInfoReceived += OnProductInfoReceived;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Billing.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -134,7 +133,7 @@ public class OfferContent : MonoBehaviour {
 			busSkinLabel.text = LocalizationManager.Instance.Get("gui.menu.shop.content.skinText");
 		}
 
-		List<PaintManager.Paint> paints = product.Reward.Paints;
+		List<PaintManager.Paint> paints = product.Reward.Paints.ToList();
 		for (int i = 0; i < paints.Count; i++)
 		{
 			PaintManager.Paint paint = paints[i];
@@ -224,7 +223,7 @@ public class OfferContent : MonoBehaviour {
 		{
             return;
 		}
-		Product activeBundle = Shop.Instance.ActiveShopBundle;
+		Product activeBundle = Shop.Instance.ActiveShopBundleProduct;
 		InitActiveShopBundle(activeBundle, parent, false);
 	}
 
@@ -321,7 +320,7 @@ public class OfferContent : MonoBehaviour {
 	{
 		foreach (OfferMenuElement element in elements)
 		{
-			element.SerializeSave(content);
+			element.SerializeSave((OfferMenu.Content)content);
 		}
 	}
 
@@ -329,7 +328,7 @@ public class OfferContent : MonoBehaviour {
 	{
 		foreach (OfferMenuElement element in elements)
 		{
-			element.SerializeLoad(content);
+			element.SerializeLoad((OfferMenu.Content)content);
 		}
 
 		if (content == Content.None)

@@ -29,6 +29,8 @@ namespace Billing
 
             public abstract InAppPack PackType { get; }
 
+            public ChestPlace.ChestType ChestType { get { return PackType == InAppPack.Coins ? ChestPlace.ChestType.Coins : ChestPlace.ChestType.Pack; } }
+
 
             public abstract int GetAmount(ProductId productId);
 

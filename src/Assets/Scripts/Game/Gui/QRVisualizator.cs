@@ -150,6 +150,11 @@ public class QRVisualizatorStars : IQuestRewardHandler
             true, resources.Lights.Get(DefaultLight), ButtonTypes.Medium, null);
     }
 
+    public void HandleRewardCurrency(InGameCurrencies currency, int count)
+    {
+        HandleRewardCurrency(currency, count, count);
+    }
+
     public void HandleRewardCurrency(InGameCurrencies currency, int minCount, int maxCount)
     {
         Sprite icon = null;

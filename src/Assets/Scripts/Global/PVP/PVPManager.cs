@@ -53,6 +53,8 @@ public class PVPManager : ISaveable
 
     private const string SavePrefix = "PVPManager.";
     private const int MinUnitsForPVP = 4;
+    private const int DeckCellCount = 16;
+    private const int MaxDeckWater = 100;
     private const float StatusCacheSeconds = 30f;
 
     private const int StatusNoDeck = 0;
@@ -92,6 +94,26 @@ public class PVPManager : ISaveable
     }
 
     public List<PVPUnit> PVPDeck { get; set; }
+
+    /// <summary>The deck by cell (16 cells, None where empty).</summary>
+    public CreatureTemplate.CreatureType[] SavedUnits
+    {
+        get
+        {
+            var units = Enumerable.Repeat(CreatureTemplate.CreatureType.None, DeckCellCount).ToArray();
+            foreach (var unit in PVPDeck)
+            {
+                units[unit.Position] = unit.CreatureType;
+            }
+            return units;
+        }
+    }
+
+    /// <summary>The water left of MaxDeckWater after the deck's units.</summary>
+    public int SavedWater
+    {
+        get { return MaxDeckWater - PVPDeck.Sum(u => UnitsManager.Instance.GetUnitCost(u.CreatureType).Water); }
+    }
 
     /// <summary>
     /// The deck or the upgrades of its units changed: the server gets the deck with the next status request.

@@ -70,7 +70,7 @@ public class TimeBoxesMenuPanel : BaseTimeBoxesMenuPanel {
 
         if (BoxInfo.State == TimeBoxes.BoxState.ReadyToClaim) {
             boxSections.ActiveSectionIndex = 0;
-        } else if (BoxInfo.State == TimeBoxes.BoxState.InProgress) {
+        } else if (BoxInfo.State == TimeBoxes.BoxState.Opening) {
             boxSections.ActiveSectionIndex = Index < 2 ? 1 : 2;
 
             if (Index < 2) {

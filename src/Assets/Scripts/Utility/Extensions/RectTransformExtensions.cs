@@ -40,4 +40,13 @@ public static class RectTransformExtensions
 		rectTransform.GetWorldCorners(corners);
 		return (corners[0] + corners[2]) / 2f;
 	}
+
+	// Moves the rect inward from the given screen edge by the safe area inset there.
+	public static void ApplySafeAreaInsetToRectTransform(this RectTransform rectTransform, ScreenUtils.Edge edge)
+	{
+		float inset = ScreenUtils.GetSafeAreaInsetForHUD(edge);
+		bool horizontal = edge == ScreenUtils.Edge.Left || edge == ScreenUtils.Edge.Right;
+		float sign = edge == ScreenUtils.Edge.Left || edge == ScreenUtils.Edge.Bottom ? 1f : -1f;
+		rectTransform.anchoredPosition += horizontal ? new Vector2(sign * inset, 0f) : new Vector2(0f, sign * inset);
+	}
 }

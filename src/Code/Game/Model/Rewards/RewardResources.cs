@@ -66,6 +66,10 @@ public class RewardResources : ScriptableObject {
 	public Sprite LootIconFuel { get { return lootIconFuel; } }
 	[SerializeField] Sprite lootIconCoins;
 	public Sprite LootIconCoins { get { return lootIconCoins; } }
+	public Sprite StaminaIcon { get { return BarIcons.GetSprite("bar_fuel"); } }
+	public Sprite ExpIcon { get { return AwardIcons.GetSprite("award_exp"); } }
+	[SerializeField] SpriteHolder unitIcons;
+	public Sprite GetUnitSprite(CreatureTemplate.CreatureType unit) { return unitIcons.GetSprite(unit.ToString()); }
 
 	public LightsStorage Lights {
 		get {

@@ -156,7 +156,7 @@ public class LeaderboardView : MonoBehaviour
         fightAllButton.interactable = active;
     }
 
-    private void OnPanelCombatButtonClicked(string gcid)
+    private void OnPanelCombatButtonClicked(string gcid, string nick)
     {
         PanelCombatButtonClicked(gcid);
     }

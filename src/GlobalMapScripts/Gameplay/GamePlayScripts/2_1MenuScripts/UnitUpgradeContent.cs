@@ -552,14 +552,14 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
 
     int InitHumanParamPanels(CreatureTemplate creature) {
         int i = 0;
-        ParamPanels[i++].Init(creature, UnitUpgradeManager.UpgradeType.HP);
+        ParamPanels[i++].Init(creature, UnitUpgradeManager.UpgradeType.Health);
         if (creature.Weapon != null) {
-            ParamPanels[i++].Init(creature, UnitUpgradeManager.UpgradeType.WeaponUsages);
+            ParamPanels[i++].Init(creature, UnitUpgradeManager.UpgradeType.Ranged);
         } else {
-            ParamPanels[i++].Init(creature, UnitUpgradeManager.UpgradeType.Resistance);
+            ParamPanels[i++].Init(creature, UnitUpgradeManager.UpgradeType.Melee);
         }
-        ParamPanels[i++].Init(creature, UnitUpgradeManager.UpgradeType.ManaReload);
-        ParamPanels[i++].Init(creature, UnitUpgradeManager.UpgradeType.Sight);
+        ParamPanels[i++].Init(creature, UnitUpgradeManager.UpgradeType.Speed);
+        ParamPanels[i++].Init(creature, UnitUpgradeManager.UpgradeType.Fortune);
         ParamPanels[i++].Init(creature, UnitParamPanel.ParamType.PrepareTime);
 
         return i;
@@ -571,14 +571,14 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
         switch (creature.UnitId) {
             case CreatureTemplate.CreatureType.item_barrel:
                 ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.Damage, armed);
-                ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.Resistance, armed);
+                ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.HitPoints, armed);
                 ParamPanels[i++].Init(creature, UnitParamPanel.ParamType.PrepareTime);
                 break;
 
             case CreatureTemplate.CreatureType.item_medkit:
                 ParamPanels[i++].Init(creature, UnitParamPanel.ParamType.Radius);
                 ParamPanels[i++].Init(creature, UnitParamPanel.ParamType.PrepareTime);
-                ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.Health, armed);
+                ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.Healing, armed);
                 break;
 
             case CreatureTemplate.CreatureType.item_generator:
@@ -588,7 +588,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
                 break;
 
             case CreatureTemplate.CreatureType.item_turret:
-                ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.Resistance, armed);
+                ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.HitPoints, armed);
                 ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.ReloadTime, armed);
                 ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.Damage, armed);
                 ParamPanels[i++].Init(creature, UnitParamPanel.ParamType.PrepareTime);
@@ -602,7 +602,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
                 break;
 
             case CreatureTemplate.CreatureType.item_red_barrel:
-                ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.Resistance, armed);
+                ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.HitPoints, armed);
                 ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.MedkitRadius, armed);
                 ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.Density, armed);
                 ParamPanels[i++].Init(creature, BattleItemUpgradeManager.UpgradeType.Damage, armed);

@@ -6,8 +6,9 @@ public class SpriteSet
 {
 	[SerializeField] private List<Sprite> spriteListCommon;
 	[SerializeField] private List<Sprite> spriteListFront;
+	[SerializeField] private List<Sprite> spriteListBack;
 	
-	public enum	GroundSpriteType { Common, Front }
+	public enum	GroundSpriteType { Common, Front, Back }
 
 	public enum	GroundType { Foreground, Background }
 
@@ -20,6 +21,9 @@ public class SpriteSet
 			break;
 		case GroundSpriteType.Front:
 			spriteListFront = new List<Sprite>(sprites);
+			break;
+		case GroundSpriteType.Back:
+			spriteListBack = new List<Sprite>(sprites);
 			break;
 		default:
 			break;
@@ -34,6 +38,8 @@ public class SpriteSet
 			return (spriteListCommon.Count > 0) ? spriteListCommon[Random.Range(0, spriteListCommon.Count)] : null;
 		case GroundSpriteType.Front:
 			return (spriteListFront.Count > 0) ? spriteListFront[Random.Range(0, spriteListFront.Count)] : null;
+		case GroundSpriteType.Back:
+			return (spriteListBack.Count > 0) ? spriteListBack[Random.Range(0, spriteListBack.Count)] : null;
 		default:
 			return null;
 		}

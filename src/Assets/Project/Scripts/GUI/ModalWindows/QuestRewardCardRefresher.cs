@@ -37,6 +37,14 @@ public class QuestRewardCardRefresher : QuestRewardCard.IQuestRewardCardRefreshe
         Id = id;
     }
 
+    // A card of a product of ProductsManager: its reward at its price, bought through ProductsManager.
+    public void Init(QuestRewardCard card, int id, Product product, bool hideResolved, bool debugMode = false)
+    {
+        this.card = card;
+        Init(id, product.Reward, product.Cost.Cost.CurrencyType, product.Cost.Cost.CurrencyAmount, hideResolved, debugMode);
+        BuyClicked += r => ProductsManager.Instance.RequestPayment(product);
+    }
+
     public void ChangePrice(InGameCurrencies priceCurrency, int priceAmount)
     {
         Price = new QuestReward();

@@ -801,6 +801,11 @@ public class UnitsManager : CommonReader, ISaveable
 		}
 	}
 
+	public bool IsUnitOwned(CreatureTemplate.CreatureType type)
+	{
+		return this.humanUnitsData.ContainsKey(type) && this.humanUnitsData[type].IsClaimed;
+	}
+
 	public void SetUnitShowed(CreatureTemplate.CreatureType type)
 	{
 		if (!this.humanUnitsData[type].IsShowed)

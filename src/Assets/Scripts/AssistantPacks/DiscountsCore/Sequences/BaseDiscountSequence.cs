@@ -22,4 +22,14 @@ public abstract class BaseDiscountSequence : Discount.ISequence
     public abstract bool IsElementAvailable(Discount.ISequenceItem item, Discount.IManager controller);
 
     public abstract Discount.ISequenceItem SelectNext(IEnumerable<Discount.ISequenceItem> available);
+
+    public IEnumerable<Discount.ISequenceItem> GetAvailableForSelect(Discount.IService service)
+    {
+        return FindAvailable(DiscountsManager.Instance);
+    }
+
+    public Discount.ISequenceItem SelectNext(Discount.IService service, IEnumerable<Discount.ISequenceItem> available, Discount.SelectNextReasons reason)
+    {
+        return SelectNext(available);
+    }
 }

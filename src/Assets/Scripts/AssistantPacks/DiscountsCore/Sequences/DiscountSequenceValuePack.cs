@@ -10,7 +10,7 @@ public class DiscountSequenceValuePack : BaseDiscountSequence
  
     public override bool IsElementAvailable(Discount.ISequenceItem item, Discount.IManager controller)
     {
-        if (controller.ShowedDiscountsIds_ValuePacks_CurrentIteration.Contains(item.ID))
+        if (controller.Services[Discount.ServiceTypes.ValuePack].ShowedDiscountsIds_CurrentIteration.Contains(item.ID))
         {
             return false;
         }

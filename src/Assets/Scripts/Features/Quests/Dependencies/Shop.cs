@@ -266,6 +266,7 @@ public class Shop : CommonReader, ISaveable
 
     public event Action<Billing.ProductId> CoinPacksBoughtForIAP = delegate { };
     public event Action<Billing.ShopUtils.IAPPacks, Billing.ProductId> BoxPackBoughtForIAP = delegate { };
+    public event Action<Billing.ProductId> AssistantPackBought = delegate { };
 
     public event Action<ShopBundleType> ShopBundleBought = delegate { };
     public event Action ActiveShopBundleChecked = delegate { };
@@ -684,6 +685,16 @@ public class Shop : CommonReader, ISaveable
         }
     }
 
+    public Product ActiveShopBundleProduct
+    {
+        get
+        {
+            Product product;
+            ProductsManager.Instance.TryGetProduct(ProductsManager.GetProductId(ActiveShopBundle), out product);
+            return product;
+        }
+    }
+
     public ShopBundleType ActiveValuePack
     {
         get
@@ -726,6 +737,7 @@ public class Shop : CommonReader, ISaveable
         LastPurchaseDateTime = ConfigAndDateLoader.Instance.NTPBasedDate;
 
         BoxPackBoughtForIAP(iap, id);
+        AssistantPackBought(id);
     }
 
     public void BuyLegendaryBoxesForIAP(Billing.ProductId id)

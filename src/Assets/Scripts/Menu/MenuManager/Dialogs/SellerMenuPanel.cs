@@ -168,7 +168,7 @@ public class SellerMenuPanel : MonoBehaviour
                 StaminaManager.Instance.AddToStash(count);
                 break;
             case ChestPlace.ChestType.Pack:
-                Shop.Instance.AddUnopenedPack(reward.Pack.Key, reward.Pack.Count);
+                Shop.Instance.AddUnopenedPack((Shop.Box)Enum.Parse(typeof(Shop.Box), reward.Pack.Key, true), reward.Pack.Count);
                 break;
             case ChestPlace.ChestType.Badges:
                 MoneyManager.Instance.AddCurrencyToStash(InGameCurrencies.Badges, reward.Currency.Count);

@@ -139,11 +139,11 @@ public class DebugUnitActions : MonoBehaviour
         else if (Input.GetKeyDown(KeyCode.Home))
         {
             var units = GameController.Instance.UnitRegister.Units.Where(u => u.Type != UnitType.Base).ToList();
-            foreach (var unit in units)
+            foreach (var u in units)
             {
-                if (unit.Type == UnitType.Base) continue;
+                if (u.Type == UnitType.Base) continue;
 
-                unit.Destroy();
+                u.Destroy();
             }
 
             GameController.Instance.CorpseManager.FadeAllCorpses();
@@ -202,7 +202,7 @@ public class DebugUnitActions : MonoBehaviour
                 var pushManager = GameController.Instance.PushManager;
                 if (pushManager.IsCanApplyPushTo(creature))
                 {
-                    pushManager.ApplyPushTo(creature, 5, sign);
+                    pushManager.ApplyPushTo(creature, 5, sign, PushManager.PushTime);
                 }
 
                 break;

@@ -339,7 +339,7 @@ public class ShopMenu : WindowMenu
             
             if (product.Reward.IsOneShopBox())
             {
-                QuestRewardCardRefresher refresher = panel.gameObject.AddComponent<QuestRewardCardRefresher>();
+                QuestRewardCardRefresher refresher = new QuestRewardCardRefresher();
                 refresher.Init(panel, 0, product, false, false);
                 panel.Init(refresher);
                 continue;
@@ -763,7 +763,7 @@ public class ShopMenu : WindowMenu
                 replaced = true;
             }
 
-            lastActiveOffer = Shop.Instance.ActiveShopBundle;
+            lastActiveOffer = Shop.Instance.ActiveShopBundleProduct;
         }
         else if (lastOfferActiveState)
         {

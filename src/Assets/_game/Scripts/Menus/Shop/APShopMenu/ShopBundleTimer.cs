@@ -25,6 +25,11 @@ public class ShopBundleTimer : MonoBehaviour
         Refresh();
     }
 
+    public void Init(ProductId product, bool useDurationText, Discount.ServiceTypes serviceType)
+    {
+        Init(ProductsManager.GetShopBundleType(product), useDurationText, serviceType);
+    }
+
     private void OnEnable()
     {
         StartCoroutine(CoUpdate());

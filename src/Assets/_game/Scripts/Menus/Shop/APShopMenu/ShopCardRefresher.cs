@@ -10,6 +10,10 @@ public class ShopCardRefresher : MonoBehaviour, QuestRewardCard.IQuestRewardCard
     private Billing.ShopUtils.ShopPacks packs;
     private int index;
     private RewardPanel titleReward;
+    private float discountPercent;
+
+    // The product of the card when it sells a product of ProductsManager (then packs is unused).
+    public Product Product { get; private set; }
 
     private Billing.ShopUtils.IAPPacks IapPacks
     {
@@ -24,8 +28,26 @@ public class ShopCardRefresher : MonoBehaviour, QuestRewardCard.IQuestRewardCard
         this.index = index;
     }
 
+    public void Init(QuestRewardCard card, int index, Product product, Sprite packSprite)
+    {
+        this.card = card;
+        this.index = index;
+        Product = product;
+        this.packSprite = packSprite;
+    }
+
+    public void SetDiscount(float discountPercent)
+    {
+        this.discountPercent = discountPercent;
+        if (titleReward != null)
+        {
+            Refresh(card);
+        }
+    }
+
     private void OnEnable()
     {
+        ProductsManager.Instance.PaymentReceived += OnProductPaymentReceived;
         Shop.Instance.IsAssistantPackShopPanelActive = true;
         Shop.Instance.CoinPacksBoughtForIAP += OnCoinPacksBoughtForIAP;
         Shop.Instance.BoxPackBoughtForIAP += OnBoxPackBoughtForIAP;
@@ -33,6 +55,7 @@ public class ShopCardRefresher : MonoBehaviour, QuestRewardCard.IQuestRewardCard
 
     private void OnDisable()
     {
+        ProductsManager.Instance.PaymentReceived -= OnProductPaymentReceived;
         Shop.Instance.IsAssistantPackShopPanelActive = false;
         Shop.Instance.CoinPacksBoughtForIAP -= OnCoinPacksBoughtForIAP;
         Shop.Instance.BoxPackBoughtForIAP -= OnBoxPackBoughtForIAP;
@@ -53,9 +76,20 @@ public class ShopCardRefresher : MonoBehaviour, QuestRewardCard.IQuestRewardCard
 
         card.UI.Activate(QuestRewardCard.Element.titleRewardInstance);
         titleReward = card.UI.GetInstance<RewardPanel>(QuestRewardCard.Element.titleRewardInstance);
-        titleReward.Set(packs.GetRewardByIndex(index));
+        titleReward.Set(Product != null ? Product.Reward : packs.GetRewardByIndex(index));
 
-        if (IapPacks != null)
+        if (Product != null && !Product.Cost.IapProductId.IsNone)
+        {
+            card.UI.Activate(QuestRewardCard.Element.hugeBtnBuyRealCurrency);
+            card.UI.GetElement<ButtonBuyRealCurrency>(QuestRewardCard.Element.hugeBtnBuyRealCurrency)
+                .Init(Product.Cost.IapProductId.Id, Mathf.RoundToInt(discountPercent), OnBuyProductClicked);
+        }
+        else if (Product != null)
+        {
+            card.UI.Activate(QuestRewardCard.Element.hugeBtnBuyGameCurrency);
+            card.UI.GetElement<ButtonBuyBig>(QuestRewardCard.Element.hugeBtnBuyGameCurrency).Init(Product.Cost.Cost, OnBuyProductClicked);
+        }
+        else if (IapPacks != null)
         {
             card.UI.Activate(QuestRewardCard.Element.hugeBtnBuyRealCurrency);
             card.UI.GetElement<ButtonBuyRealCurrency>(QuestRewardCard.Element.hugeBtnBuyRealCurrency)
@@ -67,6 +101,23 @@ public class ShopCardRefresher : MonoBehaviour, QuestRewardCard.IQuestRewardCard
             card.UI.Activate(QuestRewardCard.Element.hugeBtnBuyGameCurrency);
             card.UI.GetElement<ButtonBuyBig>(QuestRewardCard.Element.hugeBtnBuyGameCurrency).Init(cost, OnBuyForCurrencyClicked);
         }
+    }
+
+    private void OnBuyProductClicked()
+    {
+        ProductsManager.Instance.RequestPayment(Product);
+    }
+
+    private void OnProductPaymentReceived(ProductsManager.Purchase purchase)
+    {
+        if (Product == null || purchase.Product != Product)
+        {
+            return;
+        }
+
+        purchase.GiveReward(true);
+        titleReward.AnimateFlyingReward(Product.Reward);
+        card.DoJumpAnimation(true);
     }
 
     private void OnBuyForRealCurrencyClicked()

@@ -214,7 +214,7 @@ internal class LeaderBoardMenu : WindowMenu
 	{
 		Vector3[] array = new Vector3[4];
 		((RectTransform)toggleInfo.transform).GetWorldCorners(array);
-		toggleInfoBalloonMessage.Init(Corners.CornerType.top, infoText.text, false, false);
+		toggleInfoBalloonMessage.Init(Corners.CornerType.Top, infoText.text, false, false, false, false);
 		toggleInfoBalloonMessage.OverrideChildAlignment(TextAnchor.UpperRight);
 		toggleInfoBalloonMessage.AnchoredPosition = toggleInfoBalloonMessageBackground.transform.InverseTransformPoint((array[0] + array[3]) / 2f + new Vector3(20f, 3f, 0f));
 		((RectTransform)toggleInfoBalloonMessage.transform).anchoredPosition = new Vector2(106f, ((RectTransform)toggleInfoBalloonMessage.transform).anchoredPosition.y);

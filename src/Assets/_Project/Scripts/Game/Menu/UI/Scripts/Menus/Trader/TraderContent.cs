@@ -94,6 +94,9 @@ public class TraderContent : MonoBehaviour
 
     public bool NeedSyncOnHide { get; private set; }
 
+    // While a craft animation runs.
+    public bool IsLocked { get; private set; }
+
     public bool IsTraderActiveForAction => selectorBalloons.ActiveSectionIndex == SectionBallonSell;
 
     private void Awake()
@@ -170,6 +173,26 @@ public class TraderContent : MonoBehaviour
         if (mode == Mode.Craft)
         {
             AnimateCraftModeSwitch(Mode.Seller, false, immediate:true);
+        }
+    }
+
+    public void OnFocus()
+    {
+        if (isTraderEnabled)
+        {
+            CheckCaptions();
+            UpdateSellButtonMaterialState();
+        }
+    }
+
+    public void AnimateNewDeals()
+    {
+        foreach (var panel in panels ?? new QuestRewardCard[0])
+        {
+            if (panel != null)
+            {
+                panel.DoJumpAnimation();
+            }
         }
     }
 
@@ -497,11 +520,13 @@ public class TraderContent : MonoBehaviour
 
     private void OnCraftAnimationStarted()
     {
+        IsLocked = true;
         selectorBalloons.ActiveSectionIndex = -1;
     }
 
     private void OnCraftAnimationFinished()
     {
+        IsLocked = false;
         selectorBalloons.ActiveSectionIndex = SectionBallonCraft;
     }
 
