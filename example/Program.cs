@@ -1,9 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using Headless;
-using UnityEngine.SceneManagement;
 
-// Starts the game in its first scene, "Starter", and runs frames until the map has loaded, then prints its missions.
+// Starts the game in its first scene, "Starter", runs frames until the map has loaded, then prints the missions that the
+// map drew: id, name, its cell's colour (PreGreen and up: shown) and status (Free: it can be tapped), stars won.
 // Arguments: [frames to run at most, default 3000] [folder for the game's files, default <temp>/game-example]
 public static class Program
 {
@@ -15,12 +16,23 @@ public static class Program
         Engine.Start(dataPath);
         Scenes.Register();
         Engine.LoadScene("Starter");
-        var reached = Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Map", maxFrames);
-
-        Console.WriteLine(reached
-            ? "Loading done in \"" + SceneManager.GetActiveScene().name + "\" after " + UnityEngine.Time.frameCount + " frames"
-            : "The map did not load in " + maxFrames + " frames; the scene is \"" + SceneManager.GetActiveScene().name + "\"");
+        var loaded = Engine.RunUntil(() => MapController.Instance != null && MapController.Instance.MapLoader.IsLoaded, maxFrames);
+        if (loaded)
+        {
+            Console.WriteLine("Loading done in \"Map\" after " + UnityEngine.Time.frameCount + " frames");
+            var cells = TilesStorage.Instance.CellCollection;
+            foreach (var mission in cells.MainTiles.Select(c => c.MapObject).OfType<MissionPrefab>().OrderBy(m => m.MissionId))
+            {
+                var cell = cells.GetCellByMission(mission.MissionId);
+                Console.WriteLine("mission " + mission.MissionId + " \"" + LocalizationManager.Instance.Get("mission.id" + mission.MissionId) + "\": "
+                    + cell.CellColor + ", " + cell.CellStatus + ", stars " + MissionsStorage.Instance.GetMissionData(mission.MissionId, true).Stars);
+            }
+        }
+        else
+        {
+            Console.WriteLine("The map did not load in " + maxFrames + " frames");
+        }
         UnityEngine.Application.Quit();
-        return reached ? 0 : 1;
+        return loaded ? 0 : 1;
     }
 }

@@ -198,6 +198,24 @@ namespace UnityEngine
             }
         }
 
+        // A UI component, or a game's component that holds UI elements, is part of a UI: its object has a RectTransform,
+        // as a UI prefab's has.
+        internal static bool IsUI(Type component)
+        {
+            if (component == null || !typeof(Component).IsAssignableFrom(component)) return false;
+            return IsUIType(component) || (component.Assembly != engineAssembly && SerializedFields(component).Any(f => IsUIType(f.FieldType)));
+        }
+
+        static bool IsUIType(Type type)
+        {
+            if (type == typeof(RectTransform)) return true;
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                if (t.Namespace == "UnityEngine.UI") return true;
+            }
+            return false;
+        }
+
         static object Blank(Type t, string name, Component owner, int depth)
         {
             if (t == typeof(string)) return "";
@@ -214,7 +232,7 @@ namespace UnityEngine
             if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
             {
                 // A scene object's or prefab's reference is a blank child; an asset's (ScriptableObject) is a blank prefab.
-                var rect = t == typeof(RectTransform) || (owner != null && owner.transform is RectTransform);
+                var rect = t == typeof(RectTransform) || (owner != null && owner.transform is RectTransform) || IsUI(t);
                 var child = new GameObject(name, rect ? new[] { typeof(RectTransform) } : new Type[0]);
                 child.isPrefabAsset = owner == null || owner.go.isPrefabAsset;
                 if (owner != null)

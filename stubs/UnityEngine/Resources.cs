@@ -75,6 +75,7 @@ namespace UnityEngine
             {
                 var so = (ScriptableObject)Activator.CreateInstance(type, true);
                 Cloner.FillBlanks(so, 1);
+                if (Headless.Art.Sprites.TryGetValue(name, out var sprites)) FillSprites(so, sprites);
                 Messages.Send(so, "Awake", null);
                 Messages.Send(so, "OnEnable", null);
                 asset = so;
@@ -87,10 +88,20 @@ namespace UnityEngine
             return asset;
         }
 
+        static void FillSprites(ScriptableObject so, string[] names)
+        {
+            var sprites = names.Select(n => (Sprite)Blank(typeof(Sprite), n)).ToList();
+            foreach (var f in so.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            {
+                if (f.FieldType == typeof(List<Sprite>)) f.SetValue(so, sprites);
+                else if (f.FieldType == typeof(Sprite[])) f.SetValue(so, sprites.ToArray());
+            }
+        }
+
         // A prefab with no data: a blank object holding the asked component.
         static GameObject Prefab(string path, Type component)
         {
-            var go = new GameObject(Path.GetFileName(path));
+            var go = new GameObject(Path.GetFileName(path), Cloner.IsUI(component) ? new[] { typeof(RectTransform) } : new Type[0]);
             go.isPrefabAsset = true;
             if (component != null) Cloner.FillBlanks(go.AddComponent(component), 0);
             return go;

@@ -1,15 +1,28 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Headless;
+using Newtonsoft.Json.Linq;
 using Plugins;
+using SaveGame;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class StartTests
 {
+    // The shipped default config, as the game's Resources hold it.
+    static JObject Config()
+    {
+        return JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Resources", "primarydata.json")));
+    }
+
+    public static bool MapLoaded()
+    {
+        return MapController.Instance != null && MapController.Instance.MapLoader.IsLoaded;
+    }
+
     [Fact]
-    public void StarterGoesThroughSplashToMap()
+    public void StarterGoesThroughSplashToTheLoadedMap()
     {
         var log = new List<string>();
         IOSLogger.Logged += log.Add;
@@ -18,7 +31,7 @@ public class StartTests
             Host.Start();
             Engine.LoadScene("Starter");
 
-            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Map", 600));
+            Assert.True(Engine.RunUntil(MapLoaded, 600));
             Assert.Equal(
                 new[] { "StarterSceneController.Awake", "SplashSceneController.Awake", "SplashSceneController.OnBundleLoaded", "StarterSceneController.Unload" },
                 log.Where(l => l.StartsWith("StarterSceneController.") || l.StartsWith("SplashSceneController.")).Where(l => !l.Contains("LoadBundle")).ToArray());
@@ -28,5 +41,24 @@ public class StartTests
         {
             IOSLogger.Logged -= log.Add;
         }
+    }
+
+    [Fact]
+    public void LoadingAppliesTheShippedConfigAndTheMapShowsItsMissions()
+    {
+        Host.Start();
+        Engine.LoadScene("Starter");
+        Assert.True(Engine.RunUntil(MapLoaded, 600));
+
+        var config = Config();
+        Assert.True(ConfigAndDateLoader.Instance.IsConfigLoaded);
+        Assert.True(SaveGameService.Instance.IsLoaded);
+        Assert.Equal((int)config["battleparam_StartingManaResource"], BattleParams.Instance.StartingManaResource);
+        Assert.Equal((int)config["param_MaxStamina"], WebConfigParams.Instance.MaxStamina);
+        Assert.Equal((int)config["unit_h_cop"]["cost"], UnitsManager.Instance.GetCreature(CreatureTemplate.CreatureType.h_cop).Cost.Water);
+
+        var shown = TilesStorage.Instance.CellCollection.MainTiles.Select(c => c.MapObject).OfType<MissionPrefab>().Select(m => m.MissionId).ToArray();
+        Assert.NotEmpty(shown);
+        Assert.All(shown, id => Assert.NotNull(MissionsStorage.Instance.GetMission(id)));
     }
 }

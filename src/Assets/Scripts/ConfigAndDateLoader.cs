@@ -4,7 +4,7 @@ using UnityEngine;
 
 // Applies the config through WebConfigLoader and keeps the date: the device's clock until NTP answers, then the NTP
 // date, both advanced by the game's unpaused time (NTPBasedDate) or by the device's clock (NTPBasedDateNotPausable);
-// NTPDateChanged is raised on each new date and once a second.
+// Loaded and NTPDateChanged (on each new date and once a second) reach their listeners once the save game has loaded too.
 public class ConfigAndDateLoader
 {
     private static ConfigAndDateLoader instance = new ConfigAndDateLoader();
@@ -70,7 +70,10 @@ public class ConfigAndDateLoader
         IsConfigLoaded = true;
         Game.Instance.Updated += OnGameUpdated;
         Game.Instance.ApplicationResumed += OnApplicationResumed;
-        Loaded();
+        if (SaveGame.SaveGameService.Instance.IsLoaded)
+            Loaded();
+        else
+            SaveGame.SaveGameService.Instance.Loaded += () => Loaded();
     }
 
     private void SetDate(DateTime date)
@@ -101,7 +104,7 @@ public class ConfigAndDateLoader
         }
     }
 
-    // The date's listeners work on the loaded game, so they hear of it from then on.
+    // The date's listeners work on the loaded game.
     private void RaiseDateChanged()
     {
         if (!SaveGame.SaveGameService.Instance.IsLoaded)

@@ -140,7 +140,6 @@ public class Game : MonoBehaviour
         UnitsManager.Instance.Init();
         UnitUpgradeManager.Instance.Init();
         UnitsHeadPartsManager.Instance.Init();
-        UnitReplics.Instance.Init();
         RankStorage.Instance.Init();
         MoneyManager.Instance.Init();
         StaminaManager.Instance.Init();

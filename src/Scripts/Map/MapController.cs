@@ -59,7 +59,7 @@ public class MapController : SceneController
         MainCamera.orthographicSize = Screen.height / (2f * ScaleFactor);
         unitUpgradeBalloonController = new UnitUpgradeBalloonController();
         base.Awake();
-        ToggleUI(MapUIStates.Default);
+        ToggleUI(MapUIStates.HideBgUI);
     }
 
     protected override void OnDestroy()

@@ -2,8 +2,9 @@ using System.Collections;
 using SaveGame;
 using UnityEngine;
 
-// Loads the map scene once the config and the save game are loaded: draws the active set with its missions, presents
-// again the menus that were open before the battle, runs the discounts and opens the menu a battle asked for.
+// Loads the map scene once the config and the save game are loaded: draws the active set with its missions, shows the
+// map's UI (hidden while loading: it reads the save game), presents again the menus that were open before the battle,
+// runs the discounts and opens the menu a battle asked for.
 public class MapLoader : MonoBehaviour
 {
     public enum RequestedMenu
@@ -37,6 +38,7 @@ public class MapLoader : MonoBehaviour
         while (drawing.MoveNext())
             yield return null;
 
+        MapController.Instance.ToggleUI(MapController.MapUIStates.Default);
         MenuManager.Instance.RestoreMenusState();
         DiscountsManager.Instance.ProcessDiscounts(Discount.ProcessReasons.MapLoader);
         PresentRequestedMenu();

@@ -1,6 +1,7 @@
 // The stand-in engine's blank art (no Unity counterpart): engine components of a prefab or scene object with no data get
 // blank art (IBlankArt), and the host (example/ and tests) may give art the data it lacks: clips with a length and events,
-// animator controllers made of them, the groups of a blank audio mixer.
+// animator controllers made of them, the groups of a blank audio mixer, the sprites of a blank sprite list.
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace UnityEngine
@@ -19,6 +20,9 @@ namespace Headless
     {
         // The groups a blank AudioMixer has, by name; the first is the root ("Master"), the others its children.
         public static string[] MixerGroups { get; set; } = { "Master" };
+
+        // The blank sprites that a blank asset's sprite list (List<Sprite> or Sprite[]) holds, by the asset's name.
+        public static Dictionary<string, string[]> Sprites { get; } = new Dictionary<string, string[]>();
 
         public static AnimationClip Clip(string name, float length, bool loop = false, params AnimationEvent[] events)
         {

@@ -234,11 +234,14 @@ namespace UnityEngine.Networking
             if (disposeUploadHandlerOnDispose && uploadHandler != null) uploadHandler.Dispose();
         }
 
+        // Unity's frames take real time: while requests are in flight and none is done, the frame waits up to its step
+        // (real seconds) for one, so that a request spans as many frames as it would on a device.
         static void RaiseCompleted()
         {
             UnityWebRequestAsyncOperation[] finished;
             lock (pending)
             {
+                if (pending.Count > 0 && !pending.Any(o => o.isDone)) Monitor.Wait(pending, TimeSpan.FromSeconds(Time.frameStep));
                 finished = pending.Where(o => o.isDone).ToArray();
                 pending.RemoveAll(o => o.isDone);
             }
@@ -321,7 +324,11 @@ namespace UnityEngine.Networking
             finally
             {
                 if (uploadHandler != null) uploadHandler.progress = 1f;
-                done = true;
+                lock (pending)
+                {
+                    done = true;
+                    Monitor.PulseAll(pending);
+                }
             }
         }
 

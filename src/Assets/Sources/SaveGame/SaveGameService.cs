@@ -152,10 +152,20 @@ namespace SaveGame
             Debug.LogFormat("SaveGameService loaded version {0}, first launch: {1}", loaderServer.LoadedVersion, IsFirstLaunch);
 
             if (isFirstLoad)
+            {
+                Game.Instance.ApplicationPaused += OnApplicationPausedOrQuitting;
+                Game.Instance.ApplicationQuitting += OnApplicationPausedOrQuitting;
                 Loaded();
+            }
             LoadedMultiple();
 
             SyncManager.Instance.SyncServerData();
+        }
+
+        // The app may be closed from the background without notice: the game is saved (and synced) when it leaves.
+        private void OnApplicationPausedOrQuitting()
+        {
+            SyncManager.Instance.Synchronize();
         }
 
         // Saves every saveable; the parts that the mode names are written, and the server's part is sent to the sync
