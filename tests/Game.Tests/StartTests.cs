@@ -16,11 +16,6 @@ public class StartTests
         return JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Resources", "primarydata.json")));
     }
 
-    public static bool MapLoaded()
-    {
-        return MapController.Instance != null && MapController.Instance.MapLoader.IsLoaded;
-    }
-
     [Fact]
     public void StarterGoesThroughSplashToTheLoadedMap()
     {
@@ -31,7 +26,7 @@ public class StartTests
             Host.Start();
             Engine.LoadScene("Starter");
 
-            Assert.True(Engine.RunUntil(MapLoaded, 600));
+            Assert.True(Engine.RunUntil(Host.MapLoaded, 600));
             Assert.Equal(
                 new[] { "StarterSceneController.Awake", "SplashSceneController.Awake", "SplashSceneController.OnBundleLoaded", "StarterSceneController.Unload" },
                 log.Where(l => l.StartsWith("StarterSceneController.") || l.StartsWith("SplashSceneController.")).Where(l => !l.Contains("LoadBundle")).ToArray());
@@ -46,9 +41,7 @@ public class StartTests
     [Fact]
     public void LoadingAppliesTheShippedConfigAndTheMapShowsItsMissions()
     {
-        Host.Start();
-        Engine.LoadScene("Starter");
-        Assert.True(Engine.RunUntil(MapLoaded, 600));
+        Host.StartToMap();
 
         var config = Config();
         Assert.True(ConfigAndDateLoader.Instance.IsConfigLoaded);
