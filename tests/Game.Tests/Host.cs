@@ -1,17 +1,25 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using Headless;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Starts the stand-in engine as the example does, with a fresh folder for the game's files.
+// Starts the stand-in engine as the example does, with a fresh folder for the game's files (or the given one). Each test
+// is a launch of its own (Launches): the game starts once in it, as once in a process on the device.
 public static class Host
 {
-    public static string Start()
+    static bool started;
+
+    public static string Start(string dataPath = null)
     {
-        var dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        if (started)
+            throw new InvalidOperationException("The game starts once in a launch (its singletons are made once per process): Host.Relaunch starts it again.");
+        started = true;
+        dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Engine.Start(dataPath);
         Scenes.Register();
         return dataPath;
@@ -25,15 +33,7 @@ public static class Host
     // Starts the game from "Starter" (on a fresh device, or on the given one) and runs it until the map has loaded.
     public static string StartToMap(string dataPath = null)
     {
-        if (dataPath == null)
-        {
-            dataPath = Start();
-        }
-        else
-        {
-            Engine.Start(dataPath);
-            Scenes.Register();
-        }
+        dataPath = Start(dataPath);
         Engine.LoadScene("Starter");
         Assert.True(Engine.RunUntil(MapLoaded, 600), "the map did not load");
         return dataPath;
@@ -43,5 +43,30 @@ public static class Host
     public static void Quit()
     {
         Application.Quit();
+    }
+
+    // Quits the game, starts it again on the same device in a new process (a new launch, see Launches) and runs the rest
+    // of the test there: a lambda that captures nothing of the game.
+    public static void Relaunch(string dataPath, Action rest)
+    {
+        Quit();
+        var tests = new Launches.Launch().Tests;
+        try
+        {
+            tests.GetType("Host").GetMethod("StartToMap").Invoke(null, new object[] { dataPath });
+            var method = tests.ManifestModule.ResolveMethod(rest.Method.MetadataToken);
+            object target = null;
+            if (rest.Target != null)
+            {
+                target = Activator.CreateInstance(method.DeclaringType);
+                foreach (var field in rest.Target.GetType().GetFields())
+                    method.DeclaringType.GetField(field.Name).SetValue(target, field.GetValue(rest.Target));
+            }
+            method.Invoke(target, null);
+        }
+        catch (TargetInvocationException e)
+        {
+            ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+        }
     }
 }
