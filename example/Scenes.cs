@@ -15,6 +15,16 @@ public static class Scenes
         Art.Sprites["spriteHolderMissionIcons"] = new[] { "zombiesMap", "starsMap", "skullMap" };
         for (var set = 1; set <= SetManager.MaxSetCount; set++)
             Art.Sprites[set.ToString()] = new[] { "tile1" };
+        // The sound bundles' prefabs hold their sound players (SoundsMap, ...).
+        foreach (SoundManager.SoundBundle bundle in System.Enum.GetValues(typeof(SoundManager.SoundBundle)))
+            if (bundle != SoundManager.SoundBundle.None)
+                Resources.Load(bundle.ToString().ToLowerInvariant(), typeof(SoundManager).Assembly.GetType(bundle.ToString()));
+        // The settings toggles of the profile menu: the toggle prefab with its caption.
+        var toggle = Resources.Load<UnityEngine.UI.Toggle>("Prefabs/SettingsToggle");
+        Resources.Load<TextV2>("Prefabs/SettingsToggleCaption").transform.SetParent(toggle.transform, false);
+        var profile = Resources.Load<ProfileMenu>("Menus/ProfileMenu");
+        foreach (var name in new[] { "soundToggle", "musicToggle", "tipsToggle", "notificationsToggle" })
+            Set(Get(profile, name), "prefab", toggle.gameObject);
         Engine.RegisterScene("Starter", () => new GameObject("Starter").AddComponent<StarterSceneController>());
         Engine.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<SplashSceneController>());
         Engine.RegisterScene("Empty", () => { });
@@ -26,6 +36,7 @@ public static class Scenes
     private static void BuildMap()
     {
         new GameObject("LoadScreen").AddComponent<LoadScreenPresenter>();
+        new GameObject("SoundManager").AddComponent<SoundManager>();
         var map = new GameObject("MapController").AddComponent<MapController>();
         var bgUI = Child(map.transform, "BgUI");
         var menus = Child(map.transform, "MenuManager").AddComponent<MenuManager>();
@@ -38,6 +49,7 @@ public static class Scenes
         Set(menus, "zombiesCounter", Child(battleBars.transform, "ZombiesCounter").AddComponent<EventZombiesCounter>());
         Set(menus, "waterBar", Child(battleBars.transform, "WaterBar").AddComponent<WaterBar>());
         Set(menus, "rageBar", Child(battleBars.transform, "RageBar").AddComponent<RageBar>());
+        Child(menus.transform, "WarningMessages").AddComponent<WarningMessageManager>();
     }
 
     private static GameObject Child(Transform parent, string name)
@@ -50,9 +62,19 @@ public static class Scenes
     // A serialized field as the scene file sets it.
     private static void Set(object target, string field, object value)
     {
+        Field(target, field).SetValue(target, value);
+    }
+
+    private static object Get(object target, string field)
+    {
+        return Field(target, field).GetValue(target);
+    }
+
+    private static FieldInfo Field(object target, string field)
+    {
         var type = target.GetType();
         while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic) == null)
             type = type.BaseType;
-        type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        return type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic);
     }
 }
