@@ -14,13 +14,13 @@ public static class Host
 {
     static bool started;
 
-    public static string Start(string dataPath = null)
+    public static string Start(string dataPath = null, RuntimePlatform platform = RuntimePlatform.Android)
     {
         if (started)
             throw new InvalidOperationException("The game starts once in a launch (its singletons are made once per process): Host.Relaunch starts it again.");
         started = true;
         dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-        Engine.Start(dataPath);
+        Engine.Start(dataPath, platform);
         Scenes.Register();
         return dataPath;
     }
@@ -31,9 +31,9 @@ public static class Host
     }
 
     // Starts the game from "Starter" (on a fresh device, or on the given one) and runs it until the map has loaded.
-    public static string StartToMap(string dataPath = null)
+    public static string StartToMap(string dataPath = null, RuntimePlatform platform = RuntimePlatform.Android)
     {
-        dataPath = Start(dataPath);
+        dataPath = Start(dataPath, platform);
         Engine.LoadScene("Starter");
         Assert.True(Engine.RunUntil(MapLoaded, 600), "the map did not load");
         return dataPath;
