@@ -45,7 +45,7 @@ public static class Host
         Application.Quit();
     }
 
-    // Quits the game, starts it again on the same device in a new process (a new launch, see Launches) and runs the rest
+    // Quits the game, starts it again on the same device (and platform) in a new process (a new launch, see Launches) and runs the rest
     // of the test there: a lambda that captures nothing of the game.
     public static void Relaunch(string dataPath, Action rest)
     {
@@ -53,7 +53,8 @@ public static class Host
         var tests = new Launches.Launch().Tests;
         try
         {
-            tests.GetType("Host").GetMethod("StartToMap").Invoke(null, new object[] { dataPath });
+            var start = tests.GetType("Host").GetMethod("StartToMap");
+            start.Invoke(null, new[] { dataPath, Enum.ToObject(start.GetParameters()[1].ParameterType, Application.platform) });
             var method = tests.ManifestModule.ResolveMethod(rest.Method.MetadataToken);
             object target = null;
             if (rest.Target != null)
