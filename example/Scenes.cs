@@ -19,12 +19,18 @@ public static class Scenes
         foreach (SoundManager.SoundBundle bundle in System.Enum.GetValues(typeof(SoundManager.SoundBundle)))
             if (bundle != SoundManager.SoundBundle.None)
                 Resources.Load(bundle.ToString().ToLowerInvariant(), typeof(SoundManager).Assembly.GetType(bundle.ToString()));
-        // The settings toggles of the profile menu: the toggle prefab with its caption.
+        // The settings toggles of the profile menu and the privacy menu's: the toggle prefab (on, as Unity's toggle control is made) with its caption.
         var toggle = Resources.Load<UnityEngine.UI.Toggle>("Prefabs/SettingsToggle");
+        toggle.isOn = true;
         Resources.Load<TextV2>("Prefabs/SettingsToggleCaption").transform.SetParent(toggle.transform, false);
         var profile = Resources.Load<ProfileMenu>("Menus/ProfileMenu");
         foreach (var name in new[] { "soundToggle", "musicToggle", "tipsToggle", "notificationsToggle" })
             Set(Get(profile, name), "prefab", toggle.gameObject);
+        Set(Get(Resources.Load<PrivacyAcceptMenu>("Menus/PrivacyAcceptMenu"), "prefabInstanceToggle"), "prefab", toggle.gameObject);
+        // The language list's viewport, sized by its layout element.
+        var languages = (UnityEngine.UI.ScrollRect)Get(Resources.Load<LanguageSelectMenu>("Menus/LanguageSelectMenu"), "scroller");
+        languages.viewport = (RectTransform)Resources.Load<UnityEngine.UI.LayoutElement>("Prefabs/LanguageListViewport").transform;
+        languages.viewport.SetParent(languages.transform, false);
         Engine.RegisterScene("Starter", () => new GameObject("Starter").AddComponent<StarterSceneController>());
         Engine.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<SplashSceneController>());
         Engine.RegisterScene("Empty", () => { });

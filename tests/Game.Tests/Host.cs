@@ -45,11 +45,12 @@ public static class Host
         Application.Quit();
     }
 
-    // Quits the game, starts it again on the same device (and platform) in a new process (a new launch, see Launches) and runs the rest
+    // Quits the game (unless it quit), starts it again on the same device (and platform) in a new process (a new launch, see Launches) and runs the rest
     // of the test there: a lambda that captures nothing of the game.
     public static void Relaunch(string dataPath, Action rest)
     {
-        Quit();
+        if (!Engine.QuitRequested)
+            Quit();
         var tests = new Launches.Launch().Tests;
         try
         {
@@ -60,7 +61,7 @@ public static class Host
             if (rest.Target != null)
             {
                 target = Activator.CreateInstance(method.DeclaringType);
-                foreach (var field in rest.Target.GetType().GetFields())
+                foreach (var field in rest.Target.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
                     method.DeclaringType.GetField(field.Name).SetValue(target, field.GetValue(rest.Target));
             }
             method.Invoke(target, null);

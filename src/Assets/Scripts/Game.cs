@@ -159,6 +159,7 @@ public class Game : MonoBehaviour
         WeeklyEventManager.Instance.Init();
         NotificationManager.Instance.Init();
         AdManager.Instance.Init();
+        RateGame.Instance.Init();
     }
 
     private void Update()

@@ -28,7 +28,8 @@ public class RateGame
     // Raised when the player has answered the request.
     public event Action Rated = () => { };
 
-    private RateGame()
+    // Counts the wins from the app's start.
+    public void Init()
     {
         MissionsStorage.Instance.MissionWon += OnMissionWon;
     }
