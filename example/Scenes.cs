@@ -11,7 +11,10 @@ public static class Scenes
         Art.MixerGroups = new[] { "Master", "Battle" };
         // The sprites the game looks up by name in its sprite holders: currency bar icons, mission cell icons, and the
         // tiles of each set's map (bundle "maptiles/<set>").
-        Art.Sprites["barIcons"] = new[] { "bar_coins", "bar_prem", "bar_tickets", "bar_fuel" };
+        Art.Sprites["barIcons"] = new[] { "bar_coins", "bar_spins", "bar_prem", "bar_tickets", "bar_fuel" };
+        // The debug menu's: the units' and battle items' pictures, and the boxes' award icons.
+        Art.Sprites["unitsHolder"] = Art.Sprites["itemsHolder"] = System.Enum.GetNames(typeof(CreatureTemplate.CreatureType));
+        Art.Sprites["awardIcons"] = System.Array.ConvertAll(System.Enum.GetNames(typeof(Shop.Box)), b => "award_box_" + b);
         Art.Sprites["spriteHolderMissionIcons"] = new[] { "zombiesMap", "starsMap", "skullMap" };
         for (var set = 1; set <= SetManager.MaxSetCount; set++)
             Art.Sprites[set.ToString()] = new[] { "tile1" };
@@ -31,6 +34,10 @@ public static class Scenes
         var languages = (UnityEngine.UI.ScrollRect)Get(Resources.Load<LanguageSelectMenu>("Menus/LanguageSelectMenu"), "scroller");
         languages.viewport = (RectTransform)Resources.Load<UnityEngine.UI.LayoutElement>("Prefabs/LanguageListViewport").transform;
         languages.viewport.SetParent(languages.transform, false);
+        // The debug menu's panels are its children.
+        var debug = Resources.Load<DebugMenu>("Menus/DebugMenu");
+        foreach (var panel in new[] { typeof(DebugMenuCurrency), typeof(DebugMenuBoxes), typeof(DebugMenuLocalTime), typeof(DebugMenuTimeBoxes), typeof(DebugMenuUpgradeUnits) })
+            ((Component)Resources.Load("Prefabs/" + panel.Name, panel)).transform.SetParent(debug.transform, false);
         Engine.RegisterScene("Starter", () => new GameObject("Starter").AddComponent<StarterSceneController>());
         Engine.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<SplashSceneController>());
         Engine.RegisterScene("Empty", () => { });

@@ -127,9 +127,9 @@ public class Game : MonoBehaviour
     private void InitServices()
     {
         MainThreadQueue.Init();
-        FpsManager.Instance.Init(this);
         LogCollector.Instance.Init();
         ApplicationQuitting += LogCollector.Instance.Dispose;
+        FpsManager.Instance.Init(this);
         Resources.Load<Materials>("Materials").Init();
         LeaderboardService.Instance.Init();
         FacebookManager.Instance.Init();
