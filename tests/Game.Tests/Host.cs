@@ -45,8 +45,8 @@ public static class Host
         Application.Quit();
     }
 
-    // Quits the game (unless it quit), starts it again on the same device (and platform) in a new process (a new launch, see Launches) and runs the rest
-    // of the test there: a lambda that captures nothing of the game.
+    // Quits the game (unless it quit), starts it again on the same device (and platform) in a new process (a new launch,
+    // see Launches) and runs the rest of the test there: a lambda that captures nothing of the game.
     public static void Relaunch(string dataPath, Action rest)
     {
         if (!Engine.QuitRequested)

@@ -112,8 +112,13 @@ public class Launches : XunitTestFramework
         }
     }
 
+    // Collectible: a launch's copies go once nothing of it runs any more.
     public class Launch : AssemblyLoadContext
     {
+        public Launch() : base(isCollectible: true)
+        {
+        }
+
         public Assembly Tests
         {
             get { return LoadFromAssemblyName(typeof(Launches).Assembly.GetName()); }
