@@ -36,6 +36,20 @@ namespace Headless
             EngineLoop.RegisterScene(name, build);
         }
 
+        // Builds a prefab asset: the objects that build makes get no messages and are in no scene (Instantiate copies them);
+        // their unset references get blank objects.
+        public static T Prefab<T>(Func<T> build) where T : Component
+        {
+            return (T)EngineLoop.BuildPrefab(build);
+        }
+
+        // The prefab that the game loads by this path (Resources) or asset name (a bundle), built by the host when first
+        // loaded, instead of a blank one.
+        public static void RegisterPrefab(string path, Func<Component> build)
+        {
+            Assets.prefabs[path] = build;
+        }
+
         public static void LoadScene(string name)
         {
             SceneManager.LoadScene(name);

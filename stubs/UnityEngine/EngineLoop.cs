@@ -106,6 +106,8 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            // What the objects make as they go (a singleton recreated in OnDestroy) ends with them, never awoken.
+            suspendAwake++;
             foreach (var go in gameObjects.ToArray())
             {
                 if (!go.isDestroyed && go.transform.parentTransform == null) DestroyNow(go);
@@ -320,6 +322,27 @@ namespace UnityEngine
             }
             SceneManager.RaiseLoaded(new Scene(name), mode);
             if (mode == LoadSceneMode.Single) SceneManager.RaiseActiveChanged(new Scene(previous), new Scene(name));
+        }
+
+        internal static Component BuildPrefab(Func<Component> build)
+        {
+            var first = gameObjects.Count;
+            suspendAwake++;
+            try
+            {
+                var prefab = build();
+                var made = gameObjects.Skip(first).ToArray();
+                foreach (var go in made) go.isPrefabAsset = true;
+                foreach (var go in made)
+                {
+                    foreach (var c in go.components.ToArray()) Cloner.FillBlanks(c, 0);
+                }
+                return prefab;
+            }
+            finally
+            {
+                suspendAwake--;
+            }
         }
 
         internal static void RunFrame()

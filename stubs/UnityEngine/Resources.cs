@@ -62,10 +62,13 @@ namespace UnityEngine
     internal static class Assets
     {
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+        // The prefabs the host builds, by path or asset name.
+        internal static readonly Dictionary<string, Func<Component>> prefabs = new Dictionary<string, Func<Component>>();
 
         internal static void Reset()
         {
             loaded.Clear();
+            prefabs.Clear();
         }
 
         internal static Object Blank(Type type, string name)
@@ -91,10 +94,13 @@ namespace UnityEngine
         static void FillSprites(ScriptableObject so, string[] names)
         {
             var sprites = names.Select(n => (Sprite)Blank(typeof(Sprite), n)).ToList();
-            foreach (var f in so.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            for (var t = so.GetType(); t != typeof(ScriptableObject); t = t.BaseType)
             {
-                if (f.FieldType == typeof(List<Sprite>)) f.SetValue(so, sprites);
-                else if (f.FieldType == typeof(Sprite[])) f.SetValue(so, sprites.ToArray());
+                foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    if (f.FieldType == typeof(List<Sprite>)) f.SetValue(so, sprites);
+                    else if (f.FieldType == typeof(Sprite[])) f.SetValue(so, sprites.ToArray());
+                }
             }
         }
 
@@ -113,7 +119,12 @@ namespace UnityEngine
             var key = path + "|" + type.FullName;
             if (loaded.TryGetValue(key, out var cached) && cached != null) return cached;
             Object asset;
-            if (type == typeof(TextAsset) || type == typeof(Object))
+            if (prefabs.TryGetValue(path, out var build) && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+            {
+                var prefab = EngineLoop.BuildPrefab(build);
+                asset = type == typeof(GameObject) ? prefab.gameObject : prefab.GetComponent(type);
+            }
+            else if (type == typeof(TextAsset) || type == typeof(Object))
             {
                 asset = LoadText(path);
             }

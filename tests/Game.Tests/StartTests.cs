@@ -20,10 +20,10 @@ public class StartTests
     public void StarterGoesThroughSplashToTheLoadedMap()
     {
         var log = new List<string>();
+        Host.Start();
         IOSLogger.Logged += log.Add;
         try
         {
-            Host.Start();
             Engine.LoadScene("Starter");
 
             Assert.True(Engine.RunUntil(Host.MapLoaded, 600));

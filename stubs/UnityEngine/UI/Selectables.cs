@@ -115,7 +115,7 @@ namespace UnityEngine.UI
 
     [DisallowMultipleComponent]
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler,
-        ISelectHandler, IDeselectHandler
+        ISelectHandler, IDeselectHandler, IBlankArt
     {
         public enum Transition
         {
@@ -222,6 +222,12 @@ namespace UnityEngine.UI
         {
             base.Awake();
             if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>();
+        }
+
+        // A blank control is drawn by an image on its object, as Unity's UI controls are made.
+        void IBlankArt.FillBlankArt()
+        {
+            if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>() ?? gameObject.AddComponent<Image>();
         }
 
         protected override void OnEnable()
