@@ -15,6 +15,7 @@ public static class Scenes
         Art.Sprites["spriteHolderMissionIcons"] = new[] { "zombiesMap", "starsMap", "skullMap" };
         for (var set = 1; set <= SetManager.MaxSetCount; set++)
             Art.Sprites[set.ToString()] = new[] { "tile1" };
+        Prefabs.Register();
         Engine.RegisterScene("Starter", () => new GameObject("Starter").AddComponent<StarterSceneController>());
         Engine.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<SplashSceneController>());
         Engine.RegisterScene("Empty", () => { });
@@ -40,7 +41,7 @@ public static class Scenes
         Set(menus, "rageBar", Child(battleBars.transform, "RageBar").AddComponent<RageBar>());
     }
 
-    private static GameObject Child(Transform parent, string name)
+    internal static GameObject Child(Transform parent, string name)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent, false);
@@ -48,7 +49,7 @@ public static class Scenes
     }
 
     // A serialized field as the scene file sets it.
-    private static void Set(object target, string field, object value)
+    internal static void Set(object target, string field, object value)
     {
         var type = target.GetType();
         while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic) == null)

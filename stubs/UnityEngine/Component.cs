@@ -134,6 +134,8 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         [NonSerialized] internal bool enabledFlag = true;
+        // Whether OnEnable was the last of OnEnable/OnDisable sent: each is sent once per change, as in Unity.
+        [NonSerialized] internal bool enableSent;
 
         public bool enabled
         {

@@ -165,7 +165,7 @@ namespace UnityEngine
         {
             c.awoken = true;
             Messages.Send(c, "Awake", null);
-            if (c is Behaviour b && b.enabledFlag && !b.isDestroyed && b.go.activeInHierarchy) Messages.Send(b, "OnEnable", null);
+            if (c is Behaviour b && b.enabledFlag && !b.isDestroyed && b.go.activeInHierarchy) SendEnabled(b, true);
         }
 
         // Sends Awake/OnEnable or OnDisable to the objects whose activeInHierarchy changed.
@@ -185,11 +185,11 @@ namespace UnityEngine
                 if (active)
                 {
                     if (!c.awoken) Awaken(c);
-                    else if (c is Behaviour b && b.enabledFlag) Messages.Send(b, "OnEnable", null);
+                    else if (c is Behaviour b && b.enabledFlag) SendEnabled(b, true);
                 }
                 else if (c.awoken)
                 {
-                    if (c is Behaviour b && b.enabledFlag) Messages.Send(b, "OnDisable", null);
+                    if (c is Behaviour b && b.enabledFlag) SendEnabled(b, false);
                     if (c is MonoBehaviour mb) mb.StopAllCoroutines();
                 }
                 if (t.go.activeInHierarchy != active) return;
@@ -200,10 +200,17 @@ namespace UnityEngine
             }
         }
 
+        static void SendEnabled(Behaviour b, bool enable)
+        {
+            if (b.enableSent == enable) return;
+            b.enableSent = enable;
+            Messages.Send(b, enable ? "OnEnable" : "OnDisable", null);
+        }
+
         internal static void OnEnabledChanged(Behaviour b)
         {
             if (!b.awoken || b.go.isPrefabAsset || !b.go.activeInHierarchy) return;
-            Messages.Send(b, b.enabledFlag ? "OnEnable" : "OnDisable", null);
+            SendEnabled(b, b.enabledFlag);
         }
 
         internal static void ScheduleDestroy(Object obj, float t)
@@ -237,7 +244,7 @@ namespace UnityEngine
                     Debug.LogError("Can't destroy Transform component of '" + comp.name + "'.");
                     return;
                 }
-                if (comp is Behaviour b && b.enabledFlag && b.awoken && b.go.activeInHierarchy) Messages.Send(b, "OnDisable", null);
+                if (comp is Behaviour b && b.enabledFlag && b.awoken && b.go.activeInHierarchy) SendEnabled(b, false);
                 DestroyComponent(comp);
                 comp.go.components.Remove(comp);
                 return;

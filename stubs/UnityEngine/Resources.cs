@@ -76,6 +76,7 @@ namespace UnityEngine
                 var so = (ScriptableObject)Activator.CreateInstance(type, true);
                 Cloner.FillBlanks(so, 1);
                 if (Headless.Art.Sprites.TryGetValue(name, out var sprites)) FillSprites(so, sprites);
+                Headless.Art.RunBuild(so);
                 Messages.Send(so, "Awake", null);
                 Messages.Send(so, "OnEnable", null);
                 asset = so;
@@ -103,7 +104,12 @@ namespace UnityEngine
         {
             var go = new GameObject(Path.GetFileName(path), Cloner.IsUI(component) ? new[] { typeof(RectTransform) } : new Type[0]);
             go.isPrefabAsset = true;
-            if (component != null) Cloner.FillBlanks(go.AddComponent(component), 0);
+            if (component != null)
+            {
+                var c = go.AddComponent(component);
+                Cloner.FillBlanks(c, 0);
+                Headless.Art.RunBuild(c);
+            }
             return go;
         }
 

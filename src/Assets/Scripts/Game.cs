@@ -129,6 +129,7 @@ public class Game : MonoBehaviour
         MainThreadQueue.Init();
         LogCollector.Instance.Init();
         ApplicationQuitting += LogCollector.Instance.Dispose;
+        FpsManager.Instance.Init(this);
         Resources.Load<Materials>("Materials").Init();
         LeaderboardService.Instance.Init();
         FacebookManager.Instance.Init();

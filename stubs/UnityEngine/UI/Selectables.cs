@@ -115,7 +115,7 @@ namespace UnityEngine.UI
 
     [DisallowMultipleComponent]
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler,
-        ISelectHandler, IDeselectHandler
+        ISelectHandler, IDeselectHandler, IBlankArt
     {
         public enum Transition
         {
@@ -145,6 +145,12 @@ namespace UnityEngine.UI
 
         protected Selectable()
         {
+        }
+
+        // A blank control draws with an image on its object, as Unity's default button does.
+        void IBlankArt.FillBlankArt()
+        {
+            if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Image>() ?? gameObject.AddComponent<Image>();
         }
 
         public Transition transition

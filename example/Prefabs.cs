@@ -1,0 +1,81 @@
+using Headless;
+using UnityEngine;
+using UnityEngine.UI;
+
+// What the prefabs and assets that the game loads hold besides blank references, as their files would: labels of buttons
+// that the code looks up, the concrete types of references declared by a base type, the menus of the bundles' assets.
+public static class Prefabs
+{
+    public static void Register()
+    {
+        // The shop and the trader.
+        Art.Build<AssistantPackShopMenu>(m =>
+        {
+            Get<RawImage>(m, "craftRewardFade").gameObject.AddComponent<Button>();
+            Get<ScrollRect>(m, "scrollRect").content = (RectTransform)Get<VerticalLayoutGroup>(m, "scrollGroup").transform;
+        });
+        Art.Build<TraderMenu>(m =>
+        {
+            Get<RawImage>(m, "craftRewardFade").gameObject.AddComponent<Button>();
+            Instance<TraderContent>(Get<PrefabInstance>(m, "instanceTraderContent"));
+        });
+        Art.Build<TraderContent>(c =>
+        {
+            foreach (var button in new[] { "buttonSell", "buttonCraft", "buttonSellFromCraft" })
+                Label(Get<Button>(c, button));
+        });
+        Art.Build<ShopMenuSection>(s =>
+        {
+            s.gameObject.AddComponent<LayoutElement>();
+            Scenes.Set(s, "groupPanels", Scenes.Child(s.transform, "GroupPanels").AddComponent<HorizontalLayoutGroup>());
+        });
+        Art.Build<OpenCasesSection>(s =>
+        {
+            Instance<CasePanel>(Get<PrefabInstance>(s, "leftCasePanelInstance"));
+            Instance<CasePanel>(Get<PrefabInstance>(s, "rightCasePanelInstance"));
+        });
+        Art.Build<CasePanel>(p =>
+        {
+            Instance<RewardPanel>(Get<PrefabInstance>(p, "rewardPanelInstance"));
+            Get<GreenButton>(p, "buttonOpen").gameObject.AddComponent<MaterialGroupReplacer>();
+        });
+        Art.Build<QuestRewardCard>(c =>
+        {
+            Instance<RewardPanel>(Get<PrefabInstance>(c, "titleRewardInstance"));
+            Instance<SingleQuestReward>(Get<PrefabInstance>(c, "singleRewardInstance"));
+        });
+        Art.Build<ButtonBuyBig>(b => Instance<RewardPanel>(Get<PrefabInstance>(b, "rewardPanelInstance")));
+        // Each number of a reward panel stands in its own faded row.
+        Art.Build<RewardPanel>(p =>
+        {
+            p.gameObject.AddComponent<HorizontalLayoutGroup>();
+            p.gameObject.AddComponent<ContentSizeFitter>();
+            foreach (var text in new[] { "textCoins", "textPrem", "textExp", "textStamina", "textBuffs", "textShopBox1", "textLegBox", "textItems" })
+            {
+                var row = Scenes.Child(p.transform, text + "Row");
+                row.AddComponent<CanvasGroup>();
+                row.AddComponent<HorizontalLayoutGroup>();
+                Get<TextV2>(p, text).transform.SetParent(row.transform, false);
+            }
+        });
+    }
+
+    private static T Get<T>(object target, string field)
+    {
+        var type = target.GetType();
+        while (type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) == null)
+            type = type.BaseType;
+        return (T)type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+    }
+
+    // A PrefabInstance holding a prefab of T.
+    private static void Instance<T>(PrefabInstance instance) where T : Component
+    {
+        Scenes.Set(instance, "prefab", Art.Prefab<T>().gameObject);
+    }
+
+    private static void Label(Button button)
+    {
+        Scenes.Child(button.transform, "Label").AddComponent<TextV2>();
+    }
+}
