@@ -16,6 +16,7 @@ public static class Scenes
         for (var set = 1; set <= SetManager.MaxSetCount; set++)
             Art.Sprites[set.ToString()] = new[] { "tile1" };
         Prefabs.Register();
+        UpgradePrefabs.Register();
         Engine.RegisterScene("Starter", () => new GameObject("Starter").AddComponent<StarterSceneController>());
         Engine.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<SplashSceneController>());
         Engine.RegisterScene("Empty", () => { });
@@ -26,6 +27,7 @@ public static class Scenes
     // menu manager are inactive.
     private static void BuildMap()
     {
+        new GameObject("SoundManager").AddComponent<SoundManager>();
         new GameObject("LoadScreen").AddComponent<LoadScreenPresenter>();
         var map = new GameObject("MapController").AddComponent<MapController>();
         var bgUI = Child(map.transform, "BgUI");
@@ -36,6 +38,7 @@ public static class Scenes
         Set(map, "menuManager", menus);
         Set(menus, "bottomButtonsPanel", Child(bgUI.transform, "BottomButtons").AddComponent<BottomButtonsPanel>());
         Set(menus, "setChangeButton", Child(bgUI.transform, "SetChangeButton").AddComponent<SetChangeButton>());
+        Child(map.transform, "WarningMessages").AddComponent<WarningMessageManager>();
         Set(menus, "zombiesCounter", Child(battleBars.transform, "ZombiesCounter").AddComponent<EventZombiesCounter>());
         Set(menus, "waterBar", Child(battleBars.transform, "WaterBar").AddComponent<WaterBar>());
         Set(menus, "rageBar", Child(battleBars.transform, "RageBar").AddComponent<RageBar>());
@@ -46,6 +49,15 @@ public static class Scenes
         var go = new GameObject(name);
         go.transform.SetParent(parent, false);
         return go;
+    }
+
+    // A serialized field as the scene file sets it, or as the code reads it.
+    internal static T Get<T>(object target, string field)
+    {
+        var type = target.GetType();
+        while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic) == null)
+            type = type.BaseType;
+        return (T)type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 
     // A serialized field as the scene file sets it.

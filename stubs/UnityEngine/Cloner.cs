@@ -26,6 +26,7 @@ namespace UnityEngine
                 return asset;
             }
 
+            if (sourceGo.isPrefabAsset) FillPrefabBlanks(sourceGo.transform);
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var copies = new List<GameObject>();
             var copyRoot = CopyTree(sourceGo.transform, map, copies);
@@ -64,6 +65,19 @@ namespace UnityEngine
             }
             if (copyRoot.go.activeInHierarchy) EngineLoop.AwakenTree(copyRoot);
             return (Object)map[original];
+        }
+
+        // A blank prefab is as deep wherever it was made: when first instantiated, the references that were left empty at the
+        // depth limit get blank objects, as they would had the prefab been loaded on its own.
+        static void FillPrefabBlanks(Transform t)
+        {
+            if (t.go.blanksFilled) return;
+            t.go.blanksFilled = true;
+            foreach (var c in t.go.components.ToArray())
+            {
+                if (!(c is Transform)) FillBlanks(c, 0);
+            }
+            foreach (var child in t.children.ToArray()) FillPrefabBlanks(child);
         }
 
         static Transform CopyTree(Transform source, Dictionary<object, object> map, List<GameObject> copies)

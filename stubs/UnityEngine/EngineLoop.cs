@@ -314,7 +314,11 @@ namespace UnityEngine
                 scenes[name]();
                 foreach (var go in gameObjects.Skip(first).ToArray())
                 {
-                    foreach (var c in go.components.ToArray()) Cloner.FillBlanks(c, 0);
+                    foreach (var c in go.components.ToArray())
+                    {
+                        Cloner.FillBlanks(c, 0);
+                        Headless.Art.RunBuild(c);
+                    }
                 }
             }
             finally
@@ -342,7 +346,11 @@ namespace UnityEngine
                 foreach (var go in made) go.isPrefabAsset = true;
                 foreach (var go in made)
                 {
-                    foreach (var c in go.components.ToArray()) Cloner.FillBlanks(c, 0);
+                    foreach (var c in go.components.ToArray())
+                    {
+                        Cloner.FillBlanks(c, 0);
+                        Headless.Art.RunBuild(c);
+                    }
                 }
                 return prefab;
             }

@@ -20,6 +20,8 @@ namespace UnityEngine
         [NonSerialized] internal bool dontDestroyOnLoad;
         // A prefab asset (loaded, never instantiated): it gets no messages and is not part of any scene.
         [NonSerialized] internal bool isPrefabAsset;
+        // A prefab asset whose empty references got blank objects (Cloner.FillPrefabBlanks).
+        [NonSerialized] internal bool blanksFilled;
         [NonSerialized] internal string sceneName;
 
         public string tag = "Untagged";

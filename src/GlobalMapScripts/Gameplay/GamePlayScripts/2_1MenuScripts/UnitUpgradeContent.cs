@@ -161,6 +161,7 @@ public class UnitUpgradeContent : UpgradeableContent<CreatureTemplate.CreatureTy
     public void Init(UpgradeableMenu<CreatureTemplate.CreatureType> menu, CreatureTemplate.CreatureType essenceId, UnitUpgradePanelPool pool) {
         Init(menu, essenceId);
         upgradeRecord = UnitUpgradeManager.Instance.GetRecord(essenceId);
+        creature = UnitsManager.Instance.GetCreature(essenceId);
         SetUpUpgradePanels(pool);
         TweenUtils.KillAndNull(ref switchMenuModeSequence, false);
         TextNextLevel.text = UnitsManager.IsHumanItem(EssenceId) ? nextLevelText : changeStatsText;

@@ -1,13 +1,16 @@
 using UnityEngine;
 
-// The level of a unit in a small badge.
+// The level of a unit (a person's rank, a battle item's level) in a small badge.
 public class UnitLevelIcon : MonoBehaviour
 {
     [SerializeField] private TextV2 textLevel;
 
     public void Init(CreatureTemplate.CreatureType unitId)
     {
-        textLevel.text = UnitUpgradeManager.Instance.GetRecord(unitId).CurrentRank.ToString();
+        var level = UnitsManager.IsHumanItem(unitId)
+            ? BattleItemUpgradeManager.Instance.GetCurrentLevel(unitId)
+            : UnitUpgradeManager.Instance.GetRecord(unitId).CurrentRank;
+        textLevel.text = level.ToString();
         gameObject.SetActive(true);
     }
 }

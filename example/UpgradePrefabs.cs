@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using Headless;
+using UnityEngine;
+using UnityEngine.UI;
+
+// What the prefabs of the team, the garage, stamina, rank and buffs hold besides blank references, as their files would.
+public static class UpgradePrefabs
+{
+    public static void Register()
+    {
+        // The sound bundles "sounds/<name>" hold a prefab with the manager of their sounds (SoundsMap...).
+        foreach (SoundManager.SoundBundle bundle in Enum.GetValues(typeof(SoundManager.SoundBundle)))
+        {
+            var type = typeof(SoundManager).Assembly.GetType(bundle.ToString());
+            Engine.RegisterPrefab(bundle.ToString().ToLowerInvariant(), () => new GameObject(bundle.ToString()).AddComponent(type));
+        }
+        var units = Enum.GetNames(typeof(CreatureTemplate.CreatureType));
+        Art.Sprites["spriteHolderUnits"] = units;
+        foreach (var holder in new[] { "spriteHolderBattleItems", "spriteHolderUnitsX2", "spriteHolderHumanItem" })
+            Art.Sprites[holder] = units;
+        Art.Build<UnitButton>(b => Instance<UnitLevelIcon>(b, "prefabInstanceUnitLevelIcon"));
+        // A unit's card shows three characteristics.
+        var icons = new[] { "icon_health", "icon_melee", "icon_ranged", "icon_speed", "icon_fortune", "icon_preparetime", "icon_damage",
+            "icon_firedamage", "icon_explosive", "icon_radius", "icon_shield", "icon_slots" };
+        foreach (var holder in new[] { "charIconsHolder", "iconsSpHolder" })
+            Art.Sprites[holder] = icons;
+        // The values of a param are outlined.
+        Art.Build<UnitParamPanel>(p =>
+        {
+            foreach (var text in new[] { "currentValue", "nextValue" })
+                Scenes.Get<TextV2>(p, text).gameObject.AddComponent<OutlineV2>();
+        });
+        // A unit's card: five params, three characteristics, its sections.
+        Art.Build<UnitUpgradeContent>(c =>
+        {
+            Scenes.Set(c, "paramPanels", Children<UnitParamPanel>(c, "paramPanel", 5).ToList());
+            Scenes.Set(c, "smallCharPanels", Children<SmallCharacteristicPanel>(c, "smallCharPanel", 3));
+            Instance<ExclusiveUnitSection>(c, "exclusiveSection");
+            Instance<AutomaticUpgradeSection>(c, "automaticUpgradeSection");
+            Instance<CostMana>(c, "prefabInstanceCostMana");
+            Content(Scenes.Get<ScrollRect>(c, "scrollRect"));
+        });
+        var items = new[] { "item_bread", "item_chocolate", "item_knife", "item_clover", "item_blood", "item_helmet", "item_scope",
+            "item_horseshoe", "item_armor", "item_machete", "item_laser", "item_amulet" };
+        foreach (var holder in new[] { "itemsHolder", "itemIcons" })
+            Art.Sprites[holder] = items;
+        // An item's panel in the list: three characteristics, greyed when disabled.
+        Art.Build<PutItemPanel>(p =>
+        {
+            Scenes.Set(p, "smallCharPanels", Children<SmallCharacteristicPanel>(p, "smallCharPanel", 3));
+            p.gameObject.AddComponent<MaterialGroupReplacer>();
+        });
+        // The list of items to put into a slot.
+        Art.Build<PutItemMenu>(m =>
+        {
+            Viewport(Scenes.Get<ScrollRect>(m, "scroller"));
+            Scenes.Get<Transform>(m, "header").gameObject.AddComponent<LayoutElement>();
+        });
+    }
+
+    // A scroll view's viewport, sized by its layout element.
+    private static void Viewport(ScrollRect scroll)
+    {
+        scroll.viewport = (RectTransform)Scenes.Child(scroll.transform, "Viewport").AddComponent<LayoutElement>().transform;
+    }
+
+    private static void Content(ScrollRect scroll)
+    {
+        var content = new GameObject("Content", typeof(RectTransform));
+        content.transform.SetParent(scroll.transform, false);
+        scroll.content = (RectTransform)content.transform;
+    }
+
+    // A PrefabInstance field holding a prefab of T.
+    private static void Instance<T>(object owner, string field) where T : Component
+    {
+        Scenes.Set(Scenes.Get<PrefabInstance>(owner, field), "prefab", Art.Prefab<T>().gameObject);
+    }
+
+    private static T[] Children<T>(Component owner, string name, int count) where T : Component
+    {
+        return Enumerable.Range(0, count).Select(i => Engine.Prefab(() => Scenes.Child(owner.transform, name + i).AddComponent<T>())).ToArray();
+    }
+}
