@@ -13,6 +13,10 @@ public static class Prefabs
         {
             Get<RawImage>(m, "craftRewardFade").gameObject.AddComponent<Button>();
             Get<ScrollRect>(m, "scrollRect").content = (RectTransform)Get<VerticalLayoutGroup>(m, "scrollGroup").transform;
+            var valuePack = new AssistantPackShopContent.ShopContent_relation();
+            Scenes.Set(valuePack, "contentType", AssistantPackShopContent.ContentType.valuePack);
+            Scenes.Set(valuePack, "content", Art.Prefab<APshopContent_valuePack>());
+            Get<System.Collections.Generic.List<AssistantPackShopContent.ShopContent_relation>>(m, "contentList").Add(valuePack);
         });
         Art.Build<TraderMenu>(m =>
         {
@@ -45,6 +49,23 @@ public static class Prefabs
             Instance<SingleQuestReward>(Get<PrefabInstance>(c, "singleRewardInstance"));
         });
         Art.Build<ButtonBuyBig>(b => Instance<RewardPanel>(Get<PrefabInstance>(b, "rewardPanelInstance")));
+        Art.Build<LinksMenu>(m => Instance<LinksMenuContent>(Get<PrefabInstance>(m, "linksMenuContentInstance")));
+        // The links menus' content has two layouts.
+        Art.Build<RectTransformChanger>(c =>
+        {
+            Scenes.Set(c, "rect", c.transform);
+            c.AddCurrentRectParam();
+            c.AddCurrentRectParam();
+        });
+        // The offer menu has places for up to four paints, units and abilities of a bundle.
+        Art.Build<OfferMenu>(m =>
+        {
+            Scenes.Set(m, "paintImages", Children<Image>(m, "paint"));
+            Scenes.Set(m, "costManaPrefabInstances", Instances<CostMana>(m, "costMana"));
+            Scenes.Set(m, "abilityBundlePrefabInstances", Instances<UnitAbilityButton>(m, "abilityBundle"));
+            Scenes.Set(m, "abilityEachUnitPrefabInstances", Instances<UnitAbilityButton>(m, "abilityEachUnit"));
+            Instance<RewardPanel>(Get<PrefabInstance>(m, "currencyRewardPrefabInstance"));
+        });
         // Each number of a reward panel stands in its own faded row.
         Art.Build<RewardPanel>(p =>
         {
@@ -72,6 +93,22 @@ public static class Prefabs
     private static void Instance<T>(PrefabInstance instance) where T : Component
     {
         Scenes.Set(instance, "prefab", Art.Prefab<T>().gameObject);
+    }
+
+    private static T[] Children<T>(Component parent, string name) where T : Component
+    {
+        var children = new T[4];
+        for (var i = 0; i < children.Length; i++)
+            children[i] = Scenes.Child(parent.transform, name + i).AddComponent<T>();
+        return children;
+    }
+
+    private static PrefabInstance[] Instances<T>(Component parent, string name) where T : Component
+    {
+        var instances = Children<PrefabInstance>(parent, name);
+        foreach (var instance in instances)
+            Instance<T>(instance);
+        return instances;
     }
 
     private static void Label(Button button)

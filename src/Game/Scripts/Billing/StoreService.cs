@@ -59,6 +59,7 @@ namespace Billing
 
 		public void Init()
 		{
+			inApps.Clear();
 			for (ProductId id = 0; id < ProductId.ProductIdMax; id++)
 			{
 				inApps.Add(id, CreateInApp(id));

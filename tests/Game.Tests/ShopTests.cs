@@ -1,0 +1,71 @@
+using System.Linq;
+using Headless;
+using UnityEngine;
+using Xunit;
+
+public class ShopTests
+{
+    static AssistantPackShopMenu OpenShop()
+    {
+        MenuManager.Instance.BottomButtonsPanel.ShopButton.onClick.Invoke();
+        Engine.RunUntil(() => false, 30);
+        return Assert.IsType<AssistantPackShopMenu>(MenuManager.Instance.CurrentMenu);
+    }
+
+    [Fact]
+    public void ACoinPackBoughtWithPremTakesThePriceAndGivesTheCoins()
+    {
+        Host.StartToMap();
+        var money = MoneyManager.Instance;
+        var shop = OpenShop();
+        // The gold section's cards are added from the last pack down: its last card sells shop_coinpack1 (Prem 10 for Coins 1000).
+        var buy = shop.GetComponentsInChildren<ShopMenuSection>()[1].GetComponentsInChildren<ButtonBuyBig>().Last().BuyButton;
+        money.AddCurrency(InGameCurrencies.Prem, 9 - money.CurrencyAmount(InGameCurrencies.Prem));
+        var coins = money.CurrencyAmount(InGameCurrencies.Coins);
+
+        buy.onClick.Invoke();
+        Engine.RunUntil(() => false, 30);
+        Assert.Equal(9, money.CurrencyAmount(InGameCurrencies.Prem));
+        Assert.Equal(coins, money.CurrencyAmount(InGameCurrencies.Coins));
+        Assert.IsType<CurrenciesMenu>(MenuManager.Instance.CurrentMenu);
+
+        money.AddCurrency(InGameCurrencies.Prem, 1);
+        buy.onClick.Invoke();
+        Engine.RunUntil(() => false, 200);
+        Assert.Equal(0, money.CurrencyAmount(InGameCurrencies.Prem));
+        Assert.Equal(coins + 1000, money.CurrencyAmount(InGameCurrencies.Coins));
+    }
+
+    [Fact]
+    public void AnInAppPackBoughtInTheStoreIsRefusedUnpaid()
+    {
+        Host.StartToMap();
+        var shop = OpenShop();
+        var legBoxes = Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.LegBox);
+        var blocker = MenuManager.Instance.GetMenu<UI.Blockers.InAppUIBlocker>();
+
+        // The cases section sells legendary boxes for real money; on Android the receipt validator's server is unreachable.
+        shop.GetComponentsInChildren<ShopMenuSection>()[0].GetComponentInChildren<ButtonBuyRealCurrency>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(blocker.IsBlocked);
+        Assert.True(Engine.RunUntil(() => !blocker.IsBlocked, 600));
+        Engine.RunUntil(() => false, 200);
+        Assert.Equal(legBoxes, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.LegBox));
+    }
+
+    [Fact]
+    public void TheOfferOfADiscountedBundleIsTheCodesChoice()
+    {
+        Host.StartToMap();
+        // A new player (rank 1, under param_ValuePacksMinRank) gets no value pack; having bought no bundle, they are offered
+        // the config's conversion sequence (StarterSale at 75% off); the quests panel's offer button presents it.
+        Assert.Equal(Shop.ShopBundleType.None, Shop.Instance.ActiveValuePack);
+        Assert.Null(OpenShop().GetComponentInChildren<APshopContent_valuePack>());
+        Assert.Equal(Shop.ShopBundleType.StarterSale, Shop.Instance.ActiveShopBundle);
+        Assert.Equal(75, DiscountsManager.Instance.GetDiscountPercent(Discount.ServiceTypes.ShopBundle));
+
+        var offer = MenuManager.Instance.Present<OfferMenu>(m => m.InitActiveShopBundle());
+        Engine.RunUntil(() => false, 30);
+        Assert.Same(offer, MenuManager.Instance.CurrentMenu);
+        Assert.True(DiscountsManager.Instance.Services[Discount.ServiceTypes.ShopBundle].Current.IsWatched);
+    }
+}
