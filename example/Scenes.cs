@@ -39,6 +39,10 @@ public static class Scenes
         Set(menus, "bottomButtonsPanel", Child(bgUI.transform, "BottomButtons").AddComponent<BottomButtonsPanel>());
         Set(menus, "setChangeButton", Child(bgUI.transform, "SetChangeButton").AddComponent<SetChangeButton>());
         Child(map.transform, "WarningMessages").AddComponent<WarningMessageManager>();
+        // The zombiepedia's camera renders its pages; its script gets the camera's messages.
+        var zombiepediaCamera = Child(map.transform, "ZombiepediaCamera");
+        Set(map, "zombiepediaCamera", zombiepediaCamera.AddComponent<ZombiepediaCamera>());
+        Set(zombiepediaCamera.GetComponent<ZombiepediaCamera>(), "cameraComponent", zombiepediaCamera.AddComponent<Camera>());
         Set(menus, "zombiesCounter", Child(battleBars.transform, "ZombiesCounter").AddComponent<EventZombiesCounter>());
         Set(menus, "waterBar", Child(battleBars.transform, "WaterBar").AddComponent<WaterBar>());
         Set(menus, "rageBar", Child(battleBars.transform, "RageBar").AddComponent<RageBar>());

@@ -19,6 +19,8 @@ public static class UpgradePrefabs
         Art.Sprites["spriteHolderUnits"] = units;
         foreach (var holder in new[] { "spriteHolderBattleItems", "spriteHolderUnitsX2", "spriteHolderHumanItem" })
             Art.Sprites[holder] = units;
+        // The icon of the currency a unit is hired for.
+        AddSprites("spriteHolder", "award_coins", "award_prem");
         Art.Build<UnitButton>(b => Instance<UnitLevelIcon>(b, "prefabInstanceUnitLevelIcon"));
         // A unit's card shows three characteristics.
         var icons = new[] { "icon_health", "icon_melee", "icon_ranged", "icon_speed", "icon_fortune", "icon_preparetime", "icon_damage",
@@ -57,6 +59,24 @@ public static class UpgradePrefabs
             Viewport(Scenes.Get<ScrollRect>(m, "scroller"));
             Scenes.Get<Transform>(m, "header").gameObject.AddComponent<LayoutElement>();
         });
+        // A zombiepedia page holds a content prefab of each type.
+        Art.Build<ZombiepediaPage>(p =>
+        {
+            foreach (ZombiepediaPageContent.ContentType type in Enum.GetValues(typeof(ZombiepediaPageContent.ContentType)))
+            {
+                var relation = new ZombiepediaPage.RelationContentTypeToPrefab();
+                Scenes.Set(relation, "type", type);
+                Scenes.Set(relation, "prefab", Art.Prefab<ZombiepediaPageContent>());
+                p.PrefabsList.Add(relation);
+            }
+        });
+    }
+
+    // Adds sprites to a blank sprite holder's list (a holder of that name elsewhere keeps its own).
+    private static void AddSprites(string holder, params string[] sprites)
+    {
+        Art.Sprites.TryGetValue(holder, out var had);
+        Art.Sprites[holder] = (had ?? new string[0]).Union(sprites).ToArray();
     }
 
     // A scroll view's viewport, sized by its layout element.

@@ -1,0 +1,178 @@
+using System.Collections.Generic;
+using System.Linq;
+using Headless;
+using UnityEngine.UI;
+using Xunit;
+using static CreatureTemplate;
+
+// The team (map's team button): a unit's upgrade and reset, a new unit hired at its rank, and the zombiepedia.
+public class TeamTests
+{
+    static TeamMenu OpenTeam()
+    {
+        MenuManager.Instance.BottomButtonsPanel.TeamButton.onClick.Invoke();
+        Engine.RunFrame();
+        return Assert.IsType<TeamMenu>(MenuManager.Instance.CurrentMenu);
+    }
+
+    static UnitButton Button(TeamMenu team, string panel, CreatureType unit)
+    {
+        return Host.Field<List<UnitButton>>(Host.Field<object>(team, panel), "buttons").Single(b => b.UnitId == unit);
+    }
+
+    // Taps the unit in the team and returns its card.
+    static UnitUpgradeContent OpenCard(TeamMenu team, string panel, CreatureType unit)
+    {
+        Host.Field<Button>(Button(team, panel, unit), "button").onClick.Invoke();
+        Engine.RunFrame();
+        var card = MenuManager.Instance.GetMenu<CardMenu>();
+        Assert.True(card.IsShowing);
+        Assert.Equal(unit, card.UnitId);
+        return Host.Field<UnitUpgradeContent>(card, "content");
+    }
+
+    // Puts into each slot of the card the first item that the list offers for it.
+    static void FillSlots(UnitUpgradeContent card)
+    {
+        foreach (var slot in Host.Field<List<CollectableItemSlot>>(card, "slots"))
+        {
+            Host.Field<Button>(slot, "buttonEmpty").onClick.Invoke();
+            Engine.RunFrame();
+            var panels = Host.Field<List<PutItemPanel>>(MenuManager.Instance.GetMenu<PutItemMenu>(), "panels");
+            Host.Field<Button>(panels.First(), "button").onClick.Invoke();
+        }
+    }
+
+    static void Upgrade(UnitUpgradeContent card)
+    {
+        Host.Field<GreenButton>(card, "buttonUpgrade").onClick.Invoke();
+        Engine.RunUntil(() => !MenuManager.Instance.GetMenu<CardMenu>().Locked, 300);
+    }
+
+    static int Rank(CreatureType unit)
+    {
+        return UnitUpgradeManager.Instance.GetRecord(unit).CurrentRank;
+    }
+
+    static void GiveUpgradeItems()
+    {
+        foreach (var item in new[] { "item_bread", "item_chocolate", "item_clover" })
+            ItemStorage.Instance.AddItem(item, 1);
+    }
+
+    [Fact]
+    public void UpgradingAUnitTakesItsItemsAndCoinsAndIsSaved()
+    {
+        var dataPath = Host.StartToMap();
+        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 1000);
+        GiveUpgradeItems();
+        var cost = UnitUpgradeManager.Instance.GetRequirement(CreatureType.h_naked).UpgradeCost;
+
+        var card = OpenCard(OpenTeam(), "teamMenuPanelDefenders", CreatureType.h_naked);
+        FillSlots(card);
+        Upgrade(card);
+
+        Assert.Equal(1, Rank(CreatureType.h_naked));
+        Assert.Equal(1000 - cost, MoneyManager.Instance.Coins);
+        Assert.Empty(ItemStorage.Instance.AvailableInventory);
+        Host.Quit();
+        Host.StartToMap(dataPath);
+        Assert.Equal(1, Rank(CreatureType.h_naked));
+        Assert.Equal(1000 - cost, MoneyManager.Instance.Coins);
+    }
+
+    [Fact]
+    public void AnUpgradeNeedsItsItemsAndItsCoins()
+    {
+        Host.StartToMap();
+        var card = OpenCard(OpenTeam(), "teamMenuPanelDefenders", CreatureType.h_naked);
+
+        Upgrade(card);
+        Assert.Equal(0, Rank(CreatureType.h_naked));
+
+        GiveUpgradeItems();
+        FillSlots(card);
+        Upgrade(card);
+        Assert.Equal(0, Rank(CreatureType.h_naked));
+        Assert.True(MenuManager.Instance.GetMenu<CurrenciesMenu>().IsShowing);
+        Assert.Equal(3, ItemStorage.Instance.UnitReservedItems.GetItemsCount(CreatureType.h_naked));
+    }
+
+    [Fact]
+    public void ResettingAUnitCostsCoinsAndTakesItsLevels()
+    {
+        Host.StartToMap();
+        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 1000);
+        GiveUpgradeItems();
+        var card = OpenCard(OpenTeam(), "teamMenuPanelDefenders", CreatureType.h_naked);
+        FillSlots(card);
+        Upgrade(card);
+        MoneyManager.Instance.RemoveCurrency(InGameCurrencies.Coins, MoneyManager.Instance.Coins);
+
+        // The reset menu, as the game presents it for a unit (nothing in the build opens it).
+        var creature = UnitsManager.Instance.GetCreature(CreatureType.h_naked);
+        var reset = MenuManager.Instance.Present<UnitResetMenu>(m => m.Init(creature));
+        Host.Field<Button>(reset, "buttonReset").onClick.Invoke();
+        Assert.Equal(1, Rank(CreatureType.h_naked));
+        Assert.True(MenuManager.Instance.GetMenu<CurrenciesMenu>().IsShowing);
+
+        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, WebConfigParams.Instance.UnitResetPrice + 5);
+        reset = MenuManager.Instance.Present<UnitResetMenu>(m => m.Init(creature));
+        Host.Field<Button>(reset, "buttonReset").onClick.Invoke();
+        Assert.Equal(0, Rank(CreatureType.h_naked));
+        Assert.Equal(5, MoneyManager.Instance.Coins);
+    }
+
+    [Fact]
+    public void ANewUnitIsHiredForCoinsOnceThePlayerHasItsRank()
+    {
+        var dataPath = Host.StartToMap();
+        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 1000);
+        var team = OpenTeam();
+        var notFound = Host.Field<List<TeamMenuPanelNeedRank>>(Host.Field<TeamMenuPanelNotFound>(team, "teamMenuPanelNotFound"), "unitsNotFoundRankRows");
+        Assert.Contains(notFound, row => Host.Field<List<UnitButton>>(row, "buttons").Any(b => b.UnitId == CreatureType.h_cop));
+        Assert.True(UnitsManager.Instance.GetUnitUnlockInfo(CreatureType.h_cop).IsLocked);
+
+        RankStorage.Instance.AddXP(RankStorage.Instance.RequiredXP);
+        Assert.Equal(2, RankStorage.Instance.PlayerLevel);
+        Assert.Equal(UnitButton.ButtonType.AvailableToHire, Button(team, "teamMenuPanelCollection", CreatureType.h_cop).CurrentButtonType);
+
+        var card = OpenCard(team, "teamMenuPanelCollection", CreatureType.h_cop);
+        Host.Field<Button>(card, "buttonHire").onClick.Invoke();
+        var cost = UnitsManager.Instance.GetCost(CreatureType.h_cop);
+        Assert.False(UnitsManager.Instance.GetUnitUnlockInfo(CreatureType.h_cop).IsLocked);
+        Assert.Equal(1000 - cost, MoneyManager.Instance.Coins);
+        Host.Quit();
+        Host.StartToMap(dataPath);
+        Assert.False(UnitsManager.Instance.GetUnitUnlockInfo(CreatureType.h_cop).IsLocked);
+    }
+
+    static ZombiepediaMenu OpenZombiepedia()
+    {
+        // As its writer presents it (nothing in the build opens it).
+        var book = MenuManager.Instance.Present<ZombiepediaMenu>(m => m.Init());
+        Assert.True(Engine.RunUntil(() => !book.Rendering, 100));
+        return book;
+    }
+
+    [Fact]
+    public void TheZombiepediaTurnsToTheZombiesOfTheMissionsWon()
+    {
+        var dataPath = Host.StartToMap();
+        var next = Host.Field<Button>(OpenZombiepedia(), "buttonNext");
+        Assert.False(next.interactable);
+
+        // A save with a mission won and no zombie in the book: its zombies are added when it loads.
+        MissionsStorage.Instance.AddMissionAttempt(1);
+        MissionsStorage.Instance.AddMissionWin(1, 3);
+        Host.Quit();
+        Host.StartToMap(dataPath);
+        var book = OpenZombiepedia();
+        next = Host.Field<Button>(book, "buttonNext");
+        Assert.True(next.interactable);
+        next.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => next.interactable || ZombiepediaManager.Instance.LastPageReached(), 600));
+        Assert.Equal(2, ZombiepediaManager.Instance.LastPage);
+        Assert.NotNull(Host.Field<RawImage>(book, "rightPage").texture);
+    }
+}
