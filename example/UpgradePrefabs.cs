@@ -7,6 +7,8 @@ using UnityEngine.UI;
 // What the prefabs of the team, the garage, stamina, rank and buffs hold besides blank references, as their files would.
 public static class UpgradePrefabs
 {
+    private static bool buildingGarage;
+
     public static void Register()
     {
         // The sound bundles "sounds/<name>" hold a prefab with the manager of their sounds (SoundsMap...).
@@ -70,6 +72,64 @@ public static class UpgradePrefabs
                 p.PrefabsList.Add(relation);
             }
         });
+
+        // The garage: the bundle "bundles/menus/busupgrade" holds its menu, which keeps the bundle's asset.
+        Art.Build<BusUpgradeScriptable>(s =>
+        {
+            // The menu's own reference to the asset is made blank while the menu is made: that one holds no menu.
+            if (buildingGarage)
+                return;
+            buildingGarage = true;
+            Scenes.Set(s, "menu", Art.Prefab<BusUpgradeMenu>());
+            Scenes.Set(s.Menu, "scriptable", s);
+            buildingGarage = false;
+        });
+        // The darkness at the garage's sides is drawn with a sprite; the slots scroll in a view as wide as the screen.
+        Art.Build<BusUpgradeMenu>(m =>
+        {
+            var slots = Scenes.Get<ScrollRect>(m, "slotButtonsScroll");
+            Viewport(slots);
+            slots.viewport.sizeDelta = new Vector2(480, 60);
+            foreach (var mask in new[] { "darknessMaskBgL", "darknessMaskBgR" })
+                Scenes.Get<Image>(m, mask).sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
+        });
+        var paints = Enum.GetNames(typeof(PaintManager.Paint)).Select(p => "paint_" + p).ToArray();
+        foreach (var holder in new[] { "paintHolder", "paintsHolder" })
+            Art.Sprites[holder] = paints;
+        Art.Sprites["carParts"] = Enum.GetNames(typeof(CarPartId));
+        Art.Sprites["emptyButtonsSprites"] = Enum.GetNames(typeof(BusSlotButton.ButtonType)).SelectMany(b => new[] { "BusSlot" + b, "BusSlot" + b + "_Tap" }).ToArray();
+        // The bundle "busskin/<paint>" holds the bus body in that paint, "busparts/<part>" a part.
+        foreach (PaintManager.Paint paint in Enum.GetValues(typeof(PaintManager.Paint)))
+            Engine.RegisterPrefab(paint.ToString(), BusSkin);
+        foreach (CarPartId part in Enum.GetValues(typeof(CarPartId)))
+        {
+            var type = part.ToString().StartsWith("BusWheels") ? typeof(CarPartWheels) : typeof(CarPartBase);
+            Engine.RegisterPrefab(part.ToString().ToLowerInvariant(), () => new GameObject(part.ToString()).AddComponent(type));
+        }
+    }
+
+    // The bus body: its three layers, and on its roof coins (from 100), fuel cans (from 10) and items (from 1).
+    private static Component BusSkin()
+    {
+        var skin = new GameObject("BusSkin").AddComponent<BusSkin>();
+        Scenes.Set(skin, "layers", Enum.GetValues(typeof(CarLayer.LayerType)).Cast<CarLayer.LayerType>().Select(type =>
+        {
+            var layer = Scenes.Child(skin.transform, type.ToString()).AddComponent<CarLayer>();
+            Scenes.Set(layer, "type", type);
+            return layer;
+        }).ToArray());
+        var roof = Scenes.Child(skin.transform, "RoofItems").AddComponent<BusRoof_ItemsHolder>();
+        Scenes.Set(skin, "roofItems", roof);
+        Scenes.Set(roof, "items", new[] { (BusRoof_ItemsHolder.ItemType.coins, 100), (BusRoof_ItemsHolder.ItemType.fuel, 10), (BusRoof_ItemsHolder.ItemType.items, 1) }
+            .Select(i =>
+            {
+                var item = Scenes.Child(roof.transform, i.Item1.ToString()).AddComponent<BusRoof_Item>();
+                Scenes.Set(item, "type", i.Item1);
+                Scenes.Set(item, "minConditionToAppear", i.Item2);
+                Scenes.Set(item, "layer", CarLayer.LayerType.Front);
+                return item;
+            }).ToList());
+        return skin;
     }
 
     // Adds sprites to a blank sprite holder's list (a holder of that name elsewhere keeps its own).

@@ -103,6 +103,8 @@ namespace SaveGame
                     OffersManager.Instance,
                     (ISaveable)DiscountsManager.Instance,
                     BuffManager.Instance,
+                    CarPartsManager.Instance,
+                    PaintManager.Instance,
                     BusManager.Instance,
                     TipsManager.Instance,
                     TutorialStorage.Instance,
