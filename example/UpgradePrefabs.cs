@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Headless;
 using UnityEngine;
@@ -19,10 +20,14 @@ public static class UpgradePrefabs
         }
         var units = Enum.GetNames(typeof(CreatureTemplate.CreatureType));
         Art.Sprites["spriteHolderUnits"] = units;
-        foreach (var holder in new[] { "spriteHolderBattleItems", "spriteHolderUnitsX2", "spriteHolderHumanItem" })
+        foreach (var holder in new[] { "spriteHolderBattleItems", "spriteHolderUnitsX2", "spriteHolderHumanItem", "spriteHolderHumans" })
             Art.Sprites[holder] = units;
         // The icon of the currency a unit is hired for.
         AddSprites("spriteHolder", "award_coins", "award_prem");
+        // The ways to get stamina that its menu lists.
+        AddSprites("icons", Enum.GetNames(typeof(LinksMenuPanel.LinksMenuPanelType)));
+        // The experience a rank's reward and its flight show.
+        AddSprites("barIcons", "bar_xp");
         Art.Build<UnitButton>(b => Instance<UnitLevelIcon>(b, "prefabInstanceUnitLevelIcon"));
         // A unit's card shows three characteristics.
         var icons = new[] { "icon_health", "icon_melee", "icon_ranged", "icon_speed", "icon_fortune", "icon_preparetime", "icon_damage",
@@ -71,6 +76,14 @@ public static class UpgradePrefabs
                 Scenes.Set(relation, "prefab", Art.Prefab<ZombiepediaPageContent>());
                 p.PrefabsList.Add(relation);
             }
+        });
+
+        // The rank menu shows the rank's reward; its button stands where the new units leave room.
+        Art.Build<RankGainedMenu>(m =>
+        {
+            Instance<RewardPanel>(m, "rewardPanelInstance");
+            var ok = Scenes.Get<Button>(m, "buttonOk").gameObject.AddComponent<PositionChanger>();
+            Scenes.Set(ok, "positions", new List<Vector3> { new Vector3(0, -60, 0), new Vector3(0, -30, 0) });
         });
 
         // The garage: the bundle "bundles/menus/busupgrade" holds its menu, which keeps the bundle's asset.

@@ -1,0 +1,96 @@
+using System.Linq;
+using Headless;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Stamina spent on going to battle and restored with the game's time, ranks gained with experience, buffs got as rewards.
+public class StaminaRankBuffTests
+{
+    // Taps mission 1 on the map and its battle menu's OK button ("to battle").
+    static void GoToBattle()
+    {
+        MapController.Instance.MapViewer.TapCell(TilesStorage.Instance.CellCollection.GetCellByMission(1));
+        Host.Field<Button>(MenuManager.Instance.GetMenu<EnterTheBattleMenu>(), "buttonOk").onClick.Invoke();
+    }
+
+    [Fact]
+    public void GoingToBattleSpendsStaminaWhichComesBackWithTheGamesTime()
+    {
+        Host.StartToMap();
+        var stamina = StaminaManager.Instance;
+        var cost = WebConfigParams.Instance.StaminaSpendBattle;
+        stamina.Remove(stamina.Stamina - cost + 1);
+
+        GoToBattle();
+        Assert.True(MenuManager.Instance.GetMenu<StaminaMenu>().IsShowing);
+        Assert.Equal(cost - 1, stamina.Stamina);
+
+        // One point back after StaminaMinutesToGain minutes of the game's time (frames of 10 s here).
+        var step = Engine.FrameStep;
+        var start = Time.unscaledTime;
+        Engine.FrameStep = 10;
+        try
+        {
+            Assert.True(Engine.RunUntil(() => stamina.Stamina == cost, 100));
+        }
+        finally
+        {
+            Engine.FrameStep = step;
+        }
+        Assert.InRange(Time.unscaledTime - start, WebConfigParams.Instance.StaminaMinutesToGain * 60, WebConfigParams.Instance.StaminaMinutesToGain * 60 + 10);
+
+        GoToBattle();
+        Assert.Equal(0, stamina.Stamina);
+    }
+
+    [Fact]
+    public void ExperienceGivesTheNextRankWhoseMenuGivesItsReward()
+    {
+        var dataPath = Host.StartToMap();
+        var ranks = RankStorage.Instance;
+        ranks.AddXP(ranks.RequiredXP - 1);
+        Assert.Equal(1, ranks.PlayerLevel);
+        ranks.AddXP(1);
+        Assert.Equal(2, ranks.PlayerLevel);
+        Assert.True(ranks.NeedTakeReward);
+
+        // As the map presents it for a rank whose reward is not taken (nothing in the build does).
+        var reward = ranks.Reward.Currencies[InGameCurrencies.Coins];
+        var menu = MenuManager.Instance.Present<RankGainedMenu>();
+        var ok = Host.Field<Button>(menu, "buttonOk");
+        Assert.True(Engine.RunUntil(() => ok.gameObject.activeSelf, 300));
+        ok.onClick.Invoke();
+        Assert.False(ranks.NeedTakeReward);
+        Assert.Equal(reward, MoneyManager.Instance.Coins);
+        Assert.True(reward > 0);
+
+        Host.Quit();
+        Host.StartToMap(dataPath);
+        Assert.Equal(2, RankStorage.Instance.PlayerLevel);
+        Assert.False(RankStorage.Instance.NeedTakeReward);
+    }
+
+    [Fact]
+    public void ABuffFromARewardIsKeptAndBuffsOpenWithTheStarsWon()
+    {
+        var dataPath = Host.StartToMap();
+        Assert.False(BuffManager.Instance.IsFeatureAvailable);
+        QuestReward.Parse("buff EnhancedTeam 2").Give(false);
+        Assert.Equal(2, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnhancedTeam));
+
+        // The buffs open once the missions won give enough stars.
+        var stars = 0;
+        for (var mission = 1; stars < WebConfigParams.Instance.BuffUnlockStars; mission++)
+        {
+            Assert.False(BuffManager.Instance.IsFeatureAvailable);
+            MissionsStorage.Instance.AddMissionAttempt(mission);
+            MissionsStorage.Instance.AddMissionWin(mission, 3);
+            stars += 3;
+        }
+        Assert.True(BuffManager.Instance.IsFeatureAvailable);
+        Host.Quit();
+        Host.StartToMap(dataPath);
+        Assert.Equal(2, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnhancedTeam));
+    }
+}
