@@ -18,26 +18,24 @@ public static class Scenes
         Art.Sprites["spriteHolderMissionIcons"] = new[] { "zombiesMap", "starsMap", "skullMap" };
         for (var set = 1; set <= SetManager.MaxSetCount; set++)
             Art.Sprites[set.ToString()] = new[] { "tile1" };
-        // The sound bundles' prefabs hold their sound players (SoundsMap, ...).
-        foreach (SoundManager.SoundBundle bundle in System.Enum.GetValues(typeof(SoundManager.SoundBundle)))
-            if (bundle != SoundManager.SoundBundle.None)
-                Resources.Load(bundle.ToString().ToLowerInvariant(), typeof(SoundManager).Assembly.GetType(bundle.ToString()));
         // The settings toggles of the profile menu and the privacy menu's: the toggle prefab (on, as Unity's toggle control is made) with its caption.
         var toggle = Resources.Load<UnityEngine.UI.Toggle>("Prefabs/SettingsToggle");
         toggle.isOn = true;
         Resources.Load<TextV2>("Prefabs/SettingsToggleCaption").transform.SetParent(toggle.transform, false);
         var profile = Resources.Load<ProfileMenu>("Menus/ProfileMenu");
         foreach (var name in new[] { "soundToggle", "musicToggle", "tipsToggle", "notificationsToggle" })
-            Set(Get(profile, name), "prefab", toggle.gameObject);
-        Set(Get(Resources.Load<PrivacyAcceptMenu>("Menus/PrivacyAcceptMenu"), "prefabInstanceToggle"), "prefab", toggle.gameObject);
+            Set(Get<object>(profile, name), "prefab", toggle.gameObject);
+        Set(Get<object>(Resources.Load<PrivacyAcceptMenu>("Menus/PrivacyAcceptMenu"), "prefabInstanceToggle"), "prefab", toggle.gameObject);
         // The language list's viewport, sized by its layout element.
-        var languages = (UnityEngine.UI.ScrollRect)Get(Resources.Load<LanguageSelectMenu>("Menus/LanguageSelectMenu"), "scroller");
+        var languages = Get<UnityEngine.UI.ScrollRect>(Resources.Load<LanguageSelectMenu>("Menus/LanguageSelectMenu"), "scroller");
         languages.viewport = (RectTransform)Resources.Load<UnityEngine.UI.LayoutElement>("Prefabs/LanguageListViewport").transform;
         languages.viewport.SetParent(languages.transform, false);
         // The debug menu's panels are its children.
         var debug = Resources.Load<DebugMenu>("Menus/DebugMenu");
         foreach (var panel in new[] { typeof(DebugMenuCurrency), typeof(DebugMenuBoxes), typeof(DebugMenuLocalTime), typeof(DebugMenuTimeBoxes), typeof(DebugMenuUpgradeUnits) })
             ((Component)Resources.Load("Prefabs/" + panel.Name, panel)).transform.SetParent(debug.transform, false);
+        Prefabs.Register();
+        UpgradePrefabs.Register();
         Engine.RegisterScene("Starter", () => new GameObject("Starter").AddComponent<StarterSceneController>());
         Engine.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<SplashSceneController>());
         Engine.RegisterScene("Empty", () => { });
@@ -63,9 +61,13 @@ public static class Scenes
         Set(menus, "waterBar", Child(battleBars.transform, "WaterBar").AddComponent<WaterBar>());
         Set(menus, "rageBar", Child(battleBars.transform, "RageBar").AddComponent<RageBar>());
         Child(menus.transform, "WarningMessages").AddComponent<WarningMessageManager>();
+        // The zombiepedia's camera renders its pages; its script gets the camera's messages.
+        var zombiepediaCamera = Child(map.transform, "ZombiepediaCamera");
+        Set(map, "zombiepediaCamera", zombiepediaCamera.AddComponent<ZombiepediaCamera>());
+        Set(zombiepediaCamera.GetComponent<ZombiepediaCamera>(), "cameraComponent", zombiepediaCamera.AddComponent<Camera>());
     }
 
-    private static GameObject Child(Transform parent, string name)
+    internal static GameObject Child(Transform parent, string name)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent, false);
@@ -73,14 +75,15 @@ public static class Scenes
     }
 
     // A serialized field as the scene file sets it.
-    private static void Set(object target, string field, object value)
+    internal static void Set(object target, string field, object value)
     {
         Field(target, field).SetValue(target, value);
     }
 
-    private static object Get(object target, string field)
+    // A serialized field as the scene file sets it, or as the code reads it.
+    internal static T Get<T>(object target, string field)
     {
-        return Field(target, field).GetValue(target);
+        return (T)Field(target, field).GetValue(target);
     }
 
     private static FieldInfo Field(object target, string field)

@@ -20,6 +20,8 @@ namespace UnityEngine
         [NonSerialized] internal bool dontDestroyOnLoad;
         // A prefab asset (loaded, never instantiated): it gets no messages and is not part of any scene.
         [NonSerialized] internal bool isPrefabAsset;
+        // A prefab asset whose empty references got blank objects (Cloner.FillPrefabBlanks).
+        [NonSerialized] internal bool blanksFilled;
         [NonSerialized] internal string sceneName;
 
         public string tag = "Untagged";
@@ -74,7 +76,7 @@ namespace UnityEngine
                 if (isDestroyed || isPrefabAsset) return false;
                 for (var t = transform; t != null; t = t.parentTransform)
                 {
-                    if (!t.go.activeSelfFlag) return false;
+                    if (!t.go.activeSelfFlag || t.go.isPrefabAsset) return false;
                 }
                 return true;
             }

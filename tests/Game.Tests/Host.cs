@@ -39,6 +39,20 @@ public static class Host
         return dataPath;
     }
 
+    // A serialized field of a scene object or menu: the button, text or panel that the screen shows.
+    public static T Field<T>(object target, string name)
+    {
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (field != null)
+            {
+                return (T)field.GetValue(target);
+            }
+        }
+        throw new MissingFieldException(target.GetType().Name, name);
+    }
+
     // Quits the game as the device does (it saves), so that a later start on the same folder loads the save.
     public static void Quit()
     {
