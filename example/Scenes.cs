@@ -1,6 +1,9 @@
+using System;
+using System.Linq;
 using System.Reflection;
 using Headless;
 using UnityEngine;
+using UnityEngine.UI;
 
 // What each scene of the build holds: the engine builds these root objects when the scene loads (the references left
 // unset get blank objects, as a prefab with empty children would).
@@ -11,20 +14,39 @@ public static class Scenes
         Art.MixerGroups = new[] { "Master", "Battle" };
         // The sprites the game looks up by name in its sprite holders: currency bar icons, mission cell icons, and the
         // tiles of each set's map (bundle "maptiles/<set>").
-        Art.Sprites["barIcons"] = new[] { "bar_coins", "bar_prem", "bar_tickets", "bar_fuel" };
+        Art.Sprites["barIcons"] = new[] { "bar_coins", "bar_prem", "bar_tickets", "bar_fuel", "bar_xp" };
         Art.Sprites["spriteHolderMissionIcons"] = new[] { "zombiesMap", "starsMap", "skullMap" };
+        // The quests panels' buttons: their taps (gold, green, red) and the heads of the units giving the quests.
+        Art.Sprites["questTapHolder"] = new[] { "gold", "green", "red" }.SelectMany(t => new[] { "quest_" + t, "quest_" + t + "_tap" }).ToArray();
+        Art.Sprites["heads"] = Enum.GetNames(typeof(UnitsHeadsStorage.Head)).Select(h => "unit_" + h + "_crop").ToArray();
         for (var set = 1; set <= SetManager.MaxSetCount; set++)
             Art.Sprites[set.ToString()] = new[] { "tile1" };
         Engine.RegisterScene("Starter", () => new GameObject("Starter").AddComponent<StarterSceneController>());
         Engine.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<SplashSceneController>());
         Engine.RegisterScene("Empty", () => { });
         Engine.RegisterScene("Map", BuildMap);
+        // The sound bundles' prefabs ("sounds/<bundle>"), each holding its players.
+        foreach (SoundManager.SoundBundle bundle in System.Enum.GetValues(typeof(SoundManager.SoundBundle)))
+        {
+            var players = typeof(SoundManager).Assembly.GetType(bundle.ToString());
+            if (players != null)
+                Engine.RegisterPrefab(bundle.ToString().ToLowerInvariant(), () => new GameObject(players.Name).AddComponent(players));
+        }
+        // A menu's reward panel: each figure's text sits under a CanvasGroup that shows or hides it.
+        Engine.RegisterPrefab("Menus/EnterTheBattleMenu", () =>
+        {
+            var menu = new GameObject("EnterTheBattleMenu", typeof(RectTransform)).AddComponent<EnterTheBattleMenu>();
+            Set(menu, "rewardPanel", RewardPanel(menu.transform));
+            return menu;
+        });
+        Engine.RegisterPrefab("Menus/QuestUnitMenu", QuestUnitMenu);
     }
 
-    // The loading screen and the map; the map's buttons are under its UI (bgUI), and the battle's bars of the shared
-    // menu manager are inactive.
+    // The loading screen and the map; the map's buttons and its quests panels (left and right) are under its UI (bgUI),
+    // and the battle's bars of the shared menu manager are inactive.
     private static void BuildMap()
     {
+        new GameObject("SoundManager").AddComponent<SoundManager>();
         new GameObject("LoadScreen").AddComponent<LoadScreenPresenter>();
         var map = new GameObject("MapController").AddComponent<MapController>();
         var bgUI = Child(map.transform, "BgUI");
@@ -35,14 +57,62 @@ public static class Scenes
         Set(map, "menuManager", menus);
         Set(menus, "bottomButtonsPanel", Child(bgUI.transform, "BottomButtons").AddComponent<BottomButtonsPanel>());
         Set(menus, "setChangeButton", Child(bgUI.transform, "SetChangeButton").AddComponent<SetChangeButton>());
+        Set(map, "questsPanels", new[] { Quests(bgUI.transform, QuestsPanel.PanelType.Left), Quests(bgUI.transform, QuestsPanel.PanelType.Right) });
         Set(menus, "zombiesCounter", Child(battleBars.transform, "ZombiesCounter").AddComponent<EventZombiesCounter>());
         Set(menus, "waterBar", Child(battleBars.transform, "WaterBar").AddComponent<WaterBar>());
         Set(menus, "rageBar", Child(battleBars.transform, "RageBar").AddComponent<RageBar>());
     }
 
-    private static GameObject Child(Transform parent, string name)
+    // A quests panel: its buttons in a scroll rect's content, laid out in a column; its offers button has a timer.
+    private static QuestsPanel Quests(Transform parent, QuestsPanel.PanelType side)
     {
-        var go = new GameObject(name);
+        var quests = Child(parent, "QuestsPanel" + side, typeof(RectTransform)).AddComponent<QuestsPanel>();
+        var scroll = Child(quests.transform, "Scroll").AddComponent<ScrollRect>();
+        scroll.content = (RectTransform)Child(scroll.transform, "Content").AddComponent<VerticalLayoutGroup>().transform;
+        var offers = Child(quests.transform, "OffersButton", typeof(RectTransform));
+        offers.AddComponent<OfferTimer>();
+        Set(quests, "panelType", side);
+        Set(quests, "scrollRect", scroll);
+        Set(quests, "offersButtonPrefab", offers.AddComponent<BaseQuestButton>());
+        return quests;
+    }
+
+    // The quest giver's menu: its buttons and progress bar are the sections it switches between, its reward panel and
+    // watch video button are made from their prefabs.
+    private static QuestUnitMenu QuestUnitMenu()
+    {
+        var menu = new GameObject("QuestUnitMenu", typeof(RectTransform)).AddComponent<QuestUnitMenu>();
+        var rewards = Child(menu.transform, "RewardPanel").AddComponent<PrefabInstance>();
+        Set(rewards, "prefab", Engine.Prefab(() => RewardPanel(null)).gameObject);
+        var watch = Child(menu.transform, "ButtonWatchVideo").AddComponent<PrefabInstance>();
+        Set(watch, "prefab", Engine.Prefab(() => new GameObject("WatchVideoButton", typeof(Button)).AddComponent<WatchVideoButton>()).gameObject);
+        var ok = Child(menu.transform, "ButtonOk").AddComponent<GreenButton>();
+        var support = Child(menu.transform, "ButtonSupport").AddComponent<Button>();
+        var progress = Child(menu.transform, "ProgressBar").AddComponent<ProgressBar>();
+        var claim = Child(menu.transform, "ButtonClaim").AddComponent<Button>();
+        Set(menu, "rewardPanelInstance", rewards);
+        Set(menu, "buttonWatchVideoInstance", watch);
+        Set(menu, "buttonOk", ok);
+        Set(menu, "buttonSupport", support);
+        Set(menu, "progressBar", progress);
+        Set(menu, "buttonClaim", claim);
+        var sections = Child(menu.transform, "Sections").AddComponent<SectionSelector>();
+        Set(sections, "sections", new[] { ok.gameObject, watch.gameObject, support.gameObject, progress.gameObject, claim.gameObject });
+        Set(menu, "sectionSelectorButtons", sections);
+        return menu;
+    }
+
+    private static RewardPanel RewardPanel(Transform parent)
+    {
+        var panel = Child(parent, "RewardPanel", typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter)).AddComponent<RewardPanel>();
+        foreach (var text in new[] { "textCoins", "textPrem", "textExp", "textStamina", "textBuffs", "textShopBox1", "textLegBox", "textItems" })
+            Set(panel, text, Child(Child(panel.transform, text, typeof(CanvasGroup), typeof(HorizontalLayoutGroup)).transform, "Text").AddComponent<TextV2>());
+        return panel;
+    }
+
+    private static GameObject Child(Transform parent, string name, params System.Type[] components)
+    {
+        var go = new GameObject(name, components);
         go.transform.SetParent(parent, false);
         return go;
     }

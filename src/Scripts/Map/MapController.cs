@@ -27,6 +27,7 @@ public class MapController : SceneController
     [SerializeField] private SpriteHolder spriteHolderMissionIcons;
     [SerializeField] private MapResources mapResources;
     [SerializeField] private FxBlackSmoke fxBlackSmokePrefab;
+    [SerializeField] private QuestsPanel[] questsPanels;
 
     private UnitUpgradeBalloonController unitUpgradeBalloonController;
 
@@ -46,6 +47,7 @@ public class MapController : SceneController
     public SpriteHolder SpriteHolderMissionIcons { get { return spriteHolderMissionIcons; } }
     public MapResources MapResources { get { return mapResources; } }
     public FxBlackSmoke FxBlackSmokePrefab { get { return fxBlackSmokePrefab; } }
+    public QuestsPanel[] QuestsPanels { get { return questsPanels; } }
 
     // The map's pixel zoom: the main camera shows the map at this many screen pixels per map pixel.
     public float ScaleFactor { get; private set; }

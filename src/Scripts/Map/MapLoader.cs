@@ -43,6 +43,11 @@ public class MapLoader : MonoBehaviour
         DiscountsManager.Instance.ProcessDiscounts(Discount.ProcessReasons.MapLoader);
         PresentRequestedMenu();
         IsLoaded = true;
+
+        // The quests that came while the map was loading appear on its panels, once the shown panels have made their buttons.
+        yield return null;
+        foreach (var panel in MapController.Instance.QuestsPanels)
+            panel.StartCoroutine(panel.CoAnimateCompletedAndNewQuests());
     }
 
     // A mission won for the first time opens its tile; the map draws it last and animates it.
