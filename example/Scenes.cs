@@ -40,10 +40,19 @@ public static class Scenes
             return menu;
         });
         Engine.RegisterPrefab("Menus/QuestUnitMenu", QuestUnitMenu);
+        // The inbox: its accept all button has its text.
+        Engine.RegisterPrefab("Menus/InboxMenu", () =>
+        {
+            var menu = new GameObject("InboxMenu", typeof(RectTransform)).AddComponent<InboxMenu>();
+            var acceptAll = Child(menu.transform, "ButtonAcceptAll").AddComponent<Button>();
+            Child(acceptAll.transform, "Text").AddComponent<TextV2>();
+            Set(menu, "buttonAcceptAll", acceptAll);
+            return menu;
+        });
     }
 
-    // The loading screen and the map; the map's buttons and its quests panels (left and right) are under its UI (bgUI),
-    // and the battle's bars of the shared menu manager are inactive.
+    // The sound manager, the loading screen and the map; the map's buttons and its quests panels (left and right) are
+    // under its UI (bgUI), its warning messages beside it, and the battle's bars of the shared menu manager are inactive.
     private static void BuildMap()
     {
         new GameObject("SoundManager").AddComponent<SoundManager>();
@@ -57,6 +66,7 @@ public static class Scenes
         Set(map, "menuManager", menus);
         Set(menus, "bottomButtonsPanel", Child(bgUI.transform, "BottomButtons").AddComponent<BottomButtonsPanel>());
         Set(menus, "setChangeButton", Child(bgUI.transform, "SetChangeButton").AddComponent<SetChangeButton>());
+        Child(map.transform, "WarningMessages").AddComponent<WarningMessageManager>();
         Set(map, "questsPanels", new[] { Quests(bgUI.transform, QuestsPanel.PanelType.Left), Quests(bgUI.transform, QuestsPanel.PanelType.Right) });
         Set(menus, "zombiesCounter", Child(battleBars.transform, "ZombiesCounter").AddComponent<EventZombiesCounter>());
         Set(menus, "waterBar", Child(battleBars.transform, "WaterBar").AddComponent<WaterBar>());

@@ -16,11 +16,21 @@ namespace Facebook.Unity
     {
         const string OfflineError = "Facebook servers are not reachable";
 
-        static bool initCalled;
         static bool hooked;
         static readonly List<KeyValuePair<int, Action>> pending = new List<KeyValuePair<int, Action>>();
+        // The app's init of the SDK: a hidden object made by Init, so that a new run (Engine.Start destroys it) inits again.
+        static GameObject sdk;
+        static bool initialized;
 
-        public static bool IsInitialized { get; private set; }
+        static bool initCalled
+        {
+            get { return sdk != null; }
+        }
+
+        public static bool IsInitialized
+        {
+            get { return initCalled && initialized; }
+        }
 
         public static bool IsLoggedIn
         {
@@ -48,11 +58,15 @@ namespace Facebook.Unity
                 Debug.LogWarning("FB.Init() has already been called.  You only need to call this once and only once.");
                 return;
             }
-            initCalled = true;
+            pending.Clear();
+            initialized = false;
+            sdk = new GameObject("[Facebook]");
+            sdk.hideFlags = HideFlags.HideAndDontSave;
+            UnityEngine.Object.DontDestroyOnLoad(sdk);
             Debug.Log("FB.Init appId=" + appId);
             NextFrame(() =>
             {
-                IsInitialized = true;
+                initialized = true;
                 if (onInitComplete != null)
                 {
                     onInitComplete();

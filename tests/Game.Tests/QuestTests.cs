@@ -1,9 +1,10 @@
 using System.Linq;
+using Facebook.Unity;
 using Headless;
 using UnityEngine.UI;
 using Xunit;
 
-// The quests on the map's left panel: the daily quest and its reward, the crash quest after a run cut short.
+// The quests on the map's left panel: the daily quest and its reward, the crash quest after a run cut short; the inbox.
 public class QuestTests
 {
     // The quest's button shown on the left panel (a new one comes in from the side first).
@@ -68,5 +69,34 @@ public class QuestTests
 
         Host.StartToMap(path);
         Assert.False(Engine.RunUntil(() => Button(BaseQuestButton.QuestType.CrashSupport) != null, 100));
+    }
+
+    [Fact]
+    public void OfflineTheInboxOfAPlayerSignedInToFacebookHasNoRequestsToAccept()
+    {
+        FB.SignInForTests("1001", "token");
+        try
+        {
+            Host.StartToMap();
+            Assert.Equal(FbLogin.LoginState.LoggedIn, FacebookManager.FbLogin.State);
+            Assert.False(Engine.RunUntil(() => Button(BaseQuestButton.QuestType.Inbox) != null, 100));
+
+            // Facebook's servers are not here: the friends' requests don't load.
+            var inbox = MenuManager.Instance.Present<InboxMenu>();
+            Engine.RunUntil(() => false, 100);
+            Assert.True(inbox.IsShowing);
+            Assert.Equal(0, Host.Field<VerticalLayoutGroup>(inbox, "scrollContent").transform.childCount);
+
+            // With the fuel full, accepting is refused with a warning.
+            Host.Field<Button>(inbox, "buttonAcceptAll").onClick.Invoke();
+            Assert.Equal("Your fuel is full", Host.Field<TextV2>(Host.Field<WarningMessage>(WarningMessageManager.Instance, "message"), "message").text);
+            Assert.Equal(StaminaManager.Instance.MaxStamina, StaminaManager.Instance.Stamina);
+            Host.Field<Button>(inbox, "buttonClose").onClick.Invoke();
+            Assert.False(inbox.IsShowing);
+        }
+        finally
+        {
+            FB.LogOut();
+        }
     }
 }
