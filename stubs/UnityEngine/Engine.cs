@@ -71,6 +71,12 @@ namespace Headless
             return condition();
         }
 
+        // The device sends the app to the background (paused) or brings it back: OnApplicationPause(paused) to every behaviour.
+        public static void Pause(bool paused)
+        {
+            EngineLoop.Broadcast("OnApplicationPause", paused);
+        }
+
         public static bool QuitRequested
         {
             get { return EngineLoop.quitRequested; }
