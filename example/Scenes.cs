@@ -16,9 +16,12 @@ public static class Scenes
         // tiles of each set's map (bundle "maptiles/<set>").
         Art.Sprites["barIcons"] = new[] { "bar_coins", "bar_prem", "bar_tickets", "bar_fuel", "bar_xp" };
         Art.Sprites["spriteHolderMissionIcons"] = new[] { "zombiesMap", "starsMap", "skullMap" };
-        // The quests panels' buttons: their taps (gold, green, red) and the heads of the units giving the quests.
+        // The quests panels' buttons: their taps (gold, green, red).
         Art.Sprites["questTapHolder"] = new[] { "gold", "green", "red" }.SelectMany(t => new[] { "quest_" + t, "quest_" + t + "_tap" }).ToArray();
-        Art.Sprites["heads"] = Enum.GetNames(typeof(UnitsHeadsStorage.Head)).Select(h => "unit_" + h + "_crop").ToArray();
+        // The heads (of the quest givers, and the weekly events' banners) and the weekly events' icons.
+        Art.Sprites["heads"] = Enum.GetNames(typeof(UnitsHeadsStorage.Head)).Select(h => "unit_" + h + "_crop")
+            .Concat(Enum.GetNames(typeof(WeeklyEvent.EventTypes)).Select(e => e + "_banner")).ToArray();
+        Art.Sprites["eventIcons"] = new[] { "common", "rage", "halloween", "xmas" };
         for (var set = 1; set <= SetManager.MaxSetCount; set++)
             Art.Sprites[set.ToString()] = new[] { "tile1" };
         Engine.RegisterScene("Starter", () => new GameObject("Starter").AddComponent<StarterSceneController>());
@@ -40,6 +43,19 @@ public static class Scenes
             return menu;
         });
         Engine.RegisterPrefab("Menus/QuestUnitMenu", QuestUnitMenu);
+        // The weekly event's menu: its leaderboard's reward panels show a reward panel made from its prefab.
+        Engine.RegisterPrefab("Menus/WeeklyEventMenu", () =>
+        {
+            var menu = new GameObject("WeeklyEventMenu", typeof(RectTransform)).AddComponent(GameType("WeeklyEventMenu"));
+            var panels = Child(menu.transform, "Panels").AddComponent(GameType("WeeklyEventMenuPanelsController"));
+            var reward = Child(panels.transform, "RewardPanelPrefab").AddComponent(GameType("WeeklyEventRewardPanel"));
+            var rewards = Child(reward.transform, "RewardPanel").AddComponent<PrefabInstance>();
+            Set(rewards, "prefab", Engine.Prefab(() => RewardPanel(null)).gameObject);
+            Set(reward, "rewardPanelInstance", rewards);
+            Set(panels, "prefabRewardPanel", reward);
+            Set(menu, "panels", panels);
+            return menu;
+        });
         // The inbox: its accept all button has its text.
         Engine.RegisterPrefab("Menus/InboxMenu", () =>
         {
@@ -118,6 +134,12 @@ public static class Scenes
         foreach (var text in new[] { "textCoins", "textPrem", "textExp", "textStamina", "textBuffs", "textShopBox1", "textLegBox", "textItems" })
             Set(panel, text, Child(Child(panel.transform, text, typeof(CanvasGroup), typeof(HorizontalLayoutGroup)).transform, "Text").AddComponent<TextV2>());
         return panel;
+    }
+
+    // A class of the game that only the game's own code names (internal).
+    private static System.Type GameType(string name)
+    {
+        return typeof(Game).Assembly.GetType(name);
     }
 
     private static GameObject Child(Transform parent, string name, params System.Type[] components)

@@ -330,10 +330,12 @@ public class WeeklyEventManager : WeeklyEvent, ISaveable
         var deck = new List<int> { RankStorage.Instance.PlayerLevel };
         if (useUnitsDeck)
         {
+            // Items (barrels, medkits) have no upgrades: level 0.
             foreach (var unit in UnitsManager.Instance.UnitsSelectedForBattle)
             {
+                var record = UnitUpgradeManager.Instance.GetRecord(unit);
                 deck.Add((int)unit);
-                deck.Add(UnitUpgradeManager.Instance.GetRecord(unit).CurrentRank);
+                deck.Add(record == null ? 0 : record.CurrentRank);
             }
         }
         return deck.ToArray();

@@ -159,7 +159,7 @@ internal class WeeklyEventMenu : WindowMenu
             {
                 Currencies =
                       {
-                        {InGameCurrencies.Coins, WeeklyEventManager.Instance.EventData.StartCost}
+                        [InGameCurrencies.Coins] = WeeklyEventManager.Instance.EventData.StartCost
                       }
             }, true, false))
             {

@@ -1,0 +1,105 @@
+using System.Linq;
+using Headless;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The weekly event, with the events server's fake (the settings' default): its button on the map's right panel, its
+// menu with the leaderboard, and the start of its battles (the battle itself is the battle tests' part).
+public class WeeklyEventTests
+{
+    static BaseQuestButton EventButton()
+    {
+        var shown = Host.Field<ScrollRect>(MapController.Instance.QuestsPanels[1], "scrollRect").content;
+        return shown.GetComponentsInChildren<BaseQuestButton>().FirstOrDefault(b => b.Type == BaseQuestButton.QuestType.WeeklyEvent);
+    }
+
+    // The events run on the device's clock (an event is on about 7/8 of the time): outside one, time runs on to the next.
+    static void WaitForActiveEvent()
+    {
+        var step = Engine.FrameStep;
+        Engine.FrameStep = 5f;
+        try
+        {
+            Assert.True(Engine.RunUntil(() => WeeklyEventManager.Instance.EventData.EventState == WeeklyEventData.EventStates.Active
+                && WeeklyEventManager.Instance.ActiveEvent != null, 400));
+        }
+        finally
+        {
+            Engine.FrameStep = step;
+        }
+    }
+
+    // The event opens at 3 stars: a mission won with 3 (as the battle's end records it), then the map again.
+    static void UnlockEvent(string path)
+    {
+        MissionsStorage.Instance.AddMissionWin(1, 3);
+        Host.Quit();
+        Host.StartToMap(path);
+        WaitForActiveEvent();
+    }
+
+    static CommonMenu OpenEvent()
+    {
+        Assert.True(Engine.RunUntil(() => EventButton() != null, 100));
+        EventButton().Button.onClick.Invoke();
+        var menu = MenuManager.Instance.CurrentMenu;
+        Assert.Equal("WeeklyEventMenu", menu.GetType().Name);
+        Engine.RunUntil(() => false, 60);
+        return menu;
+    }
+
+    static Button StartButton(CommonMenu menu, string name)
+    {
+        return Host.Field<Button>(Host.Field<WeeklyEventBottomPanel>(menu, "bottomPanel"), name);
+    }
+
+    [Fact]
+    public void TheEventOpensAtItsStarsAndItsMenuStartsItsBattleFree()
+    {
+        var path = Host.StartToMap();
+        Assert.False(Engine.RunUntil(() => EventButton() != null, 100));
+        UnlockEvent(path);
+
+        var menu = OpenEvent();
+        Assert.StartsWith("Time left: ", Host.Field<TextV2>(menu, "timerText").text);
+        Assert.True(Host.Field<GameObject>(menu, "infoPanel").activeSelf);
+        Assert.False(StartButton(menu, "paidStartButton").gameObject.activeSelf);
+        StartButton(menu, "freeStartButton").onClick.Invoke();
+
+        var type = WeeklyEventManager.Instance.ActiveEvent.EventType.ToString();
+        Assert.True(Engine.RunUntil(() => GameController.Settings != null && GameController.Settings.Mode.ToString() == type, 100));
+        Assert.Equal(0, MoneyManager.Instance.CurrencyAmount(InGameCurrencies.Coins));
+    }
+
+    [Fact]
+    public void TheKillsOfTheEventsBattlesMakeItsLeaderboardAndAfterTheFreeAttemptsAStartCostsCoins()
+    {
+        var path = Host.StartToMap();
+        UnlockEvent(path);
+        var manager = WeeklyEventManager.Instance;
+        var authorized = 0;
+        manager.StartEventBattleAuthorized += free => authorized++;
+        for (var attempt = 1; attempt <= manager.EventData.FreeAttempts; attempt++)
+        {
+            // As the event's menu starts a battle, and as the battle's end reports its kills.
+            manager.RequestStartEventBattle();
+            Assert.True(Engine.RunUntil(() => authorized == attempt, 100));
+            manager.SendEventBattleResults(40);
+            Engine.RunUntil(() => false, 400);
+        }
+
+        var menu = OpenEvent();
+        var me = Host.Field<WeeklyEventPanel>(Host.Field<MonoBehaviour>(menu, "panels"), "panelMe");
+        Assert.Equal(Settings.Instance.PlayerName, Host.Field<TextV2>(me, "nickText").text);
+        Assert.Equal("40", Host.Field<TextV2>(me, "bestText").text);
+        Assert.Equal("120", Host.Field<TextV2>(me, "totalText").text);
+        Assert.Equal("120", Host.Field<TextV2>(menu, "globalKillsCounter").text);
+        Assert.False(StartButton(menu, "freeStartButton").gameObject.activeSelf);
+
+        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, manager.EventData.StartCost);
+        StartButton(menu, "paidStartButton").onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => GameController.Settings != null, 100));
+        Assert.Equal(0, MoneyManager.Instance.CurrencyAmount(InGameCurrencies.Coins));
+    }
+}
