@@ -43,6 +43,21 @@ public static class Scenes
             return menu;
         });
         Engine.RegisterPrefab("Menus/QuestUnitMenu", QuestUnitMenu);
+        // PVP: the menu of a player without enough units (its bundle's asset holds it, it shows the units to collect); the PVP menu's views report to it,
+        // the cells and buttons of its deck editor have their unit level icons, its head panels their rewards; the sprites
+        // of the units and the leagues.
+        Art.Build<PVPAvailableScriptable>(s => Set(s, "menu", Art.Prefab<PVPAvailableMenu>()));
+        Art.Build<PVPAvailableMenu>(m => Instance<CollectBigTextToUnlock>(Get<PrefabInstance>(m, "prefabInstanceCollectUnits")));
+        Art.Build<PVPUnitCell>(c => Instance<UnitLevelIcon>(Get<PrefabInstance>(c, "prefabInstanceUnitLevelIcon")));
+        Art.Build<PVPHireButton>(b => Instance<UnitLevelIcon>(Get<PrefabInstance>(b, "prefabInstanceUnitLevelIcon")));
+        Art.Build<PVPMenu>(m =>
+        {
+            foreach (var view in new[] { "roomView", "editDeckView", "rewardView" })
+                Set(Get<ViewColleague>(m, view), "mediator", m);
+        });
+        Art.Build<PVPHeadPanel>(p => Set(Get<PrefabInstance>(p, "rewardPanelInstance"), "prefab", Engine.Prefab(() => RewardPanel(null)).gameObject));
+        Art.Sprites["units"] = Art.Sprites["unitsImages"] = Enum.GetNames(typeof(CreatureTemplate.CreatureType));
+        Art.Sprites["panelsSpriteHolder"] = Art.Sprites["iconsSpriteHolder"] = Enumerable.Range(1, 10).Select(l => "league" + l).ToArray();
         // The weekly event's menu: its leaderboard's reward panels show a reward panel made from its prefab.
         Engine.RegisterPrefab("Menus/WeeklyEventMenu", () =>
         {
@@ -95,11 +110,14 @@ public static class Scenes
         var quests = Child(parent, "QuestsPanel" + side, typeof(RectTransform)).AddComponent<QuestsPanel>();
         var scroll = Child(quests.transform, "Scroll").AddComponent<ScrollRect>();
         scroll.content = (RectTransform)Child(scroll.transform, "Content").AddComponent<VerticalLayoutGroup>().transform;
-        var offers = Child(quests.transform, "OffersButton", typeof(RectTransform));
-        offers.AddComponent<OfferTimer>();
         Set(quests, "panelType", side);
         Set(quests, "scrollRect", scroll);
-        Set(quests, "offersButtonPrefab", offers.AddComponent<BaseQuestButton>());
+        Set(quests, "offersButtonPrefab", Engine.Prefab(() =>
+        {
+            var offers = new GameObject("OffersButton", typeof(RectTransform));
+            offers.AddComponent<OfferTimer>();
+            return offers.AddComponent<BaseQuestButton>();
+        }));
         return quests;
     }
 
@@ -134,6 +152,20 @@ public static class Scenes
         foreach (var text in new[] { "textCoins", "textPrem", "textExp", "textStamina", "textBuffs", "textShopBox1", "textLegBox", "textItems" })
             Set(panel, text, Child(Child(panel.transform, text, typeof(CanvasGroup), typeof(HorizontalLayoutGroup)).transform, "Text").AddComponent<TextV2>());
         return panel;
+    }
+
+    // A PrefabInstance holding a prefab of T.
+    private static void Instance<T>(PrefabInstance instance) where T : Component
+    {
+        Set(instance, "prefab", Art.Prefab<T>().gameObject);
+    }
+
+    private static T Get<T>(object target, string field)
+    {
+        var type = target.GetType();
+        while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic) == null)
+            type = type.BaseType;
+        return (T)type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 
     // A class of the game that only the game's own code names (internal).

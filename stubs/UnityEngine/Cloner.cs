@@ -231,11 +231,13 @@ namespace UnityEngine
             }
             if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
             {
-                // A scene object's or prefab's reference is a blank child; an asset's (ScriptableObject) is a blank prefab.
+                // A scene object's or prefab's reference is a blank child; an asset's (ScriptableObject) is a blank prefab, and
+                // so is a reference named as a prefab (prefabCard, chestPrefab), which the code instantiates.
                 var rect = t == typeof(RectTransform) || (owner != null && owner.transform is RectTransform) || IsUI(t);
                 var child = new GameObject(name, rect ? new[] { typeof(RectTransform) } : new Type[0]);
-                child.isPrefabAsset = owner == null || owner.go.isPrefabAsset;
-                if (owner != null)
+                var prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+                child.isPrefabAsset = owner == null || owner.go.isPrefabAsset || prefab;
+                if (owner != null && !prefab)
                 {
                     child.transform.parentTransform = owner.transform;
                     owner.transform.children.Add(child.transform);
@@ -243,7 +245,8 @@ namespace UnityEngine
                 if (t == typeof(GameObject)) return child;
                 if (typeof(Transform).IsAssignableFrom(t)) return child.transform;
                 var c = child.AddComponent(t);
-                FillBlanks(c, c, depth + 1);
+                FillBlanks(c, c, prefab ? 0 : depth + 1);
+                Headless.Art.RunBuild(c);
                 return c;
             }
             return Assets.Blank(t, name);

@@ -74,7 +74,7 @@ namespace UnityEngine
                 if (isDestroyed || isPrefabAsset) return false;
                 for (var t = transform; t != null; t = t.parentTransform)
                 {
-                    if (!t.go.activeSelfFlag) return false;
+                    if (!t.go.activeSelfFlag || t.go.isPrefabAsset) return false;
                 }
                 return true;
             }

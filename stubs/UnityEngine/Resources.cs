@@ -79,6 +79,7 @@ namespace UnityEngine
                 var so = (ScriptableObject)Activator.CreateInstance(type, true);
                 Cloner.FillBlanks(so, 1);
                 if (Headless.Art.Sprites.TryGetValue(name, out var sprites)) FillSprites(so, sprites);
+                Headless.Art.RunBuild(so);
                 Messages.Send(so, "Awake", null);
                 Messages.Send(so, "OnEnable", null);
                 asset = so;
@@ -109,7 +110,12 @@ namespace UnityEngine
         {
             var go = new GameObject(Path.GetFileName(path), Cloner.IsUI(component) ? new[] { typeof(RectTransform) } : new Type[0]);
             go.isPrefabAsset = true;
-            if (component != null) Cloner.FillBlanks(go.AddComponent(component), 0);
+            if (component != null)
+            {
+                var c = go.AddComponent(component);
+                Cloner.FillBlanks(c, 0);
+                Headless.Art.RunBuild(c);
+            }
             return go;
         }
 
@@ -130,7 +136,8 @@ namespace UnityEngine
             }
             else if (type == typeof(GameObject))
             {
-                asset = Prefab(path, null);
+                Headless.Art.PrefabComponents.TryGetValue(Path.GetFileName(path), out var component);
+                asset = Prefab(path, component);
             }
             else if (typeof(Component).IsAssignableFrom(type))
             {

@@ -1,6 +1,9 @@
 // The stand-in engine's blank art (no Unity counterpart): engine components of a prefab or scene object with no data get
 // blank art (IBlankArt), and the host (example/ and tests) may give art the data it lacks: clips with a length and events,
-// animator controllers made of them, the groups of a blank audio mixer, the sprites of a blank sprite list.
+// animator controllers made of them, the groups of a blank audio mixer, the sprites of a blank sprite list, and what a blank
+// prefab or asset holds besides blank references.
+using System;
+using Object = UnityEngine.Object;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -23,6 +26,40 @@ namespace Headless
 
         // The blank sprites that a blank asset's sprite list (List<Sprite> or Sprite[]) holds, by the asset's name.
         public static Dictionary<string, string[]> Sprites { get; } = new Dictionary<string, string[]>();
+
+        // What a blank object holding a T (a prefab, an asset, a prefab's or scene object's blank reference) holds, as its
+        // file would: the host sets its fields or adds children. Runs after its empty references got blanks.
+        public static void Build<T>(Action<T> build) where T : Object
+        {
+            builders[typeof(T)] = o => build((T)o);
+        }
+
+        static readonly Dictionary<Type, Action<Object>> builders = new Dictionary<Type, Action<Object>>();
+
+        internal static void RunBuild(Object blank)
+        {
+            for (var t = blank.GetType(); t != null; t = t.BaseType)
+            {
+                if (builders.TryGetValue(t, out var build)) build(blank);
+            }
+            // What the host added to a prefab is part of the prefab.
+            if (blank is Component c && c.go.isPrefabAsset) MarkPrefab(c.transform);
+        }
+
+        static void MarkPrefab(Transform t)
+        {
+            t.go.isPrefabAsset = true;
+            foreach (var child in t.children) MarkPrefab(child);
+        }
+
+        // The component that a blank GameObject prefab holds, by the prefab's name (a bundle's "soundsroulette").
+        public static Dictionary<string, Type> PrefabComponents { get; } = new Dictionary<string, Type>();
+
+        // A blank prefab holding a component of type T.
+        public static T Prefab<T>() where T : Component
+        {
+            return (T)Assets.Load("Art.Prefab/" + typeof(T).Name, typeof(T));
+        }
 
         public static AnimationClip Clip(string name, float length, bool loop = false, params AnimationEvent[] events)
         {

@@ -325,7 +325,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Image : MaskableGraphic, ILayoutElement
+    public class Image : MaskableGraphic, ILayoutElement, IBlankArt
     {
         public enum Type
         {
@@ -354,6 +354,12 @@ namespace UnityEngine.UI
 
         protected Image()
         {
+        }
+
+        // A blank image shows a blank sprite, as a prefab's image shows its sprite.
+        void IBlankArt.FillBlankArt()
+        {
+            if (m_Sprite == null) m_Sprite = (Sprite)Assets.Blank(typeof(Sprite), name);
         }
 
         Sprite activeSprite

@@ -147,6 +147,12 @@ namespace UnityEngine.UI
         {
         }
 
+        // A blank control draws with an image on its object, as Unity's default button does.
+        void IBlankArt.FillBlankArt()
+        {
+            if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Image>() ?? gameObject.AddComponent<Image>();
+        }
+
         public Transition transition
         {
             get { return m_Transition; }
@@ -222,12 +228,6 @@ namespace UnityEngine.UI
         {
             base.Awake();
             if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>();
-        }
-
-        // A blank control is drawn by an image on its object, as Unity's UI controls are made.
-        void IBlankArt.FillBlankArt()
-        {
-            if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>() ?? gameObject.AddComponent<Image>();
         }
 
         protected override void OnEnable()
