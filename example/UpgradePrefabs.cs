@@ -12,12 +12,6 @@ public static class UpgradePrefabs
 
     public static void Register()
     {
-        // The sound bundles "sounds/<name>" hold a prefab with the manager of their sounds (SoundsMap...).
-        foreach (SoundManager.SoundBundle bundle in Enum.GetValues(typeof(SoundManager.SoundBundle)))
-        {
-            var type = typeof(SoundManager).Assembly.GetType(bundle.ToString());
-            Engine.RegisterPrefab(bundle.ToString().ToLowerInvariant(), () => new GameObject(bundle.ToString()).AddComponent(type));
-        }
         var units = Enum.GetNames(typeof(CreatureTemplate.CreatureType));
         Art.Sprites["spriteHolderUnits"] = units;
         foreach (var holder in new[] { "spriteHolderBattleItems", "spriteHolderUnitsX2", "spriteHolderHumanItem", "spriteHolderHumans" })
@@ -26,8 +20,6 @@ public static class UpgradePrefabs
         AddSprites("spriteHolder", "award_coins", "award_prem");
         // The ways to get stamina that its menu lists.
         AddSprites("icons", Enum.GetNames(typeof(LinksMenuPanel.LinksMenuPanelType)));
-        // The experience a rank's reward and its flight show.
-        AddSprites("barIcons", "bar_xp");
         Art.Build<UnitButton>(b => Instance<UnitLevelIcon>(b, "prefabInstanceUnitLevelIcon"));
         // A unit's card shows three characteristics.
         var icons = new[] { "icon_health", "icon_melee", "icon_ranged", "icon_speed", "icon_fortune", "icon_preparetime", "icon_damage",

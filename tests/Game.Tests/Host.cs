@@ -59,30 +59,53 @@ public static class Host
         Application.Quit();
     }
 
-    // Quits the game (unless it quit), starts it again on the same device (and platform) in a new process (a new launch,
-    // see Launches) and runs the rest of the test there: a lambda that captures nothing of the game.
+    static bool crashed;
+
+    // The app ends without quitting (it crashed, or the system killed it): Relaunch then starts it again with no quit.
+    public static void Crash()
+    {
+        crashed = true;
+    }
+
+    // Quits the game (unless it quit or crashed), starts it again on the same device (and platform) in a new process (a
+    // new launch, see Launches) and runs the rest of the test there: a lambda that captures nothing of the game.
     public static void Relaunch(string dataPath, Action rest)
     {
-        if (!Engine.QuitRequested)
+        Relaunch(dataPath, null, rest);
+    }
+
+    // The same, where what the device holds outside the app (a test's sign-in to an SDK) is set up again in the new launch
+    // (device) before the game starts.
+    public static void Relaunch(string dataPath, Action device, Action rest)
+    {
+        if (!Engine.QuitRequested && !crashed)
             Quit();
         var tests = new Launches.Launch().Tests;
         try
         {
+            if (device != null)
+                Run(tests, device);
             var start = tests.GetType("Host").GetMethod("StartToMap");
             start.Invoke(null, new[] { dataPath, Enum.ToObject(start.GetParameters()[1].ParameterType, Application.platform) });
-            var method = tests.ManifestModule.ResolveMethod(rest.Method.MetadataToken);
-            object target = null;
-            if (rest.Target != null)
-            {
-                target = Activator.CreateInstance(method.DeclaringType);
-                foreach (var field in rest.Target.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-                    method.DeclaringType.GetField(field.Name).SetValue(target, field.GetValue(rest.Target));
-            }
-            method.Invoke(target, null);
+            Run(tests, rest);
         }
         catch (TargetInvocationException e)
         {
             ExceptionDispatchInfo.Capture(e.InnerException).Throw();
         }
+    }
+
+    // Runs a lambda of this launch's tests as the new launch's copy of them has it, with the plain values it captured.
+    static void Run(Assembly tests, Action action)
+    {
+        var method = tests.ManifestModule.ResolveMethod(action.Method.MetadataToken);
+        object target = null;
+        if (action.Target != null)
+        {
+            target = Activator.CreateInstance(method.DeclaringType);
+            foreach (var field in action.Target.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+                method.DeclaringType.GetField(field.Name).SetValue(target, field.GetValue(action.Target));
+        }
+        method.Invoke(target, null);
     }
 }
