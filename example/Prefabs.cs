@@ -8,6 +8,20 @@ public static class Prefabs
 {
     public static void Register()
     {
+        // The menus of the bundles "bundles/menus/<name>": their asset holds the menu's prefab.
+        Art.Build<RouletteScriptable>(s =>
+        {
+            var menu = Art.Prefab<RouletteMenu>();
+            Scenes.Set(s, "menu", menu);
+            Scenes.Set(menu, "assetScriptable", s);
+            Scenes.Set(s.PrefabController, "assetScriptable", s);
+        });
+        Art.Build<TimeBoxesScriptable>(s => Scenes.Set(s, "menu", Art.Prefab<TimeBoxesMenu>()));
+        // The sound bundles "sounds/<name>" hold a prefab with the manager of their sounds (SoundsRoulette...).
+        foreach (SoundManager.SoundBundle bundle in System.Enum.GetValues(typeof(SoundManager.SoundBundle)))
+            Art.PrefabComponents[bundle.ToString().ToLowerInvariant()] = typeof(SoundManager).Assembly.GetType(bundle.ToString());
+        Art.Sprites["spriteHolderShopBoxesBig"] = new[] { "box_Shop_Box1", "box_LegBox" };
+
         // The shop and the trader.
         Art.Build<AssistantPackShopMenu>(m =>
         {
@@ -66,6 +80,8 @@ public static class Prefabs
             Scenes.Set(m, "abilityEachUnitPrefabInstances", Instances<UnitAbilityButton>(m, "abilityEachUnit"));
             Instance<RewardPanel>(Get<PrefabInstance>(m, "currencyRewardPrefabInstance"));
         });
+        // An item's panel shows up to three of its characteristics.
+        Art.Build<SmallCharacteristicsPanelsList>(l => Scenes.Set(l, "panels", Children<SmallCharacteristicPanel>(l, "panel")));
         // Each number of a reward panel stands in its own faded row.
         Art.Build<RewardPanel>(p =>
         {
@@ -99,7 +115,10 @@ public static class Prefabs
     {
         var children = new T[4];
         for (var i = 0; i < children.Length; i++)
-            children[i] = Scenes.Child(parent.transform, name + i).AddComponent<T>();
+        {
+            children[i] = Object.Instantiate(Art.Prefab<T>(), parent.transform, false);
+            children[i].name = name + i;
+        }
         return children;
     }
 

@@ -27,6 +27,7 @@ public static class Scenes
     private static void BuildMap()
     {
         new GameObject("LoadScreen").AddComponent<LoadScreenPresenter>();
+        new GameObject("SoundManager").AddComponent<SoundManager>();
         var map = new GameObject("MapController").AddComponent<MapController>();
         var bgUI = Child(map.transform, "BgUI");
         var menus = Child(map.transform, "MenuManager").AddComponent<MenuManager>();

@@ -245,7 +245,7 @@ namespace UnityEngine
                 if (t == typeof(GameObject)) return child;
                 if (typeof(Transform).IsAssignableFrom(t)) return child.transform;
                 var c = child.AddComponent(t);
-                FillBlanks(c, c, depth + 1);
+                FillBlanks(c, c, prefab ? 0 : depth + 1);
                 Headless.Art.RunBuild(c);
                 return c;
             }

@@ -17,6 +17,7 @@ namespace Headless
             SceneManager.Reset();
             Application.ResetEvents();
             Time.Reset();
+            Input.mouse = Vector3.zero;
             Directory.CreateDirectory(dataPath);
             Application.dataFolder = dataPath;
             Application.platform = platform;

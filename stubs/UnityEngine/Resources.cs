@@ -125,7 +125,8 @@ namespace UnityEngine
             }
             else if (type == typeof(GameObject))
             {
-                asset = Prefab(path, null);
+                Headless.Art.PrefabComponents.TryGetValue(Path.GetFileName(path), out var component);
+                asset = Prefab(path, component);
             }
             else if (typeof(Component).IsAssignableFrom(type))
             {

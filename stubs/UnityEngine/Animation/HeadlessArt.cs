@@ -52,6 +52,9 @@ namespace Headless
             foreach (var child in t.children) MarkPrefab(child);
         }
 
+        // The component that a blank GameObject prefab holds, by the prefab's name (a bundle's "soundsroulette").
+        public static Dictionary<string, Type> PrefabComponents { get; } = new Dictionary<string, Type>();
+
         // A blank prefab holding a component of type T.
         public static T Prefab<T>() where T : Component
         {

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Input, Touch and KeyCode (Unity's input module): headless, so no key, button or touch is ever
-// pressed and the mouse stays at the screen's corner.
+// pressed and the mouse stays where the host put it (Headless.Mouse), at the screen's corner at first.
 using System;
 
 namespace UnityEngine
@@ -191,9 +191,12 @@ namespace UnityEngine
             get { return false; }
         }
 
+        // Moved only by the host (Headless.Mouse), as a player's finger would.
+        internal static Vector3 mouse;
+
         public static Vector3 mousePosition
         {
-            get { return Vector3.zero; }
+            get { return mouse; }
         }
 
         public static int touchCount
@@ -216,6 +219,18 @@ namespace UnityEngine
         public static Touch GetTouch(int index)
         {
             throw new ArgumentException("Index out of bounds.");
+        }
+    }
+}
+
+namespace Headless
+{
+    public static class Mouse
+    {
+        public static UnityEngine.Vector3 Position
+        {
+            get { return UnityEngine.Input.mouse; }
+            set { UnityEngine.Input.mouse = value; }
         }
     }
 }
