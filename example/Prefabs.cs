@@ -21,6 +21,8 @@ public static class Prefabs
         foreach (SoundManager.SoundBundle bundle in System.Enum.GetValues(typeof(SoundManager.SoundBundle)))
             Art.PrefabComponents[bundle.ToString().ToLowerInvariant()] = typeof(SoundManager).Assembly.GetType(bundle.ToString());
         Art.Sprites["spriteHolderShopBoxesBig"] = new[] { "box_Shop_Box1", "box_LegBox" };
+        Art.Sprites["spriteHolderOpenBoxes"] = new[] { "boxopen_0", "boxopen_1", "boxopen_2", "boxopen_3" };
+        Art.Sprites["spriteHolderStickerBottom"] = new[] { "sticker" };
 
         // The shop and the trader.
         Art.Build<AssistantPackShopMenu>(m =>
@@ -71,6 +73,19 @@ public static class Prefabs
             c.AddCurrentRectParam();
             c.AddCurrentRectParam();
         });
+        // The time boxes menu and its panels.
+        Art.Build<TimeBoxesMenu>(m => Instance<WatchVideoButton>(Get<PrefabInstance>(m, "buttonWatchVideoInstance")));
+        Art.Build<BaseTimeBoxesMenuPanel>(p => Instance<ProgressBar>(Get<PrefabInstance>(p, "progressBarInstance")));
+        Art.Build<TimeBoxesMenuPanel>(p =>
+        {
+            Instance<RewardPanel>(Get<PrefabInstance>(p, "rewardPanelInstance"));
+            Get<Image>(p, "imageStickerTop").gameObject.AddComponent<HueShader>();
+            Get<Image>(p, "imageStickerBottom").gameObject.AddComponent<HueShader>();
+            Scenes.Set(p, "boxOpeningAnimators", new System.Collections.Generic.List<RuntimeAnimatorController>
+                { Art.Controller("boxOpening0", Art.Clip("open", 1, true)), Art.Controller("boxOpening1", Art.Clip("open", 1, true)) });
+            Scenes.Set(Get<PositionChanger>(p, "imgBoxOpenPositions"), "positions", new System.Collections.Generic.List<Vector3> { Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero });
+        });
+        Art.Build<WatchVideoButton>(b => b.gameObject.AddComponent<Button>());
         // The offer menu has places for up to four paints, units and abilities of a bundle.
         Art.Build<OfferMenu>(m =>
         {
