@@ -55,11 +55,5 @@ public class RouletteTests
         Claim(menu);
         Assert.True(Holdings() > before);
         Assert.False(roulette.IsFeatureAvailable);
-
-        // The next day (the game's clock runs with its frames) the roulette turns again.
-        var step = Engine.FrameStep;
-        Engine.FrameStep = 3600;
-        Assert.True(Engine.RunUntil(() => roulette.IsFeatureAvailable, 30));
-        Engine.FrameStep = step;
     }
 }

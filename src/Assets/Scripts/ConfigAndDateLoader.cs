@@ -68,12 +68,17 @@ public class ConfigAndDateLoader
         }
 
         IsConfigLoaded = true;
-        Game.Instance.Updated += OnGameUpdated;
-        Game.Instance.ApplicationResumed += OnApplicationResumed;
         if (SaveGame.SaveGameService.Instance.IsLoaded)
             Loaded();
         else
             SaveGame.SaveGameService.Instance.Loaded += () => Loaded();
+    }
+
+    // The date follows the frames and the resumes of the app's Game, once the config is loaded.
+    public void Attach(Game game)
+    {
+        game.Updated += OnGameUpdated;
+        game.ApplicationResumed += OnApplicationResumed;
     }
 
     private void SetDate(DateTime date)
@@ -91,6 +96,8 @@ public class ConfigAndDateLoader
 
     private void OnApplicationResumed()
     {
+        if (!IsConfigLoaded)
+            return;
         SetDate(NTPBasedDateNotPausable);
         RaiseDateChanged();
         NTP.Instance.RequestDate();
@@ -98,6 +105,8 @@ public class ConfigAndDateLoader
 
     private void OnGameUpdated()
     {
+        if (!IsConfigLoaded)
+            return;
         if ((NTPBasedDate - lastRaisedDate).TotalSeconds >= 1)
         {
             RaiseDateChanged();

@@ -130,6 +130,7 @@ public class Game : MonoBehaviour
         LogCollector.Instance.Init();
         ApplicationQuitting += LogCollector.Instance.Dispose;
         FpsManager.Instance.Init(this);
+        ConfigAndDateLoader.Instance.Attach(this);
         Resources.Load<Materials>("Materials").Init();
         LeaderboardService.Instance.Init();
         FacebookManager.Instance.Init();
