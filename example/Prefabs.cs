@@ -8,6 +8,19 @@ public static class Prefabs
 {
     public static void Register()
     {
+        // The menus of the bundles "bundles/menus/<name>": their asset holds the menu's prefab.
+        Art.Build<RouletteScriptable>(s =>
+        {
+            var menu = Art.Prefab<RouletteMenu>();
+            Scenes.Set(s, "menu", menu);
+            Scenes.Set(menu, "assetScriptable", s);
+            Scenes.Set(s.PrefabController, "assetScriptable", s);
+        });
+        Art.Build<TimeBoxesScriptable>(s => Scenes.Set(s, "menu", Art.Prefab<TimeBoxesMenu>()));
+        Art.Sprites["spriteHolderShopBoxesBig"] = new[] { "box_Shop_Box1", "box_LegBox" };
+        Art.Sprites["spriteHolderOpenBoxes"] = new[] { "boxopen_0", "boxopen_1", "boxopen_2", "boxopen_3" };
+        Art.Sprites["spriteHolderStickerBottom"] = new[] { "sticker" };
+
         // The shop and the trader.
         Art.Build<AssistantPackShopMenu>(m =>
         {
@@ -57,6 +70,19 @@ public static class Prefabs
             c.AddCurrentRectParam();
             c.AddCurrentRectParam();
         });
+        // The time boxes menu and its panels.
+        Art.Build<TimeBoxesMenu>(m => Instance<WatchVideoButton>(Get<PrefabInstance>(m, "buttonWatchVideoInstance")));
+        Art.Build<BaseTimeBoxesMenuPanel>(p => Instance<ProgressBar>(Get<PrefabInstance>(p, "progressBarInstance")));
+        Art.Build<TimeBoxesMenuPanel>(p =>
+        {
+            Instance<RewardPanel>(Get<PrefabInstance>(p, "rewardPanelInstance"));
+            Get<Image>(p, "imageStickerTop").gameObject.AddComponent<HueShader>();
+            Get<Image>(p, "imageStickerBottom").gameObject.AddComponent<HueShader>();
+            Scenes.Set(p, "boxOpeningAnimators", new System.Collections.Generic.List<RuntimeAnimatorController>
+                { Art.Controller("boxOpening0", Art.Clip("open", 1, true)), Art.Controller("boxOpening1", Art.Clip("open", 1, true)) });
+            Scenes.Set(Get<PositionChanger>(p, "imgBoxOpenPositions"), "positions", new System.Collections.Generic.List<Vector3> { Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero });
+        });
+        Art.Build<WatchVideoButton>(b => b.gameObject.AddComponent<Button>());
         // The offer menu has places for up to four paints, units and abilities of a bundle.
         Art.Build<OfferMenu>(m =>
         {
@@ -66,6 +92,8 @@ public static class Prefabs
             Scenes.Set(m, "abilityEachUnitPrefabInstances", Instances<UnitAbilityButton>(m, "abilityEachUnit"));
             Instance<RewardPanel>(Get<PrefabInstance>(m, "currencyRewardPrefabInstance"));
         });
+        // An item's panel shows up to three of its characteristics.
+        Art.Build<SmallCharacteristicsPanelsList>(l => Scenes.Set(l, "panels", Children<SmallCharacteristicPanel>(l, "panel")));
         // Each number of a reward panel stands in its own faded row.
         Art.Build<RewardPanel>(p =>
         {
@@ -99,7 +127,10 @@ public static class Prefabs
     {
         var children = new T[4];
         for (var i = 0; i < children.Length; i++)
-            children[i] = Scenes.Child(parent.transform, name + i).AddComponent<T>();
+        {
+            children[i] = Object.Instantiate(Art.Prefab<T>(), parent.transform, false);
+            children[i].name = name + i;
+        }
         return children;
     }
 

@@ -55,7 +55,7 @@ public class ShopTests
     [Fact]
     public void TheOfferOfADiscountedBundleIsTheCodesChoice()
     {
-        Host.StartToMap();
+        var dataPath = Host.StartToMap();
         // A new player (rank 1, under param_ValuePacksMinRank) gets no value pack; having bought no bundle, they are offered
         // the config's conversion sequence (StarterSale at 75% off); the quests panel's offer button presents it.
         Assert.Equal(Shop.ShopBundleType.None, Shop.Instance.ActiveValuePack);
@@ -67,5 +67,14 @@ public class ShopTests
         Engine.RunUntil(() => false, 30);
         Assert.Same(offer, MenuManager.Instance.CurrentMenu);
         Assert.True(DiscountsManager.Instance.Services[Discount.ServiceTypes.ShopBundle].Current.IsWatched);
+
+        // At rank 3 the next launch's map picks a value pack, which the shop shows.
+        while (RankStorage.Instance.PlayerLevel < WebConfigParams.Instance.ValuePacksMinRank)
+            RankStorage.Instance.AddXP(RankStorage.Instance.RequiredXP);
+        Host.Relaunch(dataPath, () =>
+        {
+            Assert.NotEqual(Shop.ShopBundleType.None, Shop.Instance.ActiveValuePack);
+            Assert.NotNull(OpenShop().GetComponentInChildren<APshopContent_valuePack>());
+        });
     }
 }

@@ -40,7 +40,10 @@ namespace Headless
         {
             for (var t = blank.GetType(); t != null; t = t.BaseType)
             {
-                if (builders.TryGetValue(t, out var build)) build(blank);
+                if (!builders.TryGetValue(t, out var build)) continue;
+                // One made at the blanks' depth limit gets its empty references first.
+                if (blank is Component made) Cloner.FillBlanks(made, 0);
+                build(blank);
             }
             // What the host added to a prefab is part of the prefab.
             if (blank is Component c && c.go.isPrefabAsset) MarkPrefab(c.transform);
