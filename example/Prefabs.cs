@@ -1,40 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Headless;
 using UnityEngine;
 using UnityEngine.UI;
+using static Scenes;
 
-// What the prefabs and assets that the game loads hold besides blank references, as their files would: labels of buttons
-// that the code looks up, the concrete types of references declared by a base type, the menus of the bundles' assets.
+// What the prefabs and assets that the game loads hold besides blank references, as their files would: by type
+// (Art.Build, for any blank object holding a T) or by asset name (Engine.RegisterPrefab): labels of buttons that the code
+// looks up, the concrete types of references declared by a base type, the menus of the bundles' assets, the sprites of
+// the sprite holders.
 public static class Prefabs
 {
+    private static bool buildingGarage;
+
     public static void Register()
     {
-        // The menus of the bundles "bundles/menus/<name>": their asset holds the menu's prefab.
-        Art.Build<RouletteScriptable>(s =>
+        Sprites();
+        // The sound bundles "sounds/<name>" hold a prefab with the players of their sounds (SoundsMap, SoundsRoulette...).
+        foreach (SoundManager.SoundBundle bundle in Enum.GetValues(typeof(SoundManager.SoundBundle)))
         {
-            var menu = Art.Prefab<RouletteMenu>();
-            Scenes.Set(s, "menu", menu);
-            Scenes.Set(menu, "assetScriptable", s);
-            Scenes.Set(s.PrefabController, "assetScriptable", s);
+            var players = typeof(SoundManager).Assembly.GetType(bundle.ToString());
+            if (players != null)
+                Engine.RegisterPrefab(bundle.ToString().ToLowerInvariant(), () => new GameObject(players.Name).AddComponent(players));
+        }
+        // Each number of a reward panel stands in its own faded row.
+        Art.Build<RewardPanel>(p =>
+        {
+            p.gameObject.AddComponent<HorizontalLayoutGroup>();
+            p.gameObject.AddComponent<ContentSizeFitter>();
+            foreach (var text in new[] { "textCoins", "textPrem", "textExp", "textStamina", "textBuffs", "textShopBox1", "textLegBox", "textItems" })
+            {
+                var row = Child(p.transform, text + "Row");
+                row.AddComponent<CanvasGroup>();
+                row.AddComponent<HorizontalLayoutGroup>();
+                Get<TextV2>(p, text).transform.SetParent(row.transform, false);
+            }
         });
-        Art.Build<TimeBoxesScriptable>(s => Scenes.Set(s, "menu", Art.Prefab<TimeBoxesMenu>()));
+        Art.Build<WatchVideoButton>(b => b.gameObject.AddComponent<Button>());
+        Shop();
+        TimeBoxesAndRoulette();
+        Quests();
+        Pvp();
+        Settings();
+        Team();
+        Garage();
+    }
+
+    // The sprites the game looks up by name in its sprite holders, by the holder's name.
+    private static void Sprites()
+    {
+        var units = Enum.GetNames(typeof(CreatureTemplate.CreatureType));
+        foreach (var holder in new[] { "unitsHolder", "units", "unitsImages", "spriteHolderUnits", "spriteHolderBattleItems", "spriteHolderUnitsX2",
+            "spriteHolderHumanItem", "spriteHolderHumans" })
+            Art.Sprites[holder] = units;
+        // Battle items by unit (the debug menu's) and by item (the team's).
+        var items = new[] { "item_bread", "item_chocolate", "item_knife", "item_clover", "item_blood", "item_helmet", "item_scope",
+            "item_horseshoe", "item_armor", "item_machete", "item_laser", "item_amulet" };
+        Art.Sprites["itemsHolder"] = units.Concat(items).ToArray();
+        Art.Sprites["itemIcons"] = items;
+        Art.Sprites["awardIcons"] = Array.ConvertAll(Enum.GetNames(typeof(Shop.Box)), b => "award_box_" + b);
+        // The icon of the currency a unit is hired for; the ways to get stamina that its menu lists.
+        Art.Sprites["spriteHolder"] = new[] { "award_coins", "award_prem" };
+        Art.Sprites["icons"] = Enum.GetNames(typeof(LinksMenuPanel.LinksMenuPanelType));
+        // A unit's characteristics.
+        Art.Sprites["charIconsHolder"] = Art.Sprites["iconsSpHolder"] = new[] { "icon_health", "icon_melee", "icon_ranged", "icon_speed", "icon_fortune",
+            "icon_preparetime", "icon_damage", "icon_firedamage", "icon_explosive", "icon_radius", "icon_shield", "icon_slots" };
         Art.Sprites["spriteHolderShopBoxesBig"] = new[] { "box_Shop_Box1", "box_LegBox" };
         Art.Sprites["spriteHolderOpenBoxes"] = new[] { "boxopen_0", "boxopen_1", "boxopen_2", "boxopen_3" };
         Art.Sprites["spriteHolderStickerBottom"] = new[] { "sticker" };
+        // The quests panels' buttons: their taps (gold, green, red).
+        Art.Sprites["questTapHolder"] = new[] { "gold", "green", "red" }.SelectMany(t => new[] { "quest_" + t, "quest_" + t + "_tap" }).ToArray();
+        // The heads (of the quest givers, and the weekly events' banners) and the weekly events' icons.
+        Art.Sprites["heads"] = Enum.GetNames(typeof(UnitsHeadsStorage.Head)).Select(h => "unit_" + h + "_crop")
+            .Concat(Enum.GetNames(typeof(WeeklyEvent.EventTypes)).Select(e => e + "_banner")).ToArray();
+        Art.Sprites["eventIcons"] = new[] { "common", "rage", "halloween", "xmas" };
+        Art.Sprites["panelsSpriteHolder"] = Art.Sprites["iconsSpriteHolder"] = Enumerable.Range(1, 10).Select(l => "league" + l).ToArray();
+        var paints = Enum.GetNames(typeof(PaintManager.Paint)).Select(p => "paint_" + p).ToArray();
+        Art.Sprites["paintHolder"] = Art.Sprites["paintsHolder"] = paints;
+        Art.Sprites["carParts"] = Enum.GetNames(typeof(CarPartId));
+        Art.Sprites["emptyButtonsSprites"] = Enum.GetNames(typeof(BusSlotButton.ButtonType)).SelectMany(b => new[] { "BusSlot" + b, "BusSlot" + b + "_Tap" }).ToArray();
+    }
 
-        // The shop and the trader.
+    // The shop, the trader, the links and offer menus.
+    private static void Shop()
+    {
         Art.Build<AssistantPackShopMenu>(m =>
         {
             Get<RawImage>(m, "craftRewardFade").gameObject.AddComponent<Button>();
             Get<ScrollRect>(m, "scrollRect").content = (RectTransform)Get<VerticalLayoutGroup>(m, "scrollGroup").transform;
             var valuePack = new AssistantPackShopContent.ShopContent_relation();
-            Scenes.Set(valuePack, "contentType", AssistantPackShopContent.ContentType.valuePack);
-            Scenes.Set(valuePack, "content", Art.Prefab<APshopContent_valuePack>());
-            Get<System.Collections.Generic.List<AssistantPackShopContent.ShopContent_relation>>(m, "contentList").Add(valuePack);
+            Set(valuePack, "contentType", AssistantPackShopContent.ContentType.valuePack);
+            Set(valuePack, "content", Art.Prefab<APshopContent_valuePack>());
+            Get<List<AssistantPackShopContent.ShopContent_relation>>(m, "contentList").Add(valuePack);
         });
+        // The shop's offers show their coins in a reward panel.
+        Art.Build<AssistantPackShopContent>(c => Instance<RewardPanel>(Get<APshopContentController.InitInfo>(c, "initInfo"), "currencyRewardPanelPlace"));
         Art.Build<TraderMenu>(m =>
         {
             Get<RawImage>(m, "craftRewardFade").gameObject.AddComponent<Button>();
-            Instance<TraderContent>(Get<PrefabInstance>(m, "instanceTraderContent"));
+            Instance<TraderContent>(m, "instanceTraderContent");
         });
         Art.Build<TraderContent>(c =>
         {
@@ -44,91 +109,262 @@ public static class Prefabs
         Art.Build<ShopMenuSection>(s =>
         {
             s.gameObject.AddComponent<LayoutElement>();
-            Scenes.Set(s, "groupPanels", Scenes.Child(s.transform, "GroupPanels").AddComponent<HorizontalLayoutGroup>());
+            Set(s, "groupPanels", Child(s.transform, "GroupPanels").AddComponent<HorizontalLayoutGroup>());
         });
         Art.Build<OpenCasesSection>(s =>
         {
-            Instance<CasePanel>(Get<PrefabInstance>(s, "leftCasePanelInstance"));
-            Instance<CasePanel>(Get<PrefabInstance>(s, "rightCasePanelInstance"));
+            Instance<CasePanel>(s, "leftCasePanelInstance");
+            Instance<CasePanel>(s, "rightCasePanelInstance");
         });
         Art.Build<CasePanel>(p =>
         {
-            Instance<RewardPanel>(Get<PrefabInstance>(p, "rewardPanelInstance"));
+            Instance<RewardPanel>(p, "rewardPanelInstance");
             Get<GreenButton>(p, "buttonOpen").gameObject.AddComponent<MaterialGroupReplacer>();
         });
         Art.Build<QuestRewardCard>(c =>
         {
-            Instance<RewardPanel>(Get<PrefabInstance>(c, "titleRewardInstance"));
-            Instance<SingleQuestReward>(Get<PrefabInstance>(c, "singleRewardInstance"));
+            Instance<RewardPanel>(c, "titleRewardInstance");
+            Instance<SingleQuestReward>(c, "singleRewardInstance");
         });
-        Art.Build<ButtonBuyBig>(b => Instance<RewardPanel>(Get<PrefabInstance>(b, "rewardPanelInstance")));
-        Art.Build<LinksMenu>(m => Instance<LinksMenuContent>(Get<PrefabInstance>(m, "linksMenuContentInstance")));
+        Art.Build<ButtonBuyBig>(b => Instance<RewardPanel>(b, "rewardPanelInstance"));
+        Art.Build<LinksMenu>(m => Instance<LinksMenuContent>(m, "linksMenuContentInstance"));
         // The links menus' content has two layouts.
         Art.Build<RectTransformChanger>(c =>
         {
-            Scenes.Set(c, "rect", c.transform);
+            Set(c, "rect", c.transform);
             c.AddCurrentRectParam();
             c.AddCurrentRectParam();
         });
-        // The time boxes menu and its panels.
-        Art.Build<TimeBoxesMenu>(m => Instance<WatchVideoButton>(Get<PrefabInstance>(m, "buttonWatchVideoInstance")));
-        Art.Build<BaseTimeBoxesMenuPanel>(p => Instance<ProgressBar>(Get<PrefabInstance>(p, "progressBarInstance")));
-        Art.Build<TimeBoxesMenuPanel>(p =>
-        {
-            Instance<RewardPanel>(Get<PrefabInstance>(p, "rewardPanelInstance"));
-            Get<Image>(p, "imageStickerTop").gameObject.AddComponent<HueShader>();
-            Get<Image>(p, "imageStickerBottom").gameObject.AddComponent<HueShader>();
-            Scenes.Set(p, "boxOpeningAnimators", new System.Collections.Generic.List<RuntimeAnimatorController>
-                { Art.Controller("boxOpening0", Art.Clip("open", 1, true)), Art.Controller("boxOpening1", Art.Clip("open", 1, true)) });
-            Scenes.Set(Get<PositionChanger>(p, "imgBoxOpenPositions"), "positions", new System.Collections.Generic.List<Vector3> { Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero });
-        });
-        Art.Build<WatchVideoButton>(b => b.gameObject.AddComponent<Button>());
         // The offer menu has places for up to four paints, units and abilities of a bundle.
         Art.Build<OfferMenu>(m =>
         {
-            Scenes.Set(m, "paintImages", Children<Image>(m, "paint"));
-            Scenes.Set(m, "costManaPrefabInstances", Instances<CostMana>(m, "costMana"));
-            Scenes.Set(m, "abilityBundlePrefabInstances", Instances<UnitAbilityButton>(m, "abilityBundle"));
-            Scenes.Set(m, "abilityEachUnitPrefabInstances", Instances<UnitAbilityButton>(m, "abilityEachUnit"));
-            Instance<RewardPanel>(Get<PrefabInstance>(m, "currencyRewardPrefabInstance"));
+            Set(m, "paintImages", Children<Image>(m, "paint", 4));
+            Set(m, "costManaPrefabInstances", Instances<CostMana>(m, "costMana"));
+            Set(m, "abilityBundlePrefabInstances", Instances<UnitAbilityButton>(m, "abilityBundle"));
+            Set(m, "abilityEachUnitPrefabInstances", Instances<UnitAbilityButton>(m, "abilityEachUnit"));
+            Instance<RewardPanel>(m, "currencyRewardPrefabInstance");
         });
         // An item's panel shows up to three of its characteristics.
-        Art.Build<SmallCharacteristicsPanelsList>(l => Scenes.Set(l, "panels", Children<SmallCharacteristicPanel>(l, "panel")));
-        // Each number of a reward panel stands in its own faded row.
-        Art.Build<RewardPanel>(p =>
+        Art.Build<SmallCharacteristicsPanelsList>(l => Set(l, "panels", Children<SmallCharacteristicPanel>(l, "panel", 4)));
+    }
+
+    // The menus of the bundles "bundles/menus/<name>": their asset holds the menu's prefab.
+    private static void TimeBoxesAndRoulette()
+    {
+        Art.Build<RouletteScriptable>(s =>
         {
-            p.gameObject.AddComponent<HorizontalLayoutGroup>();
-            p.gameObject.AddComponent<ContentSizeFitter>();
-            foreach (var text in new[] { "textCoins", "textPrem", "textExp", "textStamina", "textBuffs", "textShopBox1", "textLegBox", "textItems" })
-            {
-                var row = Scenes.Child(p.transform, text + "Row");
-                row.AddComponent<CanvasGroup>();
-                row.AddComponent<HorizontalLayoutGroup>();
-                Get<TextV2>(p, text).transform.SetParent(row.transform, false);
-            }
+            var menu = Art.Prefab<RouletteMenu>();
+            Set(s, "menu", menu);
+            Set(menu, "assetScriptable", s);
+            Set(s.PrefabController, "assetScriptable", s);
+        });
+        Art.Build<TimeBoxesScriptable>(s => Set(s, "menu", Art.Prefab<TimeBoxesMenu>()));
+        Art.Build<TimeBoxesMenu>(m => Instance<WatchVideoButton>(m, "buttonWatchVideoInstance"));
+        Art.Build<BaseTimeBoxesMenuPanel>(p => Instance<ProgressBar>(p, "progressBarInstance"));
+        Art.Build<TimeBoxesMenuPanel>(p =>
+        {
+            Instance<RewardPanel>(p, "rewardPanelInstance");
+            Get<Image>(p, "imageStickerTop").gameObject.AddComponent<HueShader>();
+            Get<Image>(p, "imageStickerBottom").gameObject.AddComponent<HueShader>();
+            Set(p, "boxOpeningAnimators", new List<RuntimeAnimatorController>
+                { Art.Controller("boxOpening0", Art.Clip("open", 1, true)), Art.Controller("boxOpening1", Art.Clip("open", 1, true)) });
+            Set(Get<PositionChanger>(p, "imgBoxOpenPositions"), "positions", new List<Vector3> { Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero });
         });
     }
 
-    private static T Get<T>(object target, string field)
+    // The quest giver's menu, the inbox and the weekly event's menu.
+    private static void Quests()
     {
-        var type = target.GetType();
-        while (type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) == null)
-            type = type.BaseType;
-        return (T)type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
-    }
-
-    // A PrefabInstance holding a prefab of T.
-    private static void Instance<T>(PrefabInstance instance) where T : Component
-    {
-        Scenes.Set(instance, "prefab", Art.Prefab<T>().gameObject);
-    }
-
-    private static T[] Children<T>(Component parent, string name) where T : Component
-    {
-        var children = new T[4];
-        for (var i = 0; i < children.Length; i++)
+        // Its buttons and progress bar are the sections it switches between; its OK button glows.
+        Art.Build<QuestUnitMenu>(m =>
         {
-            children[i] = Object.Instantiate(Art.Prefab<T>(), parent.transform, false);
+            Instance<RewardPanel>(m, "rewardPanelInstance");
+            Instance<WatchVideoButton>(m, "buttonWatchVideoInstance");
+            Set(m, "buttonOk", Child(m.transform, "ButtonOk").AddComponent<GreenButton>());
+            Set(Get<SectionSelector>(m, "sectionSelectorButtons"), "sections", new[] { "buttonOk", "buttonWatchVideoInstance", "buttonSupport", "progressBar", "buttonClaim" }
+                .Select(f => Get<Component>(m, f).gameObject).ToArray());
+        });
+        Art.Build<InboxMenu>(m => Label(Get<Button>(m, "buttonAcceptAll")));
+        // The weekly event's leaderboard: its reward panels show a reward panel made from its prefab.
+        Engine.RegisterPrefab("Menus/WeeklyEventMenu", () =>
+        {
+            var menu = new GameObject("WeeklyEventMenu", typeof(RectTransform)).AddComponent(GameType("WeeklyEventMenu"));
+            var panels = Child(menu.transform, "Panels").AddComponent(GameType("WeeklyEventMenuPanelsController"));
+            var reward = Child(panels.transform, "RewardPanelPrefab").AddComponent(GameType("WeeklyEventRewardPanel"));
+            var rewards = Child(reward.transform, "RewardPanel").AddComponent<PrefabInstance>();
+            Set(rewards, "prefab", Art.Prefab<RewardPanel>().gameObject);
+            Set(reward, "rewardPanelInstance", rewards);
+            Set(panels, "prefabRewardPanel", reward);
+            Set(menu, "panels", panels);
+            return menu;
+        });
+    }
+
+    // PVP: the menu of a player without enough units (its bundle's asset holds it, it shows the units to collect); the PVP
+    // menu's views report to it, the cells and buttons of its deck editor have their unit level icons, its head panels
+    // their rewards.
+    private static void Pvp()
+    {
+        Art.Build<PVPAvailableScriptable>(s => Set(s, "menu", Art.Prefab<PVPAvailableMenu>()));
+        Art.Build<PVPAvailableMenu>(m => Instance<CollectBigTextToUnlock>(m, "prefabInstanceCollectUnits"));
+        Art.Build<PVPUnitCell>(c => Instance<UnitLevelIcon>(c, "prefabInstanceUnitLevelIcon"));
+        Art.Build<PVPHireButton>(b => Instance<UnitLevelIcon>(b, "prefabInstanceUnitLevelIcon"));
+        Art.Build<PVPMenu>(m =>
+        {
+            foreach (var view in new[] { "roomView", "editDeckView", "rewardView" })
+                Set(Get<ViewColleague>(m, view), "mediator", m);
+        });
+        Art.Build<PVPHeadPanel>(p => Instance<RewardPanel>(p, "rewardPanelInstance"));
+    }
+
+    // The profile's and the privacy menu's settings toggles, the language list, the debug menu.
+    private static void Settings()
+    {
+        // The toggle prefab (on, as Unity's toggle control is made) with its caption.
+        var toggle = Engine.Prefab(() =>
+        {
+            var made = new GameObject("SettingsToggle", typeof(RectTransform)).AddComponent<Toggle>();
+            made.isOn = true;
+            Child(made.transform, "Caption", typeof(RectTransform)).AddComponent<TextV2>();
+            return made;
+        });
+        Art.Build<ProfileMenu>(m =>
+        {
+            foreach (var name in new[] { "soundToggle", "musicToggle", "tipsToggle", "notificationsToggle" })
+                Set(Get<PrefabInstance>(m, name), "prefab", toggle.gameObject);
+        });
+        Art.Build<PrivacyAcceptMenu>(m => Set(Get<PrefabInstance>(m, "prefabInstanceToggle"), "prefab", toggle.gameObject));
+        Art.Build<LanguageSelectMenu>(m => Viewport(Get<ScrollRect>(m, "scroller")));
+        // The debug menu's panels are its children.
+        Art.Build<DebugMenu>(m =>
+        {
+            foreach (var panel in new[] { typeof(DebugMenuCurrency), typeof(DebugMenuBoxes), typeof(DebugMenuLocalTime), typeof(DebugMenuTimeBoxes), typeof(DebugMenuUpgradeUnits) })
+                Child(m.transform, panel.Name, typeof(RectTransform)).AddComponent(panel);
+        });
+    }
+
+    // The team: units' buttons and cards, the items to put into their slots, the zombiepedia; the rank menu.
+    private static void Team()
+    {
+        Art.Build<UnitButton>(b => Instance<UnitLevelIcon>(b, "prefabInstanceUnitLevelIcon"));
+        // The values of a param are outlined.
+        Art.Build<UnitParamPanel>(p =>
+        {
+            foreach (var text in new[] { "currentValue", "nextValue" })
+                Get<TextV2>(p, text).gameObject.AddComponent<OutlineV2>();
+        });
+        // A unit's card: five params, three characteristics, its sections.
+        Art.Build<UnitUpgradeContent>(c =>
+        {
+            Set(c, "paramPanels", Children<UnitParamPanel>(c, "paramPanel", 5).ToList());
+            Set(c, "smallCharPanels", Children<SmallCharacteristicPanel>(c, "smallCharPanel", 3));
+            Instance<ExclusiveUnitSection>(c, "exclusiveSection");
+            Instance<AutomaticUpgradeSection>(c, "automaticUpgradeSection");
+            Instance<CostMana>(c, "prefabInstanceCostMana");
+            var scroll = Get<ScrollRect>(c, "scrollRect");
+            scroll.content = (RectTransform)Child(scroll.transform, "Content", typeof(RectTransform)).transform;
+        });
+        // An item's panel in the list: three characteristics, greyed when disabled.
+        Art.Build<PutItemPanel>(p =>
+        {
+            Set(p, "smallCharPanels", Children<SmallCharacteristicPanel>(p, "smallCharPanel", 3));
+            p.gameObject.AddComponent<MaterialGroupReplacer>();
+        });
+        // The list of items to put into a slot.
+        Art.Build<PutItemMenu>(m =>
+        {
+            Viewport(Get<ScrollRect>(m, "scroller"));
+            Get<Transform>(m, "header").gameObject.AddComponent<LayoutElement>();
+        });
+        // A zombiepedia page holds a content prefab of each type.
+        Art.Build<ZombiepediaPage>(p =>
+        {
+            foreach (ZombiepediaPageContent.ContentType type in Enum.GetValues(typeof(ZombiepediaPageContent.ContentType)))
+            {
+                var relation = new ZombiepediaPage.RelationContentTypeToPrefab();
+                Set(relation, "type", type);
+                Set(relation, "prefab", Art.Prefab<ZombiepediaPageContent>());
+                p.PrefabsList.Add(relation);
+            }
+        });
+        // The rank menu shows the rank's reward; its button stands where the new units leave room.
+        Art.Build<RankGainedMenu>(m =>
+        {
+            Instance<RewardPanel>(m, "rewardPanelInstance");
+            var ok = Get<Button>(m, "buttonOk").gameObject.AddComponent<PositionChanger>();
+            Set(ok, "positions", new List<Vector3> { new Vector3(0, -60, 0), new Vector3(0, -30, 0) });
+        });
+    }
+
+    // The garage: the bundle "bundles/menus/busupgrade" holds its menu, which keeps the bundle's asset; the bundles
+    // "busskin/<paint>" hold the bus body in that paint, "busparts/<part>" a part.
+    private static void Garage()
+    {
+        Art.Build<BusUpgradeScriptable>(s =>
+        {
+            // The menu's own reference to the asset is made blank while the menu is made: that one holds no menu.
+            if (buildingGarage)
+                return;
+            buildingGarage = true;
+            Set(s, "menu", Art.Prefab<BusUpgradeMenu>());
+            Set(s.Menu, "scriptable", s);
+            buildingGarage = false;
+        });
+        // The darkness at the garage's sides is drawn with a sprite; the slots scroll in a view as wide as the screen.
+        Art.Build<BusUpgradeMenu>(m =>
+        {
+            var slots = Get<ScrollRect>(m, "slotButtonsScroll");
+            Viewport(slots);
+            slots.viewport.sizeDelta = new Vector2(480, 60);
+            foreach (var mask in new[] { "darknessMaskBgL", "darknessMaskBgR" })
+                Get<Image>(m, mask).sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
+        });
+        foreach (PaintManager.Paint paint in Enum.GetValues(typeof(PaintManager.Paint)))
+            Engine.RegisterPrefab(paint.ToString(), BusSkin);
+        foreach (CarPartId part in Enum.GetValues(typeof(CarPartId)))
+        {
+            var type = part.ToString().StartsWith("BusWheels") ? typeof(CarPartWheels) : typeof(CarPartBase);
+            Engine.RegisterPrefab(part.ToString().ToLowerInvariant(), () => new GameObject(part.ToString()).AddComponent(type));
+        }
+    }
+
+    // The bus body: its three layers, and on its roof coins (from 100), fuel cans (from 10) and items (from 1).
+    private static Component BusSkin()
+    {
+        var skin = new GameObject("BusSkin").AddComponent<BusSkin>();
+        Set(skin, "layers", Enum.GetValues(typeof(CarLayer.LayerType)).Cast<CarLayer.LayerType>().Select(type =>
+        {
+            var layer = Child(skin.transform, type.ToString()).AddComponent<CarLayer>();
+            Set(layer, "type", type);
+            return layer;
+        }).ToArray());
+        var roof = Child(skin.transform, "RoofItems").AddComponent<BusRoof_ItemsHolder>();
+        Set(skin, "roofItems", roof);
+        Set(roof, "items", new[] { (BusRoof_ItemsHolder.ItemType.coins, 100), (BusRoof_ItemsHolder.ItemType.fuel, 10), (BusRoof_ItemsHolder.ItemType.items, 1) }
+            .Select(i =>
+            {
+                var item = Child(roof.transform, i.Item1.ToString()).AddComponent<BusRoof_Item>();
+                Set(item, "type", i.Item1);
+                Set(item, "minConditionToAppear", i.Item2);
+                Set(item, "layer", CarLayer.LayerType.Front);
+                return item;
+            }).ToList());
+        return skin;
+    }
+
+    // A PrefabInstance field holding a prefab of T.
+    private static void Instance<T>(object owner, string field) where T : Component
+    {
+        Set(Get<PrefabInstance>(owner, field), "prefab", Art.Prefab<T>().gameObject);
+    }
+
+    // Copies of a blank prefab of T under the parent.
+    private static T[] Children<T>(Component parent, string name, int count) where T : Component
+    {
+        var children = new T[count];
+        for (var i = 0; i < count; i++)
+        {
+            children[i] = UnityEngine.Object.Instantiate(Art.Prefab<T>(), parent.transform, false);
             children[i].name = name + i;
         }
         return children;
@@ -136,14 +372,27 @@ public static class Prefabs
 
     private static PrefabInstance[] Instances<T>(Component parent, string name) where T : Component
     {
-        var instances = Children<PrefabInstance>(parent, name);
+        var instances = Children<PrefabInstance>(parent, name, 4);
         foreach (var instance in instances)
-            Instance<T>(instance);
+            Set(instance, "prefab", Art.Prefab<T>().gameObject);
         return instances;
     }
 
+    // A button's label, which the code looks up.
     private static void Label(Button button)
     {
-        Scenes.Child(button.transform, "Label").AddComponent<TextV2>();
+        Child(button.transform, "Label").AddComponent<TextV2>();
+    }
+
+    // A scroll view's viewport, sized by its layout element.
+    private static void Viewport(ScrollRect scroll)
+    {
+        scroll.viewport = (RectTransform)Child(scroll.transform, "Viewport", typeof(RectTransform)).AddComponent<LayoutElement>().transform;
+    }
+
+    // A class of the game that only the game's own code names (internal).
+    private static Type GameType(string name)
+    {
+        return typeof(Game).Assembly.GetType(name);
     }
 }

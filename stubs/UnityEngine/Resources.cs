@@ -136,9 +136,7 @@ namespace UnityEngine
             }
             else if (type == typeof(GameObject))
             {
-                // A prefab loaded before by one of its components is the same asset.
-                asset = loaded.Where(p => p.Key.StartsWith(path + "|") && p.Value is Component).Select(p => (Object)((Component)p.Value).gameObject).FirstOrDefault()
-                    ?? Prefab(path, null);
+                asset = Prefab(path, null);
             }
             else if (typeof(Component).IsAssignableFrom(type))
             {

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Headless;
 using UnityEngine;
 using UnityEngine.UI;
@@ -6,11 +5,6 @@ using Xunit;
 
 public class DebugMenuTests
 {
-    static T Field<T>(object target, string name)
-    {
-        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-    }
-
     // The profile's debug button opens the debug menu: its currency panel adds coins, then spins; its switches are
     // the device's debug settings; its units panel upgrades a unit; the IAP validation fails are counted. All kept.
     [Fact]
@@ -19,31 +13,31 @@ public class DebugMenuTests
         var dataPath = Host.StartToMap();
         var profile = MenuManager.Instance.Present<ProfileMenu>();
         Engine.RunFrame();
-        Field<Button>(profile, "buttonFeedback").onClick.Invoke();
+        Host.Field<Button>(profile, "buttonFeedback").onClick.Invoke();
         var debug = Assert.IsType<DebugMenu>(MenuManager.Instance.CurrentMenu);
         Engine.RunFrame();
 
         var coins = MoneyManager.Instance.CurrencyAmount(InGameCurrencies.Coins);
         var spins = MoneyManager.Instance.CurrencyAmount(InGameCurrencies.Spins);
         var currency = debug.GetComponentInChildren<DebugMenuCurrency>();
-        Field<Button>(currency, "currencyAddMany").onClick.Invoke();
-        Field<Button>(currency, "currencySwitch").onClick.Invoke();
-        Assert.Equal("Spins", Field<TextV2>(currency, "currencySwitchLabel").text);
-        Field<Button>(currency, "currencyAddMany").onClick.Invoke();
+        Host.Field<Button>(currency, "currencyAddMany").onClick.Invoke();
+        Host.Field<Button>(currency, "currencySwitch").onClick.Invoke();
+        Assert.Equal("Spins", Host.Field<TextV2>(currency, "currencySwitchLabel").text);
+        Host.Field<Button>(currency, "currencyAddMany").onClick.Invoke();
         Assert.Equal(coins + 1000, MoneyManager.Instance.CurrencyAmount(InGameCurrencies.Coins));
         Assert.Equal(spins + 1000, MoneyManager.Instance.CurrencyAmount(InGameCurrencies.Spins));
-        Assert.Equal((spins + 1000).ToString(), Field<TextV2>(currency, "currencyCount").text);
+        Assert.Equal((spins + 1000).ToString(), Host.Field<TextV2>(currency, "currencyCount").text);
 
-        Field<Toggle>(debug, "toggleTimeFromDevice").isOn = true;
+        Host.Field<Toggle>(debug, "toggleTimeFromDevice").isOn = true;
         Assert.True(Settings.Instance.LocalSave.IsTimeFromDeviceOn);
-        Assert.False(Field<Toggle>(debug, "toggleFakeAdZones").gameObject.activeSelf);
-        Field<Button>(debug, "buttonFailIAPValidation").onClick.Invoke();
-        Assert.Equal("FAIL IAP VALIDATION: 1", Field<TextV2>(debug, "labelFailIAPValidation").text);
+        Assert.False(Host.Field<Toggle>(debug, "toggleFakeAdZones").gameObject.activeSelf);
+        Host.Field<Button>(debug, "buttonFailIAPValidation").onClick.Invoke();
+        Assert.Equal("FAIL IAP VALIDATION: 1", Host.Field<TextV2>(debug, "labelFailIAPValidation").text);
 
         var unit = debug.GetComponentInChildren<DebugMenuUnitsPanel>();
-        var level = Field<TextV2>(unit, "unitLvl").text;
-        Field<Button>(unit, "upgradeButton").onClick.Invoke();
-        Assert.Equal((int.Parse(level) + 1).ToString(), Field<TextV2>(unit, "unitLvl").text);
+        var level = Host.Field<TextV2>(unit, "unitLvl").text;
+        Host.Field<Button>(unit, "upgradeButton").onClick.Invoke();
+        Assert.Equal((int.Parse(level) + 1).ToString(), Host.Field<TextV2>(unit, "unitLvl").text);
 
         Host.Relaunch(dataPath, () =>
         {

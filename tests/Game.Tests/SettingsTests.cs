@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Headless;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,14 +6,6 @@ using Xunit;
 
 public class SettingsTests
 {
-    static T Field<T>(object target, string name)
-    {
-        var type = target.GetType();
-        while (type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic) == null)
-            type = type.BaseType;
-        return (T)type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-    }
-
     static ProfileMenu Profile()
     {
         var profile = MenuManager.Instance.Present<ProfileMenu>();
@@ -24,7 +15,7 @@ public class SettingsTests
 
     static Toggle SoundToggle(ProfileMenu profile)
     {
-        return Field<PrefabInstance>(profile, "soundToggle").GetInstance<Toggle>();
+        return Host.Field<PrefabInstance>(profile, "soundToggle").GetInstance<Toggle>();
     }
 
     // The profile's sound and music toggles and the player's name, then quit from the quit menu's Yes: the next run has them.
@@ -35,11 +26,11 @@ public class SettingsTests
         var profile = Profile();
         Assert.True(SoundToggle(profile).isOn);
         SoundToggle(profile).isOn = false;
-        Field<PrefabInstance>(profile, "musicToggle").GetInstance<Toggle>().isOn = false;
+        Host.Field<PrefabInstance>(profile, "musicToggle").GetInstance<Toggle>().isOn = false;
         Assert.False(Settings.Instance.LocalSave.IsSoundOn);
         Assert.False(Settings.Instance.LocalSave.IsMusicOn);
 
-        Field<Button>(profile, "buttonEdit").onClick.Invoke();
+        Host.Field<Button>(profile, "buttonEdit").onClick.Invoke();
         Engine.RunFrame();
         Assert.True(Keyboard.IsOpen);
         Keyboard.Submit("Zed");
@@ -48,7 +39,7 @@ public class SettingsTests
 
         var quit = MenuManager.Instance.Present<QuitConfirmMenu>(null, MenuManager.PresentMenuOptions.HideAllMenusAndRestoreOnPresentedMenuClosed);
         Engine.RunUntil(() => false, 30);
-        Field<GreenButton>(quit, "buttonYes").onClick.Invoke();
+        Host.Field<GreenButton>(quit, "buttonYes").onClick.Invoke();
         Assert.True(Engine.QuitRequested);
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dataPath, "savegame", "local.json")));
 
@@ -57,7 +48,7 @@ public class SettingsTests
             var again = Profile();
             Assert.False(SoundToggle(again).isOn);
             Assert.False(Settings.Instance.LocalSave.IsMusicOn);
-            Assert.Equal("Zed", Field<TextV2>(again, "playerName").text);
+            Assert.Equal("Zed", Host.Field<TextV2>(again, "playerName").text);
         });
     }
 
@@ -68,32 +59,32 @@ public class SettingsTests
     {
         var dataPath = Host.StartToMap();
         Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
-        Field<GreenButton>(Profile(), "buttonPrivacy").onClick.Invoke();
+        Host.Field<GreenButton>(Profile(), "buttonPrivacy").onClick.Invoke();
         Assert.IsType<ProfileMenu>(MenuManager.Instance.CurrentMenu);
 
         var accept = MenuManager.Instance.Present<PrivacyAcceptMenu>(m => m.Init(PrivacyAcceptMenu.Mode.CloseMenuOnAccept), MenuManager.PresentMenuOptions.HideTopMenu);
-        Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
+        Host.Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
         Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
-        Field<PrefabInstance>(accept, "prefabInstanceToggle").GetInstance<Toggle>().isOn = true;
-        Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
+        Host.Field<PrefabInstance>(accept, "prefabInstanceToggle").GetInstance<Toggle>().isOn = true;
+        Host.Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
         Assert.Equal(PrivacyManager.State.AcceptedByUser, PrivacyManager.Instance.PrivacyState);
         Assert.False(accept.IsShowing);
 
-        Field<GreenButton>(Profile(), "buttonPrivacy").onClick.Invoke();
+        Host.Field<GreenButton>(Profile(), "buttonPrivacy").onClick.Invoke();
         Assert.Same(accept, MenuManager.Instance.CurrentMenu);
-        Field<GreenButton>(accept, "buttonWithdraw").onClick.Invoke();
+        Host.Field<GreenButton>(accept, "buttonWithdraw").onClick.Invoke();
         var withdraw = (PrivacyWithdrawMenu)MenuManager.Instance.CurrentMenu;
-        Field<GreenButton>(withdraw, "buttonYes").onClick.Invoke();
+        Host.Field<GreenButton>(withdraw, "buttonYes").onClick.Invoke();
         Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
         Assert.Same(accept, MenuManager.Instance.CurrentMenu);
         accept.OnBackKeyPressed();
         var quit = MenuManager.Instance.GetMenu<QuitConfirmMenu>();
         Assert.True(quit.IsShowing);
 
-        Field<GreenButton>(quit, "buttonNo").onClick.Invoke();
+        Host.Field<GreenButton>(quit, "buttonNo").onClick.Invoke();
         Assert.False(quit.IsShowing);
-        Field<PrefabInstance>(accept, "prefabInstanceToggle").GetInstance<Toggle>().isOn = true;
-        Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
+        Host.Field<PrefabInstance>(accept, "prefabInstanceToggle").GetInstance<Toggle>().isOn = true;
+        Host.Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
         Host.Relaunch(dataPath, () => Assert.Equal(PrivacyManager.State.AcceptedByUser, PrivacyManager.Instance.PrivacyState));
     }
 
@@ -102,17 +93,17 @@ public class SettingsTests
     public void ChangingTheLanguageChangesTheTexts()
     {
         var dataPath = Host.StartToMap();
-        Field<Button>(Profile(), "languageButton").onClick.Invoke();
+        Host.Field<Button>(Profile(), "languageButton").onClick.Invoke();
         var menu = MenuManager.Instance.GetMenu<LanguageSelectMenu>();
         Engine.RunUntil(() => false, 3);
-        var panels = Field<List<LanguageSelectPanel>>(menu, "panels");
+        var panels = Host.Field<List<LanguageSelectPanel>>(menu, "panels");
         Assert.Equal(8, panels.Count);
-        Field<Button>(panels.Find(p => p.LanguageCode == LocalizationManager.LanguageCode.de), "button").onClick.Invoke();
+        Host.Field<Button>(panels.Find(p => p.LanguageCode == LocalizationManager.LanguageCode.de), "button").onClick.Invoke();
 
         Assert.True(Engine.RunUntil(() => LocalizationManager.Instance.CurrentLanguage == LocalizationManager.Language.German, 100));
         Assert.True(Engine.RunUntil(() => Host.MapLoaded() && MenuManager.Instance.CurrentMenu == null, 600));
-        Assert.Equal("Datenschutz", Field<GreenButton>(Profile(), "buttonPrivacy").Text.text);
-        Host.Relaunch(dataPath, () => Assert.Equal("Sprache", Field<TextV2>(Profile(), "languageText").text));
+        Assert.Equal("Datenschutz", Host.Field<GreenButton>(Profile(), "buttonPrivacy").Text.text);
+        Host.Relaunch(dataPath, () => Assert.Equal("Sprache", Host.Field<TextV2>(Profile(), "languageText").text));
     }
 
     // After five wins the game asks to be rated (the quests panel's button presents the menu): "later" asks again after
@@ -130,14 +121,14 @@ public class SettingsTests
         Assert.True(RateGame.Instance.NeedRate);
 
         var menu = MenuManager.Instance.Present<RateGameMenu>();
-        Field<Button>(menu, "buttonClose").onClick.Invoke();
+        Host.Field<Button>(menu, "buttonClose").onClick.Invoke();
         Assert.False(RateGame.Instance.NeedRate);
         for (var i = 0; i < 5; i++)
             MissionsStorage.Instance.AddMissionWin(1, 1);
         Assert.True(RateGame.Instance.NeedRate);
 
         menu = MenuManager.Instance.Present<RateGameMenu>();
-        Field<Button>(menu, "buttonRate").onClick.Invoke();
+        Host.Field<Button>(menu, "buttonRate").onClick.Invoke();
         Assert.Contains("Application.OpenURL " + PlatformConstants.WriteReviewAddress, log);
         MissionsStorage.Instance.AddMissionWin(1, 1);
         Assert.False(RateGame.Instance.NeedRate);

@@ -30,7 +30,7 @@ public class SocialTests
         // The profile's achievements ask for the platform's sign-in: Play Games has no login view here, so a warning.
         var profile = MenuManager.Instance.Present<ProfileMenu>();
         Engine.RunFrame();
-        Find<GreenButton>(profile, "buttonAchievements").onClick.Invoke();
+        Host.Field<GreenButton>(profile, "buttonAchievements").onClick.Invoke();
         Assert.Contains(log, l => l.StartsWith("WarningMessageManager.ShowMessage"));
         Assert.DoesNotContain(log, l => l.StartsWith("Social.ShowAchievementsUI"));
 
@@ -60,7 +60,7 @@ public class SocialTests
         // Signed in, the achievements button shows the platform's achievements.
         var profile = MenuManager.Instance.Present<ProfileMenu>();
         Engine.RunFrame();
-        Find<GreenButton>(profile, "buttonAchievements").onClick.Invoke();
+        Host.Field<GreenButton>(profile, "buttonAchievements").onClick.Invoke();
         Assert.Contains("Social.ShowAchievementsUI", log);
 
         // The friends list needs Facebook's servers: it fails offline, and the player has no list, nothing loading.
@@ -73,10 +73,5 @@ public class SocialTests
         LeaderboardService.Instance.Logout();
         Assert.False(LeaderboardService.Instance.IsAuthenticated);
         Assert.Contains(log, l => l.Contains("\"event\":\"Auth\",\"userId\":\"\""));
-    }
-
-    static T Find<T>(object menu, string field)
-    {
-        return (T)menu.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
     }
 }
