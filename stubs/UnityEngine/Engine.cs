@@ -17,6 +17,7 @@ namespace Headless
             SceneManager.Reset();
             Application.ResetEvents();
             Time.Reset();
+            Input.tapFrame = -1;
             Directory.CreateDirectory(dataPath);
             Application.dataFolder = dataPath;
             Application.platform = platform;
@@ -34,6 +35,20 @@ namespace Headless
         public static void RegisterScene(string name, Action build)
         {
             EngineLoop.RegisterScene(name, build);
+        }
+
+        // Builds a prefab asset: the objects that build makes get no messages and are in no scene (Instantiate copies them);
+        // their unset references get blank objects.
+        public static T Prefab<T>(Func<T> build) where T : Component
+        {
+            return (T)EngineLoop.BuildPrefab(build);
+        }
+
+        // The prefab that the game loads by this path (Resources) or asset name (a bundle), built by the host when first
+        // loaded, instead of a blank one.
+        public static void RegisterPrefab(string path, Func<Component> build)
+        {
+            Assets.prefabs[path] = build;
         }
 
         public static void LoadScene(string name)
@@ -55,6 +70,13 @@ namespace Headless
                 RunFrame();
             }
             return condition();
+        }
+
+        // Taps the screen at a point: the left mouse button is down there in the next frame and up in the one after.
+        public static void Tap(Vector2 screenPosition)
+        {
+            Input.tapFrame = Time.frameCount + 1;
+            Input.tapPosition = screenPosition;
         }
 
         public static bool QuitRequested

@@ -177,8 +177,10 @@ namespace UnityEngine
             Walk(go.transform, active);
         }
 
+        // The children that the object's own messages activate get theirs then (OnActiveChanged), not again here.
         static void Walk(Transform t, bool active)
         {
+            var children = t.children.Where(child => child.go.activeSelfFlag).ToArray();
             foreach (var c in t.go.components.ToArray())
             {
                 if (c.isDestroyed) continue;
@@ -194,9 +196,9 @@ namespace UnityEngine
                 }
                 if (t.go.activeInHierarchy != active) return;
             }
-            foreach (var child in t.children.ToArray())
+            foreach (var child in children)
             {
-                if (child.go.activeSelfFlag) Walk(child, active);
+                if (child.go.activeSelfFlag && child.parentTransform == t) Walk(child, active);
             }
         }
 
@@ -320,6 +322,27 @@ namespace UnityEngine
             }
             SceneManager.RaiseLoaded(new Scene(name), mode);
             if (mode == LoadSceneMode.Single) SceneManager.RaiseActiveChanged(new Scene(previous), new Scene(name));
+        }
+
+        internal static Component BuildPrefab(Func<Component> build)
+        {
+            var first = gameObjects.Count;
+            suspendAwake++;
+            try
+            {
+                var prefab = build();
+                var made = gameObjects.Skip(first).ToArray();
+                foreach (var go in made) go.isPrefabAsset = true;
+                foreach (var go in made)
+                {
+                    foreach (var c in go.components.ToArray()) Cloner.FillBlanks(c, 0);
+                }
+                return prefab;
+            }
+            finally
+            {
+                suspendAwake--;
+            }
         }
 
         internal static void RunFrame()

@@ -62,10 +62,13 @@ namespace UnityEngine
     internal static class Assets
     {
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+        // The prefabs the host builds, by path or asset name.
+        internal static readonly Dictionary<string, Func<Component>> prefabs = new Dictionary<string, Func<Component>>();
 
         internal static void Reset()
         {
             loaded.Clear();
+            prefabs.Clear();
         }
 
         internal static Object Blank(Type type, string name)
@@ -76,6 +79,8 @@ namespace UnityEngine
                 var so = (ScriptableObject)Activator.CreateInstance(type, true);
                 Cloner.FillBlanks(so, 1);
                 if (Headless.Art.Sprites.TryGetValue(name, out var sprites)) FillSprites(so, sprites);
+                if (Headless.Art.Prefabs.TryGetValue(name, out var prefabNames)) FillPrefabs(so, prefabNames);
+                if (Headless.Art.Controllers.TryGetValue(name, out var controller)) Fill(so, typeof(RuntimeAnimatorController), controller);
                 Messages.Send(so, "Awake", null);
                 Messages.Send(so, "OnEnable", null);
                 asset = so;
@@ -83,6 +88,7 @@ namespace UnityEngine
             else
             {
                 asset = (Object)Activator.CreateInstance(type, true);
+                if (asset is Sprite sprite && Headless.Art.SpriteSizes.TryGetValue(name, out var size)) sprite.SetBlankSize(size);
             }
             asset.name = name;
             return asset;
@@ -91,10 +97,21 @@ namespace UnityEngine
         static void FillSprites(ScriptableObject so, string[] names)
         {
             var sprites = names.Select(n => (Sprite)Blank(typeof(Sprite), n)).ToList();
+            Fill(so, typeof(List<Sprite>), sprites);
+            Fill(so, typeof(Sprite[]), sprites.ToArray());
+        }
+
+        static void FillPrefabs(ScriptableObject so, string[] names)
+        {
+            Fill(so, typeof(List<GameObject>), names.Select(n => Prefab(n, null)).ToList());
+        }
+
+        // Sets the asset's fields of the given type.
+        static void Fill(ScriptableObject so, Type fieldType, object value)
+        {
             foreach (var f in so.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
             {
-                if (f.FieldType == typeof(List<Sprite>)) f.SetValue(so, sprites);
-                else if (f.FieldType == typeof(Sprite[])) f.SetValue(so, sprites.ToArray());
+                if (f.FieldType == fieldType) f.SetValue(so, value);
             }
         }
 
@@ -113,7 +130,12 @@ namespace UnityEngine
             var key = path + "|" + type.FullName;
             if (loaded.TryGetValue(key, out var cached) && cached != null) return cached;
             Object asset;
-            if (type == typeof(TextAsset) || type == typeof(Object))
+            if (prefabs.TryGetValue(path, out var build) && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+            {
+                var prefab = EngineLoop.BuildPrefab(build);
+                asset = type == typeof(GameObject) ? prefab.gameObject : prefab.GetComponent(type);
+            }
+            else if (type == typeof(TextAsset) || type == typeof(Object))
             {
                 asset = LoadText(path);
             }

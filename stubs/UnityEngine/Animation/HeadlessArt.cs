@@ -1,6 +1,7 @@
 // The stand-in engine's blank art (no Unity counterpart): engine components of a prefab or scene object with no data get
 // blank art (IBlankArt), and the host (example/ and tests) may give art the data it lacks: clips with a length and events,
-// animator controllers made of them, the groups of a blank audio mixer, the sprites of a blank sprite list.
+// animator controllers made of them, the groups of a blank audio mixer, the sprites of a blank sprite list and their
+// sizes, the prefabs of a blank prefab list, the controller of a blank asset.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -23,6 +24,22 @@ namespace Headless
 
         // The blank sprites that a blank asset's sprite list (List<Sprite> or Sprite[]) holds, by the asset's name.
         public static Dictionary<string, string[]> Sprites { get; } = new Dictionary<string, string[]>();
+
+        // The size in pixels (at a pixel a unit, as the game's art has it) of a blank sprite, by its name: blank sprites
+        // are otherwise empty.
+        public static Dictionary<string, Vector2> SpriteSizes { get; } = new Dictionary<string, Vector2>();
+
+        // The animator controller that a blank asset's controller field holds, by the asset's name.
+        public static Dictionary<string, RuntimeAnimatorController> Controllers { get; } = new Dictionary<string, RuntimeAnimatorController>();
+
+        // The blank prefabs that a blank asset's prefab list (List<GameObject>) holds, by the asset's name.
+        public static Dictionary<string, string[]> Prefabs { get; } = new Dictionary<string, string[]>();
+
+        // A blank asset, as the engine makes for art with no data (its references blank), for the host to give data.
+        public static T Blank<T>(string name) where T : ScriptableObject
+        {
+            return (T)Assets.Blank(typeof(T), name);
+        }
 
         public static AnimationClip Clip(string name, float length, bool loop = false, params AnimationEvent[] events)
         {

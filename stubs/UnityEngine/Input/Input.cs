@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Input, Touch and KeyCode (Unity's input module): headless, so no key, button or touch is ever
-// pressed and the mouse stays at the screen's corner.
+// Stand-in for UnityEngine.Input, Touch and KeyCode (Unity's input module): headless, so no key or touch is ever pressed;
+// the host may tap the screen (Headless.Engine.Tap): the left mouse button goes down for a frame at a point and up the
+// frame after. Otherwise the mouse stays at the screen's corner.
 using System;
 
 namespace UnityEngine
@@ -121,6 +122,15 @@ namespace UnityEngine
 
     public static class Input
     {
+        // The frame in which the host's tap presses the left button, and where.
+        internal static int tapFrame = -1;
+        internal static Vector3 tapPosition;
+
+        static bool Tapped(int button, int frameAfterTap)
+        {
+            return button == 0 && Time.frameCount == tapFrame + frameAfterTap;
+        }
+
         public static bool GetKey(KeyCode key)
         {
             return false;
@@ -153,17 +163,17 @@ namespace UnityEngine
 
         public static bool GetMouseButton(int button)
         {
-            return false;
+            return Tapped(button, 0);
         }
 
         public static bool GetMouseButtonDown(int button)
         {
-            return false;
+            return Tapped(button, 0);
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return false;
+            return Tapped(button, 1);
         }
 
         public static bool GetButton(string buttonName)
@@ -193,7 +203,7 @@ namespace UnityEngine
 
         public static Vector3 mousePosition
         {
-            get { return Vector3.zero; }
+            get { return Time.frameCount >= tapFrame && Time.frameCount <= tapFrame + 1 ? tapPosition : Vector3.zero; }
         }
 
         public static int touchCount

@@ -81,6 +81,14 @@ namespace UnityEngine
             get { return spriteTexture ?? (spriteTexture = new Texture2D()); }
         }
 
+        // A blank sprite given a size by the host (Headless.Art.SpriteSizes): pivot at its centre, a pixel a unit.
+        internal void SetBlankSize(Vector2 size)
+        {
+            spriteRect = new Rect(0f, 0f, size.x, size.y);
+            pivotPixels = size * 0.5f;
+            unitPixels = 1f;
+        }
+
         public Rect rect
         {
             get { return spriteRect; }
