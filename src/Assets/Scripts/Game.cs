@@ -127,6 +127,7 @@ public class Game : MonoBehaviour
     private void InitServices()
     {
         MainThreadQueue.Init();
+        FpsManager.Instance.Init(this);
         LogCollector.Instance.Init();
         ApplicationQuitting += LogCollector.Instance.Dispose;
         Resources.Load<Materials>("Materials").Init();

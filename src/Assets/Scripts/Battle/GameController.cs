@@ -209,6 +209,7 @@ public class GameController : MonoBehaviour
         EventGotItemsCounter = new EventGotItemsCounter();
 
         BattleState = BattleStateEnum.InProgress;
+        SoundManager.Instance.ResetBattleSounds();
         InitBattle();
     }
 

@@ -104,6 +104,7 @@ namespace SaveGame
                     (ISaveable)DiscountsManager.Instance,
                     BuffManager.Instance,
                     BusManager.Instance,
+                    CarPartsManager.Instance,
                     TipsManager.Instance,
                     TutorialStorage.Instance,
                     TimeBoxes.Instance,
