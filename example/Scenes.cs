@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Headless;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 // What each scene of the build holds: the engine builds these root objects when the scene loads (the references left
@@ -53,7 +54,7 @@ public static class Scenes
         foreach (CreatureTemplate.CreatureType type in System.Enum.GetValues(typeof(CreatureTemplate.CreatureType)))
             Art.Controllers[type.ToString().ToLowerInvariant()] = unitClips;
         // The icons of the hire panel's unit and item cards.
-        Art.Sprites["spriteHolderUnits"] = Art.Sprites["actionSprites"] = System.Enum.GetNames(typeof(CreatureTemplate.CreatureType));
+        Art.Sprites["spriteHolderUnits"] = Art.Sprites["actionSprites"] = Art.Sprites["areaSprites"] = System.Enum.GetNames(typeof(CreatureTemplate.CreatureType));
         // The bus: a skin for each paint ("busskin/<paint>") and its parts ("busparts/<part>").
         foreach (PaintManager.Paint paint in System.Enum.GetValues(typeof(PaintManager.Paint)))
             Engine.RegisterPrefab(paint.ToString(), BusSkin);
@@ -143,16 +144,8 @@ public static class Scenes
         var hud = new GameObject("CanvasHudBattle", typeof(RectTransform)).AddComponent<CanvasHudBattle>();
         var units = Child(hud.transform, "UnitsPanel").AddComponent<UnitsPanel>();
         Set(hud, "unitsPanel", units);
-        Set(units, "unitButtonPrefab", Engine.Prefab(() =>
-        {
-            var button = new GameObject("UnitHireButton", typeof(RectTransform)).AddComponent<UnitHireButton>();
-            var image = Child(button.transform, "Button", typeof(RectTransform), typeof(Image));
-            image.GetComponent<Image>().sprite = Sprite(80, 100);
-            Set(button, "buttonImage", image.GetComponent<Image>());
-            Set(button, "button", image.AddComponent<Button>());
-            return button;
-        }));
-        Set(units, "actionButtonPrefab", Prefab<ActionHireButton>("ActionHireButton"));
+        Set(units, "unitButtonPrefab", HireButton<UnitHireButton>());
+        Set(units, "actionButtonPrefab", HireButton<ActionHireButton>());
         Set(units, "dropAreaViewer", Child(units.transform, "DropAreaViewer").AddComponent<DropAreaViewer>());
         Set(hud, "driverMenuInstance", Holder(hud.transform, "DriverMenu", () =>
         {
@@ -175,8 +168,10 @@ public static class Scenes
         Set(menus, "zombiesCounter", zombiesCounter.AddComponent<EventZombiesCounter>());
 
         var game = new GameObject("GameController").AddComponent<GameController>();
-        var camera = Child(game.transform, "MainCamera", typeof(Camera), typeof(ScreenColorOverlay));
-        Set(game, "mainCamera", camera.GetComponent<Camera>());
+        var camera = Child(game.transform, "MainCamera", typeof(Camera), typeof(ScreenColorOverlay)).GetComponent<Camera>();
+        camera.orthographic = true;
+        camera.transform.position = new Vector3(0f, 0f, -10f);
+        Set(game, "mainCamera", camera);
         Set(game, "fadeController", Child(game.transform, "Fade", typeof(RawImage)).AddComponent<BattleFadeController>());
         Set(game, "newUnitBattleButton", Child(game.transform, "NewUnitButton", typeof(RectTransform), typeof(Button)).AddComponent<NewUnitBattleButton>());
         Set(game, "canvasHudBattle", hud);
@@ -210,6 +205,18 @@ public static class Scenes
         Set(game, "rageEventGrenadePrefab", Prefab<GrenadeBehaviour>("RageEventGrenade"));
         Set(game, "generatorPrefab", Prefab<GeneratorBehaviour>("Generator"));
         Set(game, "turretPrefab", Prefab<TurretBehaviour>("Turret"));
+        Set(game, "holderActionDrops", ActionDrops());
+        var explosions = Child(game.transform, "Explosions").AddComponent<Explosions>();
+        Set(explosions, "boxColliderExplosion", Engine.Prefab(() =>
+        {
+            var area = new GameObject("BoxColliderExplosion").AddComponent<BoxCollider>();
+            area.size = new Vector3(80f, 10f, 50f);
+            var explosion = area.gameObject.AddComponent<BoxColliderExplosion>();
+            Set(explosion, "explosionCollider", area);
+            return explosion;
+        }));
+        Set(explosions, "damageExplosion", Prefab<DamageExplosion>("DamageExplosion"));
+        Set(game, "explosions", explosions);
 
         var tutorial = new GameObject("TutorialManager").AddComponent<TutorialManager>();
         foreach (var step in typeof(TutorialManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
@@ -222,9 +229,50 @@ public static class Scenes
         }
         Set(game, "tutorialManager", tutorial);
         new GameObject("MissionObjectsManager").AddComponent<MissionObjectsManager>();
+        new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule));
     }
 
-    // A bus skin: its layers, its body's sprite, and the door whose animation lets a unit out at its third frame.
+    // The battle items that the hire panel drops on the road, by name: a barrel falls (hitting what is under it at its
+    // clip's first event) and stands at the second; a medkit lands and heals around it.
+    private static PrefabsHolder ActionDrops()
+    {
+        var barrel = Engine.Prefab(() =>
+        {
+            var standing = new GameObject("Barrel", typeof(BoxCollider)).AddComponent<BarrelBehaviour>();
+            Base(standing);
+            var sprite = Child(standing.transform, "Animator", typeof(Animator), typeof(AnimationEventHandler));
+            sprite.GetComponent<Animator>().runtimeAnimatorController = Art.Controller("item_barrel", Art.Clip("item_barrel_idle", 1f, true),
+                Art.Clip("item_barrel_death", 0.5f, false, Art.Event(0.5f, "OnAnimationEvent")));
+            Set(standing, "animator", sprite.GetComponent<Animator>());
+            Set(standing, "animationHandler", sprite.GetComponent<AnimationEventHandler>());
+            return standing;
+        });
+        var drop = Engine.Prefab(() =>
+        {
+            var falling = new GameObject("item_barrel").AddComponent<BarrelDrop>();
+            var sprite = Child(falling.transform, "Animator", typeof(Animator), typeof(AnimationEventHandler));
+            sprite.GetComponent<Animator>().runtimeAnimatorController = Art.Controller("item_barrel_drop",
+                Art.Clip("item_barrel_drop", 0.6f, false, Art.Event(0.3f, "OnAnimationEvent"), Art.Event(0.5f, "OnAnimationEvent")));
+            Set(falling, "animator", sprite.GetComponent<Animator>());
+            Set(falling, "animationHandler", sprite.GetComponent<AnimationEventHandler>());
+            Set(falling, "barrelType", "item_barrel");
+            Set(falling, "barrelInstance", barrel);
+            return falling;
+        });
+        var medkit = Engine.Prefab(() =>
+        {
+            var kit = new GameObject("item_medkit").AddComponent<MedkitBehaviour>();
+            var animator = kit.gameObject.AddComponent<Animator>();
+            animator.runtimeAnimatorController = Art.Controller("item_medkit", Art.Clip("Idle", 1f, true), Art.Clip("Spawn", 0.5f));
+            Set(kit, "animator", animator);
+            return kit;
+        });
+        var drops = Art.Blank<PrefabsHolder>("holderActionDrops");
+        Set(drops, "prefabs", new List<GameObject> { drop.gameObject, medkit.gameObject });
+        return drops;
+    }
+
+    // A bus skin: its layers, its body's sprite, the door whose animation lets a unit out at its third frame, and the hatch.
     private static Component BusSkin()
     {
         var skin = new GameObject("BusSkin").AddComponent<BusSkin>();
@@ -237,14 +285,25 @@ public static class Scenes
         var body = Child(skin.transform, "SkinFront").AddComponent<SpriteRenderer>();
         body.sprite = Sprite(300, 150);
         Set(skin, "skinFront", body);
-        var door = Child(skin.transform, "Door", typeof(SpriteRenderer)).AddComponent<RepaintableAnimation>();
-        Set(door, "spriteRenderer", door.GetComponent<SpriteRenderer>());
-        Set(door, "original", Sprites("1", "2", "3", "4", "5", "6"));
-        Set(door, "useOriginalSprites", true);
-        Set(door, "frameSeconds", 0.1f);
+        var door = Frames(Child(skin.transform, "Door").transform, Sprites("1", "2", "3", "4", "5", "6"));
         Set(door, "onFrameEvents", new List<int> { 3 });
         Set(skin, "doorAnimation", door);
+        // The roof's hatch, from which the driver shoots: its animations (open, close, arrows) one after another.
+        Set(skin, "doorTop", Frames(Child(skin.transform, "DoorTop").transform, null));
+        Set(skin, "doorTopAnimations", System.Array.ConvertAll(System.Enum.GetNames(typeof(BusSkin.DoorTopAnimation)), name => Sprites(name + "1", name + "2", name + "3")));
         return skin;
+    }
+
+    // An animation of frames (repainted from its sprites in the game; the sprites as they are here), a tenth of a second each.
+    private static RepaintableAnimation Frames(Transform holder, SpriteHolder frames)
+    {
+        var animation = holder.gameObject.AddComponent<RepaintableAnimation>();
+        Set(animation, "spriteRenderer", holder.gameObject.AddComponent<SpriteRenderer>());
+        Set(animation, "original", frames);
+        Set(animation, "useOriginalSprites", true);
+        Set(animation, "frameSeconds", 0.1f);
+        Set(animation, "onFrameEvents", new List<int>());
+        return animation;
     }
 
     // A blank sprite of the given size, at a pixel a unit.
@@ -278,6 +337,20 @@ public static class Scenes
             Set(unit, "animationEventHandler", sprite.GetComponent<AnimationEventHandler>());
             Set(unit, "capsuleCollider", unit.gameObject.AddComponent<CapsuleCollider>());
             return unit;
+        });
+    }
+
+    // A card of the hire panel: its button's image (a card's size) under it.
+    private static T HireButton<T>() where T : CommonHireButton
+    {
+        return Engine.Prefab(() =>
+        {
+            var card = new GameObject(typeof(T).Name, typeof(RectTransform)).AddComponent<T>();
+            var image = Child(card.transform, "Button", typeof(RectTransform), typeof(Image));
+            image.GetComponent<Image>().sprite = Sprite(80, 100);
+            Set(card, "buttonImage", image.GetComponent<Image>());
+            Set(card, "button", image.AddComponent<Button>());
+            return card;
         });
     }
 

@@ -21,10 +21,16 @@ public class ScrollBattle : MonoBehaviour
         get { return elasticZoneSize / 2f; }
     }
 
+    // The view shows the level at the battle's pixel zoom, from its left end (the bus), its top at the top of the background.
     public void Init(bool scrollEnabled, BackgroundManager backgroundManager, Camera battleCamera)
     {
         this.scrollEnabled = scrollEnabled;
         this.battleCamera = battleCamera;
+
+        battleCamera.orthographicSize = Screen.height / (2f * ScreenUtils.GetZoomForBattleCamera());
+        float halfWidth = battleCamera.orthographicSize * battleCamera.aspect;
+        float y = backgroundManager.MaxHeight - battleCamera.orthographicSize;
+        battleCamera.transform.position = new Vector3(LevelLeftX + halfWidth, y, battleCamera.transform.position.z);
     }
 
     private void Update()

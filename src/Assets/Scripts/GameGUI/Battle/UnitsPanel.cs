@@ -21,7 +21,7 @@ public class UnitsPanel : MonoBehaviour
         dropAreaViewer.Hide();
         foreach (var unitId in units)
         {
-            if (UnitsManager.IsSpawnByDropAreaUnit(unitId))
+            if (UnitsManager.IsHumanItem(unitId) || UnitsManager.IsSpawnByDropAreaUnit(unitId))
             {
                 ActionHireButton actionButton = Instantiate(actionButtonPrefab, buttonsParent, false);
                 actionButton.InitAction(unitId, dropAreaViewer, cooldownManager, actionSprites.GetSprite(unitId.ToString()));
