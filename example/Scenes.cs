@@ -55,6 +55,17 @@ public static class Scenes
             Art.Controllers[type.ToString().ToLowerInvariant()] = unitClips;
         // The icons of the hire panel's unit and item cards.
         Art.Sprites["spriteHolderUnits"] = Art.Sprites["actionSprites"] = Art.Sprites["areaSprites"] = System.Enum.GetNames(typeof(CreatureTemplate.CreatureType));
+        // The defeat menu: the mission's complexity and the retry buttons, each made from its prefab, and a hint's prefab.
+        Engine.RegisterPrefab("Menus/DefeatMenu", () =>
+        {
+            var menu = new GameObject("DefeatMenu", typeof(RectTransform)).AddComponent<DefeatMenu>();
+            Set(menu, "missionComplexityText", Holder(menu.transform, "Complexity", () => new GameObject("MissionComplexityText", typeof(RectTransform)).AddComponent<MissionComplexityText>()));
+            Set(menu, "retryStaminaButtonHolder", Holder(menu.transform, "RetryStamina", () => new GameObject("RetryStaminaButton", typeof(RectTransform)).AddComponent<RetryStaminaButton>()));
+            Set(menu, "retryVideoButtonHolder", Holder(menu.transform, "RetryVideo", () => new GameObject("RetryVideoButton", typeof(RectTransform)).AddComponent<RetryVideoButton>()));
+            Set(menu, "linkMenuPrefab", Prefab<LinkHint>("LinkHint", typeof(RectTransform)));
+            return menu;
+        });
+        Art.Sprites["icons"] = System.Enum.GetNames(typeof(LinkHint.HintType));
         // The bus: a skin for each paint ("busskin/<paint>") and its parts ("busparts/<part>").
         foreach (PaintManager.Paint paint in System.Enum.GetValues(typeof(PaintManager.Paint)))
             Engine.RegisterPrefab(paint.ToString(), BusSkin);

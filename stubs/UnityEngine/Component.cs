@@ -134,6 +134,8 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         [NonSerialized] internal bool enabledFlag = true;
+        // Whether the behaviour got OnEnable and no OnDisable since: each of them comes only when this changes.
+        [NonSerialized] internal bool enableSent;
 
         public bool enabled
         {

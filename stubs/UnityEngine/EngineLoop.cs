@@ -165,7 +165,7 @@ namespace UnityEngine
         {
             c.awoken = true;
             Messages.Send(c, "Awake", null);
-            if (c is Behaviour b && b.enabledFlag && !b.isDestroyed && b.go.activeInHierarchy) Messages.Send(b, "OnEnable", null);
+            if (c is Behaviour b && b.enabledFlag && !b.isDestroyed && b.go.activeInHierarchy) SendEnabled(b, true);
         }
 
         // Sends Awake/OnEnable or OnDisable to the objects whose activeInHierarchy changed.
@@ -177,35 +177,41 @@ namespace UnityEngine
             Walk(go.transform, active);
         }
 
-        // The children that the object's own messages activate get theirs then (OnActiveChanged), not again here.
+        // OnEnable or OnDisable, if the behaviour's state changes.
+        static void SendEnabled(Behaviour b, bool enabled)
+        {
+            if (b.enableSent == enabled) return;
+            b.enableSent = enabled;
+            Messages.Send(b, enabled ? "OnEnable" : "OnDisable", null);
+        }
+
         static void Walk(Transform t, bool active)
         {
-            var children = t.children.Where(child => child.go.activeSelfFlag).ToArray();
             foreach (var c in t.go.components.ToArray())
             {
                 if (c.isDestroyed) continue;
                 if (active)
                 {
                     if (!c.awoken) Awaken(c);
-                    else if (c is Behaviour b && b.enabledFlag) Messages.Send(b, "OnEnable", null);
+                    else if (c is Behaviour b && b.enabledFlag) SendEnabled(b, true);
                 }
                 else if (c.awoken)
                 {
-                    if (c is Behaviour b && b.enabledFlag) Messages.Send(b, "OnDisable", null);
+                    if (c is Behaviour b) SendEnabled(b, false);
                     if (c is MonoBehaviour mb) mb.StopAllCoroutines();
                 }
                 if (t.go.activeInHierarchy != active) return;
             }
-            foreach (var child in children)
+            foreach (var child in t.children.ToArray())
             {
-                if (child.go.activeSelfFlag && child.parentTransform == t) Walk(child, active);
+                if (child.go.activeSelfFlag) Walk(child, active);
             }
         }
 
         internal static void OnEnabledChanged(Behaviour b)
         {
             if (!b.awoken || b.go.isPrefabAsset || !b.go.activeInHierarchy) return;
-            Messages.Send(b, b.enabledFlag ? "OnEnable" : "OnDisable", null);
+            SendEnabled(b, b.enabledFlag);
         }
 
         internal static void ScheduleDestroy(Object obj, float t)
@@ -239,7 +245,7 @@ namespace UnityEngine
                     Debug.LogError("Can't destroy Transform component of '" + comp.name + "'.");
                     return;
                 }
-                if (comp is Behaviour b && b.enabledFlag && b.awoken && b.go.activeInHierarchy) Messages.Send(b, "OnDisable", null);
+                if (comp is Behaviour b) SendEnabled(b, false);
                 DestroyComponent(comp);
                 comp.go.components.Remove(comp);
                 return;
