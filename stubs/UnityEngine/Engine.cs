@@ -9,7 +9,8 @@ namespace Headless
 {
     public static class Engine
     {
-        // Clears every object, scene and event, and starts the clock at zero; the game keeps its files in dataPath.
+        // Clears every object, scene and event, starts the clock at zero and Random from seed 0, as a new launch of the
+        // app; the game keeps its files in dataPath.
         public static void Start(string dataPath, RuntimePlatform platform = RuntimePlatform.Android)
         {
             EngineLoop.Reset();
@@ -18,6 +19,7 @@ namespace Headless
             Application.ResetEvents();
             Time.Reset();
             Input.tapFrame = -1;
+            UnityEngine.Random.InitState(0);
             Directory.CreateDirectory(dataPath);
             Application.dataFolder = dataPath;
             Application.platform = platform;

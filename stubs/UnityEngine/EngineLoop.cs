@@ -104,11 +104,15 @@ namespace UnityEngine
         internal static string activeScene = "";
         internal static bool quitRequested;
 
+        // The app quits: every object goes, also those that the going ones make (they get no messages).
         internal static void Reset()
         {
-            foreach (var go in gameObjects.ToArray())
+            suspendAwake++;
+            for (var pass = 0; pass < 10; pass++)
             {
-                if (!go.isDestroyed && go.transform.parentTransform == null) DestroyNow(go);
+                var roots = gameObjects.Where(g => !g.isDestroyed && g.transform.parentTransform == null).ToArray();
+                if (roots.Length == 0) break;
+                Unload(roots);
             }
             gameObjects.Clear();
             updatables.Clear();
@@ -219,6 +223,18 @@ namespace UnityEngine
             pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
         }
 
+        // Unity unloads objects in two passes: every behaviour is disabled (OnDisable), then every object destroyed (OnDestroy).
+        static void Unload(GameObject[] roots)
+        {
+            foreach (var root in roots)
+            {
+                if (root.isDestroyed || !root.activeInHierarchy) continue;
+                root.activeSelfFlag = false;
+                Walk(root.transform, false);
+            }
+            foreach (var root in roots) DestroyNow(root);
+        }
+
         internal static void DestroyNow(Object obj)
         {
             if (obj.isDestroyed) return;
@@ -297,10 +313,7 @@ namespace UnityEngine
             var previous = activeScene;
             if (mode == LoadSceneMode.Single)
             {
-                foreach (var root in LiveGameObjects().Where(g => g.transform.parentTransform == null && !g.dontDestroyOnLoad).ToArray())
-                {
-                    DestroyNow(root);
-                }
+                Unload(LiveGameObjects().Where(g => g.transform.parentTransform == null && !g.dontDestroyOnLoad).ToArray());
                 activeScene = name;
                 Time.OnLevelLoaded();
             }

@@ -127,6 +127,7 @@ public class Game : MonoBehaviour
     private void InitServices()
     {
         MainThreadQueue.Init();
+        SaveGame.SaveGameService.Instance.Init();
         FpsManager.Instance.Init(this);
         LogCollector.Instance.Init();
         ApplicationQuitting += LogCollector.Instance.Dispose;

@@ -40,6 +40,14 @@ namespace SaveGame
 
         public bool IsLoaded { get; private set; }
 
+        // A launch of the app: the save game is read (again) from this launch's files.
+        public void Init()
+        {
+            localLoader = null;
+            serverLoader = null;
+            IsLoaded = false;
+        }
+
         public bool IsFirstLaunch { get; private set; }
 
         private static string LocalPath

@@ -61,7 +61,7 @@ namespace Billing
 		{
 			for (ProductId id = 0; id < ProductId.ProductIdMax; id++)
 			{
-				inApps.Add(id, CreateInApp(id));
+				inApps[id] = CreateInApp(id);
 			}
 
 			if (Application.isEditor)
