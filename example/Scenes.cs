@@ -53,6 +53,8 @@ public static class Scenes
             Art.Clip("Fire", 0.3f, false, Art.Event(0.1f, "OnAnimationEvent")), Art.Clip("Aim", 0.2f), Art.Clip("Reload", 0.5f));
         foreach (CreatureTemplate.CreatureType type in System.Enum.GetValues(typeof(CreatureTemplate.CreatureType)))
             Art.Controllers[type.ToString().ToLowerInvariant()] = unitClips;
+        // The words that a critical hit shows.
+        Art.Sprites["critWords"] = new[] { "crit", "wow" };
         // The icons of the hire panel's unit and item cards.
         Art.Sprites["spriteHolderUnits"] = Art.Sprites["actionSprites"] = Art.Sprites["areaSprites"] = System.Enum.GetNames(typeof(CreatureTemplate.CreatureType));
         // The defeat menu: the mission's complexity and the retry buttons, each made from its prefab, and a hint's prefab.
