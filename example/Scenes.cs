@@ -84,7 +84,8 @@ public static class Scenes
     }
 
     // The sound manager (it stays, as the map is loaded again), the loading screen and the map; the map's buttons are
-    // under its UI (bgUI), and the battle's bars of the shared menu manager are inactive.
+    // under its UI (bgUI), the battle's bars of the shared menu manager are inactive, and the map's cells are made from
+    // the generator's prefab.
     private static void BuildMap()
     {
         new GameObject("SoundManager").AddComponent<SoundManager>();
