@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Headless;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,12 +18,19 @@ public static class Prefabs
     public static void Register()
     {
         Sprites();
-        // The sound bundles "sounds/<name>" hold a prefab with the players of their sounds (SoundsMap, SoundsRoulette...).
+        // The sound bundles "sounds/<name>" hold a prefab with the players of their sounds (SoundsMap, SoundsRoulette...);
+        // a list of sounds to pick from holds one.
         foreach (SoundManager.SoundBundle bundle in Enum.GetValues(typeof(SoundManager.SoundBundle)))
         {
             var players = typeof(SoundManager).Assembly.GetType(bundle.ToString());
             if (players != null)
-                Engine.RegisterPrefab(bundle.ToString().ToLowerInvariant(), () => new GameObject(players.Name).AddComponent(players));
+                Engine.RegisterPrefab(bundle.ToString().ToLowerInvariant(), () =>
+                {
+                    var sounds = new GameObject(players.Name).AddComponent(players);
+                    foreach (var list in players.GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(List<AudioClip>)))
+                        list.SetValue(sounds, new List<AudioClip> { AudioClip.Create(list.Name, 4410, 1, 44100, false) });
+                    return sounds;
+                });
         }
         // Each number of a reward panel stands in its own faded row.
         Art.Build<RewardPanel>(p =>
@@ -45,6 +53,7 @@ public static class Prefabs
         Settings();
         Team();
         Garage();
+        Battle();
     }
 
     // The sprites the game looks up by name in its sprite holders, by the holder's name.
@@ -52,7 +61,7 @@ public static class Prefabs
     {
         var units = Enum.GetNames(typeof(CreatureTemplate.CreatureType));
         foreach (var holder in new[] { "unitsHolder", "units", "unitsImages", "spriteHolderUnits", "spriteHolderBattleItems", "spriteHolderUnitsX2",
-            "spriteHolderHumanItem", "spriteHolderHumans" })
+            "spriteHolderHumanItem", "spriteHolderHumans", "actionSprites", "areaSprites" })
             Art.Sprites[holder] = units;
         // Battle items by unit (the debug menu's) and by item (the team's).
         var items = new[] { "item_bread", "item_chocolate", "item_knife", "item_clover", "item_blood", "item_helmet", "item_scope",
@@ -60,9 +69,10 @@ public static class Prefabs
         Art.Sprites["itemsHolder"] = units.Concat(items).ToArray();
         Art.Sprites["itemIcons"] = items;
         Art.Sprites["awardIcons"] = Array.ConvertAll(Enum.GetNames(typeof(Shop.Box)), b => "award_box_" + b);
-        // The icon of the currency a unit is hired for; the ways to get stamina that its menu lists.
-        Art.Sprites["spriteHolder"] = new[] { "award_coins", "award_prem" };
-        Art.Sprites["icons"] = Enum.GetNames(typeof(LinksMenuPanel.LinksMenuPanelType));
+        // The icon of the currency a unit is hired for, and of a map cell's reward; the ways to get stamina that its menu
+        // lists, and the hints of the defeat menu.
+        Art.Sprites["spriteHolder"] = new[] { "award_coins", "award_prem" }.Concat(Enum.GetNames(typeof(Cell.VisualCellReward))).ToArray();
+        Art.Sprites["icons"] = Enum.GetNames(typeof(LinksMenuPanel.LinksMenuPanelType)).Concat(Enum.GetNames(typeof(LinkHint.HintType))).ToArray();
         // A unit's characteristics.
         Art.Sprites["charIconsHolder"] = Art.Sprites["iconsSpHolder"] = new[] { "icon_health", "icon_melee", "icon_ranged", "icon_speed", "icon_fortune",
             "icon_preparetime", "icon_damage", "icon_firedamage", "icon_explosive", "icon_radius", "icon_shield", "icon_slots" };
@@ -79,6 +89,9 @@ public static class Prefabs
         var paints = Enum.GetNames(typeof(PaintManager.Paint)).Select(p => "paint_" + p).ToArray();
         Art.Sprites["paintHolder"] = Art.Sprites["paintsHolder"] = paints;
         Art.Sprites["carParts"] = Enum.GetNames(typeof(CarPartId));
+        // The barricade of the battle's sets; the words that a critical hit shows.
+        Art.Sprites["barricade"] = new[] { "bg1", "bg1_mask", "bg2", "bg2_mask", "fg", "fg_mask" };
+        Art.Sprites["critWords"] = new[] { "crit", "wow" };
         Art.Sprites["emptyButtonsSprites"] = Enum.GetNames(typeof(BusSlotButton.ButtonType)).SelectMany(b => new[] { "BusSlot" + b, "BusSlot" + b + "_Tap" }).ToArray();
     }
 
@@ -128,12 +141,12 @@ public static class Prefabs
         });
         Art.Build<ButtonBuyBig>(b => Instance<RewardPanel>(b, "rewardPanelInstance"));
         Art.Build<LinksMenu>(m => Instance<LinksMenuContent>(m, "linksMenuContentInstance"));
-        // The links menus' content has two layouts.
+        // A changer's layouts: the links menus' content has two, a map cell's reward icon three (items, a case, fuel).
         Art.Build<RectTransformChanger>(c =>
         {
             Set(c, "rect", c.transform);
-            c.AddCurrentRectParam();
-            c.AddCurrentRectParam();
+            for (var i = 0; i < 3; i++)
+                c.AddCurrentRectParam();
         });
         // The offer menu has places for up to four paints, units and abilities of a bundle.
         Art.Build<OfferMenu>(m =>
@@ -317,7 +330,7 @@ public static class Prefabs
             Viewport(slots);
             slots.viewport.sizeDelta = new Vector2(480, 60);
             foreach (var mask in new[] { "darknessMaskBgL", "darknessMaskBgR" })
-                Get<Image>(m, mask).sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
+                Get<Image>(m, mask).sprite = Sprite(64, 64, 100f);
         });
         foreach (PaintManager.Paint paint in Enum.GetValues(typeof(PaintManager.Paint)))
             Engine.RegisterPrefab(paint.ToString(), BusSkin);
@@ -328,7 +341,9 @@ public static class Prefabs
         }
     }
 
-    // The bus body: its three layers, and on its roof coins (from 100), fuel cans (from 10) and items (from 1).
+    // The bus body: its three layers, its front's sprite, the door whose animation lets a unit out at its third frame, the
+    // roof's hatch from which the driver shoots (its animations: open, close, arrows), and on its roof coins (from 100),
+    // fuel cans (from 10) and items (from 1).
     private static Component BusSkin()
     {
         var skin = new GameObject("BusSkin").AddComponent<BusSkin>();
@@ -349,7 +364,176 @@ public static class Prefabs
                 Set(item, "layer", CarLayer.LayerType.Front);
                 return item;
             }).ToList());
+        var body = Child(skin.transform, "SkinFront").AddComponent<SpriteRenderer>();
+        body.sprite = Sprite(300, 150);
+        Set(skin, "skinFront", body);
+        var door = Frames(Child(skin.transform, "Door"), SpriteList(1, 1, "1", "2", "3", "4", "5", "6"));
+        Set(door, "onFrameEvents", new List<int> { 3 });
+        Set(skin, "doorAnimation", door);
+        Set(skin, "doorTop", Frames(Child(skin.transform, "DoorTop"), null));
+        Set(skin, "doorTopAnimations", Array.ConvertAll(Enum.GetNames(typeof(BusSkin.DoorTopAnimation)), name => SpriteList(1, 1, name + "1", name + "2", name + "3")));
         return skin;
+    }
+
+    // An animation of frames (repainted from its sprites in the game; the sprites as they are here), a tenth of a second each.
+    private static RepaintableAnimation Frames(GameObject holder, SpriteHolder frames)
+    {
+        var animation = holder.AddComponent<RepaintableAnimation>();
+        Set(animation, "spriteRenderer", holder.AddComponent<SpriteRenderer>());
+        Set(animation, "original", frames);
+        Set(animation, "useOriginalSprites", true);
+        Set(animation, "frameSeconds", 0.1f);
+        Set(animation, "onFrameEvents", new List<int>());
+        return animation;
+    }
+
+    // The battle: its sets' art (bundle "battlesets/<set>": parallax layers a screen wide, the ground prefabs that the
+    // missions name), the units' clips (bundle "units/<type>": an attack lands at its clip's event), the spawners' units,
+    // the bases' health bars and levels, the barricade, the hire panel's cards, the driver's menu, the defeat menu, the
+    // battle's effects.
+    private static void Battle()
+    {
+        Art.Build<SetBattleResourcesScriptable>(s =>
+        {
+            Set(s, "parallax", SpriteList(512, 256, "sky", "farForest", "forest", "road"));
+            var grounds = new[] { "set1_1", "set2_1" }.Select(name => Engine.Prefab(() => new GameObject(name).transform).gameObject).ToArray();
+            Set(s, "backgrounds", PrefabList(grounds));
+            Set(s, "foregrounds", PrefabList(grounds));
+        });
+        var unitClips = Art.Controller("unit", Art.Clip("Idle", 1f, true), Art.Clip("Move", 1f, true), Art.Clip("Spawn", 0.3f),
+            Art.Clip("Death", 0.5f), Art.Clip("Melee", 0.5f, false, Art.Event(0.25f, "OnAnimationEvent")),
+            Art.Clip("Fire", 0.3f, false, Art.Event(0.1f, "OnAnimationEvent")), Art.Clip("Aim", 0.2f), Art.Clip("Reload", 0.5f));
+        Art.Build<UnitDataScriptableObject>(d => Set(d, "animator", unitClips));
+        Art.Build<Spawner>(s => Set(s, "battleUnitPrefab", Unit()));
+        Art.Build<CommonBaseBehaviour>(b =>
+        {
+            Instance<FxHealthBar>(b, "healthBar");
+            Instance<FxBarricadeLevel>(b, "level");
+        });
+        // The barricade falls with explosions and break particles; it has its offsets in each set.
+        Art.Build<BarricadeBehaviour>(b =>
+        {
+            Explosions(b.transform);
+            Set(b, "breakParticles", new List<RuntimeAnimatorController> { Art.Controller("break", Art.Clip("Break", 0.5f)) });
+            Set(b, "offsets", Enumerable.Range(0, SetManager.MaxSetCount + 1).Select(_ => new BarricadePositions()).ToList());
+        });
+        // A card of the hire panel has a card's size.
+        Art.Build<CommonHireButton>(c => Get<Image>(c, "buttonImage").sprite = Sprite(80, 100));
+        // The driver's menu: the driver, who comes out when a tutorial's step starts, and goes at a tap.
+        Art.Build<CanvasHudBattle>(h => Instance<DriverMenu>(h, "driverMenuInstance"));
+        Art.Build<DriverMenu>(m =>
+        {
+            var driver = Child(m.transform, "Driver").AddComponent<CharacterAppear>();
+            driver.gameObject.SetActive(false);
+            Set(m, "driver", driver);
+        });
+        // The defeat menu: the mission's complexity and the retry buttons, each made from its prefab.
+        Art.Build<DefeatMenu>(m =>
+        {
+            Instance<MissionComplexityText>(m, "missionComplexityText");
+            Instance<RetryStaminaButton>(m, "retryStaminaButtonHolder");
+            Instance<RetryVideoButton>(m, "retryVideoButtonHolder");
+        });
+        // Texts that fade out (a CanvasGroup beside them); a loot box whose item icon shows when it opens; an explosion's area.
+        Art.Build<FxDamageText>(t => t.gameObject.AddComponent<CanvasGroup>());
+        Art.Build<FxLootItem>(l => Get<FxEarnedItem>(l, "earnedItemIcon").gameObject.SetActive(false));
+        Art.Build<BoxColliderExplosion>(e => Get<BoxCollider>(e, "explosionCollider").size = new Vector3(80f, 10f, 50f));
+        // A bullet hits what its trigger sphere meets.
+        Art.Build<Bullet>(b => b.gameObject.AddComponent<SphereCollider>().isTrigger = true);
+    }
+
+    // A unit: its animator, on the object of its sprite, sends the clips' events to the AnimationEventHandler beside it.
+    internal static BattleUnit Unit()
+    {
+        return Engine.Prefab(() =>
+        {
+            var unit = new GameObject("BattleUnit").AddComponent<BattleUnit>();
+            var sprite = Child(unit.transform, "Animator", typeof(Animator), typeof(SpriteRenderer), typeof(AnimationEventHandler));
+            Set(unit, "animator", sprite.GetComponent<Animator>());
+            Set(unit, "animationEventHandler", sprite.GetComponent<AnimationEventHandler>());
+            Set(unit, "capsuleCollider", unit.gameObject.AddComponent<CapsuleCollider>());
+            return unit;
+        });
+    }
+
+    // The explosions of a base that falls (ExplosionOnDeath/explosion1..4), shown then: each tells its end by its clip's event.
+    internal static GameObject Explosions(Transform parent)
+    {
+        var explosions = Child(parent, "ExplosionOnDeath");
+        explosions.SetActive(false);
+        var clip = Art.Controller("explosion", Art.Clip("Explosion", 0.4f, false, Art.Event(0.4f, "OnAnimationEvent")));
+        for (var i = 1; i <= 4; i++)
+        {
+            var explosion = Child(explosions.transform, "explosion" + i, typeof(Animator), typeof(AnimationEventHandler));
+            explosion.SetActive(false);
+            explosion.GetComponent<Animator>().runtimeAnimatorController = clip;
+        }
+        return explosions;
+    }
+
+    // The battle items that the hire panel drops on the road, by name: a barrel falls (hitting what is under it at its clip's
+    // first event) and stands at the second; a medkit lands and heals around it.
+    internal static PrefabsHolder ActionDrops()
+    {
+        var barrel = Engine.Prefab(() =>
+        {
+            var standing = new GameObject("Barrel", typeof(BoxCollider)).AddComponent<BarrelBehaviour>();
+            Animated(standing, "item_barrel", Art.Clip("item_barrel_idle", 1f, true), Art.Clip("item_barrel_death", 0.5f, false, Art.Event(0.5f, "OnAnimationEvent")));
+            return standing;
+        });
+        var drop = Engine.Prefab(() =>
+        {
+            var falling = new GameObject("item_barrel").AddComponent<BarrelDrop>();
+            Animated(falling, "item_barrel_drop", Art.Clip("item_barrel_drop", 0.6f, false, Art.Event(0.3f, "OnAnimationEvent"), Art.Event(0.5f, "OnAnimationEvent")));
+            Set(falling, "barrelType", "item_barrel");
+            Set(falling, "barrelInstance", barrel);
+            return falling;
+        });
+        var medkit = Engine.Prefab(() =>
+        {
+            var kit = new GameObject("item_medkit").AddComponent<MedkitBehaviour>();
+            var animator = kit.gameObject.AddComponent<Animator>();
+            animator.runtimeAnimatorController = Art.Controller("item_medkit", Art.Clip("Idle", 1f, true), Art.Clip("Spawn", 0.5f));
+            Set(kit, "animator", animator);
+            return kit;
+        });
+        return PrefabList(drop.gameObject, medkit.gameObject);
+    }
+
+    // An item's animator with these clips, on the object of its sprite, sending their events to the handler beside it.
+    private static void Animated(Component item, string name, params AnimationClip[] clips)
+    {
+        var sprite = Child(item.transform, "Animator", typeof(Animator), typeof(AnimationEventHandler));
+        sprite.GetComponent<Animator>().runtimeAnimatorController = Art.Controller(name, clips);
+        Set(item, "animator", sprite.GetComponent<Animator>());
+        Set(item, "animationHandler", sprite.GetComponent<AnimationEventHandler>());
+    }
+
+    // A blank sprite of the given size in pixels, at a pixel a unit unless said.
+    private static Sprite Sprite(int width, int height, float pixelsPerUnit = 1f)
+    {
+        return UnityEngine.Sprite.Create(new Texture2D(width, height), new Rect(0f, 0f, width, height), new Vector2(0.5f, 0.5f), pixelsPerUnit);
+    }
+
+    // A sprite holder of blank sprites of a size with these names.
+    private static SpriteHolder SpriteList(int width, int height, params string[] names)
+    {
+        var holder = ScriptableObject.CreateInstance<SpriteHolder>();
+        Set(holder, "sprites", names.Select(name =>
+        {
+            var sprite = Sprite(width, height);
+            sprite.name = name;
+            return sprite;
+        }).ToList());
+        return holder;
+    }
+
+    // A prefab holder of these prefabs.
+    private static PrefabsHolder PrefabList(params GameObject[] prefabs)
+    {
+        var holder = ScriptableObject.CreateInstance<PrefabsHolder>();
+        Set(holder, "prefabs", prefabs.ToList());
+        return holder;
     }
 
     // A PrefabInstance field holding a prefab of T.

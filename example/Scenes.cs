@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Headless;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 // What each scene of the build holds: the engine builds these root objects when the scene loads (the references left
@@ -22,6 +24,7 @@ public static class Scenes
         Engine.RegisterScene("Splash", () => new GameObject("Splash").AddComponent<SplashSceneController>());
         Engine.RegisterScene("Empty", () => { });
         Engine.RegisterScene("Map", BuildMap);
+        Engine.RegisterScene(GameController.BattleSceneName, BuildBattle);
     }
 
     // The loading screen, the sound manager and the map; the map's buttons and its quests panels (left and right) are
@@ -48,6 +51,69 @@ public static class Scenes
         var zombiepediaCamera = Child(map.transform, "ZombiepediaCamera");
         Set(map, "zombiepediaCamera", zombiepediaCamera.AddComponent<ZombiepediaCamera>());
         Set(zombiepediaCamera.GetComponent<ZombiepediaCamera>(), "cameraComponent", zombiepediaCamera.AddComponent<Camera>());
+    }
+
+    // The battle: the bus with its door spawner and its driver (out of sight), the HUD with the hire panel, the battle's menu
+    // manager (the map's buttons and the event counter hidden), the controller with its cameras, fade, explosions and the
+    // prefabs that are not blank (Prefabs), the tutorial with its steps (each shown when it starts) and the mission's
+    // objects, awoken in that order.
+    private static void BuildBattle()
+    {
+        var unit = Prefabs.Unit();
+        var bus = new GameObject("BattleBus", typeof(BoxCollider), typeof(BusBehaviour)).AddComponent<BattleBus>();
+        var humanSpawner = Child(bus.transform, "HumanSpawner").AddComponent<HumanSpawner>();
+        Set(bus, "spawner", humanSpawner);
+        Set(bus, "billPrefab", unit);
+        Set(bus.GetComponent<BusBehaviour>(), "explosionOnDeath", Prefabs.Explosions(bus.transform));
+        var driver = Child(bus.transform, "Driver");
+        driver.SetActive(false);
+        var driverMove = driver.AddComponent<DriverMoveFromBus>();
+        Set(driverMove, "bus", bus);
+        Set(driverMove, "humanSpawner", humanSpawner);
+        var driverAnimator = Child(driver.transform, "DriverAnimator");
+        driverAnimator.SetActive(false);
+        Set(driverMove, "driverAnimator", driverAnimator.AddComponent<Animator>());
+        Set(bus, "driverMoveFromBus", driverMove);
+
+        var hud = new GameObject("CanvasHudBattle", typeof(RectTransform)).AddComponent<CanvasHudBattle>();
+        Set(hud, "unitsPanel", Child(hud.transform, "UnitsPanel").AddComponent<UnitsPanel>());
+
+        var menus = new GameObject("MenuManager").AddComponent<MenuManager>();
+        var mapButtons = Child(menus.transform, "MapButtons");
+        mapButtons.SetActive(false);
+        Set(menus, "bottomButtonsPanel", Child(mapButtons.transform, "BottomButtons").AddComponent<BottomButtonsPanel>());
+        Set(menus, "setChangeButton", Child(mapButtons.transform, "SetChangeButton").AddComponent<SetChangeButton>());
+        var zombiesCounter = Child(menus.transform, "ZombiesCounter");
+        zombiesCounter.SetActive(false);
+        Set(menus, "zombiesCounter", zombiesCounter.AddComponent<EventZombiesCounter>());
+
+        var game = new GameObject("GameController").AddComponent<GameController>();
+        var camera = Child(game.transform, "MainCamera", typeof(Camera), typeof(ScreenColorOverlay)).GetComponent<Camera>();
+        camera.orthographic = true;
+        camera.transform.position = new Vector3(0f, 0f, -10f);
+        Set(game, "mainCamera", camera);
+        Set(game, "fadeController", Child(game.transform, "Fade", typeof(RawImage)).AddComponent<BattleFadeController>());
+        Set(game, "newUnitBattleButton", Child(game.transform, "NewUnitButton", typeof(RectTransform), typeof(Button)).AddComponent<NewUnitBattleButton>());
+        Set(game, "canvasHudBattle", hud);
+        Set(game, "battleBus", bus);
+        Set(game, "battleUnitPrefab", unit);
+        Set(game, "bullet", Art.Prefab<Bullet>());
+        Set(game, "holderActionDrops", Prefabs.ActionDrops());
+        var explosions = Child(game.transform, "Explosions").AddComponent<Explosions>();
+        Set(explosions, "boxColliderExplosion", Art.Prefab<BoxColliderExplosion>());
+        Set(explosions, "damageExplosion", Art.Prefab<DamageExplosion>());
+        Set(game, "explosions", explosions);
+
+        var tutorial = new GameObject("TutorialManager").AddComponent<TutorialManager>();
+        foreach (var step in typeof(TutorialManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => typeof(BaseTutorialStep).IsAssignableFrom(f.FieldType)))
+        {
+            var stepObject = Child(tutorial.transform, step.Name);
+            stepObject.SetActive(false);
+            step.SetValue(tutorial, stepObject.AddComponent(step.FieldType));
+        }
+        Set(game, "tutorialManager", tutorial);
+        new GameObject("MissionObjectsManager").AddComponent<MissionObjectsManager>();
+        new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule));
     }
 
     // A quests panel: its buttons in a scroll rect's content, laid out in a column; its offers button has a timer.

@@ -189,7 +189,7 @@ namespace UnityEngine
                 }
                 else if (c.awoken)
                 {
-                    if (c is Behaviour b && b.enabledFlag) SendEnabled(b, false);
+                    if (c is Behaviour b) SendEnabled(b, false);
                     if (c is MonoBehaviour mb) mb.StopAllCoroutines();
                 }
                 if (t.go.activeInHierarchy != active) return;
@@ -200,6 +200,7 @@ namespace UnityEngine
             }
         }
 
+        // OnEnable or OnDisable, if the behaviour's state changes.
         static void SendEnabled(Behaviour b, bool enable)
         {
             if (b.enableSent == enable) return;
@@ -216,6 +217,18 @@ namespace UnityEngine
         internal static void ScheduleDestroy(Object obj, float t)
         {
             pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
+        }
+
+        // Unity unloads objects in two passes: every behaviour is disabled (OnDisable), then every object destroyed (OnDestroy).
+        static void Unload(GameObject[] roots)
+        {
+            foreach (var root in roots)
+            {
+                if (root.isDestroyed || !root.activeInHierarchy) continue;
+                root.activeSelfFlag = false;
+                Walk(root.transform, false);
+            }
+            foreach (var root in roots) DestroyNow(root);
         }
 
         internal static void DestroyNow(Object obj)
@@ -244,7 +257,7 @@ namespace UnityEngine
                     Debug.LogError("Can't destroy Transform component of '" + comp.name + "'.");
                     return;
                 }
-                if (comp is Behaviour b && b.enabledFlag && b.awoken && b.go.activeInHierarchy) SendEnabled(b, false);
+                if (comp is Behaviour b) SendEnabled(b, false);
                 DestroyComponent(comp);
                 comp.go.components.Remove(comp);
                 return;
@@ -296,10 +309,7 @@ namespace UnityEngine
             var previous = activeScene;
             if (mode == LoadSceneMode.Single)
             {
-                foreach (var root in LiveGameObjects().Where(g => g.transform.parentTransform == null && !g.dontDestroyOnLoad).ToArray())
-                {
-                    DestroyNow(root);
-                }
+                Unload(LiveGameObjects().Where(g => g.transform.parentTransform == null && !g.dontDestroyOnLoad).ToArray());
                 activeScene = name;
                 Time.OnLevelLoaded();
             }

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Input, Touch and KeyCode (Unity's input module): headless, so no key, button or touch is ever
-// pressed and the mouse stays where the host put it (Headless.Mouse), at the screen's corner at first.
+// Stand-in for UnityEngine.Input, Touch and KeyCode (Unity's input module): headless, so no key or touch is ever pressed;
+// the mouse stays where the host put it (Headless.Mouse), at the screen's corner at first, and its left button is
+// pressed only by the host's tap (Mouse.Tap).
 using System;
 
 namespace UnityEngine
@@ -121,6 +122,14 @@ namespace UnityEngine
 
     public static class Input
     {
+        // The frame in which the host's tap presses the left button.
+        internal static int tapFrame = int.MinValue;
+
+        static bool Tapped(int button, int frameAfterTap)
+        {
+            return button == 0 && Time.frameCount == tapFrame + frameAfterTap;
+        }
+
         public static bool GetKey(KeyCode key)
         {
             return false;
@@ -153,17 +162,17 @@ namespace UnityEngine
 
         public static bool GetMouseButton(int button)
         {
-            return false;
+            return Tapped(button, 0);
         }
 
         public static bool GetMouseButtonDown(int button)
         {
-            return false;
+            return Tapped(button, 0);
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return false;
+            return Tapped(button, 1);
         }
 
         public static bool GetButton(string buttonName)
@@ -231,6 +240,14 @@ namespace Headless
         {
             get { return UnityEngine.Input.mouse; }
             set { UnityEngine.Input.mouse = value; }
+        }
+
+        // A tap at a point of the screen: the pointer moves there, the left button is down in the next frame and up in the
+        // one after.
+        public static void Tap(UnityEngine.Vector2 position)
+        {
+            Position = position;
+            UnityEngine.Input.tapFrame = UnityEngine.Time.frameCount + 1;
         }
     }
 }
