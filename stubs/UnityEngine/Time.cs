@@ -29,7 +29,9 @@ namespace UnityEngine
             frameCount++;
             unscaledFrameDelta = frameStep;
             unscaledFrameTime += frameStep;
-            frameDelta = frameStep * scale;
+            // A long frame moves the game's time (and its fixed steps) on by maximumDeltaTime at most, as in Unity; the unscaled
+            // time follows the clock.
+            frameDelta = System.Math.Min(frameStep, maximumDeltaTime) * scale;
             frameTime += frameDelta;
         }
 
