@@ -99,6 +99,7 @@ namespace SaveGame
                     TimeManager.Instance,
                     DropManager.Instance,
                     Shop.Instance,
+                    SellerManager.Instance,
                     ProductsManager.Instance,
                     OffersManager.Instance,
                     (ISaveable)DiscountsManager.Instance,
