@@ -58,7 +58,7 @@ public static class Prefabs
         var items = new[] { "item_bread", "item_chocolate", "item_knife", "item_clover", "item_blood", "item_helmet", "item_scope",
             "item_horseshoe", "item_armor", "item_machete", "item_laser", "item_amulet" };
         Art.Sprites["itemsHolder"] = units.Concat(items).ToArray();
-        Art.Sprites["itemIcons"] = items;
+        Art.Sprites["itemIcons"] = Art.Sprites["spriteHolderItems"] = items;
         Art.Sprites["awardIcons"] = Array.ConvertAll(Enum.GetNames(typeof(Shop.Box)), b => "award_box_" + b);
         // The icon of the currency a unit is hired for; the ways to get stamina that its menu lists.
         Art.Sprites["spriteHolder"] = new[] { "award_coins", "award_prem" };
@@ -66,7 +66,7 @@ public static class Prefabs
         // A unit's characteristics.
         Art.Sprites["charIconsHolder"] = Art.Sprites["iconsSpHolder"] = new[] { "icon_health", "icon_melee", "icon_ranged", "icon_speed", "icon_fortune",
             "icon_preparetime", "icon_damage", "icon_firedamage", "icon_explosive", "icon_radius", "icon_shield", "icon_slots" };
-        Art.Sprites["spriteHolderShopBoxesBig"] = new[] { "box_Shop_Box1", "box_LegBox" };
+        Art.Sprites["spriteHolderShopBoxesBig"] = Art.Sprites["shopBoxesHolder"] = new[] { "box_Shop_Box1", "box_LegBox" };
         Art.Sprites["spriteHolderOpenBoxes"] = new[] { "boxopen_0", "boxopen_1", "boxopen_2", "boxopen_3" };
         Art.Sprites["spriteHolderStickerBottom"] = new[] { "sticker" };
         // The quests panels' buttons: their taps (gold, green, red).
@@ -78,7 +78,7 @@ public static class Prefabs
         Art.Sprites["panelsSpriteHolder"] = Art.Sprites["iconsSpriteHolder"] = Enumerable.Range(1, 10).Select(l => "league" + l).ToArray();
         var paints = Enum.GetNames(typeof(PaintManager.Paint)).Select(p => "paint_" + p).ToArray();
         Art.Sprites["paintHolder"] = Art.Sprites["paintsHolder"] = paints;
-        Art.Sprites["carParts"] = Enum.GetNames(typeof(CarPartId));
+        Art.Sprites["carParts"] = Art.Sprites["carPartsIcons"] = Art.Sprites["spriteHolderCarParts"] = Art.Sprites["partsHolder"] = Enum.GetNames(typeof(CarPartId));
         Art.Sprites["emptyButtonsSprites"] = Enum.GetNames(typeof(BusSlotButton.ButtonType)).SelectMany(b => new[] { "BusSlot" + b, "BusSlot" + b + "_Tap" }).ToArray();
     }
 
@@ -105,6 +105,15 @@ public static class Prefabs
         {
             foreach (var button in new[] { "buttonSell", "buttonCraft", "buttonSellFromCraft" })
                 Label(Get<Button>(c, button));
+        });
+        // What the player sells the trader: the coins he has left, the list in a scroll view as tall as it.
+        Art.Build<SellMenu>(m =>
+        {
+            Instance<RewardPanel>(m, "moneyLeftInstance");
+            var scroll = Get<ScrollRect>(m, "scroller");
+            scroll.content = (RectTransform)Get<VerticalLayoutGroup>(m, "itemPanelsParent").transform;
+            Viewport(scroll);
+            scroll.viewport.gameObject.AddComponent<HorizontalLayoutGroup>();
         });
         Art.Build<ShopMenuSection>(s =>
         {
@@ -269,6 +278,10 @@ public static class Prefabs
         {
             Set(p, "smallCharPanels", Children<SmallCharacteristicPanel>(p, "smallCharPanel", 3));
             p.gameObject.AddComponent<MaterialGroupReplacer>();
+            // Its sell button (to the trader) shows the price by a coin.
+            var cost = Child(Get<Button>(p, "buttonSell").transform, "Cost");
+            Child(cost.transform, "Coin").AddComponent<Image>();
+            Child(cost.transform, "Label").AddComponent<TextV2>();
         });
         // The list of items to put into a slot.
         Art.Build<PutItemMenu>(m =>
