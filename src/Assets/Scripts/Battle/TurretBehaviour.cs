@@ -2,7 +2,7 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 
-// A turret put on the road: shoots the nearest enemy in its range until it is destroyed.
+// A turret put on the road: shoots the nearest enemy in its range and on its line of fire until it is destroyed.
 public class TurretBehaviour : CommonBaseBehaviour
 {
     private const float ReloadSeconds = 1f;
@@ -74,7 +74,7 @@ public class TurretBehaviour : CommonBaseBehaviour
     {
         Weapon weapon = Creature.Weapon;
         return GameController.Instance.UnitRegister.GetUnitsForOtherTeam(Team)
-            .Where(u => !u.IsDead && u.Type != UnitType.Base && Mathf.Abs(u.XYZ.x - XYZ.x) <= weapon.RangeRadius)
+            .Where(u => !u.IsDead && u.Type != UnitType.Base && Mathf.Abs(u.XYZ.x - XYZ.x) <= weapon.RangeRadius && u.Front <= XYZ.z && XYZ.z <= u.Back)
             .OrderBy(u => Mathf.Abs(u.XYZ.x - XYZ.x))
             .FirstOrDefault();
     }
