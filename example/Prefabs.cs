@@ -442,7 +442,8 @@ public static class Prefabs
         Art.Build<Bullet>(b => b.gameObject.AddComponent<SphereCollider>().isTrigger = true);
     }
 
-    // A unit: its animator, on the object of its sprite, sends the clips' events to the AnimationEventHandler beside it.
+    // A unit: its animator, on the object of its sprite, sends the clips' events to the AnimationEventHandler beside it; its
+    // body (a capsule a unit's size, standing on the road) is what bullets hit.
     internal static BattleUnit Unit()
     {
         return Engine.Prefab(() =>
@@ -451,7 +452,11 @@ public static class Prefabs
             var sprite = Child(unit.transform, "Animator", typeof(Animator), typeof(SpriteRenderer), typeof(AnimationEventHandler));
             Set(unit, "animator", sprite.GetComponent<Animator>());
             Set(unit, "animationEventHandler", sprite.GetComponent<AnimationEventHandler>());
-            Set(unit, "capsuleCollider", unit.gameObject.AddComponent<CapsuleCollider>());
+            var body = unit.gameObject.AddComponent<CapsuleCollider>();
+            body.radius = 12f;
+            body.height = 60f;
+            body.center = new Vector3(0f, 30f, 0f);
+            Set(unit, "capsuleCollider", body);
             return unit;
         });
     }
@@ -497,7 +502,10 @@ public static class Prefabs
             Set(kit, "animator", animator);
             return kit;
         });
-        return PrefabList(drop.gameObject, medkit.gameObject);
+        // A molotov and a nitrogen burst into their areas where they land.
+        var molotov = Engine.Prefab(() => new GameObject("item_molotov").AddComponent<MolotovSpawner>());
+        var nitrogen = Engine.Prefab(() => new GameObject("item_nitrogen").AddComponent<NitrogenSpawner>());
+        return PrefabList(drop.gameObject, medkit.gameObject, molotov.gameObject, nitrogen.gameObject);
     }
 
     // An item's animator with these clips, on the object of its sprite, sending their events to the handler beside it.
