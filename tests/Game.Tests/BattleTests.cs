@@ -60,6 +60,16 @@ public class BattleTests
         return new Vector2((x - origin.x) / right.x, (z - origin.z) / up.z);
     }
 
+    // Drops a battle item as a player does: taps its card, then the road at the point.
+    static void Drop(GameController game, CommonHireButton card, Vector3 at)
+    {
+        var press = new PointerEventData(EventSystem.current);
+        ((IPointerEnterHandler)card).OnPointerEnter(press);
+        ((IPointerDownHandler)card).OnPointerDown(press);
+        ((IPointerUpHandler)card).OnPointerUp(press);
+        Mouse.Tap(TouchAt(game.MainCamera, at.x, at.z));
+    }
+
     // While the driver talks the battle waits: a tap of the screen ends his talk. Whether the battle waits.
     static bool TapIfPaused(GameController game)
     {
@@ -83,12 +93,13 @@ public class BattleTests
         }, 3000), "the battle did not end on the map");
     }
 
-    // A new player's first battle (its tutorial's): the first mission, won.
-    static void WinTheFirstBattle()
+    // A new player's first battle (its tutorial's): the first mission, won. The device's folder.
+    static string WinTheFirstBattle()
     {
-        Host.StartToMap();
+        var dataPath = Host.StartToMap();
         EnterBattle(1);
         PlayToMap();
+        return dataPath;
     }
 
     [Fact]
@@ -161,6 +172,8 @@ public class BattleTests
             return defeat != null && defeat.IsShowing;
         }, 5000), "the bus did not fall");
         Assert.Equal(GameController.BattleStateEnum.RightTeamWon, game.BattleState);
+        // The broken bus burns and smokes (at each of its two damage levels).
+        Assert.Equal(2, Object.FindObjectsOfType<FxBlackSmoke>().Count(s => s.IsPlaying));
         Host.Field<Button>(defeat, "buttonMap").onClick.Invoke();
         Assert.True(Engine.RunUntil(Host.MapLoaded, 300));
 
@@ -186,11 +199,7 @@ public class BattleTests
         }, 600));
         var zombie = game.UnitRegister.RightUnits.Where(u => u.Type == UnitType.Zombie).OrderBy(u => u.XYZ.x).First();
         var water = game.LeftTeam.WaterManager.Water.Resource;
-        var press = new PointerEventData(EventSystem.current);
-        ((IPointerEnterHandler)card).OnPointerEnter(press);
-        ((IPointerDownHandler)card).OnPointerDown(press);
-        ((IPointerUpHandler)card).OnPointerUp(press);
-        Mouse.Tap(TouchAt(game.MainCamera, zombie.XYZ.x, zombie.XYZ.z));
+        Drop(game, card, zombie.XYZ);
         Assert.True(Engine.RunUntil(() => game.UnitRegister.LeftUnits.Any(u => u is BarrelBehaviour), 100), "no barrel stands");
         Assert.True(killed > 0, "the barrel killed nobody");
 
@@ -228,5 +237,58 @@ public class BattleTests
         Assert.True(Engine.RunUntil(() => !TapIfPaused(game), 100));
         Assert.True(TutorialStorage.Instance.IsTutorialPassed("TutorialStep1"));
         Assert.True(Engine.RunUntil(() => zombie.XYZ.x < zombieX, 600), "the zombie did not walk");
+    }
+
+    [Fact]
+    public void InTheRainOfTheThirdMissionAMolotovBurnsNitrogenFreezesAMedkitHealsAndATurretShoots()
+    {
+        // The player won the first battle, reached the top rank (whose units are the battle items) and 3 stars.
+        var dataPath = WinTheFirstBattle();
+        RankStorage.Instance.AddXP(RankStorage.Instance.MaxXP);
+        MissionsStorage.Instance.AddMissionWin(2, MissionsStorage.MaxStarsPerMission);
+        Host.Relaunch(dataPath, () =>
+        {
+            var faults = Faults();
+            var game = EnterBattle(3);
+            Assert.True(RainEffect.Active && Host.Field<ParticleSystem>(Object.FindObjectOfType<FxRain>(), "rain").isPlaying);
+            var hits = new List<(ICommonBehaviour dealer, ICommonBehaviour target, DamageType type)>();
+            game.UnitRegister.UnitWasAttacked += (dealer, target, damage, type, x, options) => hits.Add((dealer, target, type));
+
+            // Drops the item on the unit that on() finds once its card can be bought (or on the road that far before it).
+            var used = new List<CreatureTemplate.CreatureType>();
+            game.CanvasHudBattle.UnitsPanel.UnitHired += used.Add;
+            ICommonBehaviour Use(CreatureTemplate.CreatureType item, System.Func<ICommonBehaviour> on, float before = 0f)
+            {
+                var card = game.CanvasHudBattle.UnitsPanel.FindButton(item);
+                ICommonBehaviour target = null;
+                Assert.True(Engine.RunUntil(() => !TapIfPaused(game) && !TutorialManager.IsTutorialUIActive && card.CanBuyCard() && (target = on()) != null, 3000));
+                Drop(game, card, target.XYZ + Vector3.left * before);
+                Assert.True(Engine.RunUntil(() => used.Remove(item), 10), item + " was not dropped");
+                return target;
+            }
+            ICommonBehaviour Zombie() => game.UnitRegister.RightUnits.OrderBy(u => u.XYZ.x).FirstOrDefault(u => u.Type == UnitType.Zombie && !u.IsDead && !u.IsFrozen && !game.FireManager.IsTargetBurning(u));
+
+            // This second battle's tutorial shows the barrel first. A molotov sets a zombie on fire, nitrogen freezes another.
+            Use(CreatureTemplate.CreatureType.item_barrel, Zombie);
+            var burning = Use(CreatureTemplate.CreatureType.item_molotov, Zombie);
+            Assert.True(Engine.RunUntil(() => game.FireManager.IsTargetBurning(burning), 30));
+            var frozen = Use(CreatureTemplate.CreatureType.item_nitrogen, Zombie);
+            Assert.True(Engine.RunUntil(() => frozen.IsFrozen, 30));
+            Assert.True(frozen.Creature.Speed.MoverSpeed < frozen.Creature.Speed.AnimatorMovePPS);
+            Assert.True(Engine.RunUntil(() => hits.Contains((null, burning, DamageType.Fire)), 60));
+
+            // A medkit dropped by a unit wounded in a fight heals it.
+            var naked = HireButton(game, CreatureTemplate.CreatureType.h_naked);
+            Assert.True(Engine.RunUntil(() => !TapIfPaused(game) && Pressable(naked), 600));
+            naked.onClick.Invoke();
+            var wounded = Use(CreatureTemplate.CreatureType.item_medkit, () => game.UnitRegister.LeftUnits.FirstOrDefault(u => u.Type == UnitType.Human && !u.IsDead && u.Creature.HealthPoints.CurrentInPercent < 90f));
+            var health = wounded.Creature.HealthPoints.Current;
+            Assert.True(Engine.RunUntil(() => wounded.Creature.HealthPoints.Current > health, 60));
+
+            // A turret put down before the zombies shoots them.
+            Use(CreatureTemplate.CreatureType.item_turret, Zombie, 100f);
+            Assert.True(Engine.RunUntil(() => hits.Any(h => h.dealer is TurretBehaviour), 300));
+            Assert.Empty(faults);
+        });
     }
 }
