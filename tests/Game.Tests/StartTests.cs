@@ -54,4 +54,15 @@ public class StartTests
         Assert.NotEmpty(shown);
         Assert.All(shown, id => Assert.NotNull(MissionsStorage.Instance.GetMission(id)));
     }
+
+    [Fact]
+    public void SeededDropsGoOnFromTheSavedGame()
+    {
+        var dataPath = Host.StartToMap();
+        SaveGameService.Instance.SaveUserData("test", SaveGameService.SaveMode.LocalAndServer, false);
+        var next = DropManager.Instance.RandomInt(0, int.MaxValue, DropManager.RandomSeed.Craft);
+        Host.Crash();
+
+        Host.Relaunch(dataPath, () => Assert.Equal(next, DropManager.Instance.RandomInt(0, int.MaxValue, DropManager.RandomSeed.Craft)));
+    }
 }
