@@ -315,9 +315,9 @@ public class Shop : CommonReader, ISaveable
     }
 
     public ShopConfig ShopConfig { get; private set; }
-    public ShopUtils.CoinPacksForCurrency CoinPacksForCurrency { get; private set; }
-    public ShopUtils.BoxPacksForCurrency BoxPacksForCurrency { get; private set; }
-    public ShopUtils.LegendaryBoxesForIAP LegendaryBoxesForIAP { get; private set; }
+    public Billing.ShopUtils.CoinPacksForCurrency CoinPacksForCurrency { get; private set; }
+    public Billing.ShopUtils.BoxPacksForCurrency BoxPacksForCurrency { get; private set; }
+    public Billing.ShopUtils.LegendaryBoxesForIAP LegendaryBoxesForIAP { get; private set; }
 
     public DateTime LastPurchaseDateTime { get; private set; }
 
@@ -510,7 +510,7 @@ public class Shop : CommonReader, ISaveable
             shopBundlesInfos.Add(shopBundle, info);
         }
 
-        ShopUtils.CoinPacksForIAP coinPacksInfo = ShopUtils.CoinPacksInfo;
+        Billing.ShopUtils.CoinPacksForIAP coinPacksInfo = Billing.ShopUtils.CoinPacksInfo;
         coinPacksAmounts = new int[coinPacksInfo.ElementCount];
         for (int i = 0; i < coinPacksInfo.ElementCount; i++)
         {
@@ -526,9 +526,9 @@ public class Shop : CommonReader, ISaveable
 
         ShopConfig = new ShopConfig(dict);
 
-        CoinPacksForCurrency = new ShopUtils.CoinPacksForCurrency(ShopConfig.CoinPacks);
-        BoxPacksForCurrency = new ShopUtils.BoxPacksForCurrency(ShopConfig.BoxPacks);
-        LegendaryBoxesForIAP = new ShopUtils.LegendaryBoxesForIAP(ShopConfig.LegendaryBoxesIaps);
+        CoinPacksForCurrency = new Billing.ShopUtils.CoinPacksForCurrency(ShopConfig.CoinPacks);
+        BoxPacksForCurrency = new Billing.ShopUtils.BoxPacksForCurrency(ShopConfig.BoxPacks);
+        LegendaryBoxesForIAP = new Billing.ShopUtils.LegendaryBoxesForIAP(ShopConfig.LegendaryBoxesIaps);
 
         return true;
     }
@@ -728,7 +728,7 @@ public class Shop : CommonReader, ISaveable
 
     public void BuyShoxBox1PackForIAP(Billing.ProductId id)
     {
-        ShopUtils.SupplyPacksForIAP iap = ShopUtils.SupplyPacksInfo;
+        Billing.ShopUtils.SupplyPacksForIAP iap = Billing.ShopUtils.SupplyPacksInfo;
         QuestReward reward = iap.GetRewardByProductID(id);
         reward.Give(IsAssistantPackShopPanelActive, true, DropManager.RandomSeed.Common);
 
@@ -742,7 +742,7 @@ public class Shop : CommonReader, ISaveable
 
     public void BuyLegendaryBoxesForIAP(Billing.ProductId id)
     {
-        ShopUtils.LegendaryBoxesForIAP iap = LegendaryBoxesForIAP;
+        Billing.ShopUtils.LegendaryBoxesForIAP iap = LegendaryBoxesForIAP;
         QuestReward reward = iap.GetRewardByProductID(id);
         reward.Give(IsAssistantPackShopPanelActive, true, DropManager.RandomSeed.Common);
 
@@ -755,7 +755,7 @@ public class Shop : CommonReader, ISaveable
 
     public void BuyCoinPackForIAP(Billing.ProductId id)
     {
-        QuestReward reward = ShopUtils.CoinPacksInfo.GetRewardByProductID(id);
+        QuestReward reward = Billing.ShopUtils.CoinPacksInfo.GetRewardByProductID(id);
         reward.Give(IsAssistantPackShopPanelActive, true, DropManager.RandomSeed.Common);
 
         Analytics.Instance.LogRewardReceived("BuyCoinPackForIAP_" + id, reward);
