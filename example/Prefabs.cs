@@ -275,7 +275,7 @@ public static class Prefabs
             foreach (var text in new[] { "currentValue", "nextValue" })
                 Get<TextV2>(p, text).gameObject.AddComponent<OutlineV2>();
         });
-        // A unit's card: five params, three characteristics, its sections.
+        // A unit's card: five params, three characteristics, its sections, its scroll view.
         Art.Build<UnitUpgradeContent>(c =>
         {
             Set(c, "paramPanels", Children<UnitParamPanel>(c, "paramPanel", 5).ToList());
@@ -285,6 +285,13 @@ public static class Prefabs
             Instance<CostMana>(c, "prefabInstanceCostMana");
             var scroll = Get<ScrollRect>(c, "scrollRect");
             scroll.content = (RectTransform)Child(scroll.transform, "Content", typeof(RectTransform)).transform;
+            Viewport(scroll);
+        });
+        // A level's panel of the card's change of stats: three characteristics, its slots' group fitted to them.
+        Art.Build<UnitUpgradePanel>(p =>
+        {
+            Set(p, "smallCharPanels", Children<SmallCharacteristicPanel>(p, "smallCharPanel", 3));
+            Get<HorizontalLayoutGroup>(p, "itemsGroup").gameObject.AddComponent<ContentSizeFitter>();
         });
         // An item's panel in the list: three characteristics, greyed when disabled.
         Art.Build<PutItemPanel>(p =>

@@ -100,28 +100,48 @@ public class TeamTests
     }
 
     [Fact]
-    public void ResettingAUnitCostsCoinsAndTakesItsLevels()
+    public void ChangingAUnitsStatsOnItsCardPutsOtherItemsIntoALevelForItsCost()
     {
+        // At the rank that unlocks it, the card of a unit upgraded shows its reset button, which shows the panels of its levels.
         Host.StartToMap();
         MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 1000);
+        RankStorage.Instance.AddXP(RankStorage.Instance.RequiredXP);
+        RankStorage.Instance.AddXP(RankStorage.Instance.RequiredXP);
         GiveUpgradeItems();
         var card = OpenCard(OpenTeam(), "teamMenuPanelDefenders", CreatureType.h_naked);
+        var reset = Host.Field<Button>(card, "buttonReset");
+        Assert.False(reset.gameObject.activeSelf);
         FillSlots(card);
         Upgrade(card);
-        MoneyManager.Instance.RemoveCurrency(InGameCurrencies.Coins, MoneyManager.Instance.Coins);
+        Assert.True(reset.gameObject.activeSelf);
+        reset.onClick.Invoke();
+        var level = Assert.Single(Host.Field<List<UnitUpgradePanel>>(card, "upgradePanels"));
 
-        // The reset menu, as the game presents it for a unit (nothing in the build opens it).
-        var creature = UnitsManager.Instance.GetCreature(CreatureType.h_naked);
-        var reset = MenuManager.Instance.Present<UnitResetMenu>(m => m.Init(creature));
-        Host.Field<Button>(reset, "buttonReset").onClick.Invoke();
-        Assert.Equal(1, Rank(CreatureType.h_naked));
-        Assert.True(MenuManager.Instance.GetMenu<CurrenciesMenu>().IsShowing);
+        // The level's items are cleared and rarer ones put in; set for the level's cost, they give their values.
+        foreach (var item in new[] { "item_blood", "item_helmet", "item_horseshoe" })
+            ItemStorage.Instance.AddItem(item, 1);
+        Host.Field<Button>(level, "editButton").onClick.Invoke();
+        foreach (var slot in Host.Field<CollectableItemSlot[]>(level, "slots"))
+        {
+            Host.Field<Button>(slot, "buttonEmpty").onClick.Invoke();
+            var panels = Host.Field<List<PutItemPanel>>(MenuManager.Instance.GetMenu<PutItemMenu>(), "panels");
+            Engine.RunUntil(() => panels.Count > 0, 10);
+            Host.Field<Button>(panels.Single(), "button").onClick.Invoke();
+        }
+        var coins = MoneyManager.Instance.Coins;
+        var set = Host.Field<GreenButton>(level, "setUpgradeButton");
+        MoneyManager.Instance.RemoveCurrency(InGameCurrencies.Coins, coins);
+        set.onClick.Invoke();
+        Assert.Equal(3, ItemStorage.Instance.AvailableInventory.Count());
+        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, coins);
+        set.onClick.Invoke();
 
-        MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, WebConfigParams.Instance.UnitResetPrice + 5);
-        reset = MenuManager.Instance.Present<UnitResetMenu>(m => m.Init(creature));
-        Host.Field<Button>(reset, "buttonReset").onClick.Invoke();
-        Assert.Equal(0, Rank(CreatureType.h_naked));
-        Assert.Equal(5, MoneyManager.Instance.Coins);
+        var record = UnitUpgradeManager.Instance.GetRecord(CreatureType.h_naked);
+        Assert.Equal(1, record.CurrentRank);
+        Assert.Equal((40, 10, 10), (record.GetUpgrade(UnitUpgradeManager.UpgradeType.Health, 1), record.GetUpgrade(UnitUpgradeManager.UpgradeType.Melee, 1),
+            record.GetUpgrade(UnitUpgradeManager.UpgradeType.Fortune, 1)));
+        Assert.Equal(coins - UnitUpgradeManager.Instance.GetRequirement(CreatureType.h_naked, 1).UpgradeCost, MoneyManager.Instance.Coins);
+        Assert.Empty(ItemStorage.Instance.AvailableInventory);
     }
 
     [Fact]

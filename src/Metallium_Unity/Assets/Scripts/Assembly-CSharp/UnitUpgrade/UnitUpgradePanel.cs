@@ -291,7 +291,7 @@ public class UnitUpgradePanel : MonoBehaviour
             options.ArrowPosition = m.transform.InverseTransformPoint(slot.transform.position) + new Vector3(18, 28, 0);
             options.IsItemFromBattleNeeded = (item) => true;
             options.Corner = (options.ArrowPosition.y > ScreenUtils.GetHUDHeight() / 2) ? 
-                Corners.CornerType.UpperRight : Corners.CornerType.LowerRight;
+                Corners.CornerType.Top : Corners.CornerType.Bottom;
             m.Init(options);
             m.MenuClosed += this.OnPutItemMenuClosed;
             m.ItemSelected += this.OnPutItemMenuItemSelected;
