@@ -92,6 +92,8 @@ public static class Prefabs
         // The barricade of the battle's sets; the words that a critical hit shows.
         Art.Sprites["barricade"] = new[] { "bg1", "bg1_mask", "bg2", "bg2_mask", "fg", "fg_mask" };
         Art.Sprites["critWords"] = new[] { "crit", "wow" };
+        // The lights of a buff on a unit.
+        Art.Sprites["lightsHolder"] = new[] { "Red", "LightBlue", "Magenta" };
         Art.Sprites["emptyButtonsSprites"] = Enum.GetNames(typeof(BusSlotButton.ButtonType)).SelectMany(b => new[] { "BusSlot" + b, "BusSlot" + b + "_Tap" }).ToArray();
     }
 

@@ -53,7 +53,8 @@ public static class Scenes
         Set(zombiepediaCamera.GetComponent<ZombiepediaCamera>(), "cameraComponent", zombiepediaCamera.AddComponent<Camera>());
     }
 
-    // The battle: the bus with its door spawner and its driver (out of sight), the HUD with the hire panel, the battle's menu
+    // The battle: the bus with its door spawner and its driver (out of sight), the HUD with the hire panel and the buff panel
+    // (a button for each battle buff, with the number the player has), the battle's menu
     // manager (the map's buttons and the event counter hidden), the controller with its cameras, fade, explosions and the
     // prefabs that are not blank (Prefabs), the tutorial with its steps (each shown when it starts) and the mission's
     // objects, awoken in that order.
@@ -77,6 +78,14 @@ public static class Scenes
 
         var hud = new GameObject("CanvasHudBattle", typeof(RectTransform)).AddComponent<CanvasHudBattle>();
         Set(hud, "unitsPanel", Child(hud.transform, "UnitsPanel").AddComponent<UnitsPanel>());
+        var buffs = Child(hud.transform, "BuffPanelHolder", typeof(CanvasGroup)).AddComponent<BuffPanel_v2>();
+        Set(hud, "buffPanelHolder", buffs.GetComponent<CanvasGroup>());
+        for (var buff = BuffManager.Type.EnhancedTeam; buff < BuffManager.Type.Count; buff++)
+        {
+            var button = Child(buffs.transform, buff.ToString()).AddComponent<Button>();
+            Get<System.Collections.Generic.List<Button>>(buffs, "buffButtons").Add(button);
+            Get<System.Collections.Generic.List<TextV2>>(buffs, "buffCounts").Add(Child(button.transform, "Count").AddComponent<TextV2>());
+        }
 
         var menus = new GameObject("MenuManager").AddComponent<MenuManager>();
         var mapButtons = Child(menus.transform, "MapButtons");
@@ -99,6 +108,7 @@ public static class Scenes
         Set(game, "battleUnitPrefab", unit);
         Set(game, "bullet", Art.Prefab<Bullet>());
         Set(game, "holderActionDrops", Prefabs.ActionDrops());
+        Set(game, "buffPanel", buffs);
         var explosions = Child(game.transform, "Explosions").AddComponent<Explosions>();
         Set(explosions, "boxColliderExplosion", Art.Prefab<BoxColliderExplosion>());
         Set(explosions, "damageExplosion", Art.Prefab<DamageExplosion>());

@@ -291,4 +291,29 @@ public class BattleTests
             Assert.Empty(faults);
         });
     }
+
+    [Fact]
+    public void ABuffTappedInBattleStrengthensTheTeamAndOneRunsAtATime()
+    {
+        Host.StartToMap();
+        var faults = Faults();
+        QuestReward.Parse("buff EnhancedTeam 2;buff EnergyDrink 1").Give(false);
+        var game = EnterBattle(1);
+        var naked = HireButton(game, CreatureTemplate.CreatureType.h_naked);
+        Assert.True(Engine.RunUntil(() => !TapIfPaused(game) && Pressable(naked), 600));
+        naked.onClick.Invoke();
+        CommonUnitBehaviour unit = null;
+        Assert.True(Engine.RunUntil(() => !TapIfPaused(game) && (unit = game.UnitRegister.LeftUnits.OfType<CommonUnitBehaviour>().FirstOrDefault()) != null, 300));
+        var damage = unit.Creature.MeleeDamage.Value;
+
+        // The HUD's buff button spends one and raises the damage of the units in battle; while it runs, no buff starts.
+        var buffs = Host.Field<List<Button>>(Host.Field<BuffPanel_v2>(game, "buffPanel"), "buffButtons");
+        buffs[(int)BuffManager.Type.EnhancedTeam].onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => unit.Creature.MeleeDamage.Value > damage, 100));
+        Assert.Equal(1, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnhancedTeam));
+        buffs[(int)BuffManager.Type.EnergyDrink].onClick.Invoke();
+        Assert.False(game.CooldownManager.IsBuffActive);
+        Assert.Equal(1, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnergyDrink));
+        Assert.Empty(faults);
+    }
 }
