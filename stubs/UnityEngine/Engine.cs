@@ -9,7 +9,8 @@ namespace Headless
 {
     public static class Engine
     {
-        // Clears every object, scene and event, and starts the clock at zero; the game keeps its files in dataPath.
+        // Clears every object, scene and event, starts the clock at zero and applies the project's layer collision settings;
+        // the game keeps its files in dataPath.
         public static void Start(string dataPath, RuntimePlatform platform = RuntimePlatform.Android)
         {
             EngineLoop.Reset();
@@ -17,6 +18,7 @@ namespace Headless
             SceneManager.Reset();
             Application.ResetEvents();
             Time.Reset();
+            Physics.LoadSettings();
             Directory.CreateDirectory(dataPath);
             Application.dataFolder = dataPath;
             Application.platform = platform;

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Collider, BoxCollider, SphereCollider, CapsuleCollider and Physics (Unity's physics module): no
 // bodies are simulated; once a frame the engine finds the enabled colliders of active objects whose world boxes (axis-aligned
-// bounds) overlap and, where one of the two is a trigger and their layers collide (Physics.IgnoreLayerCollision), sends
+// bounds) overlap and, where one of the two is a trigger and their layers collide (the project's settings, read at the start
+// from ProjectSettings/DynamicsManager.json beside the program, and Physics.IgnoreLayerCollision), sends
 // OnTriggerEnter/OnTriggerStay/OnTriggerExit(Collider other) to both GameObjects, as Unity does (no Rigidbody is needed here).
 using System;
 using System.Collections.Generic;
@@ -212,7 +213,7 @@ namespace UnityEngine
     {
         static readonly bool[,] ignored = new bool[32, 32];
 
-        // The project's layer collision matrix: every layer collides with every other unless told otherwise.
+        // Every layer collides with every other unless the settings or the code tell otherwise.
         public static void IgnoreLayerCollision(int layer1, int layer2)
         {
             IgnoreLayerCollision(layer1, layer2, true);
@@ -223,6 +224,17 @@ namespace UnityEngine
             if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31) throw new ArgumentException("layer numbers must be between 0 and 31");
             ignored[layer1, layer2] = ignore;
             ignored[layer2, layer1] = ignore;
+        }
+
+        // The project's layer collision matrix as its settings give it: the pairs of layers, by name, that don't collide.
+        internal static void LoadSettings()
+        {
+            Array.Clear(ignored, 0, ignored.Length);
+            var settings = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "ProjectSettings", "DynamicsManager.json")));
+            foreach (var pair in settings["ignoredLayerCollisions"])
+            {
+                IgnoreLayerCollision(LayerMask.NameToLayer((string)pair[0]), LayerMask.NameToLayer((string)pair[1]));
+            }
         }
 
         public static bool GetIgnoreLayerCollision(int layer1, int layer2)

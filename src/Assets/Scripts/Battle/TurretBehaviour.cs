@@ -22,6 +22,7 @@ public class TurretBehaviour : CommonBaseBehaviour
     public override void Init(UnitTeam team)
     {
         base.Init(team);
+        Spawner.SetLayerByTeam(team, gameObject);
 
         Creature = new CreatureInstance(UnitsManager.Instance.GetCreature(CreatureType), new UnitUpgradeManager.BonusBattle(), false);
         int hp = (int)BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.HitPoints);
