@@ -316,4 +316,75 @@ public class BattleTests
         Assert.Equal(1, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnergyDrink));
         Assert.Empty(faults);
     }
+
+    [Fact]
+    public void AnUpgradedTurretShootsPastOurUnitsAtTheZombiesWithItsUpgradedDamageAndReload()
+    {
+        // The player won the first battle and reached the top rank; he upgrades the bus in the garage, the turret twice on its
+        // card (damage 15 to 19, reload 1 s to 0.9 s), and goes to the second mission.
+        var dataPath = WinTheFirstBattle();
+        RankStorage.Instance.AddXP(RankStorage.Instance.MaxXP);
+        Host.Relaunch(dataPath, () =>
+        {
+            MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, 1000);
+            MenuManager.Instance.BottomButtonsPanel.BusUpgradeButton.onClick.Invoke();
+            Engine.RunFrame();
+            Host.Field<GreenButton>(MenuManager.Instance.CurrentMenu, "buttonUpgrade").onClick.Invoke();
+            MenuManager.Instance.CurrentMenu.FullscreenCloseButtonClicked.Invoke();
+            var faults = Faults();
+            MenuManager.Instance.BottomButtonsPanel.TeamButton.onClick.Invoke();
+            Engine.RunFrame();
+            var team = Host.Field<List<UnitButton>>(Host.Field<object>(MenuManager.Instance.CurrentMenu, "teamMenuPanelDefenders"), "buttons");
+            Host.Field<Button>(team.Single(b => b.UnitId == CreatureTemplate.CreatureType.item_turret), "button").onClick.Invoke();
+            Engine.RunFrame();
+            var card = MenuManager.Instance.GetMenu<CardMenu>();
+            for (var level = 1; level <= 2; level++)
+            {
+                Host.Field<GreenButton>(Host.Field<UnitUpgradeContent>(card, "content"), "buttonUpgrade").onClick.Invoke();
+                Assert.True(Engine.RunUntil(() => !card.Locked, 300));
+            }
+            Assert.Equal(2, BattleItemUpgradeManager.Instance.GetCurrentLevel(CreatureTemplate.CreatureType.item_turret));
+            card.FullscreenCloseButtonClicked.Invoke();
+            MenuManager.Instance.CurrentMenu.FullscreenCloseButtonClicked.Invoke();
+
+            // After the tutorial's barrel, two naked units go at the zombies; the turret is put down behind them.
+            var game = EnterBattle(2);
+            var hits = new List<(ICommonBehaviour dealer, ICommonBehaviour target, int damage)>();
+            game.UnitRegister.UnitWasAttacked += (dealer, target, damage, type, x, options) => hits.Add((dealer, target, damage));
+            var barrel = game.CanvasHudBattle.UnitsPanel.FindButton(CreatureTemplate.CreatureType.item_barrel);
+            Assert.True(Engine.RunUntil(() => !TapIfPaused(game) && !TutorialManager.IsTutorialUIActive && barrel.CanBuyCard(), 600));
+            Drop(game, barrel, game.UnitRegister.RightUnits.Where(u => u.Type == UnitType.Zombie).OrderBy(u => u.XYZ.x).First().XYZ);
+            var naked = HireButton(game, CreatureTemplate.CreatureType.h_naked);
+            var turret = game.CanvasHudBattle.UnitsPanel.FindButton(CreatureTemplate.CreatureType.item_turret);
+            ICommonBehaviour ours = null;
+            Assert.True(Engine.RunUntil(() =>
+            {
+                if (TapIfPaused(game) || TutorialManager.IsTutorialUIActive)
+                    return false;
+                var humans = game.UnitRegister.LeftUnits.Where(u => u.Type == UnitType.Human && !u.IsDead).OrderBy(u => u.XYZ.x).ToList();
+                if (humans.Count < 2 && Pressable(naked))
+                    naked.onClick.Invoke();
+                ours = humans.LastOrDefault();
+                return ours != null && turret.CanBuyCard() && game.UnitRegister.RightUnits.Any(u => u.Type == UnitType.Zombie && u.XYZ.x - ours.XYZ.x < 150);
+            }, 3000));
+            Drop(game, turret, ours.XYZ + Vector3.left * 80);
+
+            // Its bullets fly past our units (the project's layers: a team's bullets pass its own units) and hit the zombies.
+            var shots = new List<float>();
+            var bullets = new HashSet<Bullet>();
+            Assert.True(Engine.RunUntil(() =>
+            {
+                TapIfPaused(game);
+                foreach (var bullet in Object.FindObjectsOfType<Bullet>().Where(b => Host.Field<ICommonBehaviour>(b, "dealer") is TurretBehaviour && bullets.Add(b)))
+                    shots.Add(Time.fixedTime);
+                return shots.Count == 2;
+            }, 600), "the turret did not shoot twice");
+            Engine.RunUntil(() => false, 30);
+            var turretHits = hits.Where(h => h.dealer is TurretBehaviour).ToList();
+            Assert.NotEmpty(turretHits);
+            Assert.All(turretHits, h => Assert.Equal((UnitTeam.Right, 19), (h.target.Team, h.damage)));
+            Assert.InRange(shots[1] - shots[0], 0.89f, 0.95f);
+            Assert.Empty(faults);
+        });
+    }
 }

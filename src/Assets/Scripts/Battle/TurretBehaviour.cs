@@ -2,13 +2,14 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 
-// A turret put on the road: shoots the nearest enemy in its range and on its line of fire until it is destroyed.
+// A turret put on the road: shoots the nearest enemy in its range and on its line of fire until it is destroyed, with the
+// hit points, reload time and damage of its upgrade level.
 public class TurretBehaviour : CommonBaseBehaviour
 {
-    private const float ReloadSeconds = 1f;
-
     [SerializeField] private Animator animator;
     [SerializeField] private BoxCollider boxCollider;
+
+    private float reloadSeconds;
 
     public override CreatureTemplate.CreatureType CreatureType => CreatureTemplate.CreatureType.item_turret;
 
@@ -25,6 +26,8 @@ public class TurretBehaviour : CommonBaseBehaviour
         Spawner.SetLayerByTeam(team, gameObject);
 
         Creature = new CreatureInstance(UnitsManager.Instance.GetCreature(CreatureType), new UnitUpgradeManager.BonusBattle(), false);
+        Creature.Weapon.Damage.Value = (int)BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.Damage);
+        reloadSeconds = BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.ReloadTime);
         int hp = (int)BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.HitPoints);
         HealthPoints = new HealthPoints(hp, 0);
         HealthBar.Init(HealthPoints, false, false);
@@ -63,7 +66,7 @@ public class TurretBehaviour : CommonBaseBehaviour
             }
 
             Shoot(target);
-            float endTime = Time.fixedTime + ReloadSeconds;
+            float endTime = Time.fixedTime + reloadSeconds;
             while (!IsDead && Time.fixedTime < endTime)
             {
                 yield return WaitFor.FixedUpdate;
