@@ -332,8 +332,8 @@ public static class Prefabs
         });
     }
 
-    // The garage: the bundle "bundles/menus/busupgrade" holds its menu, which keeps the bundle's asset; the bundles
-    // "busskin/<paint>" hold the bus body in that paint, "busparts/<part>" a part.
+    // The garage: the bundle "bundles/menus/busupgrade" holds its menu and slot buttons, which keep the bundle's asset; the
+    // bundles "busskin/<paint>" hold the bus body in that paint, "busparts/<part>" a part.
     private static void Garage()
     {
         Art.Build<BusUpgradeScriptable>(s =>
@@ -344,6 +344,9 @@ public static class Prefabs
             buildingGarage = true;
             Set(s, "menu", Art.Prefab<BusUpgradeMenu>());
             Set(s.Menu, "scriptable", s);
+            // Its slot buttons keep it too: a blank asset made for them when first copied would take the menu over.
+            foreach (var button in new[] { "slotBtnWithEmptyState", "slotBtnNoEmptyState" })
+                Set(Get<BusSlotButton>(s, button), "scriptable", s);
             buildingGarage = false;
         });
         // The darkness at the garage's sides is drawn with a sprite; the slots scroll in a view as wide as the screen.

@@ -81,4 +81,30 @@ public class GarageTests
             Assert.Equal(CarId.None, window.UsedInCar);
         });
     }
+
+    [Fact]
+    public void TheGarageClosedOpensAgainWithItsSlots()
+    {
+        // The map's first frame after loading (its quests panels show the quests), then the log's faults from now on.
+        Host.StartToMap();
+        Engine.RunFrame();
+        var faults = new List<string>();
+        UnityEngine.Application.logMessageReceived += (text, stack, type) =>
+        {
+            if (type == UnityEngine.LogType.Exception || type == UnityEngine.LogType.Error)
+                faults.Add(text);
+        };
+        QuestReward.Parse("Window1 1").Give(false);
+        var first = OpenGarage();
+        var slots = Host.Field<List<BusSlotButton>>(first, "slotButtons").Select(s => s.SlotID).ToList();
+        // Closed, it gives its bundle back once hidden.
+        first.FullscreenCloseButtonClicked.Invoke();
+        Assert.True(Engine.RunUntil(() => first == null, 100));
+
+        var garage = OpenGarage();
+        Assert.Equal(slots, Host.Field<List<BusSlotButton>>(garage, "slotButtons").Select(s => s.SlotID));
+        Pick(Slot(garage, "Shield1"), "buttonEmpty", i => i.Part == CarPartId.Window1);
+        Assert.Contains(CarPartsManager.Instance.GetEquippedParts(BusManager.Instance.CurrentBus), p => p.Id == CarPartId.Window1);
+        Assert.Empty(faults);
+    }
 }
