@@ -40,7 +40,17 @@ public static class Scenes
         battleBars.SetActive(false);
         Set(map, "bgUI", bgUI);
         Set(map, "menuManager", menus);
-        Set(menus, "bottomButtonsPanel", Child(bgUI.transform, "BottomButtons").AddComponent<BottomButtonsPanel>());
+        var bottomButtons = Child(bgUI.transform, "BottomButtons").AddComponent<BottomButtonsPanel>();
+        Set(menus, "bottomButtonsPanel", bottomButtons);
+        // The zombiepedia and Google Play buttons, each with the red mark that the panel's UpgradeNotification lights.
+        var marks = Child(bottomButtons.transform, "UpgradeNotification").AddComponent<UpgradeNotification>();
+        Set(bottomButtons, "upgradeNotification", marks);
+        foreach (var name in new[] { "zombiepedia", "googlePlay" })
+        {
+            var button = Child(bottomButtons.transform, name + "Button", typeof(RectTransform)).AddComponent<Button>();
+            Set(bottomButtons, name + "Button", button);
+            Set(marks, name + "Notification", Child(button.transform, "Notification", typeof(RectTransform)).GetComponent<RectTransform>());
+        }
         Set(menus, "setChangeButton", Child(bgUI.transform, "SetChangeButton").AddComponent<SetChangeButton>());
         Set(menus, "zombiesCounter", Child(battleBars.transform, "ZombiesCounter").AddComponent<EventZombiesCounter>());
         Set(menus, "waterBar", Child(battleBars.transform, "WaterBar").AddComponent<WaterBar>());

@@ -40,11 +40,13 @@ public class SocialTests
         Assert.Contains(log, l => l.Contains("NativeAlert.show"));
     }
 
+    // A Google account's ID token (a JWT whose payload holds "sub").
+    static readonly string Token = "e30." + Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"sub\":\"sub-7\"}")).TrimEnd('=') + ".sig";
+
     [Fact]
     public void SignedInPlayerIsSeenByTheLeaderboardAndFacebook()
     {
-        var token = "e30." + Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"sub\":\"sub-7\"}")).TrimEnd('=') + ".sig";
-        GoogleSignIn.SignInForTests("g-7", "Ann", token);
+        GoogleSignIn.SignInForTests("g-7", "Ann", Token);
         FB.SignInForTests("fb-7", "fb-token");
         Social.SignInForTests(true);
         Host.StartToMap();
@@ -73,5 +75,27 @@ public class SocialTests
         LeaderboardService.Instance.Logout();
         Assert.False(LeaderboardService.Instance.IsAuthenticated);
         Assert.Contains(log, l => l.Contains("\"event\":\"Auth\",\"userId\":\"\""));
+    }
+
+    // The map's Google Play button, marked while signed out, signs in with Play Games' account chooser: cancelled with no
+    // account on the device, the player stays out; with one, the leaderboard sees the player and the mark goes.
+    [Fact]
+    public void TheGooglePlayButtonSignsInThroughTheLeaderboard()
+    {
+        Host.StartToMap();
+        var panel = MenuManager.Instance.BottomButtonsPanel;
+        var button = Host.Field<UnityEngine.UI.Button>(panel, "googlePlayButton");
+        var mark = Host.Field<RectTransform>(panel.UpgradeNotification, "googlePlayNotification").gameObject;
+        Assert.True(mark.activeSelf);
+        button.onClick.Invoke();
+        Engine.RunUntil(() => false, 5);
+        Assert.False(LeaderboardService.Instance.IsAuthenticated);
+        Assert.True(mark.activeSelf);
+
+        GoogleSignIn.SignInForTests("g-7", "Ann", Token);
+        button.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => LeaderboardService.Instance.IsAuthenticated, 5));
+        Assert.Equal("sub-7", LeaderboardService.Instance.GoogleSub);
+        Assert.False(mark.activeSelf);
     }
 }

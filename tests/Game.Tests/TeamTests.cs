@@ -148,8 +148,8 @@ public class TeamTests
 
     static ZombiepediaMenu OpenZombiepedia()
     {
-        // As its writer presents it (nothing in the build opens it).
-        var book = MenuManager.Instance.Present<ZombiepediaMenu>(m => m.Init());
+        Host.Field<Button>(MenuManager.Instance.BottomButtonsPanel, "zombiepediaButton").onClick.Invoke();
+        var book = Assert.IsType<ZombiepediaMenu>(MenuManager.Instance.CurrentMenu);
         Assert.True(Engine.RunUntil(() => !book.Rendering, 100));
         return book;
     }
@@ -166,7 +166,11 @@ public class TeamTests
         MissionsStorage.Instance.AddMissionWin(1, 3);
         Host.Relaunch(dataPath, () =>
         {
+            // The new zombies light the button's red mark until the book is opened.
+            var mark = Host.Field<UnityEngine.RectTransform>(MenuManager.Instance.BottomButtonsPanel.UpgradeNotification, "zombiepediaNotification").gameObject;
+            Assert.True(mark.activeSelf);
             var book = OpenZombiepedia();
+            Assert.False(mark.activeSelf);
             var turn = Host.Field<Button>(book, "buttonNext");
             Assert.True(turn.interactable);
             turn.onClick.Invoke();

@@ -1,13 +1,15 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// The map's bottom buttons: team, bus upgrade, shop and PVP; rewards fly into them, and their notifications show on them.
+// The map's bottom buttons: team, bus upgrade, shop, PVP, zombiepedia and Google Play; rewards fly into them, and their notifications show on them.
 public class BottomButtonsPanel : MonoBehaviour
 {
     [SerializeField] private Button teamButton;
     [SerializeField] private Button busUpgradeButton;
     [SerializeField] private Button shopButton;
     [SerializeField] private Button pvpButton;
+    [SerializeField] private Button zombiepediaButton;
+    [SerializeField] private Button googlePlayButton;
     [SerializeField] private Button buffsDestination;
     [SerializeField] private UpgradeNotification upgradeNotification;
 
@@ -23,6 +25,8 @@ public class BottomButtonsPanel : MonoBehaviour
         busUpgradeButton.onClick.AddListener(OnBusUpgradeButtonClicked);
         shopButton.onClick.AddListener(OnShopButtonClicked);
         pvpButton.onClick.AddListener(OnPVPButtonClicked);
+        zombiepediaButton.onClick.AddListener(OnZombiepediaButtonClicked);
+        googlePlayButton.onClick.AddListener(OnGooglePlayButtonClicked);
     }
 
     private void OnTeamButtonClicked()
@@ -47,6 +51,17 @@ public class BottomButtonsPanel : MonoBehaviour
             AuthenticateAndShowPVPMenu();
         else
             MenuManager.Instance.Present<PVPAvailableMenu>(m => m.Init(), MenuManager.PresentMenuOptions.HideAllMenus);
+    }
+
+    private void OnZombiepediaButtonClicked()
+    {
+        MenuManager.Instance.Present<ZombiepediaMenu>(m => m.Init(), MenuManager.PresentMenuOptions.HideAllMenus);
+    }
+
+    // Play Games' sign-in, with its account chooser (the button's red mark is lit while signed out).
+    private void OnGooglePlayButtonClicked()
+    {
+        Leaderboards.LeaderboardService.Instance.AuthenticateWithUI(() => { });
     }
 
     // PVP needs the platform's sign-in (Game Center, Play Games): signs in first if needed.
