@@ -52,6 +52,8 @@ public static class Scenes
             Set(marks, name + "Notification", Child(button.transform, "Notification", typeof(RectTransform)).GetComponent<RectTransform>());
         }
         Set(menus, "setChangeButton", Child(bgUI.transform, "SetChangeButton").AddComponent<SetChangeButton>());
+        // The player's rank (its button opens the profile).
+        Child(bgUI.transform, "PlayerRank").AddComponent<PlayerRank>();
         Set(menus, "zombiesCounter", Child(battleBars.transform, "ZombiesCounter").AddComponent<EventZombiesCounter>());
         Set(menus, "waterBar", Child(battleBars.transform, "WaterBar").AddComponent<WaterBar>());
         Set(menus, "rageBar", Child(battleBars.transform, "RageBar").AddComponent<RageBar>());

@@ -11,8 +11,7 @@ public class DebugMenuTests
     public void TheDebugMenuDoesWhatItsButtonsSay()
     {
         var dataPath = Host.StartToMap();
-        var profile = MenuManager.Instance.Present<ProfileMenu>();
-        Engine.RunFrame();
+        var profile = Host.OpenProfile();
         Host.Field<Button>(profile, "buttonFeedback").onClick.Invoke();
         var debug = Assert.IsType<DebugMenu>(MenuManager.Instance.CurrentMenu);
         Engine.RunFrame();

@@ -39,6 +39,15 @@ public static class Host
         return dataPath;
     }
 
+    // Taps the player's rank on the map, the opener of the profile (shown on the map's next frame).
+    public static ProfileMenu OpenProfile()
+    {
+        Engine.RunFrame();
+        Field<UnityEngine.UI.Button>(UnityEngine.Object.FindObjectOfType<PlayerRank>(), "rankBtn").onClick.Invoke();
+        Engine.RunFrame();
+        return Assert.IsType<ProfileMenu>(MenuManager.Instance.CurrentMenu);
+    }
+
     // A serialized field of a scene object or menu: the button, text or panel that the screen shows.
     public static T Field<T>(object target, string name)
     {

@@ -6,13 +6,6 @@ using Xunit;
 
 public class SettingsTests
 {
-    static ProfileMenu Profile()
-    {
-        var profile = MenuManager.Instance.Present<ProfileMenu>();
-        Engine.RunFrame();
-        return profile;
-    }
-
     static Toggle SoundToggle(ProfileMenu profile)
     {
         return Host.Field<PrefabInstance>(profile, "soundToggle").GetInstance<Toggle>();
@@ -23,7 +16,7 @@ public class SettingsTests
     public void SettingsAndNameAreKeptAcrossRunsAfterQuit()
     {
         var dataPath = Host.StartToMap();
-        var profile = Profile();
+        var profile = Host.OpenProfile();
         Assert.True(SoundToggle(profile).isOn);
         SoundToggle(profile).isOn = false;
         Host.Field<PrefabInstance>(profile, "musicToggle").GetInstance<Toggle>().isOn = false;
@@ -45,7 +38,7 @@ public class SettingsTests
 
         Host.Relaunch(dataPath, () =>
         {
-            var again = Profile();
+            var again = Host.OpenProfile();
             Assert.False(SoundToggle(again).isOn);
             Assert.False(Settings.Instance.LocalSave.IsMusicOn);
             Assert.Equal("Zed", Host.Field<TextV2>(again, "playerName").text);
@@ -59,7 +52,7 @@ public class SettingsTests
     {
         var dataPath = Host.StartToMap();
         Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
-        Host.Field<GreenButton>(Profile(), "buttonPrivacy").onClick.Invoke();
+        Host.Field<GreenButton>(Host.OpenProfile(), "buttonPrivacy").onClick.Invoke();
         Assert.IsType<ProfileMenu>(MenuManager.Instance.CurrentMenu);
 
         var accept = MenuManager.Instance.Present<PrivacyAcceptMenu>(m => m.Init(PrivacyAcceptMenu.Mode.CloseMenuOnAccept), MenuManager.PresentMenuOptions.HideTopMenu);
@@ -70,7 +63,7 @@ public class SettingsTests
         Assert.Equal(PrivacyManager.State.AcceptedByUser, PrivacyManager.Instance.PrivacyState);
         Assert.False(accept.IsShowing);
 
-        Host.Field<GreenButton>(Profile(), "buttonPrivacy").onClick.Invoke();
+        Host.Field<GreenButton>(Host.OpenProfile(), "buttonPrivacy").onClick.Invoke();
         Assert.Same(accept, MenuManager.Instance.CurrentMenu);
         Host.Field<GreenButton>(accept, "buttonWithdraw").onClick.Invoke();
         var withdraw = (PrivacyWithdrawMenu)MenuManager.Instance.CurrentMenu;
@@ -93,7 +86,7 @@ public class SettingsTests
     public void ChangingTheLanguageChangesTheTexts()
     {
         var dataPath = Host.StartToMap();
-        Host.Field<Button>(Profile(), "languageButton").onClick.Invoke();
+        Host.Field<Button>(Host.OpenProfile(), "languageButton").onClick.Invoke();
         var menu = MenuManager.Instance.GetMenu<LanguageSelectMenu>();
         Engine.RunUntil(() => false, 3);
         var panels = Host.Field<List<LanguageSelectPanel>>(menu, "panels");
@@ -102,8 +95,8 @@ public class SettingsTests
 
         Assert.True(Engine.RunUntil(() => LocalizationManager.Instance.CurrentLanguage == LocalizationManager.Language.German, 100));
         Assert.True(Engine.RunUntil(() => Host.MapLoaded() && MenuManager.Instance.CurrentMenu == null, 600));
-        Assert.Equal("Datenschutz", Host.Field<GreenButton>(Profile(), "buttonPrivacy").Text.text);
-        Host.Relaunch(dataPath, () => Assert.Equal("Sprache", Host.Field<TextV2>(Profile(), "languageText").text));
+        Assert.Equal("Datenschutz", Host.Field<GreenButton>(Host.OpenProfile(), "buttonPrivacy").Text.text);
+        Host.Relaunch(dataPath, () => Assert.Equal("Sprache", Host.Field<TextV2>(Host.OpenProfile(), "languageText").text));
     }
 
     // After five wins the game asks to be rated (the quests panel's button presents the menu): "later" asks again after

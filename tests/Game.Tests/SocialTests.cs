@@ -28,8 +28,7 @@ public class SocialTests
         Assert.Equal("", LeaderboardService.Instance.PlayerId);
 
         // The profile's achievements ask for the platform's sign-in: Play Games has no login view here, so a warning.
-        var profile = MenuManager.Instance.Present<ProfileMenu>();
-        Engine.RunFrame();
+        var profile = Host.OpenProfile();
         Host.Field<GreenButton>(profile, "buttonAchievements").onClick.Invoke();
         Assert.Contains(log, l => l.StartsWith("WarningMessageManager.ShowMessage"));
         Assert.DoesNotContain(log, l => l.StartsWith("Social.ShowAchievementsUI"));
@@ -60,8 +59,7 @@ public class SocialTests
         Assert.Equal("fb-7", FacebookManager.FbLogin.UserId);
 
         // Signed in, the achievements button shows the platform's achievements.
-        var profile = MenuManager.Instance.Present<ProfileMenu>();
-        Engine.RunFrame();
+        var profile = Host.OpenProfile();
         Host.Field<GreenButton>(profile, "buttonAchievements").onClick.Invoke();
         Assert.Contains("Social.ShowAchievementsUI", log);
 
