@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Headless;
+using UnityEngine.UI;
 
 // Starts the game in its first scene, "Starter", runs frames until the map has loaded, then prints the missions that the
 // map drew: id, name, its cell's colour (PreGreen and up: shown) and status (Free: it can be tapped), stars won.
@@ -16,7 +17,7 @@ public static class Program
         Engine.Start(dataPath);
         Scenes.Register();
         Engine.LoadScene("Starter");
-        var loaded = Engine.RunUntil(() => MapController.Instance != null && MapController.Instance.MapLoader.IsLoaded, maxFrames);
+        var loaded = RunToMap(maxFrames);
         if (loaded)
         {
             Console.WriteLine("Loading done in \"Map\" after " + UnityEngine.Time.frameCount + " frames");
@@ -34,5 +35,26 @@ public static class Program
         }
         UnityEngine.Application.Quit();
         return loaded ? 0 : 1;
+    }
+
+    // Whether the start asked for privacy consent (a fresh device, or consent withdrawn) and the player gave it.
+    public static bool PrivacyAsked { get; private set; }
+
+    // Runs frames until the map has loaded; when the start asks for privacy consent first, the player gives it: ticks the
+    // box, taps OK.
+    public static bool RunToMap(int maxFrames)
+    {
+        Func<bool> mapLoaded = () => MapController.Instance != null && MapController.Instance.MapLoader.IsLoaded;
+        Func<PrivacyAcceptMenu> privacy = () => MenuManager.Instance != null ? MenuManager.Instance.CurrentMenu as PrivacyAcceptMenu : null;
+        if (Engine.RunUntil(() => mapLoaded() || privacy() != null, maxFrames) && privacy() != null)
+        {
+            var toggle = Scenes.Get<PrefabInstance>(privacy(), "prefabInstanceToggle").GetInstance<Toggle>();
+            toggle.isOn = true;
+            Scenes.Get<GreenButton>(privacy(), "buttonOk").onClick.Invoke();
+            PrivacyAsked = true;
+            Console.WriteLine("Privacy consent asked: ticked \"" + toggle.GetComponentInChildren<TextV2>().text + "\", tapped OK: "
+                + PrivacyManager.Instance.PrivacyState);
+        }
+        return Engine.RunUntil(mapLoaded, maxFrames);
     }
 }

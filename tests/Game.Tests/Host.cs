@@ -30,12 +30,13 @@ public static class Host
         return MapController.Instance != null && MapController.Instance.MapLoader.IsLoaded;
     }
 
-    // Starts the game from "Starter" (on a fresh device, or on the given one) and runs it until the map has loaded.
+    // Starts the game from "Starter" (on a fresh device, or on the given one) and runs it until the map has loaded; asked for
+    // privacy consent first, the player gives it (Program.RunToMap).
     public static string StartToMap(string dataPath = null, RuntimePlatform platform = RuntimePlatform.Android)
     {
         dataPath = Start(dataPath, platform);
         Engine.LoadScene("Starter");
-        Assert.True(Engine.RunUntil(MapLoaded, 600), "the map did not load");
+        Assert.True(Program.RunToMap(600), "the map did not load");
         return dataPath;
     }
 

@@ -45,40 +45,37 @@ public class SettingsTests
         });
     }
 
-    // Consent: asked again after a withdrawal (as the withdraw menu's Yes presents it), given with the box ticked only;
-    // then the profile's privacy button opens it to withdraw, and back there asks to quit.
+    // Consent: a fresh device is asked at the start and the map loads once it is given (Host.StartToMap ticks the box and
+    // taps OK), and not asked again; the profile's privacy button opens it to withdraw, asked again with the box ticked
+    // only, back there asks to quit; quitting without it, the next start asks again.
     [Fact]
-    public void PrivacyConsentIsGivenWithdrawnAndKept()
+    public void PrivacyConsentIsAskedAtTheStartWithdrawnAndKept()
     {
         var dataPath = Host.StartToMap();
-        Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
-        Host.Field<GreenButton>(Host.OpenProfile(), "buttonPrivacy").onClick.Invoke();
-        Assert.IsType<ProfileMenu>(MenuManager.Instance.CurrentMenu);
-
-        var accept = MenuManager.Instance.Present<PrivacyAcceptMenu>(m => m.Init(PrivacyAcceptMenu.Mode.CloseMenuOnAccept), MenuManager.PresentMenuOptions.HideTopMenu);
-        Host.Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
-        Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
-        Host.Field<PrefabInstance>(accept, "prefabInstanceToggle").GetInstance<Toggle>().isOn = true;
-        Host.Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
+        Assert.True(Program.PrivacyAsked);
         Assert.Equal(PrivacyManager.State.AcceptedByUser, PrivacyManager.Instance.PrivacyState);
-        Assert.False(accept.IsShowing);
+        Assert.Null(MenuManager.Instance.CurrentMenu);
 
-        Host.Field<GreenButton>(Host.OpenProfile(), "buttonPrivacy").onClick.Invoke();
-        Assert.Same(accept, MenuManager.Instance.CurrentMenu);
-        Host.Field<GreenButton>(accept, "buttonWithdraw").onClick.Invoke();
-        var withdraw = (PrivacyWithdrawMenu)MenuManager.Instance.CurrentMenu;
-        Host.Field<GreenButton>(withdraw, "buttonYes").onClick.Invoke();
-        Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
-        Assert.Same(accept, MenuManager.Instance.CurrentMenu);
-        accept.OnBackKeyPressed();
-        var quit = MenuManager.Instance.GetMenu<QuitConfirmMenu>();
-        Assert.True(quit.IsShowing);
+        Host.Relaunch(dataPath, () =>
+        {
+            Assert.False(Program.PrivacyAsked);
+            Host.Field<GreenButton>(Host.OpenProfile(), "buttonPrivacy").onClick.Invoke();
+            var accept = Assert.IsType<PrivacyAcceptMenu>(MenuManager.Instance.CurrentMenu);
+            Host.Field<GreenButton>(accept, "buttonWithdraw").onClick.Invoke();
+            var withdraw = (PrivacyWithdrawMenu)MenuManager.Instance.CurrentMenu;
+            Host.Field<GreenButton>(withdraw, "buttonYes").onClick.Invoke();
+            Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
+            Assert.Same(accept, MenuManager.Instance.CurrentMenu);
+            Host.Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
+            Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
 
-        Host.Field<GreenButton>(quit, "buttonNo").onClick.Invoke();
-        Assert.False(quit.IsShowing);
-        Host.Field<PrefabInstance>(accept, "prefabInstanceToggle").GetInstance<Toggle>().isOn = true;
-        Host.Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
-        Host.Relaunch(dataPath, () => Assert.Equal(PrivacyManager.State.AcceptedByUser, PrivacyManager.Instance.PrivacyState));
+            accept.OnBackKeyPressed();
+            var quit = MenuManager.Instance.GetMenu<QuitConfirmMenu>();
+            Assert.True(quit.IsShowing);
+            Host.Field<GreenButton>(quit, "buttonYes").onClick.Invoke();
+            Assert.True(Engine.QuitRequested);
+        });
+        Host.Relaunch(dataPath, () => Assert.True(Program.PrivacyAsked));
     }
 
     // The profile's language button, then German in the list: the map reloads and its texts are German, on the next run too.

@@ -26,7 +26,7 @@ public class StartTests
             Host.Start();
             Engine.LoadScene("Starter");
 
-            Assert.True(Engine.RunUntil(Host.MapLoaded, 600));
+            Assert.True(Program.RunToMap(600));
             Assert.Equal(
                 new[] { "StarterSceneController.Awake", "SplashSceneController.Awake", "SplashSceneController.OnBundleLoaded", "StarterSceneController.Unload" },
                 log.Where(l => l.StartsWith("StarterSceneController.") || l.StartsWith("SplashSceneController.")).Where(l => !l.Contains("LoadBundle")).ToArray());

@@ -1,10 +1,11 @@
+using System;
 using System.Collections;
 using SaveGame;
 using UnityEngine;
 
-// Loads the map scene once the config and the save game are loaded: draws the active set with its missions, shows the
-// map's UI (hidden while loading: it reads the save game), presents again the menus that were open before the battle,
-// runs the discounts and opens the menu a battle asked for.
+// Loads the map scene once the config and the save game are loaded and privacy consent is given: draws the active set with
+// its missions, shows the map's UI (hidden while loading: it reads the save game), presents again the menus that were
+// open before the battle, runs the discounts and opens the menu a battle asked for.
 public class MapLoader : MonoBehaviour
 {
     public enum RequestedMenu
@@ -32,6 +33,19 @@ public class MapLoader : MonoBehaviour
         while (!ConfigAndDateLoader.Instance.IsConfigLoaded || !SaveGameService.Instance.IsLoaded)
             yield return null;
 
+        // A player without consent (new, or who withdrew it) gives it first; the menu stays locked on accept until the map shows.
+        PrivacyAcceptMenu privacyMenu = null;
+        if (PrivacyManager.Instance.PrivacyState == PrivacyManager.State.NeedAccept)
+        {
+            var accepted = false;
+            Action onAccepted = () => accepted = true;
+            PrivacyManager.Instance.Accepted += onAccepted;
+            privacyMenu = MenuManager.Instance.Present<PrivacyAcceptMenu>(m => m.Init(PrivacyAcceptMenu.Mode.LockMenuOnAccept));
+            while (!accepted)
+                yield return null;
+            PrivacyManager.Instance.Accepted -= onAccepted;
+        }
+
         MarkWonMissionTapped();
 
         var drawing = SetManager.Instance.CoChangeSet(SetManager.Instance.ActiveSet, null, true);
@@ -39,6 +53,11 @@ public class MapLoader : MonoBehaviour
             yield return null;
 
         MapController.Instance.ToggleUI(MapController.MapUIStates.Default);
+        if (privacyMenu != null)
+        {
+            privacyMenu.Unlock();
+            privacyMenu.RaiseMenuClosed();
+        }
         MenuManager.Instance.RestoreMenusState();
         DiscountsManager.Instance.ProcessDiscounts(Discount.ProcessReasons.MapLoader);
         PresentRequestedMenu();
