@@ -92,6 +92,7 @@ public static class Scenes
         camera.orthographic = true;
         camera.transform.position = new Vector3(0f, 0f, -10f);
         Set(game, "mainCamera", camera);
+        Set(game, "menuManager", menus);
         Set(game, "fadeController", Child(game.transform, "Fade", typeof(RawImage)).AddComponent<BattleFadeController>());
         Set(game, "newUnitBattleButton", Child(game.transform, "NewUnitButton", typeof(RectTransform), typeof(Button)).AddComponent<NewUnitBattleButton>());
         Set(game, "canvasHudBattle", hud);

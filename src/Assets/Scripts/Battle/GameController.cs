@@ -8,7 +8,7 @@ using UnityEngine;
 
 // The battle scene's controller: sets the two teams up for the mode of the battle, runs the battle until a team wins,
 // gives the result and goes back to the map.
-public class GameController : MonoBehaviour
+public class GameController : SceneController
 {
     public enum Mode
     {
@@ -64,7 +64,6 @@ public class GameController : MonoBehaviour
     [SerializeField] private PVPBattleGui pvpBattleGui;
     [SerializeField] private FinalStrikeUI finalStrikeUI;
     [SerializeField] private NewUnitBattleButton newUnitBattleButton;
-    [SerializeField] private Camera mainCamera;
     [SerializeField] private Camera displacementCamera;
     [SerializeField] private CameraController cameraController;
     [SerializeField] private ScrollBattle scroller;
@@ -107,8 +106,7 @@ public class GameController : MonoBehaviour
     public PVPBattleGui PVPBattleGui { get { return pvpBattleGui; } }
     public FinalStrikeUI FinalStrikeUI { get { return finalStrikeUI; } }
     public NewUnitBattleButton NewUnitBattleButton { get { return newUnitBattleButton; } }
-    public Camera MainCamera { get { return mainCamera; } }
-    public ScreenColorOverlay MainCameraOverlay { get { return mainCamera.GetComponent<ScreenColorOverlay>(); } }
+    public ScreenColorOverlay MainCameraOverlay { get { return MainCamera.GetComponent<ScreenColorOverlay>(); } }
     public CameraController CameraController { get { return cameraController; } }
     public ScrollBattle Scroller { get { return scroller; } }
     public BattleFadeController FadeController { get { return fadeController; } }
@@ -126,7 +124,6 @@ public class GameController : MonoBehaviour
     public TurretBehaviour TurretPrefab { get { return turretPrefab; } }
     public PrefabsHolder HolderActionDrops { get { return holderActionDrops; } }
     public PrefabsHolder ExtraCarsPrefab { get { return extraCarsPrefab; } }
-    public MenuManager MenuManager { get { return MenuManager.Instance; } }
 
     public AssetBundleLoaderUnitsData AssetBundleLoaderUnitData { get; private set; }
     public AssetBundleLoader<string, SetBattleResourcesScriptable> AssetBundleLoaderSetBattleResources { get; private set; }
@@ -183,8 +180,9 @@ public class GameController : MonoBehaviour
         }
     }
 
-    private void Awake()
+    protected override void Awake()
     {
+        base.Awake();
         Instance = this;
         Time.timeScale = 1f;
 
@@ -215,7 +213,7 @@ public class GameController : MonoBehaviour
 
     private void Start()
     {
-        scroller.Init(true, backgroundManager, mainCamera);
+        scroller.Init(true, backgroundManager, MainCamera);
 
         // The tutorial steps of a tutorial mission start the waves themselves.
         MissionInfo mission = Settings.Mission;
@@ -237,7 +235,7 @@ public class GameController : MonoBehaviour
         }
     }
 
-    private void OnDestroy()
+    protected override void OnDestroy()
     {
         Time.timeScale = 1f;
         PoisonManager.Dispose();
