@@ -48,7 +48,6 @@ public class WebConfigParams : CommonReader
     public int UnitResetPrice { get; private set; }
     public int CraftCostCommonItem { get; private set; }
     public int CraftCostRareItem { get; private set; }
-    public string MilitaryPackBadgesCount { get; private set; }
     public TimeSpan WeeklyEventSoonToBeCompleted { get; private set; }
     public int AdWeightUnityAds { get; private set; }
     public int AdBreakVictories { get; private set; }
@@ -104,7 +103,6 @@ public class WebConfigParams : CommonReader
         UnitResetPrice = GetPrefixedIntValue(dict, "UnitResetPrice", 0);
         CraftCostCommonItem = GetPrefixedIntValue(dict, "CraftCostCommonItem", 0);
         CraftCostRareItem = GetPrefixedIntValue(dict, "CraftCostRareItem", 0);
-        MilitaryPackBadgesCount = GetString(dict, "MilitaryPackBadgesCount");
         WeeklyEventSoonToBeCompleted = GetSeconds(dict, "WeeklyEventSoonToBeCompleted");
         AdWeightUnityAds = GetPrefixedIntValue(dict, "AdWeightUnityAds", 0);
         AdBreakVictories = GetPrefixedIntValue(dict, "AdBreakVictories", 0);
