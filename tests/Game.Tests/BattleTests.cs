@@ -94,7 +94,7 @@ public class BattleTests
     }
 
     // A new player's first battle (its tutorial's): the first mission, won. The device's folder.
-    static string WinTheFirstBattle()
+    internal static string WinTheFirstBattle()
     {
         var dataPath = Host.StartToMap();
         EnterBattle(1);

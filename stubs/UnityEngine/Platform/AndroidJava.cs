@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.AndroidJavaObject, AndroidJavaClass and AndroidJavaProxy (Unity engine): there is no Java VM here,
-// so these are plain stand-ins: calls are logged and return default values (a Java object asked for is an inert stand-in
-// object of the class "null"), and no Java code ever calls a proxy back.
+// so these are plain stand-ins: calls are logged with their arguments and return default values (a Java object asked for is
+// an inert stand-in object of the class "null"), and no Java code ever calls a proxy back.
 using System;
 
 namespace UnityEngine
@@ -29,22 +29,22 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args)
         {
-            Default<object>(javaClass + "." + methodName + "()");
+            Default<object>(javaClass + "." + methodName + "(" + string.Join(", ", args) + ")");
         }
 
         public T Call<T>(string methodName, params object[] args)
         {
-            return Default<T>(javaClass + "." + methodName + "()");
+            return Default<T>(javaClass + "." + methodName + "(" + string.Join(", ", args) + ")");
         }
 
         public void CallStatic(string methodName, params object[] args)
         {
-            Default<object>(javaClass + "." + methodName + "()");
+            Default<object>(javaClass + "." + methodName + "(" + string.Join(", ", args) + ")");
         }
 
         public T CallStatic<T>(string methodName, params object[] args)
         {
-            return Default<T>(javaClass + "." + methodName + "()");
+            return Default<T>(javaClass + "." + methodName + "(" + string.Join(", ", args) + ")");
         }
 
         public T Get<T>(string fieldName)

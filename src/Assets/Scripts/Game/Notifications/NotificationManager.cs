@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Планирует локальные уведомления, когда приложение уходит в фон, и снимает их при возврате.
-/// Сервиса уведомлений устройства здесь нет: менеджер хранит то, что запланировал бы
+/// На Android передаёт каждое запланированное и снятое уведомление устройству (AndroidNotificationManager) и хранит то, что запланировал
 /// </summary>
 public class NotificationManager
 {
@@ -55,6 +55,11 @@ public class NotificationManager
 
     public void Init()
     {
+        if (Utils.Platform.IsAndroid)
+        {
+            AndroidNotificationManager.Instance.Init();
+        }
+
         notifications.Add(new NotificationStaminaFull());
         notifications.Add(new NotificationClaimTimeBox());
         notifications.Add(new NotificationCurrencyRestored(NotificationType.SpinsRestored));
@@ -99,7 +104,10 @@ public class NotificationManager
 
     public void ClearNotifications()
     {
-        scheduled.Clear();
+        foreach (var type in new List<NotificationType>(scheduled.Keys))
+        {
+            Cancel(type);
+        }
     }
 
     private void ScheduleNotifications()
@@ -116,6 +124,10 @@ public class NotificationManager
             if (notification.WillSchedule && notification.FireAfter > TimeSpan.Zero)
             {
                 scheduled[notification.Type] = new ScheduledNotification(notification.Type, notification.AlertBody, now + notification.FireAfter);
+                if (Utils.Platform.IsAndroid)
+                {
+                    AndroidNotificationManager.Instance.Schedule(notification.Type, notification.AlertBody, string.Empty, notification.FireAfter.TotalSeconds);
+                }
             }
         }
     }
@@ -134,7 +146,7 @@ public class NotificationManager
 
             if (entry.FireDate > now || notification.NeedDropOnAppLaunch || NeedDrop(notification))
             {
-                scheduled.Remove(notification.Type);
+                Cancel(notification.Type);
             }
         }
     }
@@ -143,7 +155,16 @@ public class NotificationManager
     {
         if (NeedDrop(notification))
         {
-            scheduled.Remove(notification.Type);
+            Cancel(notification.Type);
+        }
+    }
+
+    private void Cancel(NotificationType type)
+    {
+        scheduled.Remove(type);
+        if (Utils.Platform.IsAndroid)
+        {
+            AndroidNotificationManager.Instance.Cancel(type);
         }
     }
 
