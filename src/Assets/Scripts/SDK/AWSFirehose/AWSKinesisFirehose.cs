@@ -282,7 +282,7 @@ public class AWSKinesisFirehose : IDisposable
         {
             try
             {
-                destFile = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                destFile = File.Open(filePath, FileMode.Append, FileAccess.Write);
             }
             catch (Exception e)
             {
