@@ -1,8 +1,5 @@
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading;
-using Amazon;
 using Headless;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
@@ -34,20 +31,16 @@ public class LogsTests
         });
     }
 
-    // Firehose puts fail through the SDK's error path (the service is not reachable): retried once, and the records
-    // stay in the stream's file to be sent later.
+    // A battle played and left: its record, with the units hired in it, goes through Analytics to the Firehose client,
+    // whose put fails (the service is not reachable), so the records stay in the stream's file for the next send.
     [Fact]
-    public void FirehoseKeepsTheRecordsThatItCouldNotPut()
+    public void ABattlesRecordWaitsInTheFirehoseFileForTheNextSend()
     {
-        var dataPath = Host.StartToMap();
-        var log = new List<string>();
-        var firehose = new AWSKinesisFirehose("key", "secret", "events", RegionEndpoint.GetBySystemName("eu-west-1"), AWSKinesisFirehose.LogLevel.Info, m => { lock (log) log.Add(m); });
-        firehose.PutRecord("{\"event\":\"Auth\"}", true);
-        Assert.True(SpinWait.SpinUntil(() => { lock (log) return log.Count(l => l.Contains("ConnectFailure")) == 2; }, 5000));
-        firehose.Dispose();
+        var dataPath = BattleTests.WinTheFirstBattle();
+        Host.Quit();
 
-        Assert.Contains("AWSKinesisFirehose.TryPutRecord, retrying", log);
-        Assert.DoesNotContain(log, l => l.Contains("successfully put record"));
-        Assert.Equal("{\"event\":\"Auth\"}\n", File.ReadAllText(Path.Combine(dataPath, "firehose", "events.log")));
+        var records = File.ReadAllLines(Path.Combine(dataPath, "firehose", "analytics.log"));
+        Assert.Equal("{\"event\":\"Auth\",\"userId\":\"\",\"alias\":\"\"}", records[0]);
+        Assert.Single(records, r => r.StartsWith("{\"event\":\"MissionStats\",\"mission\":1,\"hiredUnits\":{\"h_naked\":"));
     }
 }

@@ -129,6 +129,8 @@ public class Game : MonoBehaviour
         MainThreadQueue.Init();
         LogCollector.Instance.Init();
         ApplicationQuitting += LogCollector.Instance.Dispose;
+        Analytics.Instance.Init();
+        ApplicationQuitting += Analytics.Instance.Dispose;
         FpsManager.Instance.Init(this);
         Resources.Load<Materials>("Materials").Init();
         LeaderboardService.Instance.Init();

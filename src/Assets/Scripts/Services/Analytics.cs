@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using Amazon;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
-// The game's analytics events: each one is a name and its parameters, written to the log as a JSON record.
+// The game's analytics events: each one is a name and its parameters, written to the log as a JSON record and handed to the
+// AWS Kinesis Firehose client, which sends the records to the analytics' delivery stream.
 public class Analytics
 {
     // The units hired in the current battle, reported when the battle scene is left.
@@ -26,7 +28,14 @@ public class Analytics
         }
     }
 
+    // The delivery stream's name and region and its AWS account's keys are not in the project (a build brings its own): the
+    // client is made with empty keys, and the records it can't put wait in the stream's file for the next send.
+    private const string FirehoseStreamName = "analytics";
+    private const string FirehoseRegion = "us-east-1";
+
     private static readonly Analytics instance = new Analytics();
+
+    private AWSKinesisFirehose firehose;
 
     public static Analytics Instance
     {
@@ -40,6 +49,17 @@ public class Analytics
     }
 
     public MissionStats CurrentMissionStats { get; private set; }
+
+    public void Init()
+    {
+        firehose = new AWSKinesisFirehose(string.Empty, string.Empty, FirehoseStreamName, RegionEndpoint.GetBySystemName(FirehoseRegion));
+        Game.Instance.ApplicationResumed += firehose.OnApplicationResumed;
+    }
+
+    public void Dispose()
+    {
+        firehose.Dispose();
+    }
 
     private void OnBattleStart(int missionId)
     {
@@ -61,7 +81,9 @@ public class Analytics
         for (int i = 0; i + 1 < parameters.Length; i += 2)
             record[(string)parameters[i]] = parameters[i + 1] == null ? JValue.CreateNull() : JToken.FromObject(parameters[i + 1]);
 
-        Debug.Log("Analytics " + record.ToString(Formatting.None));
+        var json = record.ToString(Formatting.None);
+        Debug.Log("Analytics " + json);
+        firehose.PutRecord(json);
     }
 
     public void LogEventAuth(string userId, string alias)
