@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Headless;
@@ -44,7 +43,7 @@ public class NotificationTests
         var now = ConfigAndDateLoader.Instance.NTPBasedDate;
         var scheduled = NotificationManager.Instance.Scheduled.ToList();
         Assert.Contains(scheduled, n => n.Type == NotificationType.ClaimTimeBox && n.FireDate > now);
-        Assert.Equal(scheduled.Select(n => $"Schedule({(int)n.Type}, {Application.productName}, {n.AlertBody}, {Math.Round((n.FireDate - now).TotalMilliseconds)}, )"), bridge);
+        Assert.Equal(scheduled.Select(n => $"Schedule({(int)n.Type}, {Application.productName}, {n.AlertBody}, {Mathf.RoundToInt((float)(n.FireDate - now).TotalMilliseconds)}, )"), bridge);
         bridge.Clear();
         Engine.Pause(false);
         Assert.Empty(NotificationManager.Instance.Scheduled);
