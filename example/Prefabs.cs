@@ -143,6 +143,20 @@ public static class Prefabs
             Instance<RewardPanel>(p, "rewardPanelInstance");
             Get<GreenButton>(p, "buttonOpen").gameObject.AddComponent<MaterialGroupReplacer>();
         });
+        // A box opened: the menu fades as a whole; the opened case's image plays the box's opening (a state a box) and tells
+        // its end to the handler beside it; then the box's chests come out at the chest place.
+        Art.Build<AssistantPackOpenMenu>(m =>
+        {
+            m.gameObject.AddComponent<CanvasGroup>();
+            var opened = Get<Animator>(m, "animatorOpenedCase");
+            opened.gameObject.AddComponent<Image>();
+            opened.gameObject.AddComponent<AnimationEventHandler>();
+            opened.runtimeAnimatorController = Art.Controller("caseOpen", Array.ConvertAll(new[] { "Shop_Box1", "LegBox" },
+                b => Art.Clip("CaseOpen_" + b, 1f, false, Art.Event(1f, "OnAnimationEvent"))));
+            Instance<ChestPlace>(m, "chestPlaceInstance");
+        });
+        // The chest place is a part of the menu's UI.
+        Art.Build<ChestPlace>(p => p.gameObject.AddComponent<RectTransform>());
         Art.Build<QuestRewardCard>(c =>
         {
             Instance<RewardPanel>(c, "titleRewardInstance");

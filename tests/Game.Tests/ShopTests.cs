@@ -1,15 +1,37 @@
 using System.Linq;
 using Headless;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class ShopTests
 {
-    static AssistantPackShopMenu OpenShop()
+    internal static AssistantPackShopMenu OpenShop()
     {
         MenuManager.Instance.BottomButtonsPanel.ShopButton.onClick.Invoke();
         Engine.RunUntil(() => false, 30);
         return Assert.IsType<AssistantPackShopMenu>(MenuManager.Instance.CurrentMenu);
+    }
+
+    // Opens a box from the shop's cases section as a player does: its Open button, then a tap on each chest that comes out
+    // (each gives its reward as it comes), then a tap of the screen; the shop shows again.
+    internal static void OpenBox(AssistantPackShopMenu shop, Shop.Box box)
+    {
+        Host.Field<GreenButton>(shop.GetComponentsInChildren<CasePanel>().First(p => p.BoxType == box), "buttonOpen").onClick.Invoke();
+        var menu = Assert.IsType<AssistantPackOpenMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(Engine.RunUntil(() => menu.GetComponentsInChildren<FxLootPackItem>().Length == Shop.Instance.GetChestCountInBoxPack(box), 200));
+        Engine.RunUntil(() => false, 10);
+        foreach (var chest in menu.GetComponentsInChildren<FxLootPackItem>())
+            Host.Field<Button>(chest, "button").onClick.Invoke();
+        Host.Field<Button>(menu, "fullscreenCloseButton").onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => MenuManager.Instance.CurrentMenu == shop, 200));
+    }
+
+    // What the chests of a box can give: coins, items, car parts, stamina.
+    internal static int Holdings()
+    {
+        return MoneyManager.Instance.CurrencyAmount(InGameCurrencies.Coins) + ItemStorage.Instance.AvailableInventory.Sum(i => i.Count)
+            + CarPartsManager.Instance.GetFreeParts().Count() + StaminaManager.Instance.Stamina;
     }
 
     [Fact]
@@ -50,6 +72,18 @@ public class ShopTests
         Assert.True(Engine.RunUntil(() => !blocker.IsBlocked, 600));
         Engine.RunUntil(() => false, 200);
         Assert.Equal(legBoxes, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.LegBox));
+    }
+
+    [Fact]
+    public void AShopBoxOpensFromTheCasesSectionIntoItsChests()
+    {
+        // A box that came the player's way (the trader's deals, the time boxes' clock bar, a weekly event...).
+        Host.StartToMap();
+        Shop.Instance.AddUnopenedPack(Shop.Box.Shop_Box1, 1);
+        var holdings = Holdings();
+        OpenBox(OpenShop(), Shop.Box.Shop_Box1);
+        Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
+        Assert.True(Holdings() > holdings);
     }
 
     [Fact]
