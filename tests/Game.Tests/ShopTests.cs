@@ -87,6 +87,21 @@ public class ShopTests
     }
 
     [Fact]
+    public void AnInAppPackBoughtOnTheEditorPlatformIsGivenOnceAndRecorded()
+    {
+        // In the editor the code checks receipts with IOSIAPValidatorFake, which passes them. The cases section's first card
+        // sells LegendaryBoxes4 (15 legendary boxes): the store's purchase gives them, ProductsManager records its product.
+        Host.StartToMap(platform: RuntimePlatform.WindowsEditor);
+        var blocker = MenuManager.Instance.GetMenu<UI.Blockers.InAppUIBlocker>();
+        OpenShop().GetComponentsInChildren<ShopMenuSection>()[0].GetComponentInChildren<ButtonBuyRealCurrency>().GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.True(blocker.IsBlocked);
+        Assert.True(Engine.RunUntil(() => !blocker.IsBlocked, 600));
+        Engine.RunUntil(() => false, 200);
+        Assert.Equal(15, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.LegBox));
+        Assert.True(ProductsManager.Instance.IsProductBought(new ProductId(ProductId.ProductCategory.OneShopBox, "LegendaryBoxes4")));
+    }
+
+    [Fact]
     public void TheOfferOfADiscountedBundleIsTheCodesChoice()
     {
         var dataPath = Host.StartToMap();

@@ -39,6 +39,7 @@ public class WebConfigLoader
             UnitUpgradeManager.Instance,
             BattleItemUpgradeManager.Instance,
             Shop.Instance,
+            ProductsManager.Instance,
             TipsManager.Instance,
             CarPartsManager.Instance,
             SellerManager.Instance,
