@@ -70,13 +70,16 @@ public static class Prefabs
         Art.Sprites["itemIcons"] = Art.Sprites["spriteHolderItems"] = items;
         Art.Sprites["awardIcons"] = Array.ConvertAll(Enum.GetNames(typeof(Shop.Box)), b => "award_box_" + b);
         // The icon of the currency a unit is hired for, and of a map cell's reward; the ways to get stamina that its menu
-        // lists, and the hints of the defeat menu.
+        // lists, the hints of the defeat menu and the units' abilities.
         Art.Sprites["spriteHolder"] = new[] { "award_coins", "award_prem" }.Concat(Enum.GetNames(typeof(Cell.VisualCellReward))).ToArray();
-        Art.Sprites["icons"] = Enum.GetNames(typeof(LinksMenuPanel.LinksMenuPanelType)).Concat(Enum.GetNames(typeof(LinkHint.HintType))).ToArray();
+        Art.Sprites["icons"] = Enum.GetNames(typeof(LinksMenuPanel.LinksMenuPanelType)).Concat(Enum.GetNames(typeof(LinkHint.HintType)))
+            .Concat(Enum.GetNames(typeof(UnitAbilitiesManager.AbilityId))).ToArray();
         // A unit's characteristics.
         Art.Sprites["charIconsHolder"] = Art.Sprites["iconsSpHolder"] = new[] { "icon_health", "icon_melee", "icon_ranged", "icon_speed", "icon_fortune",
             "icon_preparetime", "icon_damage", "icon_firedamage", "icon_explosive", "icon_radius", "icon_shield", "icon_slots" };
         Art.Sprites["spriteHolderShopBoxesBig"] = Art.Sprites["shopBoxesHolder"] = new[] { "box_Shop_Box1", "box_LegBox" };
+        // The offer menu's backgrounds, by its content.
+        Art.Sprites["bgHolder"] = Enum.GetNames(typeof(OfferMenu.Content));
         Art.Sprites["spriteHolderOpenBoxes"] = new[] { "boxopen_0", "boxopen_1", "boxopen_2", "boxopen_3" };
         Art.Sprites["spriteHolderStickerBottom"] = new[] { "sticker" };
         // The quests panels' buttons: their taps (gold, green, red).

@@ -34,6 +34,14 @@ public class ShopTests
             + CarPartsManager.Instance.GetFreeParts().Count() + StaminaManager.Instance.Stamina;
     }
 
+    // The offers button of the map's right quests panel, once it has come in.
+    static BaseQuestButton OffersButton()
+    {
+        var shown = Host.Field<ScrollRect>(MapController.Instance.QuestsPanels[1], "scrollRect").content;
+        Assert.True(Engine.RunUntil(() => shown.GetComponentsInChildren<BaseQuestButton>().Any(b => b.Type == BaseQuestButton.QuestType.Offers), 100));
+        return shown.GetComponentsInChildren<BaseQuestButton>().First(b => b.Type == BaseQuestButton.QuestType.Offers);
+    }
+
     [Fact]
     public void ACoinPackBoughtWithPremTakesThePriceAndGivesTheCoins()
     {
@@ -106,16 +114,19 @@ public class ShopTests
     {
         var dataPath = Host.StartToMap();
         // A new player (rank 1, under param_ValuePacksMinRank) gets no value pack; having bought no bundle, they are offered
-        // the config's conversion sequence (StarterSale at 75% off); the quests panel's offer button presents it.
+        // the config's conversion sequence (StarterSale at 75% off); the right quests panel's offers button presents it.
         Assert.Equal(Shop.ShopBundleType.None, Shop.Instance.ActiveValuePack);
-        Assert.Null(OpenShop().GetComponentInChildren<APshopContent_valuePack>());
         Assert.Equal(Shop.ShopBundleType.StarterSale, Shop.Instance.ActiveShopBundle);
         Assert.Equal(75, DiscountsManager.Instance.GetDiscountPercent(Discount.ServiceTypes.ShopBundle));
 
-        var offer = MenuManager.Instance.Present<OfferMenu>(m => m.InitActiveShopBundle());
+        OffersButton().Button.onClick.Invoke();
         Engine.RunUntil(() => false, 30);
-        Assert.Same(offer, MenuManager.Instance.CurrentMenu);
+        var offer = Assert.IsType<OfferMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Equal("Starter pack", Host.Field<TextV2>(offer, "titleLabel").text);
         Assert.True(DiscountsManager.Instance.Services[Discount.ServiceTypes.ShopBundle].Current.IsWatched);
+        Host.Field<Button>(offer, "fullscreenCloseButton").onClick.Invoke();
+        Engine.RunUntil(() => false, 30);
+        Assert.Null(OpenShop().GetComponentInChildren<APshopContent_valuePack>());
 
         // At rank 3 the next launch's map picks a value pack, which the shop shows.
         while (RankStorage.Instance.PlayerLevel < WebConfigParams.Instance.ValuePacksMinRank)
