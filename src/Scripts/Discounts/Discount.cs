@@ -86,6 +86,8 @@ public static class Discount
 	{
 		Dictionary<ServiceTypes, IService> Services { get; }
 
+		HashSet<int> ShowedDiscountsIds_All { get; }
+
 		DateTime Now { get; }
 	}
 

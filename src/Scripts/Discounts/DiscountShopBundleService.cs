@@ -173,6 +173,7 @@ public sealed class DiscountShopBundleService : IService, ISaveable
 		CooldownCompleteDate = null;
 
 		ShowedDiscountsIds_CurrentIteration.Add(discount.ID);
+		DiscountsManager.Instance.ShowedDiscountsIds_All.Add(discount.ID);
 		CurrentTier = discount.Tier;
 
 		Changed(this);

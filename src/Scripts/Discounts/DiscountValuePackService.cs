@@ -185,6 +185,7 @@ public sealed class DiscountValuePackService : IService, ISaveable
 		{
 			ShowedDiscountsIds_CurrentIteration.Add(discount.ID);
 		}
+		DiscountsManager.Instance.ShowedDiscountsIds_All.Add(discount.ID);
 
 		Changed(this);
 	}

@@ -16,6 +16,8 @@ public sealed class DiscountsManager : CommonReader, IManager, ISaveable
 
 	public Dictionary<ServiceTypes, IService> Services { get; private set; }
 
+	public HashSet<int> ShowedDiscountsIds_All { get; private set; }
+
 	public DateTime Now
 	{
 		get
@@ -57,6 +59,7 @@ public sealed class DiscountsManager : CommonReader, IManager, ISaveable
 
 	public void CleanupBeforeOnLoad()
 	{
+		ShowedDiscountsIds_All = null;
 		foreach (var service in Services.Values)
 		{
 			service.CleanupBeforeOnLoad();
@@ -65,6 +68,7 @@ public sealed class DiscountsManager : CommonReader, IManager, ISaveable
 	
 	public void OnLoad(ILoader loaderLocal, ILoader loaderServer)
 	{
+		ShowedDiscountsIds_All = loaderServer.LoadItem("DiscountManager.ShowedDiscountsIds_All", new JArray()).ToObject<HashSet<int>>();
 		foreach (IService service in Services.Values)
 		{
 			service.OnLoad(loaderLocal, loaderServer);
@@ -73,6 +77,7 @@ public sealed class DiscountsManager : CommonReader, IManager, ISaveable
 
 	public void OnSave(ISaver saverLocal, ISaver saverServer)
 	{
+		saverServer.SaveItem("DiscountManager.ShowedDiscountsIds_All", JArray.FromObject(ShowedDiscountsIds_All));
 		foreach (IService service in Services.Values)
 		{
 			service.OnSave(saverLocal, saverServer);

@@ -10,7 +10,7 @@ public class DiscountSequenceStart : BaseDiscountSequence
  
     public override bool IsElementAvailable(Discount.ISequenceItem item, Discount.IManager controller)
     {
-        if (controller.Services[Discount.ServiceTypes.ShopBundle].ShowedDiscountsIds_CurrentIteration.Contains(item.ID))
+        if (controller.ShowedDiscountsIds_All.Contains(item.ID))
         {
             return false;
         }
