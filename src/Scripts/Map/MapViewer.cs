@@ -5,8 +5,8 @@ using SaveGame;
 using UnityEngine;
 
 // The map's missions and what a tap on the map does: a mission opens its battle menu, a tile next to the opened ones
-// opens for stamina (and may hold a reward), an opened tile shows its reward. Opening a tile (or a mission won for the
-// first time) spreads to the tiles around it one after another.
+// opens for stamina and gives the set's experience (it may hold a reward), an opened tile shows its reward. Opening a
+// tile (or a mission won for the first time) spreads to the tiles around it one after another.
 public class MapViewer : MonoBehaviour
 {
     private const float CellAnimationDelay = 0.05f;
@@ -93,6 +93,7 @@ public class MapViewer : MonoBehaviour
         }
 
         StaminaManager.Instance.Remove(cost);
+        RankStorage.Instance.AddXP(SetManager.Instance.GetExpForOpenedTile(SetManager.Instance.ActiveSet));
         cell.Viewer.SpendStamina();
         StartCoroutine(CoOpenCell(cell, () =>
         {
