@@ -16,7 +16,7 @@ public static class Scenes
         // The sprites the game looks up by name in its sprite holders: currency bar icons, mission cell icons, and the
         // tiles of each set's map (bundle "maptiles/<set>").
         Art.Sprites["barIcons"] = new[] { "bar_coins", "bar_spins", "bar_prem", "bar_tickets", "bar_fuel", "bar_xp" };
-        Art.Sprites["spriteHolderMissionIcons"] = new[] { "zombiesMap", "starsMap", "skullMap" };
+        Art.Sprites["spriteHolderMissionIcons"] = new[] { "zombiesMap", "starsMap", "skullMap", "boxMenu" };
         for (var set = 1; set <= SetManager.MaxSetCount; set++)
             Art.Sprites[set.ToString()] = new[] { "tile1" };
         Prefabs.Register();
