@@ -16,6 +16,11 @@ public class MapTests
         MissionsStorage.Instance.AddMissionWin(1, 3);
     }
 
+    static GameObject Stars(int missionId)
+    {
+        return Host.Field<EmptyStar>(Cells.GetCellByMission(missionId).MapObject, "stars").gameObject;
+    }
+
     [Fact]
     public void MissionsOpenOneAfterAnotherAndATileBesideThemOpensForStaminaWithItsReward()
     {
@@ -47,6 +52,24 @@ public class MapTests
             Assert.Equal(stamina - WebConfigParams.Instance.StaminaSpendTile + 5, StaminaManager.Instance.Stamina);
             Assert.True(tile.IsCompleted);
             Assert.Equal(Cell.Reward.Collected, tile.RewardStatus);
+        });
+    }
+
+    [Fact]
+    public void AWonMissionsCellOpensWithItsStarsOnceNotAgainAtTheNextStart()
+    {
+        var dataPath = Host.StartToMap();
+        WinTheFirstMission();
+
+        Host.Relaunch(dataPath, () =>
+        {
+            Assert.False(Stars(1).activeSelf);
+            Assert.True(Engine.RunUntil(() => Stars(1).activeSelf, 100));
+            Host.Relaunch(dataPath, () =>
+            {
+                Assert.True(Cells.GetCellByMission(1).IsCompleted);
+                Assert.True(Stars(1).activeSelf);
+            });
         });
     }
 }

@@ -48,6 +48,7 @@ public class MapViewer : MonoBehaviour
         var wonCell = cells.GetCellByMission(wonMissionId);
         if (wonMission != null && wonMission.Wins == 1 && wonCell != null && !wonCell.IsCompleted)
             StartCoroutine(CoAnimateWonMission(wonCell));
+        MissionsStorage.Instance.MissionRewardGiven();
     }
 
     private void OnMapTapped(Vector2 screenPosition)

@@ -199,6 +199,12 @@ public class MissionsStorage : CommonReader, ISaveable
 			TotalEarnedStarsChanged(oldTotalStars, GetTotalEarnedStars());
 	}
 
+	// The map has opened the won mission's cell and shown its stars: a later start doesn't do it again.
+	public void MissionRewardGiven()
+	{
+		MissionIdToGiveReward = 0;
+	}
+
 	public void AddMissionLoss(int missionId, int barricadeHealthPercent = 0)
 	{
 		GetMissionData(missionId).Losses++;
