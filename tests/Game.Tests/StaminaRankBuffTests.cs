@@ -44,31 +44,44 @@ public class StaminaRankBuffTests
         Assert.Equal(0, stamina.Stamina);
     }
 
+    // Taps OK on the rank menu once the map has presented it and its button has come up.
+    static void TakeRankReward()
+    {
+        Button ok = null;
+        Assert.True(Engine.RunUntil(() => MenuManager.Instance.GetCurrentMenu(MenuManager.MenuPriority.High) is RankGainedMenu menu
+            && (ok = Host.Field<Button>(menu, "buttonOk")).gameObject.activeSelf, 300), "the map did not present the rank menu");
+        ok.onClick.Invoke();
+    }
+
     [Fact]
-    public void ExperienceGivesTheNextRankWhoseMenuGivesItsReward()
+    public void ExperienceGivesTheNextRanksWhoseMenuTheMapPresentsUntilTheirRewardsAreTaken()
     {
         var dataPath = Host.StartToMap();
         var ranks = RankStorage.Instance;
         ranks.AddXP(ranks.RequiredXP - 1);
         Assert.Equal(1, ranks.PlayerLevel);
+        Assert.Null(MenuManager.Instance.GetCurrentMenu(MenuManager.MenuPriority.High));
+
+        // Two ranks gained: the map presents the rank menu, and again at the next start while no reward is taken.
         ranks.AddXP(1);
-        Assert.Equal(2, ranks.PlayerLevel);
-        Assert.True(ranks.NeedTakeReward);
-
-        // As the map presents it for a rank whose reward is not taken (nothing in the build does).
-        var reward = ranks.Reward.Currencies[InGameCurrencies.Coins];
-        var menu = MenuManager.Instance.Present<RankGainedMenu>();
-        var ok = Host.Field<Button>(menu, "buttonOk");
-        Assert.True(Engine.RunUntil(() => ok.gameObject.activeSelf, 300));
-        ok.onClick.Invoke();
-        Assert.False(ranks.NeedTakeReward);
-        Assert.Equal(reward, MoneyManager.Instance.Coins);
-        Assert.True(reward > 0);
-
+        ranks.AddXP(ranks.RequiredXP - ranks.XP);
+        Assert.Equal(3, ranks.PlayerLevel);
+        Assert.True(MenuManager.Instance.GetCurrentMenu(MenuManager.MenuPriority.High) is RankGainedMenu);
         Host.Relaunch(dataPath, () =>
         {
-            Assert.Equal(2, RankStorage.Instance.PlayerLevel);
+            // Its OK takes rank 2's reward, then it comes again for rank 3's (100 and 200 coins in the config).
+            TakeRankReward();
+            Assert.True(RankStorage.Instance.NeedTakeReward);
+            TakeRankReward();
             Assert.False(RankStorage.Instance.NeedTakeReward);
+            Assert.Equal(300, MoneyManager.Instance.Coins);
+            Assert.False(Engine.RunUntil(() => MenuManager.Instance.GetCurrentMenu(MenuManager.MenuPriority.High) != null, 100));
+
+            Host.Relaunch(dataPath, () =>
+            {
+                Assert.Equal(3, RankStorage.Instance.PlayerLevel);
+                Assert.False(Engine.RunUntil(() => MenuManager.Instance.GetCurrentMenu(MenuManager.MenuPriority.High) != null, 100));
+            });
         });
     }
 

@@ -60,6 +60,7 @@ public class MapController : SceneController
         ScaleFactor = ScreenUtils.GetZoomForHUD();
         MainCamera.orthographicSize = Screen.height / (2f * ScaleFactor);
         unitUpgradeBalloonController = new UnitUpgradeBalloonController();
+        RankStorage.Instance.LevelGained += PresentRankGainedMenu;
         base.Awake();
         ToggleUI(MapUIStates.HideBgUI);
     }
@@ -67,9 +68,27 @@ public class MapController : SceneController
     protected override void OnDestroy()
     {
         unitUpgradeBalloonController.Dispose();
+        RankStorage.Instance.LevelGained -= PresentRankGainedMenu;
         if (Instance == this)
             Instance = null;
         base.OnDestroy();
+    }
+
+    // A rank's reward waits: the loaded map presents the rank menu, whose OK takes it, and again once it has hidden while
+    // another rank's reward waits. The map's other menus wait for it (TileRewardMenu).
+    public void PresentRankGainedMenu()
+    {
+        if (mapLoader.IsLoaded && RankStorage.Instance.NeedTakeReward)
+            MenuManager.Instance.Present<RankGainedMenu>(m =>
+            {
+                m.HideFinished -= OnRankGainedMenuHidden;
+                m.HideFinished += OnRankGainedMenuHidden;
+            });
+    }
+
+    private void OnRankGainedMenuHidden(CommonMenu menu)
+    {
+        PresentRankGainedMenu();
     }
 
     public void ToggleMainCamera(bool enable)

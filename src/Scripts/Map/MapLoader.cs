@@ -4,7 +4,7 @@ using UnityEngine;
 
 // Loads the map scene once the config and the save game are loaded: draws the active set with its missions, shows the
 // map's UI (hidden while loading: it reads the save game), presents again the menus that were open before the battle,
-// runs the discounts and opens the menu a battle asked for.
+// runs the discounts, opens the menu a battle asked for and the rank menu while a rank's reward waits.
 public class MapLoader : MonoBehaviour
 {
     public enum RequestedMenu
@@ -43,6 +43,7 @@ public class MapLoader : MonoBehaviour
         DiscountsManager.Instance.ProcessDiscounts(Discount.ProcessReasons.MapLoader);
         PresentRequestedMenu();
         IsLoaded = true;
+        MapController.Instance.PresentRankGainedMenu();
 
         // The quests that came while the map was loading appear on its panels, once the shown panels have made their buttons.
         yield return null;
