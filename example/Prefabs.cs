@@ -46,6 +46,8 @@ public static class Prefabs
             }
         });
         Art.Build<WatchVideoButton>(b => b.gameObject.AddComponent<Button>());
+        // A map tile's stamina cost fades out when it is spent.
+        Art.Build<CellCostIcon>(i => i.gameObject.AddComponent<CanvasGroup>());
         Shop();
         TimeBoxesAndRoulette();
         Quests();
