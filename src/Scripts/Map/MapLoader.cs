@@ -5,7 +5,8 @@ using UnityEngine;
 
 // Loads the map scene once the config and the save game are loaded and privacy consent is given: draws the active set with
 // its missions, shows the map's UI (hidden while loading: it reads the save game), presents again the menus that were
-// open before the battle, runs the discounts and opens the menu a battle asked for.
+// open before the battle, runs the discounts, opens the menu a battle asked for and the rank menu while a rank's reward
+// waits.
 public class MapLoader : MonoBehaviour
 {
     public enum RequestedMenu
@@ -62,6 +63,7 @@ public class MapLoader : MonoBehaviour
         DiscountsManager.Instance.ProcessDiscounts(Discount.ProcessReasons.MapLoader);
         PresentRequestedMenu();
         IsLoaded = true;
+        MapController.Instance.PresentRankGainedMenu();
 
         // The quests that came while the map was loading appear on its panels, once the shown panels have made their buttons.
         yield return null;
