@@ -16,7 +16,7 @@ public static class Scenes
         // The sprites the game looks up by name in its sprite holders: currency bar icons, mission cell icons, and the
         // tiles of each set's map (bundle "maptiles/<set>").
         Art.Sprites["barIcons"] = new[] { "bar_coins", "bar_spins", "bar_prem", "bar_tickets", "bar_fuel", "bar_xp" };
-        Art.Sprites["spriteHolderMissionIcons"] = new[] { "zombiesMap", "starsMap", "skullMap" };
+        Art.Sprites["spriteHolderMissionIcons"] = new[] { "zombiesMap", "starsMap", "skullMap", "boxMenu" };
         for (var set = 1; set <= SetManager.MaxSetCount; set++)
             Art.Sprites[set.ToString()] = new[] { "tile1" };
         Prefabs.Register();
@@ -40,8 +40,20 @@ public static class Scenes
         battleBars.SetActive(false);
         Set(map, "bgUI", bgUI);
         Set(map, "menuManager", menus);
-        Set(menus, "bottomButtonsPanel", Child(bgUI.transform, "BottomButtons").AddComponent<BottomButtonsPanel>());
+        var bottomButtons = Child(bgUI.transform, "BottomButtons").AddComponent<BottomButtonsPanel>();
+        Set(menus, "bottomButtonsPanel", bottomButtons);
+        // The zombiepedia and Google Play buttons, each with the red mark that the panel's UpgradeNotification lights.
+        var marks = Child(bottomButtons.transform, "UpgradeNotification").AddComponent<UpgradeNotification>();
+        Set(bottomButtons, "upgradeNotification", marks);
+        foreach (var name in new[] { "zombiepedia", "googlePlay" })
+        {
+            var button = Child(bottomButtons.transform, name + "Button", typeof(RectTransform)).AddComponent<Button>();
+            Set(bottomButtons, name + "Button", button);
+            Set(marks, name + "Notification", Child(button.transform, "Notification", typeof(RectTransform)).GetComponent<RectTransform>());
+        }
         Set(menus, "setChangeButton", Child(bgUI.transform, "SetChangeButton").AddComponent<SetChangeButton>());
+        // The player's rank (its button opens the profile).
+        Child(bgUI.transform, "PlayerRank").AddComponent<PlayerRank>();
         Set(menus, "zombiesCounter", Child(battleBars.transform, "ZombiesCounter").AddComponent<EventZombiesCounter>());
         Set(menus, "waterBar", Child(battleBars.transform, "WaterBar").AddComponent<WaterBar>());
         Set(menus, "rageBar", Child(battleBars.transform, "RageBar").AddComponent<RageBar>());
@@ -101,6 +113,7 @@ public static class Scenes
         camera.orthographic = true;
         camera.transform.position = new Vector3(0f, 0f, -10f);
         Set(game, "mainCamera", camera);
+        Set(game, "menuManager", menus);
         Set(game, "fadeController", Child(game.transform, "Fade", typeof(RawImage)).AddComponent<BattleFadeController>());
         Set(game, "newUnitBattleButton", Child(game.transform, "NewUnitButton", typeof(RectTransform), typeof(Button)).AddComponent<NewUnitBattleButton>());
         Set(game, "canvasHudBattle", hud);

@@ -30,13 +30,23 @@ public static class Host
         return MapController.Instance != null && MapController.Instance.MapLoader.IsLoaded;
     }
 
-    // Starts the game from "Starter" (on a fresh device, or on the given one) and runs it until the map has loaded.
+    // Starts the game from "Starter" (on a fresh device, or on the given one) and runs it until the map has loaded; asked for
+    // privacy consent first, the player gives it (Program.RunToMap).
     public static string StartToMap(string dataPath = null, RuntimePlatform platform = RuntimePlatform.Android)
     {
         dataPath = Start(dataPath, platform);
         Engine.LoadScene("Starter");
-        Assert.True(Engine.RunUntil(MapLoaded, 600), "the map did not load");
+        Assert.True(Program.RunToMap(600), "the map did not load");
         return dataPath;
+    }
+
+    // Taps the player's rank on the map, the opener of the profile (shown on the map's next frame).
+    public static ProfileMenu OpenProfile()
+    {
+        Engine.RunFrame();
+        Field<UnityEngine.UI.Button>(UnityEngine.Object.FindObjectOfType<PlayerRank>(), "rankBtn").onClick.Invoke();
+        Engine.RunFrame();
+        return Assert.IsType<ProfileMenu>(MenuManager.Instance.CurrentMenu);
     }
 
     // A serialized field of a scene object or menu: the button, text or panel that the screen shows.

@@ -6,13 +6,6 @@ using Xunit;
 
 public class SettingsTests
 {
-    static ProfileMenu Profile()
-    {
-        var profile = MenuManager.Instance.Present<ProfileMenu>();
-        Engine.RunFrame();
-        return profile;
-    }
-
     static Toggle SoundToggle(ProfileMenu profile)
     {
         return Host.Field<PrefabInstance>(profile, "soundToggle").GetInstance<Toggle>();
@@ -23,7 +16,7 @@ public class SettingsTests
     public void SettingsAndNameAreKeptAcrossRunsAfterQuit()
     {
         var dataPath = Host.StartToMap();
-        var profile = Profile();
+        var profile = Host.OpenProfile();
         Assert.True(SoundToggle(profile).isOn);
         SoundToggle(profile).isOn = false;
         Host.Field<PrefabInstance>(profile, "musicToggle").GetInstance<Toggle>().isOn = false;
@@ -45,47 +38,44 @@ public class SettingsTests
 
         Host.Relaunch(dataPath, () =>
         {
-            var again = Profile();
+            var again = Host.OpenProfile();
             Assert.False(SoundToggle(again).isOn);
             Assert.False(Settings.Instance.LocalSave.IsMusicOn);
             Assert.Equal("Zed", Host.Field<TextV2>(again, "playerName").text);
         });
     }
 
-    // Consent: asked again after a withdrawal (as the withdraw menu's Yes presents it), given with the box ticked only;
-    // then the profile's privacy button opens it to withdraw, and back there asks to quit.
+    // Consent: a fresh device is asked at the start and the map loads once it is given (Host.StartToMap ticks the box and
+    // taps OK), and not asked again; the profile's privacy button opens it to withdraw, asked again with the box ticked
+    // only, back there asks to quit; quitting without it, the next start asks again.
     [Fact]
-    public void PrivacyConsentIsGivenWithdrawnAndKept()
+    public void PrivacyConsentIsAskedAtTheStartWithdrawnAndKept()
     {
         var dataPath = Host.StartToMap();
-        Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
-        Host.Field<GreenButton>(Profile(), "buttonPrivacy").onClick.Invoke();
-        Assert.IsType<ProfileMenu>(MenuManager.Instance.CurrentMenu);
-
-        var accept = MenuManager.Instance.Present<PrivacyAcceptMenu>(m => m.Init(PrivacyAcceptMenu.Mode.CloseMenuOnAccept), MenuManager.PresentMenuOptions.HideTopMenu);
-        Host.Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
-        Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
-        Host.Field<PrefabInstance>(accept, "prefabInstanceToggle").GetInstance<Toggle>().isOn = true;
-        Host.Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
+        Assert.True(Program.PrivacyAsked);
         Assert.Equal(PrivacyManager.State.AcceptedByUser, PrivacyManager.Instance.PrivacyState);
-        Assert.False(accept.IsShowing);
+        Assert.Null(MenuManager.Instance.CurrentMenu);
 
-        Host.Field<GreenButton>(Profile(), "buttonPrivacy").onClick.Invoke();
-        Assert.Same(accept, MenuManager.Instance.CurrentMenu);
-        Host.Field<GreenButton>(accept, "buttonWithdraw").onClick.Invoke();
-        var withdraw = (PrivacyWithdrawMenu)MenuManager.Instance.CurrentMenu;
-        Host.Field<GreenButton>(withdraw, "buttonYes").onClick.Invoke();
-        Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
-        Assert.Same(accept, MenuManager.Instance.CurrentMenu);
-        accept.OnBackKeyPressed();
-        var quit = MenuManager.Instance.GetMenu<QuitConfirmMenu>();
-        Assert.True(quit.IsShowing);
+        Host.Relaunch(dataPath, () =>
+        {
+            Assert.False(Program.PrivacyAsked);
+            Host.Field<GreenButton>(Host.OpenProfile(), "buttonPrivacy").onClick.Invoke();
+            var accept = Assert.IsType<PrivacyAcceptMenu>(MenuManager.Instance.CurrentMenu);
+            Host.Field<GreenButton>(accept, "buttonWithdraw").onClick.Invoke();
+            var withdraw = (PrivacyWithdrawMenu)MenuManager.Instance.CurrentMenu;
+            Host.Field<GreenButton>(withdraw, "buttonYes").onClick.Invoke();
+            Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
+            Assert.Same(accept, MenuManager.Instance.CurrentMenu);
+            Host.Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
+            Assert.Equal(PrivacyManager.State.NeedAccept, PrivacyManager.Instance.PrivacyState);
 
-        Host.Field<GreenButton>(quit, "buttonNo").onClick.Invoke();
-        Assert.False(quit.IsShowing);
-        Host.Field<PrefabInstance>(accept, "prefabInstanceToggle").GetInstance<Toggle>().isOn = true;
-        Host.Field<GreenButton>(accept, "buttonOk").onClick.Invoke();
-        Host.Relaunch(dataPath, () => Assert.Equal(PrivacyManager.State.AcceptedByUser, PrivacyManager.Instance.PrivacyState));
+            accept.OnBackKeyPressed();
+            var quit = MenuManager.Instance.GetMenu<QuitConfirmMenu>();
+            Assert.True(quit.IsShowing);
+            Host.Field<GreenButton>(quit, "buttonYes").onClick.Invoke();
+            Assert.True(Engine.QuitRequested);
+        });
+        Host.Relaunch(dataPath, () => Assert.True(Program.PrivacyAsked));
     }
 
     // The profile's language button, then German in the list: the map reloads and its texts are German, on the next run too.
@@ -93,7 +83,7 @@ public class SettingsTests
     public void ChangingTheLanguageChangesTheTexts()
     {
         var dataPath = Host.StartToMap();
-        Host.Field<Button>(Profile(), "languageButton").onClick.Invoke();
+        Host.Field<Button>(Host.OpenProfile(), "languageButton").onClick.Invoke();
         var menu = MenuManager.Instance.GetMenu<LanguageSelectMenu>();
         Engine.RunUntil(() => false, 3);
         var panels = Host.Field<List<LanguageSelectPanel>>(menu, "panels");
@@ -102,8 +92,8 @@ public class SettingsTests
 
         Assert.True(Engine.RunUntil(() => LocalizationManager.Instance.CurrentLanguage == LocalizationManager.Language.German, 100));
         Assert.True(Engine.RunUntil(() => Host.MapLoaded() && MenuManager.Instance.CurrentMenu == null, 600));
-        Assert.Equal("Datenschutz", Host.Field<GreenButton>(Profile(), "buttonPrivacy").Text.text);
-        Host.Relaunch(dataPath, () => Assert.Equal("Sprache", Host.Field<TextV2>(Profile(), "languageText").text));
+        Assert.Equal("Datenschutz", Host.Field<GreenButton>(Host.OpenProfile(), "buttonPrivacy").Text.text);
+        Host.Relaunch(dataPath, () => Assert.Equal("Sprache", Host.Field<TextV2>(Host.OpenProfile(), "languageText").text));
     }
 
     // After five wins the game asks to be rated (the quests panel's button presents the menu): "later" asks again after

@@ -1,15 +1,45 @@
 using System.Linq;
 using Headless;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class ShopTests
 {
-    static AssistantPackShopMenu OpenShop()
+    internal static AssistantPackShopMenu OpenShop()
     {
         MenuManager.Instance.BottomButtonsPanel.ShopButton.onClick.Invoke();
         Engine.RunUntil(() => false, 30);
         return Assert.IsType<AssistantPackShopMenu>(MenuManager.Instance.CurrentMenu);
+    }
+
+    // Opens a box from the shop's cases section as a player does: its Open button, then a tap on each chest that comes out
+    // (each gives its reward as it comes), then a tap of the screen; the shop shows again.
+    internal static void OpenBox(AssistantPackShopMenu shop, Shop.Box box)
+    {
+        Host.Field<GreenButton>(shop.GetComponentsInChildren<CasePanel>().First(p => p.BoxType == box), "buttonOpen").onClick.Invoke();
+        var menu = Assert.IsType<AssistantPackOpenMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.True(Engine.RunUntil(() => menu.GetComponentsInChildren<FxLootPackItem>().Length == Shop.Instance.GetChestCountInBoxPack(box), 200));
+        Engine.RunUntil(() => false, 10);
+        foreach (var chest in menu.GetComponentsInChildren<FxLootPackItem>())
+            Host.Field<Button>(chest, "button").onClick.Invoke();
+        Host.Field<Button>(menu, "fullscreenCloseButton").onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => MenuManager.Instance.CurrentMenu == shop, 200));
+    }
+
+    // What the chests of a box can give: coins, items, car parts, stamina.
+    internal static int Holdings()
+    {
+        return MoneyManager.Instance.CurrencyAmount(InGameCurrencies.Coins) + ItemStorage.Instance.AvailableInventory.Sum(i => i.Count)
+            + CarPartsManager.Instance.GetFreeParts().Count() + StaminaManager.Instance.Stamina;
+    }
+
+    // The offers button of the map's right quests panel, once it has come in.
+    static BaseQuestButton OffersButton()
+    {
+        var shown = Host.Field<ScrollRect>(MapController.Instance.QuestsPanels[1], "scrollRect").content;
+        Assert.True(Engine.RunUntil(() => shown.GetComponentsInChildren<BaseQuestButton>().Any(b => b.Type == BaseQuestButton.QuestType.Offers), 100));
+        return shown.GetComponentsInChildren<BaseQuestButton>().First(b => b.Type == BaseQuestButton.QuestType.Offers);
     }
 
     [Fact]
@@ -53,20 +83,50 @@ public class ShopTests
     }
 
     [Fact]
+    public void AShopBoxOpensFromTheCasesSectionIntoItsChests()
+    {
+        // A box that came the player's way (the trader's deals, the time boxes' clock bar, a weekly event...).
+        Host.StartToMap();
+        Shop.Instance.AddUnopenedPack(Shop.Box.Shop_Box1, 1);
+        var holdings = Holdings();
+        OpenBox(OpenShop(), Shop.Box.Shop_Box1);
+        Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
+        Assert.True(Holdings() > holdings);
+    }
+
+    [Fact]
+    public void AnInAppPackBoughtOnTheEditorPlatformIsGivenOnceAndRecorded()
+    {
+        // In the editor the code checks receipts with IOSIAPValidatorFake, which passes them. The cases section's first card
+        // sells LegendaryBoxes4 (15 legendary boxes): the store's purchase gives them, ProductsManager records its product.
+        Host.StartToMap(platform: RuntimePlatform.WindowsEditor);
+        var blocker = MenuManager.Instance.GetMenu<UI.Blockers.InAppUIBlocker>();
+        OpenShop().GetComponentsInChildren<ShopMenuSection>()[0].GetComponentInChildren<ButtonBuyRealCurrency>().GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.True(blocker.IsBlocked);
+        Assert.True(Engine.RunUntil(() => !blocker.IsBlocked, 600));
+        Engine.RunUntil(() => false, 200);
+        Assert.Equal(15, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.LegBox));
+        Assert.True(ProductsManager.Instance.IsProductBought(new ProductId(ProductId.ProductCategory.OneShopBox, "LegendaryBoxes4")));
+    }
+
+    [Fact]
     public void TheOfferOfADiscountedBundleIsTheCodesChoice()
     {
         var dataPath = Host.StartToMap();
         // A new player (rank 1, under param_ValuePacksMinRank) gets no value pack; having bought no bundle, they are offered
-        // the config's conversion sequence (StarterSale at 75% off); the quests panel's offer button presents it.
+        // the config's conversion sequence (StarterSale at 75% off); the right quests panel's offers button presents it.
         Assert.Equal(Shop.ShopBundleType.None, Shop.Instance.ActiveValuePack);
-        Assert.Null(OpenShop().GetComponentInChildren<APshopContent_valuePack>());
         Assert.Equal(Shop.ShopBundleType.StarterSale, Shop.Instance.ActiveShopBundle);
         Assert.Equal(75, DiscountsManager.Instance.GetDiscountPercent(Discount.ServiceTypes.ShopBundle));
 
-        var offer = MenuManager.Instance.Present<OfferMenu>(m => m.InitActiveShopBundle());
+        OffersButton().Button.onClick.Invoke();
         Engine.RunUntil(() => false, 30);
-        Assert.Same(offer, MenuManager.Instance.CurrentMenu);
+        var offer = Assert.IsType<OfferMenu>(MenuManager.Instance.CurrentMenu);
+        Assert.Equal("Starter pack", Host.Field<TextV2>(offer, "titleLabel").text);
         Assert.True(DiscountsManager.Instance.Services[Discount.ServiceTypes.ShopBundle].Current.IsWatched);
+        Host.Field<Button>(offer, "fullscreenCloseButton").onClick.Invoke();
+        Engine.RunUntil(() => false, 30);
+        Assert.Null(OpenShop().GetComponentInChildren<APshopContent_valuePack>());
 
         // At rank 3 the next launch's map picks a value pack, which the shop shows.
         while (RankStorage.Instance.PlayerLevel < WebConfigParams.Instance.ValuePacksMinRank)
