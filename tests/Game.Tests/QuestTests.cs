@@ -8,14 +8,14 @@ using Xunit;
 public class QuestTests
 {
     // The quest's button shown on the left panel (a new one comes in from the side first).
-    static QuestButton Button(BaseQuestButton.QuestType type)
+    internal static QuestButton Button(BaseQuestButton.QuestType type)
     {
         var shown = Host.Field<ScrollRect>(MapController.Instance.QuestsPanels[0], "scrollRect").content;
         return shown.GetComponentsInChildren<QuestButton>().FirstOrDefault(b => b.Type == type);
     }
 
     // Taps the quest's button on the left panel once it has come, and returns the quest giver's menu it opens.
-    static QuestUnitMenu TapQuest(BaseQuestButton.QuestType type)
+    internal static QuestUnitMenu TapQuest(BaseQuestButton.QuestType type)
     {
         Assert.True(Engine.RunUntil(() => Button(type) != null, 100));
         Button(type).Button.onClick.Invoke();
@@ -74,25 +74,14 @@ public class QuestTests
         });
     }
 
+    // The inbox's only opener is its button on the left panel, shown while friends' requests wait. Facebook's servers are
+    // not here: signed in, the player gets no requests and sees no inbox button.
     [Fact]
-    public void OfflineTheInboxOfAPlayerSignedInToFacebookHasNoRequestsToAccept()
+    public void OfflineAPlayerSignedInToFacebookHasNoInboxButton()
     {
         FB.SignInForTests("1001", "token");
         Host.StartToMap();
         Assert.Equal(FbLogin.LoginState.LoggedIn, FacebookManager.FbLogin.State);
         Assert.False(Engine.RunUntil(() => Button(BaseQuestButton.QuestType.Inbox) != null, 100));
-
-        // Facebook's servers are not here: the friends' requests don't load.
-        var inbox = MenuManager.Instance.Present<InboxMenu>();
-        Engine.RunUntil(() => false, 100);
-        Assert.True(inbox.IsShowing);
-        Assert.Equal(0, Host.Field<VerticalLayoutGroup>(inbox, "scrollContent").transform.childCount);
-
-        // With the fuel full, accepting is refused with a warning.
-        Host.Field<Button>(inbox, "buttonAcceptAll").onClick.Invoke();
-        Assert.Equal("Your fuel is full", Host.Field<TextV2>(Host.Field<WarningMessage>(WarningMessageManager.Instance, "message"), "message").text);
-        Assert.Equal(StaminaManager.Instance.MaxStamina, StaminaManager.Instance.Stamina);
-        Host.Field<Button>(inbox, "buttonClose").onClick.Invoke();
-        Assert.False(inbox.IsShowing);
     }
 }

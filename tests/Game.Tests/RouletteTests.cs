@@ -13,12 +13,13 @@ public class RouletteTests
             + StaminaManager.Instance.Stamina + ItemStorage.Instance.AvailableInventory.Sum(i => i.Count);
     }
 
-    // Opens the roulette (as the quest button's menu does), pulls the lever down as the player's finger does and waits for
-    // the wheel to stop on its reward.
+    // Opens the roulette (the left panel's roulette button, then the quest giver's OK), pulls the lever down as the
+    // player's finger does and waits for the wheel to stop on its reward.
     static int Spin(out RouletteMenu menu)
     {
-        menu = MenuManager.Instance.Present<RouletteMenu>();
+        Host.Field<UnityEngine.UI.Button>(QuestTests.TapQuest(BaseQuestButton.QuestType.Roulette), "buttonOk").onClick.Invoke();
         Engine.RunUntil(() => false, 30);
+        menu = Assert.IsType<RouletteMenu>(MenuManager.Instance.CurrentMenu);
         var lever = menu.Lever.GetComponentInChildren<PointerEvents>();
         lever.PointerDown.Invoke(null);
         var pulled = menu;

@@ -11,7 +11,8 @@ public class SettingsTests
         return Host.Field<PrefabInstance>(profile, "soundToggle").GetInstance<Toggle>();
     }
 
-    // The profile's sound and music toggles and the player's name, then quit from the quit menu's Yes: the next run has them.
+    // The profile's sound and music toggles and the player's name, then quit from the quit menu's Yes (the back key on the
+    // profile's privacy screen asks it): the next run has them.
     [Fact]
     public void SettingsAndNameAreKeptAcrossRunsAfterQuit()
     {
@@ -30,8 +31,10 @@ public class SettingsTests
         Engine.RunUntil(() => false, 3);
         Assert.Equal("Zed", Settings.Instance.PlayerName);
 
-        var quit = MenuManager.Instance.Present<QuitConfirmMenu>(null, MenuManager.PresentMenuOptions.HideAllMenusAndRestoreOnPresentedMenuClosed);
-        Engine.RunUntil(() => false, 30);
+        Host.Field<GreenButton>(profile, "buttonPrivacy").onClick.Invoke();
+        Assert.IsType<PrivacyAcceptMenu>(MenuManager.Instance.CurrentMenu).OnBackKeyPressed();
+        var quit = MenuManager.Instance.GetMenu<QuitConfirmMenu>();
+        Assert.True(quit.IsShowing);
         Host.Field<GreenButton>(quit, "buttonYes").onClick.Invoke();
         Assert.True(Engine.QuitRequested);
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dataPath, "savegame", "local.json")));
@@ -96,6 +99,14 @@ public class SettingsTests
         Host.Relaunch(dataPath, () => Assert.Equal("Sprache", Host.Field<TextV2>(Host.OpenProfile(), "languageText").text));
     }
 
+    // Taps the left panel's rate button once it has come: it presents the rate menu.
+    static RateGameMenu TapRate()
+    {
+        Assert.True(Engine.RunUntil(() => QuestTests.Button(BaseQuestButton.QuestType.RateGame) != null, 100));
+        QuestTests.Button(BaseQuestButton.QuestType.RateGame).Button.onClick.Invoke();
+        return Assert.IsType<RateGameMenu>(MenuManager.Instance.CurrentMenu);
+    }
+
     // After five wins the game asks to be rated (the quests panel's button presents the menu): "later" asks again after
     // five more, "rate" opens the store's review page and the game asks no more, on the next run too.
     [Fact]
@@ -110,14 +121,15 @@ public class SettingsTests
         MissionsStorage.Instance.AddMissionWin(1, 1);
         Assert.True(RateGame.Instance.NeedRate);
 
-        var menu = MenuManager.Instance.Present<RateGameMenu>();
+        var menu = TapRate();
         Host.Field<Button>(menu, "buttonClose").onClick.Invoke();
         Assert.False(RateGame.Instance.NeedRate);
+        Assert.True(Engine.RunUntil(() => QuestTests.Button(BaseQuestButton.QuestType.RateGame) == null, 100));
         for (var i = 0; i < 5; i++)
             MissionsStorage.Instance.AddMissionWin(1, 1);
         Assert.True(RateGame.Instance.NeedRate);
 
-        menu = MenuManager.Instance.Present<RateGameMenu>();
+        menu = TapRate();
         Host.Field<Button>(menu, "buttonRate").onClick.Invoke();
         Assert.Contains("Application.OpenURL " + PlatformConstants.WriteReviewAddress, log);
         MissionsStorage.Instance.AddMissionWin(1, 1);
