@@ -70,9 +70,10 @@ public static class Prefabs
         Art.Sprites["itemIcons"] = Art.Sprites["spriteHolderItems"] = items;
         Art.Sprites["awardIcons"] = Array.ConvertAll(Enum.GetNames(typeof(Shop.Box)), b => "award_box_" + b);
         // The icon of the currency a unit is hired for, and of a map cell's reward; the ways to get stamina that its menu
-        // lists, and the hints of the defeat menu.
+        // lists, the hints of the defeat menu and the icons of the event battles' counters.
         Art.Sprites["spriteHolder"] = new[] { "award_coins", "award_prem" }.Concat(Enum.GetNames(typeof(Cell.VisualCellReward))).ToArray();
-        Art.Sprites["icons"] = Enum.GetNames(typeof(LinksMenuPanel.LinksMenuPanelType)).Concat(Enum.GetNames(typeof(LinkHint.HintType))).ToArray();
+        Art.Sprites["icons"] = Enum.GetNames(typeof(LinksMenuPanel.LinksMenuPanelType)).Concat(Enum.GetNames(typeof(LinkHint.HintType)))
+            .Concat(Enum.GetNames(typeof(GameController.Mode)).Select(m => m.ToLowerInvariant())).ToArray();
         // A unit's characteristics.
         Art.Sprites["charIconsHolder"] = Art.Sprites["iconsSpHolder"] = new[] { "icon_health", "icon_melee", "icon_ranged", "icon_speed", "icon_fortune",
             "icon_preparetime", "icon_damage", "icon_firedamage", "icon_explosive", "icon_radius", "icon_shield", "icon_slots" };
@@ -81,10 +82,11 @@ public static class Prefabs
         Art.Sprites["spriteHolderStickerBottom"] = new[] { "sticker" };
         // The quests panels' buttons: their taps (gold, green, red).
         Art.Sprites["questTapHolder"] = new[] { "gold", "green", "red" }.SelectMany(t => new[] { "quest_" + t, "quest_" + t + "_tap" }).ToArray();
-        // The heads (of the quest givers, and the weekly events' banners) and the weekly events' icons.
+        // The heads (of the quest givers, and the weekly events' banners), the weekly events' icons and backgrounds.
         Art.Sprites["heads"] = Enum.GetNames(typeof(UnitsHeadsStorage.Head)).Select(h => "unit_" + h + "_crop")
             .Concat(Enum.GetNames(typeof(WeeklyEvent.EventTypes)).Select(e => e + "_banner")).ToArray();
         Art.Sprites["eventIcons"] = new[] { "common", "rage", "halloween", "xmas" };
+        Art.Sprites["eventHeadsHolder"] = Enum.GetNames(typeof(WeeklyEvent.EventTypes));
         Art.Sprites["panelsSpriteHolder"] = Art.Sprites["iconsSpriteHolder"] = Enumerable.Range(1, 10).Select(l => "league" + l).ToArray();
         var paints = Enum.GetNames(typeof(PaintManager.Paint)).Select(p => "paint_" + p).ToArray();
         Art.Sprites["paintHolder"] = Art.Sprites["paintsHolder"] = paints;
@@ -409,7 +411,8 @@ public static class Prefabs
         Art.Build<SetBattleResourcesScriptable>(s =>
         {
             Set(s, "parallax", SpriteList(512, 256, "sky", "farForest", "forest", "road"));
-            var grounds = new[] { "set1_1", "set2_1" }.Select(name => Engine.Prefab(() => new GameObject(name).transform).gameObject).ToArray();
+            // The weekly events' battles (BackgroundManager) name theirs too.
+            var grounds = new[] { "set1_1", "set2_1", "wallMart1", "rage1", "cornFarm1", "xmas1" }.Select(name => Engine.Prefab(() => new GameObject(name).transform).gameObject).ToArray();
             Set(s, "backgrounds", PrefabList(grounds));
             Set(s, "foregrounds", PrefabList(grounds));
         });

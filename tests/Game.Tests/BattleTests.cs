@@ -9,7 +9,7 @@ using Xunit;
 public class BattleTests
 {
     // The log's exceptions and errors from now on (a warning that hides an exception counts).
-    static List<string> Faults()
+    internal static List<string> Faults()
     {
         var faults = new List<string>();
         Application.logMessageReceived += (text, stack, type) =>

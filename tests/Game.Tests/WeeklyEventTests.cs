@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // The weekly event, with the events server's fake (the settings' default): its button on the map's right panel, its
-// menu with the leaderboard, and the start of its battles (the battle itself is the battle tests' part).
+// menu with the leaderboard, and its battles, from their start to their end menu.
 public class WeeklyEventTests
 {
     static BaseQuestButton EventButton()
@@ -31,11 +31,13 @@ public class WeeklyEventTests
         }
     }
 
-    // The event opens at 3 stars: a mission won with 3 (as the battle's end records it), then the map again, where the
-    // rest of the test runs once an event is on.
+    // The event opens at 3 stars: a mission won with 3 (as the battle's end records it, its battle tutorial passed), then
+    // the map again, where the rest of the test runs once an event is on.
     static void UnlockEvent(string path, Action rest)
     {
         MissionsStorage.Instance.AddMissionWin(1, 3);
+        TutorialStorage.Instance.UpdateTutorial("TutorialStep1", 0);
+        TutorialStorage.Instance.UpdateTutorial("TutorialBarrel", 0);
         Host.Relaunch(path, rest);
     }
 
@@ -54,23 +56,65 @@ public class WeeklyEventTests
         return Host.Field<Button>(Host.Field<WeeklyEventBottomPanel>(menu, "bottomPanel"), name);
     }
 
+    // The player's row of the menu's leaderboard: his best and total.
+    static string MyRow(CommonMenu menu)
+    {
+        var me = Host.Field<WeeklyEventPanel>(Host.Field<MonoBehaviour>(menu, "panels"), "panelMe");
+        return Host.Field<TextV2>(me, "bestText").text + " " + Host.Field<TextV2>(me, "totalText").text;
+    }
+
+    // Plays the event's battle as a player, hiring the first unit of the panel in its first seconds (and tapping the
+    // driver's talk away), until the bus falls and the end menu has shown its count; its OK then opens the event's menu
+    // on the map. The count.
+    static string PlayToEndMenu(float hiringSeconds)
+    {
+        var game = GameController.Instance;
+        var hire = Host.Field<Button>(game.CanvasHudBattle.UnitsPanel.FindButton(UnitsManager.Instance.UnitsSelectedForBattle.First()), "button");
+        var hiringEnds = Time.time + hiringSeconds;
+        WeeklyBattleMenu end = null;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            if (game.IsBattlePaused)
+                Mouse.Tap(Vector2.zero);
+            else if (Time.time < hiringEnds && hire.isActiveAndEnabled && hire.interactable)
+                hire.onClick.Invoke();
+            end = MenuManager.Instance.CurrentMenu as WeeklyBattleMenu;
+            return end != null && Host.Field<CanvasGroup>(end, "okButtonCanvasGroup").alpha == 1f;
+        }, 12000), "the battle did not end on its end menu");
+        var count = Host.Field<TextV2>(end, "counter").text;
+        Host.Field<Button>(end, "okButton").onClick.Invoke();
+        Assert.True(Engine.RunUntil(Host.MapLoaded, 300), "the map did not load");
+        Assert.Equal("WeeklyEventMenu", MenuManager.Instance.CurrentMenu.GetType().Name);
+        Engine.RunUntil(() => false, 60);
+        return count;
+    }
+
     [Fact]
-    public void TheEventOpensAtItsStarsAndItsMenuStartsItsBattleFree()
+    public void TheEventOpensAtItsStarsAndItsBattleStartedFreeFromItsMenuCountsItsKillsOnItsLeaderboard()
     {
         var path = Host.StartToMap();
         Assert.False(Engine.RunUntil(() => EventButton() != null, 100));
         UnlockEvent(path, () =>
         {
             WaitForActiveEvent();
+            var faults = BattleTests.Faults();
             var menu = OpenEvent();
             Assert.StartsWith("Time left: ", Host.Field<TextV2>(menu, "timerText").text);
             Assert.True(Host.Field<GameObject>(menu, "infoPanel").activeSelf);
             Assert.False(StartButton(menu, "paidStartButton").gameObject.activeSelf);
             StartButton(menu, "freeStartButton").onClick.Invoke();
 
+            // The battle of the event that is on (WallMart, Rage or CornFarm, in turn), on its own ground.
             var type = WeeklyEventManager.Instance.ActiveEvent.EventType.ToString();
-            Assert.True(Engine.RunUntil(() => GameController.Settings != null && GameController.Settings.Mode.ToString() == type, 100));
+            Assert.True(Engine.RunUntil(() => GameController.Instance != null, 100));
+            Assert.Equal(type, GameController.Settings.Mode.ToString());
             Assert.Equal(0, MoneyManager.Instance.CurrencyAmount(InGameCurrencies.Coins));
+            var kills = PlayToEndMenu(60f);
+
+            Assert.True(int.Parse(kills) > 0);
+            Assert.Equal(kills + " " + kills, MyRow(MenuManager.Instance.CurrentMenu));
+            Assert.Equal(kills, Host.Field<TextV2>(MenuManager.Instance.CurrentMenu, "globalKillsCounter").text);
+            Assert.Empty(faults);
         });
     }
 
