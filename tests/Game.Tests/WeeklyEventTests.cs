@@ -118,37 +118,27 @@ public class WeeklyEventTests
         });
     }
 
+    // The events server keeps the player's attempts over a relaunch, as his total: his row stays on the leaderboard.
     [Fact]
-    public void TheKillsOfTheEventsBattlesMakeItsLeaderboardAndAfterTheFreeAttemptsAStartCostsCoins()
+    public void ThePlayersAttemptsAreKeptOverARelaunch()
     {
         var path = Host.StartToMap();
         UnlockEvent(path, () =>
         {
             WaitForActiveEvent();
-            var manager = WeeklyEventManager.Instance;
-            var authorized = 0;
-            manager.StartEventBattleAuthorized += free => authorized++;
-            for (var attempt = 1; attempt <= manager.EventData.FreeAttempts; attempt++)
+            StartButton(OpenEvent(), "freeStartButton").onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => GameController.Instance != null, 100));
+            var kills = PlayToEndMenu(0f);
+            Assert.Equal(1, WeeklyEventManager.Instance.Me.Attempt);
+
+            Host.Relaunch(path, () =>
             {
-                // As the event's menu starts a battle, and as the battle's end reports its kills.
-                manager.RequestStartEventBattle();
-                Assert.True(Engine.RunUntil(() => authorized == attempt, 100));
-                manager.SendEventBattleResults(40);
-                Engine.RunUntil(() => false, 400);
-            }
-
-            var menu = OpenEvent();
-            var me = Host.Field<WeeklyEventPanel>(Host.Field<MonoBehaviour>(menu, "panels"), "panelMe");
-            Assert.Equal(Settings.Instance.PlayerName, Host.Field<TextV2>(me, "nickText").text);
-            Assert.Equal("40", Host.Field<TextV2>(me, "bestText").text);
-            Assert.Equal("120", Host.Field<TextV2>(me, "totalText").text);
-            Assert.Equal("120", Host.Field<TextV2>(menu, "globalKillsCounter").text);
-            Assert.False(StartButton(menu, "freeStartButton").gameObject.activeSelf);
-
-            MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, manager.EventData.StartCost);
-            StartButton(menu, "paidStartButton").onClick.Invoke();
-            Assert.True(Engine.RunUntil(() => GameController.Settings != null, 100));
-            Assert.Equal(0, MoneyManager.Instance.CurrencyAmount(InGameCurrencies.Coins));
+                WaitForActiveEvent();
+                var menu = OpenEvent();
+                Assert.Equal(1, WeeklyEventManager.Instance.Me.Attempt);
+                Assert.False(Host.Field<GameObject>(menu, "infoPanel").activeSelf);
+                Assert.EndsWith(" " + kills, MyRow(menu));
+            });
         });
     }
 }

@@ -63,6 +63,7 @@ public class WeeklyEvent
         public int EventID { get; set; }
         public EventTypes EventType { get; set; }
         public int Score { get; set; }
+        public int Attempts { get; set; }
 
         public void ApplyScore(int score)
         {

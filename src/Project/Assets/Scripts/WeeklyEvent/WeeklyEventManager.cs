@@ -404,6 +404,7 @@ public class WeeklyEventManager : WeeklyEvent, ISaveable
         saverServer.SaveItem(SavePrefix + "PersonalScore.EventID", PersonalScore == null ? NoValue : PersonalScore.EventID);
         saverServer.SaveItem(SavePrefix + "PersonalScore.EventType", PersonalScore == null ? 0 : (int)PersonalScore.EventType);
         saverServer.SaveItem(SavePrefix + "PersonalScore.Score", PersonalScore == null ? 0 : PersonalScore.Score);
+        saverServer.SaveItem(SavePrefix + "PersonalScore.Attempts", PersonalScore == null ? 0 : PersonalScore.Attempts);
         saverServer.SaveItem(SavePrefix + "EventIdForGiveRewardByTop", EventIdForGiveRewardByTop ?? NoValue);
         saverServer.SaveItem(SavePrefix + "EventTypeForGiveRewardByTop", (int)EventTypeForGiveRewardByTop);
         saverServer.SaveItem(SavePrefix + "EventScoreForGiveRewardByTop", EventScoreForGiveRewardByTop ?? NoValue);
@@ -435,7 +436,8 @@ public class WeeklyEventManager : WeeklyEvent, ISaveable
             {
                 EventID = eventId,
                 EventType = (EventTypes)loaderServer.LoadItem(SavePrefix + "PersonalScore.EventType", 0),
-                Score = loaderServer.LoadItem(SavePrefix + "PersonalScore.Score", 0)
+                Score = loaderServer.LoadItem(SavePrefix + "PersonalScore.Score", 0),
+                Attempts = loaderServer.LoadItem(SavePrefix + "PersonalScore.Attempts", 0)
             };
         }
 
@@ -482,6 +484,7 @@ public class WeeklyEventManager : WeeklyEvent, ISaveable
             PersonalScore = CreateScoreForActiveEvent();
         }
         PersonalScore.Score = Me.Total.Value;
+        PersonalScore.Attempts = Me.Attempt;
     }
 
     private bool IsHolidayNow(DateTime start)
