@@ -70,10 +70,10 @@ public static class Prefabs
         Art.Sprites["itemIcons"] = Art.Sprites["spriteHolderItems"] = items;
         Art.Sprites["awardIcons"] = Array.ConvertAll(Enum.GetNames(typeof(Shop.Box)), b => "award_box_" + b);
         // The icon of the currency a unit is hired for, and of a map cell's reward; the ways to get stamina that its menu
-        // lists, the hints of the defeat menu and the icons of the event battles' counters.
+        // lists, the hints of the defeat menu, the icons of the event battles' counters and the PVP units' team badges.
         Art.Sprites["spriteHolder"] = new[] { "award_coins", "award_prem" }.Concat(Enum.GetNames(typeof(Cell.VisualCellReward))).ToArray();
         Art.Sprites["icons"] = Enum.GetNames(typeof(LinksMenuPanel.LinksMenuPanelType)).Concat(Enum.GetNames(typeof(LinkHint.HintType)))
-            .Concat(Enum.GetNames(typeof(GameController.Mode)).Select(m => m.ToLowerInvariant())).ToArray();
+            .Concat(Enum.GetNames(typeof(GameController.Mode)).Select(m => m.ToLowerInvariant())).Concat(new[] { "PVP_Left", "PVP_Right" }).ToArray();
         // A unit's characteristics.
         Art.Sprites["charIconsHolder"] = Art.Sprites["iconsSpHolder"] = new[] { "icon_health", "icon_melee", "icon_ranged", "icon_speed", "icon_fortune",
             "icon_preparetime", "icon_damage", "icon_firedamage", "icon_explosive", "icon_radius", "icon_shield", "icon_slots" };
@@ -418,7 +418,8 @@ public static class Prefabs
         });
         var unitClips = Art.Controller("unit", Art.Clip("Idle", 1f, true), Art.Clip("Move", 1f, true), Art.Clip("Spawn", 0.3f),
             Art.Clip("Death", 0.5f), Art.Clip("Melee", 0.5f, false, Art.Event(0.25f, "OnAnimationEvent")),
-            Art.Clip("Fire", 0.3f, false, Art.Event(0.1f, "OnAnimationEvent")), Art.Clip("Aim", 0.2f), Art.Clip("Reload", 0.5f));
+            Art.Clip("Fire", 0.3f, false, Art.Event(0.1f, "OnAnimationEvent")), Art.Clip("Aim", 0.2f), Art.Clip("Reload", 0.5f),
+            Art.Clip("Special", 0.5f, false, Art.Event(0.25f, "OnAnimationEvent")));
         Art.Build<UnitDataScriptableObject>(d => Set(d, "animator", unitClips));
         Art.Build<Spawner>(s => Set(s, "battleUnitPrefab", Unit()));
         Art.Build<CommonBaseBehaviour>(b =>
