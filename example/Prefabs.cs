@@ -225,8 +225,8 @@ public static class Prefabs
     }
 
     // PVP: the menu of a player without enough units (its bundle's asset holds it, it shows the units to collect); the PVP
-    // menu's views report to it, the cells and buttons of its deck editor have their unit level icons, its head panels
-    // their rewards.
+    // menu's views report to it, the cells and buttons of its deck editor have their unit level icons, its head panels and
+    // the end of a fight their rewards.
     private static void Pvp()
     {
         Art.Build<PVPAvailableScriptable>(s => Set(s, "menu", Art.Prefab<PVPAvailableMenu>()));
@@ -239,6 +239,7 @@ public static class Prefabs
                 Set(Get<ViewColleague>(m, view), "mediator", m);
         });
         Art.Build<PVPHeadPanel>(p => Instance<RewardPanel>(p, "rewardPanelInstance"));
+        Art.Build<EndPVPBattleMenu>(m => Instance<RewardPanel>(m, "rewardPanelInstance"));
     }
 
     // The profile's and the privacy menu's settings toggles, the language list, the debug menu.

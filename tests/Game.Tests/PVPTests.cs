@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // PVP from the map's PVP button: the units it needs, the platform's sign-in, the deck editor and the room of rivals that
-// the PVP server (PVPServerStub) keeps; a fight starts its battle (the battle itself is the battle tests' part).
+// the PVP server (PVPServerStub) keeps; a fight from its battle to its end menu.
 public class PVPTests
 {
     static readonly CreatureTemplate.CreatureType[] Units =
@@ -59,17 +59,16 @@ public class PVPTests
         GoogleSignIn.SignInForTests("g1", "Gamer", token);
     }
 
-    [Fact]
-    public void SignedInThePlayerSavesADeckJoinsARoomOfRivalsAndWinsAMedalFromOne()
+    // A signed-in player with the four units (and the battle tutorial passed, as the missions that gave them left it) taps
+    // the PVP button: no deck yet, the deck editor; he drags each unit's button onto a cell and saves. The menu.
+    static PVPMenu SaveADeck()
     {
-        SignIn();
-        var path = Host.StartToMap();
         foreach (var unit in Units)
             UnitsManager.Instance.ClaimUnit(unit);
+        TutorialStorage.Instance.UpdateTutorial("TutorialStep1", 0);
+        TutorialStorage.Instance.UpdateTutorial("TutorialBarrel", 0);
         TapPVPButton();
         var menu = Assert.IsType<PVPMenu>(MenuManager.Instance.CurrentMenu);
-
-        // No deck yet: the deck editor; the player drags each unit's button onto a cell and saves.
         var edit = Host.Field<EditDeckView>(menu, "editDeckView");
         Assert.True(edit.gameObject.activeSelf);
         var cells = edit.GetComponentsInChildren<PVPUnitCell>().Skip(1).ToArray();
@@ -84,6 +83,37 @@ public class PVPTests
         }
         Host.Field<Button>(edit, "saveDeckButton").onClick.Invoke();
         Engine.RunUntil(() => false, 60);
+        return menu;
+    }
+
+    // A fight from a rival's panel: its battle starts at the player's tap, runs to its end menu, whose OK goes back to the
+    // map. Whether the player won.
+    static bool Fight(PVPUserPanel rival)
+    {
+        Host.Field<Button>(rival, "combatButton").onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => GameController.Instance != null, 100));
+        Engine.RunFrame();
+        Host.Field<Button>(GameController.Instance.PVPBattleGui, "locker").onClick.Invoke();
+        EndPVPBattleMenu end = null;
+        Assert.True(Engine.RunUntil(() => (end = MenuManager.Instance.CurrentMenu as EndPVPBattleMenu) != null
+            && Host.Field<Button>(end, "buttonOk").gameObject.activeSelf, 3000), "the fight did not end on its end menu");
+        var won = GameController.Instance.BattleState == GameController.BattleStateEnum.LeftTeamWon;
+        Host.Field<Button>(end, "buttonOk").onClick.Invoke();
+        Assert.True(Engine.RunUntil(Host.MapLoaded, 300), "the map did not load");
+        return won;
+    }
+
+    static PVPUserPanel[] Rivals()
+    {
+        return Host.Field<RoomView>(MenuManager.Instance.CurrentMenu, "roomView").GetComponentsInChildren<PVPUserPanel>().Skip(1).ToArray();
+    }
+
+    [Fact]
+    public void SignedInThePlayerSavesADeckJoinsARoomOfRivalsAndWinsAMedalFromOne()
+    {
+        SignIn();
+        var path = Host.StartToMap();
+        var menu = SaveADeck();
 
         // The room: nine rivals and the player, last with no medals, in league 1.
         var room = Room(menu);
@@ -91,28 +121,32 @@ public class PVPTests
         Assert.Equal("me 10 Player 0", room.Last());
         Assert.Equal("League 1", Host.Field<TextV2>(Host.Field<RoomView>(menu, "roomView"), "leagueText").text);
 
-        // Saved: the next start shows the same room; a rival's fight starts a PVP battle against its team.
+        // Saved: the next start shows the same room; the player fights the rivals down the room until he beats one.
         Host.Relaunch(path, SignIn, () =>
         {
+            var faults = BattleTests.Faults();
             TapPVPButton();
             var saved = Assert.IsType<PVPMenu>(MenuManager.Instance.CurrentMenu);
             Assert.Equal(room, Room(saved));
-            Host.Field<Button>(Host.Field<RoomView>(saved, "roomView").GetComponentsInChildren<PVPUserPanel>()[1], "combatButton").onClick.Invoke();
-            Assert.True(Engine.RunUntil(() => GameController.Settings != null, 100));
-            Assert.Equal(GameController.Mode.PvP, GameController.Settings.Mode);
-            Assert.Equal(Units, GameController.Settings.PVPSettings.CurrentPlayerDeck.Select(u => u.CreatureType));
+            string nick = null;
+            for (var i = 0; nick == null && i < room.Length - 1; i++)
+            {
+                if (!(MenuManager.Instance.CurrentMenu is PVPMenu))
+                    TapPVPButton();
+                var rival = Rivals()[i];
+                var name = Host.Field<TextV2>(rival, "userName").text;
+                nick = Fight(rival) ? name : null;
+            }
+            Assert.NotNull(nick);
+            Assert.Empty(faults);
 
-            // The battle's end reports the win: the rival gives the player a medal, and can't be fought again in this league.
-            var rival = GameController.Settings.PVPSettings.CurrentEnemy;
-            PVPManager.Instance.EndFightUser(rival.UserId, new PVPManager.CancellationToken(), () => { });
-            var nick = rival.Nick;
+            // The end menu reported the win: the rival gave the player a medal, and can't be fought again in this league.
             Host.Relaunch(path, SignIn, () =>
             {
                 TapPVPButton();
                 Engine.RunUntil(() => false, 100);
-                var after = Assert.IsType<PVPMenu>(MenuManager.Instance.CurrentMenu);
-                Assert.Equal("me 3 Player 1", Room(after).Last());
-                var fought = Host.Field<RoomView>(after, "roomView").GetComponentsInChildren<PVPUserPanel>().Single(p => Host.Field<TextV2>(p, "userName").text == nick);
+                Assert.EndsWith(" Player 1", Room(Assert.IsType<PVPMenu>(MenuManager.Instance.CurrentMenu)).Last());
+                var fought = Rivals().Single(p => Host.Field<TextV2>(p, "userName").text == nick);
                 Assert.False(Host.Field<Button>(fought, "combatButton").interactable);
             });
         });
