@@ -151,4 +151,24 @@ public class PVPTests
             });
         });
     }
+
+    // The deck editor edits a copy of the deck: a unit taken off and cancelled stays in the deck that a fight sends.
+    [Fact]
+    public void CancellingTheDeckEditorKeepsTheSavedDeck()
+    {
+        SignIn();
+        Host.StartToMap();
+        var menu = SaveADeck();
+        Host.Field<Button>(Host.Field<RoomView>(menu, "roomView"), "editDeckButton").onClick.Invoke();
+        Engine.RunUntil(() => false, 30);
+        var edit = Host.Field<EditDeckView>(menu, "editDeckView");
+        var cell = edit.GetComponentsInChildren<PVPUnitCell>().First(c => c.IsCellOccupied);
+        ((IPointerClickHandler)cell).OnPointerClick(new PointerEventData(EventSystem.current));
+        Host.Field<Button>(edit, "closeButton").onClick.Invoke();
+        Engine.RunUntil(() => false, 30);
+
+        Host.Field<Button>(Rivals()[0], "combatButton").onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => GameController.Settings != null, 100));
+        Assert.Equal(Units, GameController.Settings.PVPSettings.CurrentPlayerDeck.Select(u => u.CreatureType));
+    }
 }

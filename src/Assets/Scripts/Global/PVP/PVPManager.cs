@@ -132,11 +132,14 @@ public class PVPManager : ISaveable
         LeaguesMenuBalloonState.TrySetState(BalloonState.State.NeedShow);
     }
 
+    /// <summary>
+    /// The room and a copy of the deck, which the deck editor changes (its save hands it back as PVPDeck).
+    /// </summary>
     public void GetStatus(bool force, CancellationToken token, Action<Room, List<PVPUnit>, int, StatusData> callback)
     {
         if (!force && currentRoom != null && Time.realtimeSinceStartup - lastStatusTime < StatusCacheSeconds)
         {
-            callback(currentRoom, PVPDeck, PVPDeck.Count == 0 ? StatusNoDeck : StatusOk, null);
+            callback(currentRoom, new List<PVPUnit>(PVPDeck), PVPDeck.Count == 0 ? StatusNoDeck : StatusOk, null);
             return;
         }
 
@@ -147,7 +150,7 @@ public class PVPManager : ISaveable
             var room = ApplyLeagueData(players, position, league, out statusCode, out statusData);
             if (!token.Cancel)
             {
-                callback(room, PVPDeck, statusCode, statusData);
+                callback(room, new List<PVPUnit>(PVPDeck), statusCode, statusData);
             }
         };
 
