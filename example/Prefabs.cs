@@ -72,10 +72,12 @@ public static class Prefabs
         Art.Sprites["itemIcons"] = Art.Sprites["spriteHolderItems"] = items;
         Art.Sprites["awardIcons"] = Array.ConvertAll(Enum.GetNames(typeof(Shop.Box)), b => "award_box_" + b);
         // The icon of the currency a unit is hired for, and of a map cell's reward; the ways to get stamina that its menu
-        // lists, the hints of the defeat menu and the units' abilities.
+        // lists, the hints of the defeat menu, the units' abilities, the icons of the event battles' counters and the PVP
+        // units' team badges.
         Art.Sprites["spriteHolder"] = new[] { "award_coins", "award_prem" }.Concat(Enum.GetNames(typeof(Cell.VisualCellReward))).ToArray();
         Art.Sprites["icons"] = Enum.GetNames(typeof(LinksMenuPanel.LinksMenuPanelType)).Concat(Enum.GetNames(typeof(LinkHint.HintType)))
-            .Concat(Enum.GetNames(typeof(UnitAbilitiesManager.AbilityId))).ToArray();
+            .Concat(Enum.GetNames(typeof(UnitAbilitiesManager.AbilityId)))
+            .Concat(Enum.GetNames(typeof(GameController.Mode)).Select(m => m.ToLowerInvariant())).Concat(new[] { "PVP_Left", "PVP_Right" }).ToArray();
         // A unit's characteristics.
         Art.Sprites["charIconsHolder"] = Art.Sprites["iconsSpHolder"] = new[] { "icon_health", "icon_melee", "icon_ranged", "icon_speed", "icon_fortune",
             "icon_preparetime", "icon_damage", "icon_firedamage", "icon_explosive", "icon_radius", "icon_shield", "icon_slots" };
@@ -86,10 +88,11 @@ public static class Prefabs
         Art.Sprites["spriteHolderStickerBottom"] = new[] { "sticker" };
         // The quests panels' buttons: their taps (gold, green, red).
         Art.Sprites["questTapHolder"] = new[] { "gold", "green", "red" }.SelectMany(t => new[] { "quest_" + t, "quest_" + t + "_tap" }).ToArray();
-        // The heads (of the quest givers, and the weekly events' banners) and the weekly events' icons.
+        // The heads (of the quest givers, and the weekly events' banners), the weekly events' icons and backgrounds.
         Art.Sprites["heads"] = Enum.GetNames(typeof(UnitsHeadsStorage.Head)).Select(h => "unit_" + h + "_crop")
             .Concat(Enum.GetNames(typeof(WeeklyEvent.EventTypes)).Select(e => e + "_banner")).ToArray();
         Art.Sprites["eventIcons"] = new[] { "common", "rage", "halloween", "xmas" };
+        Art.Sprites["eventHeadsHolder"] = Enum.GetNames(typeof(WeeklyEvent.EventTypes));
         Art.Sprites["panelsSpriteHolder"] = Art.Sprites["iconsSpriteHolder"] = Enumerable.Range(1, 10).Select(l => "league" + l).ToArray();
         var paints = Enum.GetNames(typeof(PaintManager.Paint)).Select(p => "paint_" + p).ToArray();
         Art.Sprites["paintHolder"] = Art.Sprites["paintsHolder"] = paints;
@@ -244,8 +247,8 @@ public static class Prefabs
     }
 
     // PVP: the menu of a player without enough units (its bundle's asset holds it, it shows the units to collect); the PVP
-    // menu's views report to it, the cells and buttons of its deck editor have their unit level icons, its head panels
-    // their rewards.
+    // menu's views report to it, the cells and buttons of its deck editor have their unit level icons, its head panels and
+    // the end of a fight their rewards.
     private static void Pvp()
     {
         Art.Build<PVPAvailableScriptable>(s => Set(s, "menu", Art.Prefab<PVPAvailableMenu>()));
@@ -258,6 +261,7 @@ public static class Prefabs
                 Set(Get<ViewColleague>(m, view), "mediator", m);
         });
         Art.Build<PVPHeadPanel>(p => Instance<RewardPanel>(p, "rewardPanelInstance"));
+        Art.Build<EndPVPBattleMenu>(m => Instance<RewardPanel>(m, "rewardPanelInstance"));
     }
 
     // The profile's and the privacy menu's settings toggles, the language list, the debug menu.
@@ -440,13 +444,15 @@ public static class Prefabs
         Art.Build<SetBattleResourcesScriptable>(s =>
         {
             Set(s, "parallax", SpriteList(512, 256, "sky", "farForest", "forest", "road"));
-            var grounds = new[] { "set1_1", "set2_1" }.Select(name => Engine.Prefab(() => new GameObject(name).transform).gameObject).ToArray();
+            // The weekly events' battles (BackgroundManager) name theirs too.
+            var grounds = new[] { "set1_1", "set2_1", "wallMart1", "rage1", "cornFarm1", "xmas1" }.Select(name => Engine.Prefab(() => new GameObject(name).transform).gameObject).ToArray();
             Set(s, "backgrounds", PrefabList(grounds));
             Set(s, "foregrounds", PrefabList(grounds));
         });
         var unitClips = Art.Controller("unit", Art.Clip("Idle", 1f, true), Art.Clip("Move", 1f, true), Art.Clip("Spawn", 0.3f),
             Art.Clip("Death", 0.5f), Art.Clip("Melee", 0.5f, false, Art.Event(0.25f, "OnAnimationEvent")),
-            Art.Clip("Fire", 0.3f, false, Art.Event(0.1f, "OnAnimationEvent")), Art.Clip("Aim", 0.2f), Art.Clip("Reload", 0.5f));
+            Art.Clip("Fire", 0.3f, false, Art.Event(0.1f, "OnAnimationEvent")), Art.Clip("Aim", 0.2f), Art.Clip("Reload", 0.5f),
+            Art.Clip("Special", 0.5f, false, Art.Event(0.25f, "OnAnimationEvent")));
         Art.Build<UnitDataScriptableObject>(d => Set(d, "animator", unitClips));
         Art.Build<Spawner>(s => Set(s, "battleUnitPrefab", Unit()));
         Art.Build<CommonBaseBehaviour>(b =>
