@@ -15,15 +15,17 @@ public class WeeklyEventTests
         return shown.GetComponentsInChildren<BaseQuestButton>().FirstOrDefault(b => b.Type == BaseQuestButton.QuestType.WeeklyEvent);
     }
 
-    // The events run on the device's clock (an event is on about 7/8 of the time): outside one, time runs on to the next.
+    // The events run on the device's clock (an event is on about 7/8 of the time): outside one, or in its last half hour,
+    // time runs on to the next, so that a battle ends while it is on, and each launch of a test meets the same event.
     static void WaitForActiveEvent()
     {
         var step = Engine.FrameStep;
         Engine.FrameStep = 5f;
         try
         {
-            Assert.True(Engine.RunUntil(() => WeeklyEventManager.Instance.EventData.EventState == WeeklyEventData.EventStates.Active
-                && WeeklyEventManager.Instance.ActiveEvent != null, 400));
+            var data = WeeklyEventManager.Instance.EventData;
+            Assert.True(Engine.RunUntil(() => data.EventState == WeeklyEventData.EventStates.Active && WeeklyEventManager.Instance.ActiveEvent != null
+                && data.TimeToGetRewardNotification - ConfigAndDateLoader.Instance.NTPBasedDate > TimeSpan.FromMinutes(30), 1000));
         }
         finally
         {
