@@ -59,14 +59,12 @@ public class PVPTests
         GoogleSignIn.SignInForTests("g1", "Gamer", token);
     }
 
-    // A signed-in player with the four units (and the battle tutorial passed, as the missions that gave them left it) taps
-    // the PVP button: no deck yet, the deck editor; he drags each unit's button onto a cell and saves. The menu.
+    // A signed-in player with the four units taps the PVP button: no deck yet, the deck editor; he drags each unit's button
+    // onto a cell and saves. The menu.
     static PVPMenu SaveADeck()
     {
         foreach (var unit in Units)
             UnitsManager.Instance.ClaimUnit(unit);
-        TutorialStorage.Instance.UpdateTutorial("TutorialStep1", 0);
-        TutorialStorage.Instance.UpdateTutorial("TutorialBarrel", 0);
         TapPVPButton();
         var menu = Assert.IsType<PVPMenu>(MenuManager.Instance.CurrentMenu);
         var edit = Host.Field<EditDeckView>(menu, "editDeckView");

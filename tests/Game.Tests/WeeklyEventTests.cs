@@ -33,13 +33,12 @@ public class WeeklyEventTests
         }
     }
 
-    // The event opens at 3 stars: a mission won with 3 (as the battle's end records it, its battle tutorial passed), then
-    // the map again, where the rest of the test runs once an event is on.
+    // The event opens at 3 stars: the first mission won with 3 (as the battle's end records it, its battle tutorial passed;
+    // the next battle's, the barrel's, not yet), then the map again, where the rest of the test runs once an event is on.
     static void UnlockEvent(string path, Action rest)
     {
         MissionsStorage.Instance.AddMissionWin(1, 3);
         TutorialStorage.Instance.UpdateTutorial("TutorialStep1", 0);
-        TutorialStorage.Instance.UpdateTutorial("TutorialBarrel", 0);
         Host.Relaunch(path, rest);
     }
 
@@ -110,6 +109,7 @@ public class WeeklyEventTests
             var type = WeeklyEventManager.Instance.ActiveEvent.EventType.ToString();
             Assert.True(Engine.RunUntil(() => GameController.Instance != null, 100));
             Assert.Equal(type, GameController.Settings.Mode.ToString());
+            Assert.Null(TutorialManager.ActivatedTutorialStepOnAwake);
             Assert.Equal(0, MoneyManager.Instance.CurrencyAmount(InGameCurrencies.Coins));
             var kills = PlayToEndMenu(60f);
 
