@@ -231,6 +231,8 @@ public static class Prefabs
                 .Select(f => Get<Component>(m, f).gameObject).ToArray());
         });
         Art.Build<InboxMenu>(m => Label(Get<Button>(m, "buttonAcceptAll")));
+        // The reward of an ended event's place shows in a reward panel.
+        Art.Build<WeeklyEventRewardMenu>(m => Instance<RewardPanel>(m, "rewardPanelInstance"));
         // The weekly event's leaderboard: its reward panels show a reward panel made from its prefab.
         Engine.RegisterPrefab("Menus/WeeklyEventMenu", () =>
         {

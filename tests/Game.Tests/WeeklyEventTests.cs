@@ -120,9 +120,10 @@ public class WeeklyEventTests
         });
     }
 
-    // The events server keeps the player's attempts over a relaunch, as his total: his row stays on the leaderboard.
+    // The events server keeps the player's attempts over a relaunch, as his total: his row stays on the leaderboard. When
+    // the event has ended, its menu gives him the reward of his place: its OK pays it.
     [Fact]
-    public void ThePlayersAttemptsAreKeptOverARelaunch()
+    public void ThePlayersAttemptsAreKeptOverARelaunchAndTheEndedEventRewardsHisPlace()
     {
         var path = Host.StartToMap();
         UnlockEvent(path, () =>
@@ -136,10 +137,28 @@ public class WeeklyEventTests
             Host.Relaunch(path, () =>
             {
                 WaitForActiveEvent();
+                var faults = BattleTests.Faults();
                 var menu = OpenEvent();
                 Assert.Equal(1, WeeklyEventManager.Instance.Me.Attempt);
                 Assert.False(Host.Field<GameObject>(menu, "infoPanel").activeSelf);
                 Assert.EndsWith(" " + kills, MyRow(menu));
+
+                var data = WeeklyEventManager.Instance.EventData;
+                var step = Engine.FrameStep;
+                Engine.FrameStep = 5f;
+                Assert.True(Engine.RunUntil(() => data.EventState != WeeklyEventData.EventStates.Active, 2000));
+                Engine.FrameStep = step;
+                menu.FullscreenCloseButtonClicked.Invoke();
+                Engine.RunUntil(() => false, 30);
+
+                // The only player of the event is first: its reward is the first place's.
+                var coins = MoneyManager.Instance.Coins;
+                OpenEvent();
+                var reward = Assert.IsType<WeeklyEventRewardMenu>(MenuManager.Instance.CurrentMenu);
+                Host.Field<Button>(reward, "buttonOk").onClick.Invoke();
+                Assert.Equal(coins + WeeklyEventManager.EventRewards.GetReward(1).Currencies[InGameCurrencies.Coins], MoneyManager.Instance.Coins);
+                Assert.False(WeeklyEventManager.Instance.NeedShowRewardMenu);
+                Assert.Empty(faults);
             });
         });
     }
