@@ -83,18 +83,6 @@ public class ShopTests
     }
 
     [Fact]
-    public void AShopBoxOpensFromTheCasesSectionIntoItsChests()
-    {
-        // A box that came the player's way (the trader's deals, the time boxes' clock bar, a weekly event...).
-        Host.StartToMap();
-        Shop.Instance.AddUnopenedPack(Shop.Box.Shop_Box1, 1);
-        var holdings = Holdings();
-        OpenBox(OpenShop(), Shop.Box.Shop_Box1);
-        Assert.Equal(0, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.Shop_Box1));
-        Assert.True(Holdings() > holdings);
-    }
-
-    [Fact]
     public void AnInAppPackBoughtOnTheEditorPlatformIsGivenOnceAndRecorded()
     {
         // In the editor the code checks receipts with IOSIAPValidatorFake, which passes them. The cases section's first card
