@@ -15,22 +15,28 @@ public class WeeklyEventTests
         return shown.GetComponentsInChildren<BaseQuestButton>().FirstOrDefault(b => b.Type == BaseQuestButton.QuestType.WeeklyEvent);
     }
 
-    // The events run on the device's clock (an event is on about 7/8 of the time): outside one, or in its last half hour,
-    // time runs on to the next, so that a battle ends while it is on, and each launch of a test meets the same event.
-    static void WaitForActiveEvent()
+    // The events run on the device's clock: the game's time runs on, five seconds a frame, until the condition holds.
+    static bool RunOnUntil(Func<bool> condition, int frames)
     {
         var step = Engine.FrameStep;
         Engine.FrameStep = 5f;
         try
         {
-            var data = WeeklyEventManager.Instance.EventData;
-            Assert.True(Engine.RunUntil(() => data.EventState == WeeklyEventData.EventStates.Active && WeeklyEventManager.Instance.ActiveEvent != null
-                && data.TimeToGetRewardNotification - ConfigAndDateLoader.Instance.NTPBasedDate > TimeSpan.FromMinutes(30), 1000));
+            return Engine.RunUntil(condition, frames);
         }
         finally
         {
             Engine.FrameStep = step;
         }
+    }
+
+    // An event is on about 7/8 of the time: outside one, or in its last half hour, time runs on to the next, so that a
+    // battle ends while it is on, and each launch of a test meets the same event.
+    static void WaitForActiveEvent()
+    {
+        var data = WeeklyEventManager.Instance.EventData;
+        Assert.True(RunOnUntil(() => data.EventState == WeeklyEventData.EventStates.Active && WeeklyEventManager.Instance.ActiveEvent != null
+            && data.TimeToGetRewardNotification - ConfigAndDateLoader.Instance.NTPBasedDate > TimeSpan.FromMinutes(30), 1000));
     }
 
     // The event opens at 3 stars: the first mission won with 3 (as the battle's end records it, its battle tutorial passed;
@@ -143,11 +149,7 @@ public class WeeklyEventTests
                 Assert.False(Host.Field<GameObject>(menu, "infoPanel").activeSelf);
                 Assert.EndsWith(" " + kills, MyRow(menu));
 
-                var data = WeeklyEventManager.Instance.EventData;
-                var step = Engine.FrameStep;
-                Engine.FrameStep = 5f;
-                Assert.True(Engine.RunUntil(() => data.EventState != WeeklyEventData.EventStates.Active, 2000));
-                Engine.FrameStep = step;
+                Assert.True(RunOnUntil(() => WeeklyEventManager.Instance.EventData.EventState != WeeklyEventData.EventStates.Active, 2000));
                 menu.FullscreenCloseButtonClicked.Invoke();
                 Engine.RunUntil(() => false, 30);
 
