@@ -1,10 +1,12 @@
 // Stand-in for Amazon.KinesisFirehose (AWS SDK for .NET, Unity build): the Firehose client. The service cannot be reached
-// from here, so every put ends in the SDK's error path: the callback's result carries an AmazonServiceException.
+// from here, so every put ends in the SDK's error path: the callback's result carries an AmazonServiceException (an
+// ObjectDisposedException once the client is disposed, as a retry after the game's quit meets it).
 using System;
 using System.Net;
 using System.Threading;
 using Amazon.KinesisFirehose.Model;
 using Amazon.Runtime;
+using UnityEngine;
 
 namespace Amazon.KinesisFirehose
 {
@@ -36,10 +38,6 @@ namespace Amazon.KinesisFirehose
         public void PutRecordAsync(PutRecordRequest request,
             AmazonServiceCallback<PutRecordRequest, PutRecordResponse> callback, AsyncOptions options = null)
         {
-            if (disposed)
-            {
-                throw new ObjectDisposedException(GetType().FullName);
-            }
             if (request == null)
             {
                 throw new ArgumentNullException(nameof(request));
@@ -48,7 +46,7 @@ namespace Amazon.KinesisFirehose
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 var result = new AmazonServiceResult<PutRecordRequest, PutRecordResponse>(
-                    request, null, Unreachable(), options.State);
+                    request, null, disposed ? new ObjectDisposedException(GetType().FullName) : Unreachable(), options.State);
                 if (callback == null)
                 {
                     return;
@@ -59,7 +57,14 @@ namespace Amazon.KinesisFirehose
                 }
                 else
                 {
-                    callback(result);
+                    try
+                    {
+                        callback(result);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                 }
             });
         }
