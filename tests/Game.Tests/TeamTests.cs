@@ -54,6 +54,14 @@ public class TeamTests
         return UnitUpgradeManager.Instance.GetRecord(unit).CurrentRank;
     }
 
+    // The values that the unit's first level took from its items: health, melee, fortune.
+    static (int, int, int) FirstLevel(CreatureType unit)
+    {
+        var record = UnitUpgradeManager.Instance.GetRecord(unit);
+        return (record.GetUpgrade(UnitUpgradeManager.UpgradeType.Health, 1), record.GetUpgrade(UnitUpgradeManager.UpgradeType.Melee, 1),
+            record.GetUpgrade(UnitUpgradeManager.UpgradeType.Fortune, 1));
+    }
+
     static void GiveUpgradeItems()
     {
         foreach (var item in new[] { "item_bread", "item_chocolate", "item_clover" })
@@ -75,10 +83,14 @@ public class TeamTests
         Assert.Equal(1, Rank(CreatureType.h_naked));
         Assert.Equal(1000 - cost, MoneyManager.Instance.Coins);
         Assert.Empty(ItemStorage.Instance.AvailableInventory);
+        Assert.Equal((1, 1, 1), FirstLevel(CreatureType.h_naked));
         Host.Relaunch(dataPath, () =>
         {
+            // The level keeps its items' values (one a rarity, as the save holds them) and the battle bonus they give.
             Assert.Equal(1, Rank(CreatureType.h_naked));
             Assert.Equal(1000 - cost, MoneyManager.Instance.Coins);
+            Assert.Equal((1, 1, 1), FirstLevel(CreatureType.h_naked));
+            Assert.Equal(1, UnitUpgradeManager.Instance.GetBonusBattle(CreatureType.h_naked).MeleeDamage);
         });
     }
 
@@ -136,10 +148,8 @@ public class TeamTests
         MoneyManager.Instance.AddCurrency(InGameCurrencies.Coins, coins);
         set.onClick.Invoke();
 
-        var record = UnitUpgradeManager.Instance.GetRecord(CreatureType.h_naked);
-        Assert.Equal(1, record.CurrentRank);
-        Assert.Equal((40, 10, 10), (record.GetUpgrade(UnitUpgradeManager.UpgradeType.Health, 1), record.GetUpgrade(UnitUpgradeManager.UpgradeType.Melee, 1),
-            record.GetUpgrade(UnitUpgradeManager.UpgradeType.Fortune, 1)));
+        Assert.Equal(1, Rank(CreatureType.h_naked));
+        Assert.Equal((2, 2, 2), FirstLevel(CreatureType.h_naked));
         Assert.Equal(coins - UnitUpgradeManager.Instance.GetRequirement(CreatureType.h_naked, 1).UpgradeCost, MoneyManager.Instance.Coins);
         Assert.Empty(ItemStorage.Instance.AvailableInventory);
     }
