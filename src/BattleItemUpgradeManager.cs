@@ -78,7 +78,7 @@ public class BattleItemUpgradeManager: CommonReader, ISaveable
 
 	public static bool UpgradeTypeBiggerIsBetter(UpgradeType upgradeType)
 	{
-		return upgradeType != UpgradeType.SpawnSpeed;
+		return upgradeType != UpgradeType.SpawnSpeed && upgradeType != UpgradeType.ReloadTime;
 	}
 
 	#endregion

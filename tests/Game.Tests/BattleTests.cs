@@ -22,7 +22,7 @@ public class BattleTests
 
     // Taps the mission's cell on the map (again, while the map moves) and the OK button of the battle menu that opens, as a
     // player does, and runs the battle's first frame.
-    static GameController EnterBattle(int missionId)
+    internal static GameController EnterBattle(int missionId)
     {
         EnterTheBattleMenu menu = null;
         Assert.True(Engine.RunUntil(() =>
@@ -93,6 +93,23 @@ public class BattleTests
         }, 3000), "the battle did not end on the map");
     }
 
+    // The player hires nobody: the zombies walk up to the bus and break it (a slower device's frames, to be quick). The
+    // defeat menu.
+    internal static DefeatMenu LoseTheBattle(GameController game)
+    {
+        var step = Engine.FrameStep;
+        Engine.FrameStep = 0.1f;
+        DefeatMenu defeat = null;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            TapIfPaused(game);
+            defeat = MenuManager.Instance.CurrentMenu as DefeatMenu;
+            return defeat != null && defeat.IsShowing;
+        }, 5000), "the bus did not fall");
+        Engine.FrameStep = step;
+        return defeat;
+    }
+
     // A new player's first battle (its tutorial's): the first mission, won. The device's folder.
     internal static string WinTheFirstBattle()
     {
@@ -161,16 +178,8 @@ public class BattleTests
         WinTheFirstBattle();
         var faults = Faults();
 
-        // The player hires nobody: the zombies walk up to the bus and break it (a slower device's frames, to be quick).
         var game = EnterBattle(1);
-        Engine.FrameStep = 0.1f;
-        DefeatMenu defeat = null;
-        Assert.True(Engine.RunUntil(() =>
-        {
-            TapIfPaused(game);
-            defeat = MenuManager.Instance.CurrentMenu as DefeatMenu;
-            return defeat != null && defeat.IsShowing;
-        }, 5000), "the bus did not fall");
+        var defeat = LoseTheBattle(game);
         Assert.Equal(GameController.BattleStateEnum.RightTeamWon, game.BattleState);
         // The broken bus burns and smokes (at each of its two damage levels).
         Assert.Equal(2, Object.FindObjectsOfType<FxBlackSmoke>().Count(s => s.IsPlaying));
@@ -338,10 +347,15 @@ public class BattleTests
             Host.Field<Button>(team.Single(b => b.UnitId == CreatureTemplate.CreatureType.item_turret), "button").onClick.Invoke();
             Engine.RunFrame();
             var card = MenuManager.Instance.GetMenu<CardMenu>();
+            var content = Host.Field<UnitUpgradeContent>(card, "content");
             for (var level = 1; level <= 2; level++)
             {
-                Host.Field<GreenButton>(Host.Field<UnitUpgradeContent>(card, "content"), "buttonUpgrade").onClick.Invoke();
+                Host.Field<GreenButton>(content, "buttonUpgrade").onClick.Invoke();
                 Assert.True(Engine.RunUntil(() => !card.Locked, 300));
+                // At level 1 the card shows the next level's shorter reload (0.9 s) as better.
+                if (level == 1)
+                    Assert.Equal(UnitParamPanel.TextColor.Green, Host.Field<List<UnitParamPanel>>(content, "paramPanels")
+                        .Single(p => p.CurrentPanelType == UnitParamPanel.PanelType.BattleItemUpgradableParam && p.BattleItemUpgradeType == BattleItemUpgradeManager.UpgradeType.ReloadTime).NextValueColor);
             }
             Assert.Equal(2, BattleItemUpgradeManager.Instance.GetCurrentLevel(CreatureTemplate.CreatureType.item_turret));
             card.FullscreenCloseButtonClicked.Invoke();
@@ -384,6 +398,10 @@ public class BattleTests
             Assert.NotEmpty(turretHits);
             Assert.All(turretHits, h => Assert.Equal((UnitTeam.Right, 19), (h.target.Team, h.damage)));
             Assert.InRange(shots[1] - shots[0], 0.89f, 0.95f);
+            // Its creature has the level's hit points (260), on which it takes damage.
+            var placed = Assert.Single(game.UnitRegister.LeftUnits.OfType<TurretBehaviour>());
+            Assert.Same(placed.HealthPoints, placed.Creature.HealthPoints);
+            Assert.Equal(260, placed.Creature.HealthPoints.Max);
             Assert.Empty(faults);
         });
     }

@@ -103,6 +103,12 @@ public class WeeklyEventTests
         Assert.False(Engine.RunUntil(() => EventButton() != null, 100));
         UnlockEvent(path, () =>
         {
+            // A campaign battle first, in the same launch: the barrel's tutorial starts in it; lost, it goes back to the map.
+            var campaign = BattleTests.EnterBattle(1);
+            Assert.IsType<TutorialBarrel>(TutorialManager.ActivatedTutorialStepOnAwake);
+            Host.Field<Button>(BattleTests.LoseTheBattle(campaign), "buttonMap").onClick.Invoke();
+            Assert.True(Engine.RunUntil(Host.MapLoaded, 300));
+
             WaitForActiveEvent();
             var faults = BattleTests.Faults();
             var menu = OpenEvent();
@@ -111,7 +117,8 @@ public class WeeklyEventTests
             Assert.False(StartButton(menu, "paidStartButton").gameObject.activeSelf);
             StartButton(menu, "freeStartButton").onClick.Invoke();
 
-            // The battle of the event that is on (WallMart, Rage or CornFarm, in turn), on its own ground.
+            // The battle of the event that is on (WallMart, Rage or CornFarm, in turn), on its own ground, with the tutorial's
+            // state of a battle that has none.
             var type = WeeklyEventManager.Instance.ActiveEvent.EventType.ToString();
             Assert.True(Engine.RunUntil(() => GameController.Instance != null, 100));
             Assert.Equal(type, GameController.Settings.Mode.ToString());

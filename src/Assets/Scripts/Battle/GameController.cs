@@ -185,8 +185,6 @@ public class GameController : SceneController
         base.Awake();
         Instance = this;
         Time.timeScale = 1f;
-        // The battle tutorial is the campaign's: an event's or PVP battle has none.
-        tutorialManager.gameObject.SetActive(Settings.Mode == Mode.Campaign);
 
         AssetBundleLoaderUnitData = new AssetBundleLoaderUnitsData("units");
         AssetBundleLoaderSetBattleResources = new AssetBundleLoader<string, SetBattleResourcesScriptable>("battlesets");

@@ -25,11 +25,13 @@ public class TurretBehaviour : CommonBaseBehaviour
         base.Init(team);
         Spawner.SetLayerByTeam(team, gameObject);
 
-        Creature = new CreatureInstance(UnitsManager.Instance.GetCreature(CreatureType), new UnitUpgradeManager.BonusBattle(), false);
+        // The creature has its level's hit points, and the turret takes its damage on them.
+        CreatureTemplate template = UnitsManager.Instance.GetCreature(CreatureType);
+        int hp = (int)BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.HitPoints);
+        Creature = new CreatureInstance(template, new UnitUpgradeManager.BonusBattle { Health = hp - (int)template.MaxHP }, false);
         Creature.Weapon.Damage.Value = (int)BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.Damage);
         reloadSeconds = BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.ReloadTime);
-        int hp = (int)BattleItemUpgradeManager.Instance.GetParameterValue(CreatureType, BattleItemUpgradeManager.UpgradeType.HitPoints);
-        HealthPoints = new HealthPoints(hp, 0);
+        HealthPoints = Creature.HealthPoints;
         HealthBar.Init(HealthPoints, false, false);
         InitSounds();
 

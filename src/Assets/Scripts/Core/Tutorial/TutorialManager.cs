@@ -45,6 +45,13 @@ public class TutorialManager : MonoBehaviour
         IsTutorialMission = false;
         ActivatedTutorialStepOnAwake = null;
 
+        // The tutorial's steps are the campaign's: an event's or PVP battle has none.
+        if (GameController.Settings.Mode != GameController.Mode.Campaign)
+        {
+            gameObject.SetActive(false);
+            return;
+        }
+
         foreach (var item in new BaseTutorialStep[] { tutorialHireNaked, tutorialBarrel, tutorialMedkit })
         {
             if (item.CanStart)
