@@ -81,6 +81,8 @@ public static class Prefabs
         // A unit's characteristics.
         Art.Sprites["charIconsHolder"] = Art.Sprites["iconsSpHolder"] = new[] { "icon_health", "icon_melee", "icon_ranged", "icon_speed", "icon_fortune",
             "icon_preparetime", "icon_damage", "icon_firedamage", "icon_explosive", "icon_radius", "icon_shield", "icon_slots" };
+        // The buffs that a reward gives, flying to the map's buffs button.
+        Art.Sprites["spriteHolderBuffs"] = Enum.GetNames(typeof(BuffManager.Type));
         Art.Sprites["spriteHolderShopBoxesBig"] = Art.Sprites["shopBoxesHolder"] = new[] { "box_Shop_Box1", "box_LegBox" };
         // The offer menu's backgrounds, by its content.
         Art.Sprites["bgHolder"] = Enum.GetNames(typeof(OfferMenu.Content));

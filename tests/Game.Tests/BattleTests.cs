@@ -304,9 +304,15 @@ public class BattleTests
     [Fact]
     public void ABuffTappedInBattleStrengthensTheTeamAndOneRunsAtATime()
     {
+        // The clock bar's box, opened in the shop: a chest gives the team's buff, which flies to the map's buffs button.
         Host.StartToMap();
         var faults = Faults();
-        QuestReward.Parse("buff EnhancedTeam 2;buff EnergyDrink 1").Give(false);
+        TimeBoxesTests.TakeTheClockBarsBox();
+        var shop = ShopTests.OpenShop();
+        ShopTests.OpenBox(shop, Shop.Box.LegBox);
+        Assert.Equal(1, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnhancedTeam));
+        shop.FullscreenCloseButtonClicked.Invoke();
+        QuestReward.Parse("buff EnergyDrink 1").Give(false);
         var game = EnterBattle(1);
         var naked = HireButton(game, CreatureTemplate.CreatureType.h_naked);
         Assert.True(Engine.RunUntil(() => !TapIfPaused(game) && Pressable(naked), 600));
@@ -319,7 +325,7 @@ public class BattleTests
         var buffs = Host.Field<List<Button>>(Host.Field<BuffPanel_v2>(game, "buffPanel"), "buffButtons");
         buffs[(int)BuffManager.Type.EnhancedTeam].onClick.Invoke();
         Assert.True(Engine.RunUntil(() => unit.Creature.MeleeDamage.Value > damage, 100));
-        Assert.Equal(1, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnhancedTeam));
+        Assert.Equal(0, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnhancedTeam));
         buffs[(int)BuffManager.Type.EnergyDrink].onClick.Invoke();
         Assert.False(game.CooldownManager.IsBuffActive);
         Assert.Equal(1, BuffManager.Instance.GetBuffCount(BuffManager.Type.EnergyDrink));

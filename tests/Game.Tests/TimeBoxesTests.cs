@@ -60,15 +60,20 @@ public class TimeBoxesTests
         Assert.Equal(TimeBoxes.BoxState.Opening, box.State);
     }
 
-    [Fact]
-    public void TheClockBarsBoxComesAtItsSpinsAndOpensFromTheShop()
+    // Each box's reward has a spin; the menu's clock bar turns timeboxes_points_LegBox (15) of them into its first box.
+    internal static void TakeTheClockBarsBox()
     {
-        Host.StartToMap();
-        // Each box's reward has a spin; the menu's clock bar turns timeboxes_points_LegBox (15) of them into its first box.
         var money = MoneyManager.Instance;
         money.AddCurrency(InGameCurrencies.Spins, 15 - money.CurrencyAmount(InGameCurrencies.Spins));
         Close(Open());
         Assert.Equal(0, money.CurrencyAmount(InGameCurrencies.Spins));
+    }
+
+    [Fact]
+    public void TheClockBarsBoxComesAtItsSpinsAndOpensFromTheShop()
+    {
+        Host.StartToMap();
+        TakeTheClockBarsBox();
         Assert.Equal(1, Shop.Instance.GetUnopenedAssistantPacksCount(Shop.Box.LegBox));
 
         var holdings = ShopTests.Holdings();
