@@ -110,7 +110,11 @@ public class ShopTests
         OffersButton().Button.onClick.Invoke();
         Engine.RunUntil(() => false, 30);
         var offer = Assert.IsType<OfferMenu>(MenuManager.Instance.CurrentMenu);
-        Assert.Equal("Starter pack", Host.Field<TextV2>(offer, "titleLabel").text);
+        Assert.Equal(("Starter", "Starter pack", "Everything to start with, at a starter price."), (Host.Field<TextV2>(offer, "smallTopLabel").text,
+            Host.Field<TextV2>(offer, "titleLabel").text, Host.Field<TextV2>(offer, "descriptionLabel").text));
+        // Each bundle that the config's tiers put on sale has its content (texts, background) on the offer screen.
+        var tiers = (DiscountSequenceCostTiers)((DiscountShopBundleService)DiscountsManager.Instance.Services[Discount.ServiceTypes.ShopBundle]).SequenceShopBundles;
+        Assert.DoesNotContain(OfferMenu.Content.None, tiers.Discounts.SelectMany(d => d.Elements).Select(e => OfferMenu.ConvertSBTToContent(e.Bundle)));
         Assert.True(DiscountsManager.Instance.Services[Discount.ServiceTypes.ShopBundle].Current.IsWatched);
         Host.Field<Button>(offer, "fullscreenCloseButton").onClick.Invoke();
         Engine.RunUntil(() => false, 30);

@@ -133,7 +133,7 @@ public class WeeklyEventTests
         });
     }
 
-    // The events server keeps the player's attempts over a relaunch, as his total: his row stays on the leaderboard. When
+    // The events server keeps the player's attempts and best over a relaunch, as his total: his row stays on the leaderboard. When
     // the event has ended, its menu gives him the reward of his place: its OK pays it.
     [Fact]
     public void ThePlayersAttemptsAreKeptOverARelaunchAndTheEndedEventRewardsHisPlace()
@@ -144,7 +144,8 @@ public class WeeklyEventTests
             WaitForActiveEvent();
             StartButton(OpenEvent(), "freeStartButton").onClick.Invoke();
             Assert.True(Engine.RunUntil(() => GameController.Instance != null, 100));
-            var kills = PlayToEndMenu(0f);
+            var kills = PlayToEndMenu(60f);
+            Assert.True(int.Parse(kills) > 0);
             Assert.Equal(1, WeeklyEventManager.Instance.Me.Attempt);
 
             Host.Relaunch(path, () =>
@@ -154,7 +155,7 @@ public class WeeklyEventTests
                 var menu = OpenEvent();
                 Assert.Equal(1, WeeklyEventManager.Instance.Me.Attempt);
                 Assert.False(Host.Field<GameObject>(menu, "infoPanel").activeSelf);
-                Assert.EndsWith(" " + kills, MyRow(menu));
+                Assert.Equal(kills + " " + kills, MyRow(menu));
 
                 Assert.True(RunOnUntil(() => WeeklyEventManager.Instance.EventData.EventState != WeeklyEventData.EventStates.Active, 2000));
                 menu.FullscreenCloseButtonClicked.Invoke();

@@ -3,9 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-// The events server's stand-in: holds the events of the weekly schedule and the player's results in memory (the total
-// and the attempts start from the saved personal score) and answers each command after a short delay. The debug menu
-// edits its events and can make one kind of command fail.
+// The events server's stand-in: holds the events of the weekly schedule and the player's results in memory (the total,
+// the attempts and the best start from the saved personal score) and answers each command after a short delay. The debug
+// menu edits its events and can make one kind of command fail.
 public class WECommunicationFake : IWeeklyEventCommunication
 {
     public class FakeCommand
@@ -95,7 +95,7 @@ public class WECommunicationFake : IWeeklyEventCommunication
         {
             Current = CreateEvent(id, start),
             Next = CreateEvent(id + 1, start + (int)cycle.TotalSeconds),
-            Me = new WeeklyEvent.PlayerResults { Attempt = total.HasValue ? savedScore.Attempts : 0, Total = total },
+            Me = new WeeklyEvent.PlayerResults { Attempt = total.HasValue ? savedScore.Attempts : 0, Best = total.HasValue ? savedScore.Best : (int?)null, Total = total },
             Kills = total ?? 0,
             Top = new WeeklyEvent.TopListPlayer[0],
             Friends = new WeeklyEvent.TopListPlayer[0]

@@ -64,6 +64,7 @@ public class WeeklyEvent
         public EventTypes EventType { get; set; }
         public int Score { get; set; }
         public int Attempts { get; set; }
+        public int Best { get; set; }
 
         public void ApplyScore(int score)
         {

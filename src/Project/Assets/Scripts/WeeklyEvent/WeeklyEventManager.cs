@@ -405,6 +405,7 @@ public class WeeklyEventManager : WeeklyEvent, ISaveable
         saverServer.SaveItem(SavePrefix + "PersonalScore.EventType", PersonalScore == null ? 0 : (int)PersonalScore.EventType);
         saverServer.SaveItem(SavePrefix + "PersonalScore.Score", PersonalScore == null ? 0 : PersonalScore.Score);
         saverServer.SaveItem(SavePrefix + "PersonalScore.Attempts", PersonalScore == null ? 0 : PersonalScore.Attempts);
+        saverServer.SaveItem(SavePrefix + "PersonalScore.Best", PersonalScore == null ? 0 : PersonalScore.Best);
         saverServer.SaveItem(SavePrefix + "EventIdForGiveRewardByTop", EventIdForGiveRewardByTop ?? NoValue);
         saverServer.SaveItem(SavePrefix + "EventTypeForGiveRewardByTop", (int)EventTypeForGiveRewardByTop);
         saverServer.SaveItem(SavePrefix + "EventScoreForGiveRewardByTop", EventScoreForGiveRewardByTop ?? NoValue);
@@ -437,7 +438,8 @@ public class WeeklyEventManager : WeeklyEvent, ISaveable
                 EventID = eventId,
                 EventType = (EventTypes)loaderServer.LoadItem(SavePrefix + "PersonalScore.EventType", 0),
                 Score = loaderServer.LoadItem(SavePrefix + "PersonalScore.Score", 0),
-                Attempts = loaderServer.LoadItem(SavePrefix + "PersonalScore.Attempts", 0)
+                Attempts = loaderServer.LoadItem(SavePrefix + "PersonalScore.Attempts", 0),
+                Best = loaderServer.LoadItem(SavePrefix + "PersonalScore.Best", 0)
             };
         }
 
@@ -485,6 +487,7 @@ public class WeeklyEventManager : WeeklyEvent, ISaveable
         }
         PersonalScore.Score = Me.Total.Value;
         PersonalScore.Attempts = Me.Attempt;
+        PersonalScore.Best = Me.Best ?? 0;
     }
 
     private bool IsHolidayNow(DateTime start)
