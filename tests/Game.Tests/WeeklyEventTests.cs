@@ -72,9 +72,11 @@ public class WeeklyEventTests
 
     // Plays the event's battle as a player, hiring the first unit of the panel in its first seconds (and tapping the
     // driver's talk away), until the bus falls and the end menu has shown its count; its OK then opens the event's menu
-    // on the map. The count.
+    // on the map. The count. The battle starts from one seed of the generator: the frames that the loads before it take follow
+    // the machine's clock (files and web requests), and a battle of the same event can otherwise run out of its frames.
     static string PlayToEndMenu(float hiringSeconds)
     {
+        UnityEngine.Random.InitState(2);
         var game = GameController.Instance;
         var hire = Host.Field<Button>(game.CanvasHudBattle.UnitsPanel.FindButton(UnitsManager.Instance.UnitsSelectedForBattle.First()), "button");
         var hiringEnds = Time.time + hiringSeconds;
