@@ -30,13 +30,14 @@ public class WeeklyEventTests
         }
     }
 
-    // An event is on about 7/8 of the time: outside one, or in its last half hour, time runs on to the next, so that a
-    // battle ends while it is on, and each launch of a test meets the same event.
-    static void WaitForActiveEvent()
+    // An event is on about 7/8 of the time: outside one, or in its last half hour, time runs on to the next (of the given type,
+    // the events taking turns), so that a battle ends while it is on, and each launch of a test meets the same event.
+    static void WaitForActiveEvent(WeeklyEventManager.EventTypes? type = null)
     {
         var data = WeeklyEventManager.Instance.EventData;
         Assert.True(RunOnUntil(() => data.EventState == WeeklyEventData.EventStates.Active && WeeklyEventManager.Instance.ActiveEvent != null
-            && data.TimeToGetRewardNotification - ConfigAndDateLoader.Instance.NTPBasedDate > TimeSpan.FromMinutes(30), 1000));
+            && (type == null || data.EventType == type)
+            && data.TimeToGetRewardNotification - ConfigAndDateLoader.Instance.NTPBasedDate > TimeSpan.FromMinutes(30), 5000));
     }
 
     // The event opens at 3 stars: the first mission won with 3 (as the battle's end records it, its battle tutorial passed;
@@ -135,24 +136,28 @@ public class WeeklyEventTests
         });
     }
 
-    // The events server keeps the player's attempts and best over a relaunch, as his total: his row stays on the leaderboard. When
-    // the event has ended, its menu gives him the reward of his place: its OK pays it.
+    // CornFarm's battle: the bandits come out of their base to fight the player's units, and some of his fall to them. The events
+    // server keeps the player's attempts and best over a relaunch, as his total: his row stays on the leaderboard. When the event
+    // has ended, its menu gives him the reward of his place: its OK pays it.
     [Fact]
     public void ThePlayersAttemptsAreKeptOverARelaunchAndTheEndedEventRewardsHisPlace()
     {
         var path = Host.StartToMap();
         UnlockEvent(path, () =>
         {
-            WaitForActiveEvent();
+            WaitForActiveEvent(WeeklyEventManager.EventTypes.CornFarm);
             StartButton(OpenEvent(), "freeStartButton").onClick.Invoke();
             Assert.True(Engine.RunUntil(() => GameController.Instance != null, 100));
+            var fallenToBandits = 0;
+            Events.Instance.UnitKilled += u => { if (u.Team == UnitTeam.Left && u.FatalDamageDealerTeam == UnitTeam.Right) fallenToBandits++; };
             var kills = PlayToEndMenu(60f);
             Assert.True(int.Parse(kills) > 0);
+            Assert.True(fallenToBandits > 0, "no unit of the player fell to the bandits");
             Assert.Equal(1, WeeklyEventManager.Instance.Me.Attempt);
 
             Host.Relaunch(path, () =>
             {
-                WaitForActiveEvent();
+                WaitForActiveEvent(WeeklyEventManager.EventTypes.CornFarm);
                 var faults = BattleTests.Faults();
                 var menu = OpenEvent();
                 Assert.Equal(1, WeeklyEventManager.Instance.Me.Attempt);
