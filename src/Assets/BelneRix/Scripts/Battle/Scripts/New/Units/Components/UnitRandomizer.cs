@@ -16,16 +16,36 @@ public class UnitRandomizer
     private CreatureInstance Creature => Unit.Creature;
     public int DeathRage { get; private set; }
 
+    private int appliedAgilityModifier;
+    private int appliedAggressionModifier;
+    private float appliedCritChanceModifier;
+    private int appliedRageDamageDelta;
+
+    private void Revert()
+    {
+        Creature.Agility = Mathf.Clamp(Creature.Agility - appliedAgilityModifier, 1, 100);
+        Creature.Aggression = Mathf.Clamp(Creature.Aggression - appliedAggressionModifier, 1, 100);
+        Creature.MeleeDamage.CritChance = Mathf.Clamp(Creature.MeleeDamage.CritChance - appliedCritChanceModifier, 0f, 1f);
+        Creature.MeleeDamage.Value -= appliedRageDamageDelta;
+        appliedAgilityModifier = 0;
+        appliedAggressionModifier = 0;
+        appliedCritChanceModifier = 0f;
+        appliedRageDamageDelta = 0;
+    }
+
     private void Apply()
     {
         bool isElite = CurrentBonus != Bonus.None;
         Creature.Speed.SetRandomSpeedDelta(GetRandomizedMoveSpeedDelta(Creature.Speed.DefaultSpeed, isElite));
-        Creature.Agility = Mathf.Clamp(Creature.Agility + GetRandomAgilityModifier(isElite), 1, 100);
-        Creature.Aggression = Mathf.Clamp(Creature.Aggression + GetRandomAggressionModifier(isElite), 1, 100);
+        appliedAgilityModifier = GetRandomAgilityModifier(isElite);
+        Creature.Agility = Mathf.Clamp(Creature.Agility + appliedAgilityModifier, 1, 100);
+        appliedAggressionModifier = GetRandomAggressionModifier(isElite);
+        Creature.Aggression = Mathf.Clamp(Creature.Aggression + appliedAggressionModifier, 1, 100);
         float randomCritChanceModifier = 0.0f;
         if (Creature.MeleeDamage.CritChance > 0f)
             randomCritChanceModifier = GetRandomCritChanceModifier(Unit.CreatureType);
         Creature.MeleeDamage.CritChance = Mathf.Clamp(Creature.MeleeDamage.CritChance + randomCritChanceModifier, 0f, 1f);
+        appliedCritChanceModifier = randomCritChanceModifier;
         switch (CurrentBonus) {
             case Bonus.None:
                 break;
@@ -33,7 +53,9 @@ public class UnitRandomizer
                 GameController.Instance.TutorialManager.OnEliteHumanUnitSpawned();
                 break;
             case Bonus.Rage:
-                Creature.MeleeDamage.Value = Mathf.RoundToInt((float)Creature.MeleeDamage.Value * 1.2f);
+                int rageDamage = Mathf.RoundToInt((float)Creature.MeleeDamage.Value * 1.2f);
+                appliedRageDamageDelta = rageDamage - Creature.MeleeDamage.Value;
+                Creature.MeleeDamage.Value = rageDamage;
                 break;
             default:
                 throw new Exception("Can't apply unit bonus for: " + CurrentBonus);
@@ -62,6 +84,7 @@ public class UnitRandomizer
 
     public void ChangeCurrentBonus(Bonus bonus) {
         if (CurrentBonus == bonus) return;
+        Revert();
         CurrentBonus = bonus;
         Apply();
     }
