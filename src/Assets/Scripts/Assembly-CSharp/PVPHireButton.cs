@@ -148,7 +148,7 @@ public class PVPHireButton : EditDeckColleague, IPointerDownHandler, IPointerEnt
             return;
         }
 
-        Mediator.OnDrag(eventData.pointerEnter.GetComponent<PVPUnitCell>());
+        Mediator.OnDrag(eventData.pointerEnter != null ? eventData.pointerEnter.GetComponent<PVPUnitCell>() : null);
     }
 
     void IEndDragHandler.OnEndDrag(PointerEventData eventData)
@@ -158,7 +158,7 @@ public class PVPHireButton : EditDeckColleague, IPointerDownHandler, IPointerEnt
             return;
         }
 
-        Mediator.OnEndDrag(this, eventData.pointerEnter.GetComponent<PVPUnitCell>());
+        Mediator.OnEndDrag(this, eventData.pointerEnter != null ? eventData.pointerEnter.GetComponent<PVPUnitCell>() : null);
     }
 
     private UnitLevelIcon unitLevelIcon;
