@@ -54,7 +54,7 @@ public class WeeklyEventBarricadeLevelsStorage {
 
     WeeklyEventBarricadeLevel GetCurrentLevelData()
     {
-        return levels[currentLevel >= levels.Count ? levels.Count - 1 : currentLevel];
+        return levels[currentLevel > levels.Count ? levels.Count - 1 : currentLevel - 1];
     }
 
     public string GetWave()
