@@ -100,7 +100,10 @@ public abstract class CommonBehaviour : MonoBehaviour, ICommonBehaviour, IBounds
 
         ApplyFreezeEffect();
 
-		FreezeEffectChanged(this);
+		if (FreezeEffectChanged != null)
+		{
+			FreezeEffectChanged(this);
+		}
     }
 
     protected virtual void ApplyFreezeEffect()
