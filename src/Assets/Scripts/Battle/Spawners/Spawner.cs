@@ -223,6 +223,7 @@ public abstract class Spawner : MonoBehaviour
             {
                 CurrentCardIndex = 0; //begin anew
                 WaveRestarting();
+                yield return WaitFor.FixedUpdate;
             }
         }
     }
@@ -266,7 +267,10 @@ public abstract class Spawner : MonoBehaviour
             if (cardIndex < finalWave.Count) 
                 continue;
             if (loop)
+            {
                 cardIndex = 0; //begin anew                        
+                yield return WaitFor.FixedUpdate;
+            }
             else
                 break;
         }
