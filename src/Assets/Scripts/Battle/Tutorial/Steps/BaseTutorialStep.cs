@@ -148,7 +148,7 @@ public abstract class BaseTutorialStep : MonoBehaviour
                 {
                     foreach (BuffButton button in anyButtons)
                     {
-                        button.ToggleActiveReason(BuffButton.ActiveReason.ActiveByTutorial, false);
+                        button.ToggleActiveReason(BuffButton.ActiveReason.ActiveByTutorial, true);
                     }
                 }
             }
