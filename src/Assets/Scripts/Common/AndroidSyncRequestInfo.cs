@@ -1,6 +1,6 @@
 public class AndroidSyncRequestInfo : SyncRequestInfo {
 
-    public AndroidSyncRequestInfo(string googlePlayerId, string googleIdToken, string facebookUserId, string facebookAccessToken) : base(googlePlayerId, facebookUserId, facebookUserId) {
+    public AndroidSyncRequestInfo(string googlePlayerId, string googleIdToken, string facebookUserId, string facebookAccessToken) : base(googlePlayerId, facebookUserId, facebookAccessToken) {
         GoogleIdToken = googleIdToken;
     }
   
