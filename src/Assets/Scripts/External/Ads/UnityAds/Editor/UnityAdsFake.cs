@@ -59,7 +59,10 @@ namespace UnityAds
         IEnumerator CoPlayVideoAd(string placementId)
         {
             if (!IsReady(placementId))
+            {
+                isPlayingAd = false;
                 yield break;
+            }
 
             base.RaiseAdStarted(placementId);
             MakeAllZonesAvailable(false);
