@@ -94,7 +94,7 @@ public class RepaintableAnimation : UnityEngine.MonoBehaviour {
 		}
 		customTexture.SetPixels(colors);
 		customTexture.Apply();
-		Sprite newSprite = Sprite.Create(customTexture, spriteRect, pivot, originalSprite.pixelsPerUnit);
+		Sprite newSprite = Sprite.Create(customTexture, new Rect(0, 0, sw, sh), pivot, originalSprite.pixelsPerUnit);
 		return newSprite;
 	}
 
