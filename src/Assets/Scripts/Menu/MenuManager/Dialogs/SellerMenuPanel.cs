@@ -162,7 +162,7 @@ public class SellerMenuPanel : MonoBehaviour
                 CarPartsManager.Instance.AddOwnedPart(reward.CarPart.Id);
                 break;
             case ChestPlace.ChestType.Items:
-                ItemStorage.Instance.AddItem(reward.Item.Id, 1);
+                ItemStorage.Instance.AddItem(reward.Item.Id, count);
                 break;
             case ChestPlace.ChestType.Stamina:
                 StaminaManager.Instance.AddToStash(count);
