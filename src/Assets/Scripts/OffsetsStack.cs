@@ -40,7 +40,9 @@ public class OffsetsStack : MonoBehaviour
 
 	private bool IsStackOverflow(Vector3 offset)
 	{
-		return offset.x < this.Start.x || offset.y < this.Start.y || offset.z < this.Start.z;
+		Vector3 start = this.Start;
+		start.Scale(this.StepMask);
+		return offset.x < start.x || offset.y < start.y || offset.z < start.z;
 	}
 
 	private Vector3 CalculateCurrentOffset()
