@@ -111,6 +111,7 @@ public class PlatformConstants {
 
 	private static void InitWSA() {
 		data[Keys.WriteReviewAddress] = "ms-windows-store://pdp/?ProductId=9N039X6JBKNR";
+		data[Keys.DownloadDAZW] = "ms-windows-store://pdp/?ProductId=9N039X6JBKNR";
 	}
 
 	private static void InitIOS() {
