@@ -81,7 +81,7 @@ public class RepaintableSprite : MonoBehaviour
         var newSprite = Sprite.Create(
             tex,
             new Rect(0, 0, width, height),
-            originalSprite.pivot,
+            new Vector2(originalSprite.pivot.x / rect.width, originalSprite.pivot.y / rect.height),
             originalSprite.pixelsPerUnit
             );
 
