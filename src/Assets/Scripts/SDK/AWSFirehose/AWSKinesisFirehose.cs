@@ -53,6 +53,7 @@ public class AWSKinesisFirehose : IDisposable
     private object putRecordStateLock = new object();
     private volatile PutRecordState putRecordState;
     private ManualResetEvent putFinishedEvent = new ManualResetEvent(false);
+    private int putRecordGeneration;
 
     private object iosBackgroundTaskLock = new object();
     private Action endIosBackgroundTask;
@@ -350,6 +351,7 @@ public class AWSKinesisFirehose : IDisposable
         while (!isDisposed && !isFinalizingExpiringIosBackgroundTask)
         {
             bool truncateFile = false;
+            bool skipRecord = false;
             FileStream sourceFile = null;
             BinaryReader sourceReader = null;
             FileStream destFile = null;
@@ -396,12 +398,19 @@ public class AWSKinesisFirehose : IDisposable
                 {
                     LogWarningFormat("AWSKinesisFirehose, newline not found in a buffer of length {0}",
                         buffer.Length);
-                    break;
+                    if (bytesToRead < PutRecordSizeLimit)
+                        break;
+                    int nextByte;
+                    while ((nextByte = sourceFile.ReadByte()) != -1 && nextByte != NewlineByte)
+                    {
+                    }
+                    newlineIndex = (int)sourceFile.Position;
+                    skipRecord = true;
                 }
 
                 // Copy remaining bytes to temp file if existing bytes were sent
 
-                var memoryStream = new MemoryStream(buffer, 0, newlineIndex);
+                var memoryStream = new MemoryStream(buffer, 0, Math.Min(newlineIndex, buffer.Length));
                 record = new Record { Data = memoryStream };
 
                 if (newlineIndex < sourceFile.Length)
@@ -436,13 +445,17 @@ public class AWSKinesisFirehose : IDisposable
             }
 
             var needSend = false;
+            var sendGeneration = 0;
             lock (putRecordStateLock)
             {
-                if (isFinalizingExpiringIosBackgroundTask || isDisposed)
+                if (skipRecord)
+                    putRecordState = PutRecordState.FinishedWithSuccess;
+                else if (isFinalizingExpiringIosBackgroundTask || isDisposed)
                     putRecordState = PutRecordState.Idle;
                 else
                 {
                     needSend = true;
+                    sendGeneration = ++putRecordGeneration;
                     putRecordState = PutRecordState.InProgress;
                     putFinishedEvent.Reset();
                 }
@@ -457,7 +470,7 @@ public class AWSKinesisFirehose : IDisposable
                     {
                         lock (putRecordStateLock)
                         {
-                            if (putRecordState == PutRecordState.InProgress)
+                            if (putRecordState == PutRecordState.InProgress && sendGeneration == putRecordGeneration)
                             {
                                 putRecordState = successfulRecord != null ? 
                                     PutRecordState.FinishedWithSuccess : 
