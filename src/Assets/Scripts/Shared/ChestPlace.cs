@@ -32,6 +32,7 @@ public class ChestPlace : MonoBehaviour
    private void OnDisable()
    {
       chests.Clear();
+      openedChestCount = 0;
       foreach (SingleQuestReward singleReward in singleRewards)
       {
          if (singleReward != null)
