@@ -193,7 +193,7 @@ namespace WebConfig
 
             try
             {
-                Json = GetJsonFromBytes(asset.bytes, false);
+                Json = GetJsonFromBytes(asset.bytes, CurrentOptions.IsCrypted);
             }
             catch (Exception e)
             {
