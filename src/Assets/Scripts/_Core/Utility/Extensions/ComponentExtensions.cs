@@ -12,7 +12,7 @@ public static class UnityComponentExtensions
 	public static T GetOrAddComponent<T>(this Component component) where T : Component
 	{
 		var result = component.GetComponent<T>();
-		if ((object)result == null)
+		if (result == null)
 		{
 			result = component.gameObject.AddComponent<T>();
 		}
