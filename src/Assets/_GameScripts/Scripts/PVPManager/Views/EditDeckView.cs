@@ -44,7 +44,7 @@ public class EditDeckView : ViewColleague, IEditDeckMediator, WaterManager.IReso
 	{
 		saveDeckButton.onClick.AddListener(delegate
 		{
-			PVPManager.Instance.PVPDeck = Deck;
+			PVPManager.Instance.PVPDeck = new List<PVPUnit>(Deck);
 			PVPManager.Instance.NeedSendDeck = true;
 			Mediator.SaveDeck();
 		});
