@@ -347,6 +347,7 @@ public class TraderContent : MonoBehaviour
         }
 
         StopAllCoroutines();
+        coTimer = null;
         
         if (mode == Mode.Craft)
         {
