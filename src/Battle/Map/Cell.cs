@@ -229,7 +229,9 @@ public class Cell
         if (blockedBy.Contains(blockingCellCoord) == false)
             return;
 
-        blockedBy.Clear();
+        blockedBy.Remove(blockingCellCoord);
+        if (blockedBy.Count > 0)
+            return;
         
         InternalUpdateColor(cellType == Type.Mission ? Color.PreGreen : Color.Green, cellCollection);
     }
