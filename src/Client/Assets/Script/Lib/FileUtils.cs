@@ -14,6 +14,7 @@ public static class FileUtils {
 				Directory.Delete(dirPath, recursive);
 			} catch(System.Exception e) {
 				UnityEngine.Debug.LogException(e);
+				return;
 			}
 			if(!Directory.Exists(dirPath)) {
 				return;
