@@ -298,7 +298,7 @@ public class ShopMenu : WindowMenu
                 discountPercent = (1f - costPerBase) * 100;
             }
             
-            if (discountPercent < 99)
+            if (discountPercent < 0)
                 discountPercent = 0;
 
             refresher.SetDiscount(discountPercent);
@@ -709,7 +709,7 @@ public class ShopMenu : WindowMenu
 
         foreach (KeyValuePair<ShopMenuSection.SectionType, SectionInfo> pair in sectionInfos)
         {
-            if (pair.Value.Category == category)
+            if (pair.Value.Category == category && pair.Value.Cards != null)
             {
                 ShopMenuSection.SectionType sectionType = pair.Key;
                 DisplayDiscountsForSection(sectionType);
