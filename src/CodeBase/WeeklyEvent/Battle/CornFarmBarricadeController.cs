@@ -101,7 +101,7 @@ namespace PRILEVIO.WeeklyEvent.Battle
             RecreateBarricade();
 
 
-            billBehaviour.UpdateStats(levelData);
+            billBehaviour.UpdateStats(GetCurrentLevelData());
         }
 
 
