@@ -783,7 +783,10 @@ public class QuestsPanel : MonoBehaviour
     public void AnimateCompletedQuest(BaseQuestButton button)
     {
         button.NeedAnimateAsCompleted = true;
-        EnqueueAction(() => StartCoroutine(CoAnimateCompletedQuestQueuedAction(button)));
+        if (gameObject.activeInHierarchy)
+        {
+            EnqueueAction(() => StartCoroutine(CoAnimateCompletedQuestQueuedAction(button)));
+        }
     }
 
     IEnumerator CoAnimateCompletedQuest(BaseQuestButton button)
