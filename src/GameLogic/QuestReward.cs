@@ -174,14 +174,14 @@ public partial class QuestReward
 		result.CarParts = MultiplyDictionary(baseReward.CarParts, multiplier);
 		result.Packs = MultiplyDictionary(baseReward.Packs, multiplier);
 		result.Buffs = MultiplyDictionary(baseReward.Buffs, multiplier);
-		result.Paints = baseReward.Paints;
+		result.Paints = new HashSet<PaintManager.Paint>(baseReward.Paints);
 		if (result.Paints.Count != 0)
 			Debug.LogWarning(nameof(QuestReward) + " operator '*' can't process non random paints");
 		result.RandomBuffs = baseReward.RandomBuffs * multiplier;
 
 		result.RandomPaints = baseReward.RandomPaints * multiplier;
-		result.Units = baseReward.Units;
-		result.Features = baseReward.Features;
+		result.Units = new List<CreatureTemplate.CreatureType>(baseReward.Units);
+		result.Features = new List<string>(baseReward.Features);
 		result.RandomItems = new List<RandomElement>();
 		foreach (var kvp in baseReward.RandomItems)
 		{
