@@ -157,6 +157,8 @@ public class VictoryVideoQuest : VideoQuest
         {
             needGiveFirstThreeStarsReward = canWatchForFirstThreeStars;
             needGiveFirstVictoryReward = canWatchForFirstVictory;
+            canWatchForFirstThreeStars = false;
+            canWatchForFirstVictory = false;
         }
     }
 
