@@ -107,7 +107,7 @@ public class UnitUpgradePanel : MonoBehaviour
         this.content.localPosition += new Vector3(0, 61, 0);
         this.content.DOLocalMoveY(0f, 0.3f).OnComplete(() =>
             {
-                withMask = false;
+                this.mask.enabled = false;
             }
         );
     }
