@@ -326,7 +326,7 @@ public class WeeklyEventEndBattleMenu : CommonMenu
     {
         fade.color = new Color(0, 0, 0, 0);
         fade.DOFade(0.7f, CommonAnimationDuration);
-        zombiesCounter.text = (WeeklyEventManager.Instance.StartMe.Total ?? 0).ToString();
+        zombiesCounter.text = (WeeklyEventManager.Instance.StartMe?.Total ?? 0).ToString();
         RefreshBarFiller(Convert.ToInt32(zombiesCounter.text));
         yield return new WaitForSeconds(CommonAnimationPauseDuration);
         AnimateLogo();
@@ -335,7 +335,7 @@ public class WeeklyEventEndBattleMenu : CommonMenu
         panel.DOFade(1, CommonAnimationDuration);
         yield return new WaitForSeconds(CommonAnimationPauseDuration);
         int kills = MenuManager.Instance.ZombiesCounter.ZombiesKilled;
-        bool isBest = kills > (WeeklyEventManager.Instance.StartMe.Best ?? 0);
+        bool isBest = kills > (WeeklyEventManager.Instance.StartMe?.Best ?? 0);
         if (isBest)
         {
             bestIcon.gameObject.SetActive(true);
@@ -349,7 +349,7 @@ public class WeeklyEventEndBattleMenu : CommonMenu
                 RefreshBarFiller(x);
                 zombiesCounter.text = x.ToString();
             }, kills
-            + (WeeklyEventManager.Instance.StartMe.Total ?? 0),
+            + (WeeklyEventManager.Instance.StartMe?.Total ?? 0),
             CommonAnimationDuration);
             yield return new WaitForSeconds(CommonAnimationPauseDuration);
         }
