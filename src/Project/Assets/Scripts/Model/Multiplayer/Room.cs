@@ -10,6 +10,7 @@ public class Room
         Nicks = new string[0];
         Medals = new int[0];
         CurUserMedals = new int[0];
+        CurUserLostTo = new int[0];
         DogTagsToMe = new int[0];
         DogTagsFromMe = new int[0];
         NewUsers = new int[0];
