@@ -158,7 +158,7 @@ public class UnitAbilitiesManager
 
         public override bool IsCreatureHaveAbility(CreatureTemplate creature)
         {
-            return creature.DamageResist.GetResist(DamageType.Fire) >= 1f;
+            return creature.DamageResist.GetResist(DamageType.Fire) > 0f;
         }
     }
 
