@@ -77,7 +77,7 @@ public sealed class DiscountShopBundleService : IService, ISaveable
 			saverServer.SaveItem(SBTiersCurrent, Current.CreateJObject());
 		}
 
-		if (Current != null)
+		if (ShowedDiscountsIds_CurrentIteration != null)
 		{
 			saverServer.SaveItem(SBTiersIteration, JArray.FromObject(ShowedDiscountsIds_CurrentIteration));
 		}
