@@ -495,6 +495,7 @@ public class FbRequests : FbComponent, SaveGame.ISaveable
     {
       if (!success)
       {
+        appRequests.Data.RemoveAll(IsRequestItemInvalid);
         OnDeleteInvalidAppRequestsFinished(appRequests);
         return;
       }
