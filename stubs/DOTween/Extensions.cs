@@ -146,6 +146,11 @@ namespace DG.Tweening
             if (t.active) t.isPlaying = true;
         }
 
+        public static void Rewind(this Tween t, bool includeDelay = true)
+        {
+            if (Controllable(t)) t.Rewind(includeDelay);
+        }
+
         public static bool IsActive(this Tween t)
         {
             return t != null && t.active;

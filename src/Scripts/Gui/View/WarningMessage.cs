@@ -20,6 +20,7 @@ public class WarningMessage : MonoBehaviour
 
 		if (tweener == null || showTime != interval)
 		{
+			tweener?.Rewind();
 			TweenUtils.KillAndNull(ref tweener);
 			interval = showTime;
 			canvasGroup.alpha = 0;
