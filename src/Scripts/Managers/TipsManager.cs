@@ -47,7 +47,7 @@ public class TipsManager : CommonReader, ISaveable
             tipPairs.Add(new Pair<int, TipInfo>(availableTip.Weight, availableTip));
         }
 
-        string tipId = "tip." + DropManager.GenerateDrop(tipPairs.Count, i => tipPairs[i].Elem2, i => tipPairs[i].Elem1);
+        string tipId = "tip." + DropManager.GenerateDrop(tipPairs.Count, i => tipPairs[i].Elem2, i => tipPairs[i].Elem1).Id;
         return tipId;
     }
 
