@@ -37,6 +37,7 @@ public static class CreaturesOffsets
                 offsetY = 2f;
                 break;
             case CreatureTemplate.CreatureType.h_glenn:
+            case CreatureTemplate.CreatureType.h_glenn2:
             case CreatureTemplate.CreatureType.h_firefighter:
             case CreatureTemplate.CreatureType.h_flamethrower:
             case CreatureTemplate.CreatureType.h_jailer:
