@@ -125,6 +125,8 @@ public class RankStorage : CommonReader, ISaveable
 		get
 		{
 			var currentRankMinXP = this.ranks[this.PlayerLevel].RequiredXP;
+			if (this.PlayerLevel == this.MaxPlayerLevel)
+				return 1f;
 			return (float)(Instance.XP - currentRankMinXP) / (Instance.RequiredXP - currentRankMinXP);
 		}
 	}
