@@ -101,7 +101,7 @@ public class PushManager {
 		Vector3 tempPosition = Vector3.zero;
 		Vector3 lastPosition = Vector3.zero;
 		Tweener pushTween =	DOTween.To(() => tempPosition, 
-		                                  pos => {TryMoveByPush(unit, pos - lastPosition); lastPosition  = tempPosition; tempPosition = pos;}, 
+		                                  pos => {TryMoveByPush(unit, pos - lastPosition); lastPosition  = pos; tempPosition = pos;}, 
 		                                  new Vector3(push * dmgDirX, 0, 0), 
 		                                  pushTime);
 		pushTween.SetEase(ease);
@@ -117,7 +117,8 @@ public class PushManager {
 	}
 
 	public virtual void SetPushTweener(ICommonBehaviour unit, Tweener tweener) {
-		CompletePush(unit);
+		if (tweeners.ContainsKey(unit))
+			CompletePush(unit);
 		tweeners.Add(unit, tweener);
 	}
 
