@@ -78,7 +78,7 @@ public class FbFriends : FbComponent
     }
 
     private IEnumerator CoLoadFriendList() {
-        string url = string.Format(FacebookManager.GraphUrlBase + "me/friends?fields=ids,name,picture&access_token={0}", FacebookManager.FbLogin.AccessToken);
+        string url = string.Format(FacebookManager.GraphUrlBase + "me/friends?fields=id,name,picture&access_token={0}", FacebookManager.FbLogin.AccessToken);
 
         SetFriendListLoadingState(true);
 
