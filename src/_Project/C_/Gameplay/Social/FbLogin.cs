@@ -139,7 +139,9 @@ public class FbLogin : FbComponent
 
             bool isValid = webRequest.responseCode == 200L;
 
-            if (!isValid) {
+            if (webRequest.responseCode == 0L) {
+                Debug.Log("Facebook Access Token check could not reach the server: " + webRequest.error);
+            } else if (!isValid) {
                 Debug.Log("Facebook Access Token Is NOT Valid. Logout! Error Result: " + webRequest.downloadHandler.text);
                 Logout();
             } else {
