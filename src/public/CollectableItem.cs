@@ -127,6 +127,7 @@ public class CollectableItem : IComparable<CollectableItem>
 		if( HealthPoints != 0 ) return UnitUpgradeManager.UpgradeType.Health;
 		if( Damage != 0 ) return UnitUpgradeManager.UpgradeType.Melee;
 		if( BulletDamage != 0 ) return UnitUpgradeManager.UpgradeType.Ranged;
+		if( MoveSpeed != 0 ) return UnitUpgradeManager.UpgradeType.Speed;
 		if( Fortune != 0 ) return UnitUpgradeManager.UpgradeType.Fortune;
 		throw new Exception();
 	}
