@@ -148,7 +148,7 @@ public class PVPUnitCell : EditDeckColleague, IPointerClickHandler, IBeginDragHa
             return;
         }
 
-        Mediator.OnDrag(eventData.pointerEnter.GetComponent<PVPUnitCell>());
+        Mediator.OnDrag(eventData.pointerEnter != null ? eventData.pointerEnter.GetComponent<PVPUnitCell>() : null);
     }
 
     void IEndDragHandler.OnEndDrag(PointerEventData eventData)
@@ -164,7 +164,7 @@ public class PVPUnitCell : EditDeckColleague, IPointerClickHandler, IBeginDragHa
         }
 
         isDragging = false;
-        Mediator.OnEndDrag(this, eventData.pointerEnter.GetComponent<PVPUnitCell>());
+        Mediator.OnEndDrag(this, eventData.pointerEnter != null ? eventData.pointerEnter.GetComponent<PVPUnitCell>() : null);
     }
 
     private UnitLevelIcon unitLevelIcon;
