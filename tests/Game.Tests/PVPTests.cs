@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using Google;
 using Headless;
+using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
@@ -150,7 +151,8 @@ public class PVPTests
         });
     }
 
-    // The deck editor edits a copy of the deck: a unit taken off and cancelled stays in the deck that a fight sends.
+    // The deck editor edits a copy of the deck: units taken off and cancelled stay in the deck that a fight sends. A unit
+    // tapped leaves its cell, as does one dragged off the cells and dropped over nothing; a button dropped there places none.
     [Fact]
     public void CancellingTheDeckEditorKeepsTheSavedDeck()
     {
@@ -160,8 +162,17 @@ public class PVPTests
         Host.Field<Button>(Host.Field<RoomView>(menu, "roomView"), "editDeckButton").onClick.Invoke();
         Engine.RunUntil(() => false, 30);
         var edit = Host.Field<EditDeckView>(menu, "editDeckView");
-        var cell = edit.GetComponentsInChildren<PVPUnitCell>().First(c => c.IsCellOccupied);
-        ((IPointerClickHandler)cell).OnPointerClick(new PointerEventData(EventSystem.current));
+        var cells = edit.GetComponentsInChildren<PVPUnitCell>().Where(c => c.IsCellOccupied).ToArray();
+        ((IPointerClickHandler)cells[0]).OnPointerClick(new PointerEventData(EventSystem.current));
+        var overNothing = new PointerEventData(EventSystem.current);
+        var button = edit.GetComponentsInChildren<PVPHireButton>().First(b => b.ProvidedUnit == cells[1].CreatureType);
+        foreach (var dragged in new MonoBehaviour[] { cells[1], button })
+        {
+            ((IBeginDragHandler)dragged).OnBeginDrag(overNothing);
+            ((IDragHandler)dragged).OnDrag(overNothing);
+            ((IEndDragHandler)dragged).OnEndDrag(overNothing);
+        }
+        Assert.Equal(cells.Length - 2, edit.GetComponentsInChildren<PVPUnitCell>().Count(c => c.IsCellOccupied));
         Host.Field<Button>(edit, "closeButton").onClick.Invoke();
         Engine.RunUntil(() => false, 30);
 
