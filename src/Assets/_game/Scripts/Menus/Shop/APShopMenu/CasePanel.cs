@@ -47,10 +47,10 @@ public class CasePanel : MonoBehaviour
         if (rewardPanel == null)
         {
             rewardPanel = rewardPanelInstance.GetInstance<RewardPanel>();
-            InitRewardPanel(boxType, rewardPanel, true);
 
             rewardPanel.ToggleInfoClicked += OnToggleInfoClicked;
         }
+        InitRewardPanel(boxType, rewardPanel, true);
         imageCase.sprite = spriteHolderShopBoxesBig.GetSprite("box_" + boxType.ToString());
         imageCase.SetNativeSize();
     }
